@@ -1,0 +1,14 @@
+namespace SyraTro.HMI.Utilities
+{
+  /// <summary>
+  /// Status LED colours. None marks an LED with no colour shown.
+  /// </summary>
+  public enum LEDStatus
+   {
+      Green,
+      Blue,
+      Yellow,
+      Red,
+      None
+   }
+}

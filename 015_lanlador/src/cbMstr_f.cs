@@ -1,0 +1,7 @@
+namespace lanlador { 
+
+        /// <summary>
+        /// Mstr is passed as the managed type.
+        /// </summary>
+        public delegate void cbMstr_f<Cnct>(Cnct cnct, Mstr val);
+}

@@ -1,0 +1,8 @@
+namespace lanlador { 
+        public struct getSpairArgs
+        {
+                public unsafe void* cctxt;
+                public unsafe void* ret;
+
+        }
+}

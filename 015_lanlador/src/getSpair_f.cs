@@ -1,0 +1,4 @@
+namespace lanlador { 
+
+        public delegate Spair getSpair_f<Acpt>(Acpt acpt, Cltpctxt cctxt);
+}

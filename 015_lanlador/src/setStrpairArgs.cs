@@ -1,0 +1,11 @@
+namespace lanlador { 
+        /// <summary>
+        /// value points to the native Strpair.
+        /// </summary>
+        public struct setStrpairArgs
+        {
+                public unsafe void* cctxt;
+                public unsafe void* value;
+
+        }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace lanlador { 
+
+        /// <summary>
+        /// This setter receives an unsigned byte.
+        /// </summary>
+        public delegate void setUint8_f<Acpt>(Acpt acpt, Cltpctxt cctxt, Byte val);
+}
