@@ -89,7 +89,15 @@ namespace SyraTro.Logging {
     public enum LogType { 
       EVENT_LOG,
       EXCEPTION_LOG,
-      USER_LOG
+      USER_LOG,
+      // The names the parts log under; each name is the element name in the log file.
+      QUERY_PROT, File, HMI, ISDT, Application, FILE, Setting, Parameter,
+      ERROR, Runtime, Error, Public, FileOnly, LogAlways, DEBUG, DEBUG_,
+      STANDARD, SYSTEM, LOG_SCREEN, SYSTEM_LOG_FILE, DebugLogs, CONTROL, DETAILSONLY, Configuration,
+      Event, ConfigurationError, Info, LOGFILE, ErrorSystem, LOG_ERROR, INFORMATION, Exception,
+      Dfct, SyraTro_Screen, Alarm, TypeInfo, CONSOLE, DONGLE_PROT, Fatal, AppDef,
+      ALL, LogSystem, CRITICAL_ERROR, F, SERVER, FILEBYEXCEPTIONS, LOCKER, INFO,
+      TOOL, WARNING, Current, User, Config
     }
     
     // *************
@@ -101,8 +109,22 @@ namespace SyraTro.Logging {
       LEVEL_WARNING,
       LEVEL_INFO, 
       LEVEL_DEBUG,
-      LEVEL_TRACE
+      LEVEL_TRACE,
+      // The names the parts log with, each an alias of one of the six levels above.
+      ERROR = LEVEL_FATAL, Error = LEVEL_FATAL, error = LEVEL_FATAL, E = LEVEL_FATAL, Exception = LEVEL_FATAL, LevelException = LEVEL_FATAL, LevelError = LEVEL_FATAL, ACTION_ERROR = LEVEL_FATAL, CRITICAL = LEVEL_FATAL, Critical = LEVEL_FATAL, SEVERE = LEVEL_FATAL, Fail = LEVEL_FATAL, F = LEVEL_FATAL, HIGH = LEVEL_FATAL, HighImportance = LEVEL_FATAL, IMPORTANT = LEVEL_FATAL,
+      WARNING = LEVEL_WARNING, Warning = LEVEL_WARNING, WARN = LEVEL_WARNING, Warn = LEVEL_WARNING, W = LEVEL_WARNING, LogWarning = LEVEL_WARNING,
+      INFO = LEVEL_INFO, Info = LEVEL_INFO, INFORMATION = LEVEL_INFO, Information = LEVEL_INFO, I = LEVEL_INFO, NORMAL = LEVEL_INFO, NORM = LEVEL_INFO, Monitoring = LEVEL_INFO, S = LEVEL_INFO,
+      DEBUG = LEVEL_DEBUG, Debug = LEVEL_DEBUG, DEB = LEVEL_DEBUG, D = LEVEL_DEBUG, DETAIL = LEVEL_DEBUG, DebugDetail = LEVEL_DEBUG, LOW = LEVEL_DEBUG, L = LEVEL_DEBUG, L2 = LEVEL_DEBUG, Min = LEVEL_DEBUG,
+      DEBUG_TRACE = LEVEL_TRACE, VERBOSE = LEVEL_TRACE, T = LEVEL_TRACE, Full = LEVEL_TRACE, RELEASE_TRACE = LEVEL_TRACE,
+      NONE = LEVEL_QUIET
     }
+
+    // The six level names in level order: aliases make LogLevel.ToString() ambiguous.
+    public static readonly string[] LevelNames = { "LEVEL_QUIET", "LEVEL_FATAL", "LEVEL_WARNING", "LEVEL_INFO", "LEVEL_DEBUG", "LEVEL_TRACE" };
+
+    // What the logging page reads back: the names Save writes, in ArrayStringIndex order.
+    public enum ArrayStringIndex { user, time, timeext, number, description, level }
+    public static readonly string[] ArrayString = { "TIME", "LEVEL", "LEVEL_", "OBJECT", "USER", "LEVEL" };
 
     // *******************
     //  * Set Directories
@@ -139,7 +161,7 @@ namespace SyraTro.Logging {
     //  *  DescrpitionFromLevel
     // ***************************
     private static string DescrpitionFromLevel(LogLevel theLevel) { 
-      return theLevel.ToString();
+      return LevelNames[(int)theLevel];
     } // DescrpitionFromLevel (LogLevel theLevel)
 
     // ************
@@ -254,7 +276,7 @@ namespace SyraTro.Logging {
     // ************
     private static void ClearFiles (int iMinute, int iSecond, string sPath) {
       if (System.IO.Directory.Exists(sPath)) 
-      { foreach (var file in System.IO.Directory.GetFiles(sPath ,"*.xml"))      
+      { foreach (var file in System.IO.Directory.GetFiles(sPath ,"*" + _XMLExtention))      
         {
             try
             {
@@ -381,6 +403,7 @@ namespace SyraTro.Logging {
                   chlid.SetAttributeValue ("OBJECT", sObject);
                   chlid.Add (new XElement ("USER", sUserText));
                   chlid.Add (new XElement ("INTERNAL", sInternalText));
+                  chlid.Add (new XElement ("LEVEL", DescrpitionFromLevel(theLogLevel)));
                   
                   RootComplete.Add (chlid);
 
@@ -431,7 +454,7 @@ namespace SyraTro.Logging {
               var x3 = System.IO.Directory.GetDirectories (d2);
               Array.Sort(x3);
               foreach (var d3 in x3) { 
-                  var x4 = System.IO.Directory.GetFiles (d3, "*.xml");
+                  var x4 = System.IO.Directory.GetFiles (d3, "*" + _XMLExtention);
                   Array.Sort(x4);
                   foreach (var data in x4)      
                   {
@@ -515,6 +538,11 @@ namespace SyraTro.Logging {
     } // public static void Save (LogType theLogtype, LogLevel theLogLevel, 
       //                               object theObject, string sUserText, string sInternalText) 
     
+    public static void Save (LogType theLogtype, LogLevel theLogLevel, 
+                                    object theObject, string sUserText) {
+      Save (theLogtype, theLogLevel, theObject, sUserText, string.Empty);
+    }
+
     public static void GetCompleteLog () {
       XElement SaveCompleteDocument = GetLogsComplete();
       try { 
@@ -537,6 +565,10 @@ namespace SyraTro.Logging {
       // Matching ignores case; an unknown string gives 0, which maps to LEVEL_QUIET and turns
       // logging off.
       int iReturn = 0;
+      LogLevel eNamed;
+      if (Enum.TryParse (sLevel, true, out eNamed) && Enum.IsDefined (typeof (LogLevel), eNamed)) { 
+        iReturn = (int) eNamed;
+      }
       if (sLevel.ToUpper () == LogLevel.LEVEL_WARNING.ToString().ToUpper ()) { 
         iReturn = 2;
       }            
@@ -560,3 +592,44 @@ namespace SyraTro.Logging {
 
 
 } // namespace SyraTro.Logging
+
+namespace SyraTro.Logging {
+  // Readers of the values this assembly keeps in its embedded resource. The resource is read as it
+  // is, without decoding; where none ships they give empty strings and zeros.
+  internal static class EmbeddedStrings {
+    public static string ReadInternedString (int offset) {
+      using (var reader = EmbeddedData.Open (offset)) {
+        try {
+          return reader == null ? string.Empty : string.Intern (reader.ReadString ());
+        } catch (IOException) {
+          return string.Empty;
+        }
+      }
+    }
+  }
+
+  internal static class EmbeddedData {
+    public static int ReadInt32 (int offset) {
+      using (var reader = Open (offset)) {
+        try {
+          return reader == null ? 0 : reader.ReadInt32 ();
+        } catch (IOException) {
+          return 0;
+        }
+      }
+    }
+
+    internal static BinaryReader Open (int offset) {
+      var assembly = typeof (EmbeddedData).Assembly;
+      foreach (string name in assembly.GetManifestResourceNames ()) {
+        Stream stream = assembly.GetManifestResourceStream (name);
+        if (stream.Length > offset) {
+          stream.Position = offset;
+          return new BinaryReader (stream);
+        }
+        stream.Dispose ();
+      }
+      return null;
+    }
+  }
+}
