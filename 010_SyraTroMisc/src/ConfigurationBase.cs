@@ -25,7 +25,7 @@ namespace SyraTro.Misc
         public ConfigurationBase(string configDir)
         {
             ConfigDirectory = configDir;
-            ConfigFilePath = configDir + @"\" + ConfigFile;
+            ConfigFilePath = configDir + System.IO.Path.DirectorySeparatorChar + ConfigFile;
         }
 
         #endregion
@@ -43,6 +43,9 @@ namespace SyraTro.Misc
 
         //\! Configuration directory
         public string ConfigDirectory { get; set; }
+
+        //\! Layout version of a former-version file, read by GetConfigFromXElement when isFormerVersion
+        public string FormerVersion { get; set; }
         #endregion
 
         #region Logging Properties
@@ -329,7 +332,7 @@ namespace SyraTro.Misc
 
             // Main file is looked up in ConfigDirectory; ConfigFilePath only switches to it when
             // it exists.
-            string configPath = String.Format(@"{0}\{1}", ConfigDirectory, ConfigFile);
+            string configPath = String.Format(@"{0}{1}{2}", ConfigDirectory, System.IO.Path.DirectorySeparatorChar, ConfigFile);
             string configPathPrevious = String.Format(@"V:\Program Files (x86)\Movde\PlayerPro\{0}", ConfigFile);
             XElement root = null;
             try
@@ -406,6 +409,15 @@ namespace SyraTro.Misc
             WithDefaults = 2,
             BackUpWithDefaults = 3,
             noSuccsess = 4,
+            // Names the subclasses use: an alias where the name means a member above.
+            LOADED = Succsess,
+            Successful = Succsess,
+            NotLoaded = noSuccsess,
+            FILE_NOT_FOUND = 5,
+            NOT_FOUND_IN_PATH = 6,
+            EMPTY = 7,
+            LoadSubConfigSuccess = 8,
+            LoadSubConfigInvalid = 9,
         }
     }
 }

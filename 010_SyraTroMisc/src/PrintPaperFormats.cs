@@ -47,15 +47,15 @@ namespace SyraTro.Misc
         }
 
         /// <summary>
-        /// Returns the first format whose stored width and height both equal the given values after
-        /// rounding to whole numbers. Only portrait order matches, so 297 by 210 does not find A4.
+        /// Returns the first format whose width and height for its type (ISO216 enlarged by one
+        /// percent) both equal the given values after rounding to whole numbers. Only portrait order matches, so 297 by 210 does not find A4.
         /// Returns null when nothing matches.
         /// </summary>
         public static PaperFormat GetPaperFormatFromSize(double width, double height)
         {
             foreach (var id in _paperFormatDict.Keys)
             {
-                double formatWidth, formatHeight;
+                double formatWidth = _paperFormatDict[id].Width, formatHeight = _paperFormatDict[id].Height;
 
                 switch (_paperFormatDict[id].Type)
                 {
@@ -71,9 +71,9 @@ namespace SyraTro.Misc
 
                 // For example, 209.6 by 297.4 rounds to 210 by 297 and matches A4. Math.Round uses
                 // banker's rounding, so 209.5 and 210.5 both round to 210.
-                if (Math.Round(_paperFormatDict[id].Width,0) == Math.Round(width,0) )
+                if (Math.Round(formatWidth,0) == Math.Round(width,0) )
                 {
-                    if(Math.Round(_paperFormatDict[id].Height,0) == Math.Round(height,0) )
+                    if(Math.Round(formatHeight,0) == Math.Round(height,0) )
                     {
                         return _paperFormatDict[id];
                     }
@@ -96,6 +96,16 @@ namespace SyraTro.Misc
             return null;
         }
 
+    }
+
+    /// <summary>
+    /// How a paper format's size is matched: LEGACY by its nominal size, ISO216 by its size
+    /// enlarged by one percent.
+    /// </summary>
+    public enum FormatType
+    {
+        LEGACY,
+        ISO216
     }
 
     public class PaperFormat

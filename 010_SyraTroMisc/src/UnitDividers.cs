@@ -7,7 +7,12 @@ namespace SyraTro.Misc
             unit = 0,
             unitsquare,
             none,
-            undef
+            undef,
+            // Lengths and widths of the reel and its defects are linear values: they take the unit.
+            LENGTH = unit,
+            SHORTLENGTH = unit,
+            WIDTH = unit,
+            DefectLength = unit
         }
 
         /// <summary>
@@ -67,6 +72,14 @@ namespace SyraTro.Misc
                 value = baseValue / div;
                 unitStr = unit;
             }
+        }
+
+        /// <summary>
+        /// Divider of unitless counts (the uses statistics, shown without a unit label): 1.0.
+        /// </summary>
+        public static double GetDefaultUnitDivider()
+        {
+            return 1.0;
         }
 
         public static double GetFormatBaseUnitDivider()

@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 
-using ppcB;
 
 namespace lanlador
 {

@@ -9,14 +9,14 @@ namespace lanlador
 //
 //MMMMMMMMMMMMMMMMMMMMMMMMMMMM
 
-public class IfBase<Acpt, Iact>
+public class IfBase<Acpt, Iact> where Acpt : CommAcpt
 {
   /// <summary>
   /// Base for interface implementations: keeps one PfRep per attached client, keyed by its context
   /// pointer, plus the list of clients that have released.
   /// </summary>
   protected ToolComp m_comp;
-  protected CommAcpt m_acpt;
+  protected Acpt m_acpt;
   protected bool m_locked;
   protected Dictionary<long, PfRep> m_pfreps;
   protected List<PfRep> m_released;
