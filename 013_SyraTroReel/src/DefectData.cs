@@ -611,6 +611,10 @@ namespace SyraTro.Reel
       /// </summary>
       nonrelevantbyfilter, //when an internal filter causes it
       undef,
+      creation, other, confirmed, desired, inspection, StatusInvalid,
+      DefectStatusEnabled, DefectStatusDisabled, Qualified, check, eAccepted, normal,
+      ACQUIRED, USER_DETECTED, OpeDeleted, OpeReinsp,
+      NonRelevant = nonrelevant, NotRelevant = nonrelevant, Relevant = relevant,
     };
     /// <summary>
     /// status type for within winder handling
@@ -623,7 +627,22 @@ namespace SyraTro.Reel
       inmacucut,
       cut,
       undef,
+      DLFE, DLSK, LE, EL, PBR, WA, retained, mixed, StatusPartiallyCut, fakelyMaculated, StatusInvalid,
+      MANUAL_SKIP, NONE,
+      HANDLED = handled, StatusCut = cut,
     };
+    /// <summary>
+    /// The defect status that counts as valid (relevant) for the defect areas.
+    /// </summary>
+    public static class EdgeStatus { public const DefectStatusType VALID = DefectStatusType.relevant; }
+    /// <summary>
+    /// Winder statuses: suppressed is skipped by the winder, taken is handled by it.
+    /// </summary>
+    public static class ProcessStatus
+    {
+      public const DefectWinderStatusType SUPPRESSED = DefectWinderStatusType.skiped;
+      public const DefectWinderStatusType TAKEN = DefectWinderStatusType.handled;
+    }
 
   }
   [DataContract]

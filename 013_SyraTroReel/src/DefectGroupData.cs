@@ -319,7 +319,7 @@ namespace SyraTro.Reel
         /// </summary>
         /// <param name="useAreaId">Id of specific use area (eg winder lane for winder), or null for default (default: min of absolute start positions)</param>
         /// <returns></returns>
-        public double AbsStart(string useAreaId)
+        public double AbsStart(string useAreaId = null)
         {
             // With no ranges, or an unknown use area, the result stays Double.MaxValue so that a
             // caller comparing positions treats the group as starting beyond any real position.
@@ -358,7 +358,7 @@ namespace SyraTro.Reel
         /// </summary>
         /// <param name="useAreaId">Id of specific use area (eg winder lane for winder), or null for default (default: max of absolute end positions)</param>
         /// <returns></returns>
-        public double AbsEnd(string useAreaId)
+        public double AbsEnd(string useAreaId = null)
         {
             // With no ranges, or an unknown use area, the result stays Double.MinValue, the mirror
             // of AbsStart's default.
@@ -489,7 +489,7 @@ namespace SyraTro.Reel
         /// </summary>
         /// <param name="useAreaId"></param>
         /// <returns></returns>
-        internal bool IsCut(string useAreaId)
+        internal bool IsCut(string useAreaId = null)
         {
             // A group whose range in this use area is missing or has no length beyond epsVal never
             // counts as cut; a missing range gives MaxValue and MinValue, which fails this test.

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows;
-using SyraTro.Logging.ReelUtilitiesLocal;
-using SyraTro.Common;
 using SyraTro.Logging;
 
 namespace SyraTro.Reel

@@ -127,6 +127,7 @@ namespace SyraTro.Reel
 		[System.Runtime.Serialization.DataMember]
 		public uint FormatNb
 		{
+			get { return (uint)formatNb; }
 			set { }
 		}
 		#endregion

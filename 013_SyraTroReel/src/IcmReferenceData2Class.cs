@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using SyraTro.ReportManager;
 
 namespace SyraTro.Reel
 {

@@ -22,10 +22,12 @@ namespace SyraTro.Reel
             valstring,                  //!< defect contain a string
             enumeratestringlang,        //!< one of the strings in 'valToken'[enumerate], multilanguage
             none,                       //!< value has no meaning and must not be present
-            undef                       //!< class definition undefined 
+            undef,                      //!< class definition undefined 
+            integer, flaw, velocity, NOMINAL, ORDINAL, QUANTITATIVE, CROSSWISE,
+            percentage = continuouspercent
         }
 
-        public enum ValueOrientation { positive, negative, none, undef }
+        public enum ValueOrientation { positive, negative, none, undef, xmax, xmin, ML, NORMAL_ORIENTATION }
         #endregion enumerator
 
         #region attributes

@@ -289,7 +289,8 @@ namespace SyraTro.Reel
         {
             rectangular,
             elliptic,
-            undef
+            undef,
+            Rectangle = rectangular, RECT = rectangular, Ellipse = elliptic, ELLIPSE = elliptic, Undefined = undef
         }
     }
 

@@ -347,7 +347,7 @@ namespace SyraTro.Reel
     [DataMember(IsRequired = true)]
     protected SpecialValType warnSpecVal;
 
-    public enum SpecialValType { all, none, undef }
+    public enum SpecialValType { all, none, undef, ValueBased, SetupSetAverageBased, VeryBigVal, None = none }
 
     internal InspectionParamValues(string unit, InspectionValueDefClass.ValueType type,
       InspectionValueDefClass.ValueOrientation or, string[] vals)

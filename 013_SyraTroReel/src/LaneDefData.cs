@@ -12,6 +12,7 @@ namespace SyraTro.Reel
     [KnownType(typeof(ChangeableUseDefData))]
     public class LaneDefData : FullXCoords
     {
+        private static readonly double epsVal = ReadWriteCoords.epsVal;
         [DataMember]
         protected UseAreaStatusData.LStatus status;
 
@@ -169,7 +170,7 @@ namespace SyraTro.Reel
         /// </summary>
         internal bool IsValid()
         {
-            return ((IsStartAndEndValid) && ((End_LeftUpperOrigin - Start_LeftUpperOrigin) > epsVal));
+            return ((IsStartAndEndValid) && ((End_LeftUpperOrigin - Start_LeftUpperOrigin) > ReadWriteCoords.epsVal));
         }
 
         internal bool IsAssignedTo(FullXCoords extend)

@@ -383,7 +383,12 @@ namespace SyraTro.Reel
             /// <summary>
             /// The status is still undefined.
             /// </summary>
-            undef
+            undef,
+
+            valid, problems, problemsPreviouslyAdded, inspectionProblems, spliceProblems,
+            AVAILABLE, UNAVAILABLE_AMOUNT, New, OnHold, Planned, Searching, Searched, Executed,
+            WIND, automatic, manual,
+            deleted = nonValid, Undefined = undef
         }
     }
 

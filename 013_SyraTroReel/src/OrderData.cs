@@ -9,7 +9,7 @@ namespace SyraTro.Reel
     [DataContract]
     public class OrderData
     {
-        public enum StatusType { Standard, Uncertain, Undef };
+        public enum StatusType { Standard, Uncertain, Undef, Started, Completed };
 
         [DataMember]
         protected string number;

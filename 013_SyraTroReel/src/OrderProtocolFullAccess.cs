@@ -3,13 +3,10 @@ namespace SyraTro.Reel
     using System.Collections.Generic;
     using System.Linq;
 
-    using SyraTro.Common;
 
     using System.IO;
     using System;
 
-    using SyraTro.Common.ProductionData;
-    using SyraTro.Common.Configuration;
     public class OrderProtocolFullAccess : OrderProtocolReadAccess
     {
         private bool lanesChanged;

@@ -6,10 +6,6 @@ using System.Runtime.Serialization;
 using System.Collections.Generic;
 using System.IO.Compression;
 
-using SyraTro.Utilities.Data;
-using SyraTro.Utilities.WinFormUtil;
-using SyraTro.Utilities.DateTimeProcess;
-using SyraTro.Utilities.Logging;
 using SyraTro.Reel.XReelProtocol;
 
 namespace SyraTro.Reel

@@ -13,6 +13,8 @@ namespace SyraTro.Reel
         public static double epsVal => 0.000001;
         public static double FailEpsVal => 0.01;
         public static double LargeFailEpsVal => 0.5;
+        public static double SmallFailEpsVal => 0.001;
+        public const string IdAttributeName = "id";
 
         public static Rect rectFromCoords(string coordsData)
         {

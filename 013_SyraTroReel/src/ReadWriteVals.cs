@@ -10,6 +10,8 @@ namespace SyraTro.Reel
     internal class ReadWriteVals
     {
         public static double SignEpsVal => 1E-7;
+        public const string __INFINITY_STR = "INF";
+        public const string strStepListSep = ";";
 
         public static double RoundDoubleVal(double val)
         {

@@ -7,7 +7,6 @@ using System.Runtime.Serialization.Json;
 
 using SyraTro.Reel.XReelProtocol;
 using SyraTro.Reel;
-using SyraTro.Logging.XReelDefaultLog;
 
 namespace SyraTro.Reel {
     //-----------------------
@@ -44,7 +43,7 @@ namespace SyraTro.Reel {
         double startPos, endPos;
         [System.Runtime.Serialization.DataMemberAttribute]
         ReportAreaType type;
-        public enum ReportAreaType { Defect, LaneRejected, undef};
+        public enum ReportAreaType { Defect, LaneRejected, undef, ERROR, FLAWED_QUALITY, Measured};
         internal ReportArea(double start, double end, ReportAreaType tp) {startPos = start; endPos = end; type = tp;}
         [System.Runtime.Serialization.DataMemberAttribute]
         internal double StartPos {
@@ -181,14 +180,19 @@ namespace SyraTro.Reel {
             EditOnWinder,
             ProtAccessReadWrite,
             ProtAccessRead,
-            undef
+            undef,
+            REELDATA, REPORT, eProduction
         };
         [System.Runtime.Serialization.DataMemberAttribute]
         private ReelData.ApplicationMode genAppMode;
-        public enum ReelDirectionMode {ForwardAsPrint, BackwardAgainstPrint, DirectionFromDataCurrentStep, DirectionFromDataNextStep, undef};
-        public enum PosInFormatMode {FormatStart, FormatMean, AllPos};
-        public enum ReturnMode {Error = -1, Ok, WarningEditMiss, undef};
-        public enum Status {Close = 0, Break, OnGoing, ContinueTurn, NewTurn, undef};
+        public enum ReelDirectionMode {ForwardAsPrint, BackwardAgainstPrint, DirectionFromDataCurrentStep, DirectionFromDataNextStep, undef,
+            MACHINE, eTopToBottom, TopCenterInSpoolOut, Input, AgainstFlow = BackwardAgainstPrint};
+        public enum PosInFormatMode {FormatStart, FormatMean, AllPos, EndInFormat, InMeters, relToFormat, CALC, START = FormatStart};
+        public enum ReturnMode {Error = -1, Ok, WarningEditMiss, undef, LoadedInitialized, NotLoadedFunctionError, NOK, NotSuccessfull,
+            AllDone, DBNothingFound, DBSuccess, FailReadConstProt, ForcedAll, JustLoadProduct, JustUserRight,
+            NoErrorOrFatal, eExceptionError, eFailure, eReelNotAvailable,
+            ERROR = Error, OK = Ok, eOK = Ok, STATE_OK = Ok, STATE_ERROR = Error};
+        public enum Status {Close = 0, Break, OnGoing, ContinueTurn, NewTurn, undef, NoData, UNLOADED, eFinished, UnknownQuality, Incomplete, Ok};
         [System.Runtime.Serialization.DataMemberAttribute]
         private string operatorName;
         [System.Runtime.Serialization.DataMemberAttribute]

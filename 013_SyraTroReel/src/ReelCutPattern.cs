@@ -6,9 +6,6 @@ using System.Linq;
 
 using SyraTro.Logging;
 
-using SyraTro.Utilities.XML;
-using SyraTro.Utilities.DataTransfer;
-using SyraTro.Utilities.Data;
 
 namespace SyraTro.Reel
 {

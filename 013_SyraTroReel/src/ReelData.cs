@@ -5,7 +5,6 @@ namespace SyraTro.Reel
   using System.Runtime.Serialization;
   using System.Windows;
 
-  using SyraTro.Logging.ReelUtilitiesLocal;
 
   /// <summary>
   /// all the data required by datetime format adaption<br />

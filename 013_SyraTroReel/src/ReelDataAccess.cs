@@ -2,9 +2,6 @@ using System.Runtime.Serialization;
 using System.Linq;
 
 using SyraTro.Logging;
-using SyraTro.Utilities.Data;
-using SyraTro.Utilities.Misc;
-using SyraTro.Utilities.WinFormUtil;
 using SyraTro.Reel.XReelProtocol;
 
 namespace SyraTro.Reel

@@ -52,7 +52,8 @@ namespace SyraTro.Reel
         /// </summary>
         public enum LAccessStatus
         {
-            relevant, nonrelevant, outOfRange, laneRejected, undef
+            relevant, nonrelevant, outOfRange, laneRejected, undef,
+            LAS_ACCESS, LAS_NO_DETECTION, LAS_NO_ACCESS, LAS_NOT_DEFINED
         };
 
         private string laneId;

@@ -145,7 +145,7 @@ namespace SyraTro.Reel
     [DataContract]
     public class ReelDefData : ReelProductionData
     {
-        public enum ReelStatus { reelOK, reelDeleted, undef };
+        public enum ReelStatus { reelOK, reelDeleted, undef, Active = reelOK, Retired = reelDeleted };
 
         [DataMember]
         protected ReelStatus status;

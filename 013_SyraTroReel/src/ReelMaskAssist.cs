@@ -823,6 +823,9 @@ namespace SyraTro.Reel
         public Dictionary<string, ushort[]> colours;
         [DataMember]
         public ImageLocData img;
+        // How many reference images of the masks are new (AssignRefImgNew.allOld: none).
+        [DataMember]
+        public int NewRefImgs;
 
         public InspectionImageMaskDisplayData()
         {

@@ -281,7 +281,8 @@ namespace SyraTro.Reel
       inactive,
       learn,
       active,
-      undef
+      undef,
+      error, unknownstr
     }
     
     [DataMember]

@@ -376,7 +376,9 @@ namespace SyraTro.Reel
         {
             DirFromCurrentData,
             DirForNextStep,
-            DirFixed
+            DirFixed,
+            MetersWiseFromOrigin, LastPagesWiseFromLastMeter, viaFullTurns, LeftToRightWay, RightToLeftWay,
+            TakeDirectionFromAlreadyTurnedData = DirFromCurrentData, TakeDirectionFromDataRecorded = DirForNextStep
         }
 
         internal List<string> GetAllRefImgIds()

@@ -5,6 +5,8 @@ using System.Xml.Serialization;
 using System.Runtime.Serialization;
 using System.Windows;
 using System.Xml.Linq;
+using AreaType = SyraTro.Reel.ReportArea.ReportAreaType;
+using MarkerStatus = SyraTro.Reel.MarkerStatusType;
 
 
 namespace SyraTro.Reel

@@ -14,5 +14,19 @@ namespace SyraTro.Reel
         public SampleInspectionData()
         {
         }
+
+        /// <summary>
+        /// Hands the splices to every module present; true when any module took them.
+        /// </summary>
+        internal bool AssignSpliceInfo(SplicesProtocol splices)
+        {
+            bool used = false;
+            if (sisModuleInfo != null) used |= sisModuleInfo.AssignSpliceInfo(splices);
+            if (barcodeModuleInfo != null) used |= barcodeModuleInfo.AssignSpliceInfo(splices);
+            if (icmModuleInfo != null) used |= icmModuleInfo.AssignSpliceInfo(splices);
+            if (spectralColorModuleInfo != null) used |= spectralColorModuleInfo.AssignSpliceInfo(splices);
+            if (rlmModuleInfo != null) used |= rlmModuleInfo.AssignSpliceInfo(splices);
+            return used;
+        }
     }
 }

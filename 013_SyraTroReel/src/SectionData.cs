@@ -148,7 +148,9 @@ namespace SyraTro.Reel
       Complete = 0,
       ToCompleteByNeighFormat = 1,
       Incomplete = 2,
-      Undef = 3
+      Undef = 3,
+      UseDefined, SectionDefined, ReelEndUseDefined, foil, NOT_USED,
+      undef = Undef
     }
     #endregion
 

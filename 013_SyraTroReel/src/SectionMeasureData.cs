@@ -29,6 +29,8 @@ namespace SyraTro.Reel
 	[DataContract]
 	public class MeasureData : ExtendSectionFormatDateTime
 	{
+		/// <summary>The status of a failing measure that counts as error: relevant.</summary>
+		public static class EdgeStatus { public const DefectData.DefectStatusType ERROR = DefectData.DefectStatusType.relevant; }
 		/// <summary>Indicate if the measure was at the origin of a defect report.</summary>
 		[DataMember]
 		protected bool isError;

@@ -187,7 +187,7 @@ namespace SyraTro.Reel
 		}
 
 
-		public Dictionary<string, LaneDefData> GetLanes(string reelIndKey)
+		public Dictionary<string, LaneDefData> GetLanes(string reelIndKey = null)
 		{
 			// A null key returns the lanes of the first stored section. Otherwise the lanes come
 			// from the first slot of that reel's block.
@@ -411,6 +411,30 @@ namespace SyraTro.Reel
 				}
 			}
 			return null;
+		}
+
+
+		/// <summary>
+		/// Adds the winder use area partition to every section; true when all sections took it.
+		/// </summary>
+		public bool AddWinderUseAreaDef(uint nbXParts, uint nbYParts)
+		{
+			if (allSubProtDescriptions == null || !allSubProtDescriptions.Any())
+				return false;
+			bool result = true;
+			foreach (IndividualProtocolReelData section in allSubProtDescriptions)
+				result = (section != null) && section.AddWinderUseAreaDef(nbXParts, nbYParts) && result;
+			return result;
+		}
+
+		public bool AddWinderUseAreaDef(uint nbYUses)
+		{
+			if (allSubProtDescriptions == null || !allSubProtDescriptions.Any())
+				return false;
+			bool result = true;
+			foreach (IndividualProtocolReelData section in allSubProtDescriptions)
+				result = (section != null) && section.AddWinderUseAreaDef(nbYUses) && result;
+			return result;
 		}
 
 
@@ -739,7 +763,7 @@ namespace SyraTro.Reel
 		}
 
 
-		public Dictionary<string, DefectGroupData> GetAllDefects(string id)
+		public Dictionary<string, DefectGroupData> GetAllDefects(string id = null)
 		{
 			if (allSubProtDescriptions != null)
 			{

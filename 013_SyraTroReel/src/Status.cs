@@ -1,6 +1,5 @@
 namespace SyraTro.Reel
 {
-    using SyraTro.Common;
     using SyraTro.Logging;
     using System;
     using System.Collections.Generic;

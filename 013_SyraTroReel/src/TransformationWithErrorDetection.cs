@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Runtime.Serialization;
-using SyraTro.Utils;
 using System.ServiceModel.Channels;
 using System.Xml.Serialization;
 using System.Runtime.Serialization.Json;

@@ -218,6 +218,17 @@ namespace SyraTro.Data
     {
         public Binds() { }
 
+        /// <summary>
+        /// Address of the data server's order administration service: {0} = server IP, {1} = port.
+        /// </summary>
+        public static readonly string GetStreamBindingUri = "net.tcp://{0}:{1}/ReelAdminAccess";
+
+        /// <summary>
+        /// Base address a program serves its own services under, on this machine: {0} = port; each
+        /// service's name follows it.
+        /// </summary>
+        public static readonly string GetIndividualStreamBindingUri = "net.tcp://localhost:{0}/";
+
         public static NetTcpBinding GetStreamBinding()
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None)
@@ -327,6 +338,13 @@ namespace SyraTro.Data
         NotEnoughSpace,
         /// The operation aborted with C# exception
         Exception,
+        /// The operation failed (no space, exception or other)
+        ARCHIV_FAIL,
+        /// The order is locked (being inspected) and was not archived
+        ARCHIV_ORDER_LOCKED,
+        ARCHIV_OK = Ok,
+        ARCHIV_IN_PROGRESS = Process,
+        ARCHIV_ORDER_ALREADY_EXISTS = AlreadyExists,
     }
 
     [ServiceContract(CallbackContract = typeof(IArchiveAccessCb))]

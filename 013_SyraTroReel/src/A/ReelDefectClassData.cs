@@ -22,14 +22,18 @@ namespace SyraTro.Reel
         {
             SensitivityValue,
             Magnitude,
-            undef
+            undef,
+            DefValByFromAllThreshold, DefValByPerRModuleThreshold, FIXED, Value,
+            SensitivityBased = SensitivityValue, MAGNITUDE = Magnitude
         }
         public enum ThresholdDataMode
         {
             DefectDataValues,
             DefectDataMagnitudes,
             Sensitivities,
-            undef
+            undef,
+            FromDefectValuesByThresholdFromAll, FromDefectValuesByThresholdPerRecorder,
+            FromSensitivityValues = Sensitivities
         };
         [DataMember]
         private UInt32 nbLevelClasses;

@@ -13,6 +13,9 @@ namespace SyraTro.Reel.XReelProtocol
     [DataContract]
     internal class XProtocolAndOrderLocationData : ProtocolAndOrderLocationData
     {
+        private const string LOCATION_ATT_NAME = "location";
+        private const string PKG_FILE_ATT_NAME = "pkgFile";
+        private const string PROT_FILE_ATT_NAME = "protFile";
         #region Data members
         /// <summary>
         /// The XML element containing the order protocol and order location data.
@@ -246,6 +249,8 @@ namespace SyraTro.Reel.XReelProtocol
     /// </summary>
     internal class XProductionProtocolData : ProductionProtocolData
     {
+        private const string ORDER_LOC_PROT_ELEM = "ReelOrderLocProtDefinition";
+        private const string PROT_ID_ATT = "protId";
         #region Data members
         /// <summary>
         /// The absolute order protocol directory from which to determine which protocols are
@@ -475,6 +480,7 @@ namespace SyraTro.Reel.XReelProtocol
     [DataContract]
     internal class XProcessStepDef : ProcessStepDef
     {
+        private const string STEP_ID_ATT = "stepId";
         #region Constructors
         /// <summary>
         /// Process step protocol definition data from an existing protocol element.
@@ -592,6 +598,7 @@ namespace SyraTro.Reel.XReelProtocol
     [DataContract]
     internal class XReelProductionData : ReelProductionData
     {
+        private const string PROD_STEP_HIST_ELEM = "ReelProdProcessStepHistory";
         #region Constructors
         /// <summary>
         /// XML reel production protocol data from an existing reel 
@@ -720,6 +727,21 @@ namespace SyraTro.Reel.XReelProtocol
     [DataContract]
     internal class XReelDefData : ReelDefData
     {
+        private const string REEL_STATUS_ATT = "reelStatus";
+        private const string REEL_ACTIVE_STATUS = "active";
+        private const string FROM_REEL_ATT_NAME = "fromReel";
+        private const string CUST_REEL_ID_ATT_NAME = "custReelId";
+        private const string CLIENT_CUST_ID_ATT = "clientCustId";
+        private const string TRUE_FLAG = "true";
+        private const string REELS_DONE_ATT = "reelsDone";
+        private const char REEL_LIST_SEP = ',';
+        private const string PROT_ACCESS_ELEM = "ReelProtocolAccess";
+        // Names the reel history (XReelHistoryData) reads and writes the reel definitions under.
+        internal const string ReelDefElementName = "ReelDefinition";
+        internal const string ReelIdAttrName = "reelId";
+        internal const string ReportsIdAttrName = REELS_DONE_ATT;
+        internal const string CustomerIdAttrName = CUST_REEL_ID_ATT_NAME;
+        internal const string CustomerIdFlgAttrName = CLIENT_CUST_ID_ATT;
         #region Data members
         /// <summary>
         /// The reel definition element containing reel definition attributes

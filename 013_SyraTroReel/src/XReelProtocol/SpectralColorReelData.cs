@@ -72,9 +72,9 @@ namespace SyraTro.Reel.XReelProtocol
                 {
                     throw new XReelProtocolException("Inspection missing required attributes in " + setElem.Name.ToString() + " element");
                 }
-                // The start is read from the setting element itself, with the year and month parts
-                // included as includesYear() and includesMonth() decide.
-                XFormatDateTimeData startEndTime = new XFormatDateTimeData(setElem, includesYear(), includesMonth());
+                // The start is read from the setting element itself; its date and time are expected
+                // and it describes the largest format, as for the other sample modules.
+                XFormatDateTimeData startEndTime = new XFormatDateTimeData(setElem, true, true);
                 start = startEndTime;
                 // end is built as a separate object from the start, so changing one later does not
                 // change the other.
@@ -244,7 +244,7 @@ namespace SyraTro.Reel.XReelProtocol
             {
                 // The reference range's start and end come from the referenceParameters element.
                 // end is a separate copy of start.
-                XFormatDateTimeData startEnd = new XFormatDateTimeData(paramElement, includesYear(), includesMonth());
+                XFormatDateTimeData startEnd = new XFormatDateTimeData(paramElement, true, true);
                 start = startEnd;
                 end = new XFormatDateTimeData(startEnd);
                 // The same referenceParameters element also supplies the reference values

@@ -15,7 +15,7 @@ namespace SyraTro.Reel.XReelProtocol
         /// A missing attribute throws only when it is expected and becomes null otherwise. A null
         /// element leaves both values unset.
         /// </summary>
-        public XDateTimeData(XElement timeElem, bool expectTime, bool expectDate)
+        public XDateTimeData(XElement timeElem, bool expectTime = true, bool expectDate = true)
         {
             if (timeElem != null)
             {

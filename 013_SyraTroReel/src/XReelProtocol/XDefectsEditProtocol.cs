@@ -12,7 +12,7 @@ namespace SyraTro.Reel.XReelProtocol
   /// used to hold defect edit protocol data
   /// </summary>
   [DataContract, KnownType(typeof(XEditSessionsProtocol)), KnownType(typeof(XUseAreasDescData)), KnownType(typeof(XUseAreaSetsStatusData))]
-  class XDefectsEditProtocol : SyraTro.Reel.XReelProtocol.DefectsEditProtocol
+  class XDefectsEditProtocol : SyraTro.Reel.DefectsEditProtocol
   {
     /// <summary>
     /// Root element of this edit protocol; all session, use area and lane status changes are made

@@ -8,7 +8,7 @@ namespace SyraTro.Reel.XReelProtocol
   /// used to hold edit session data for XML export/import
   /// </summary>
   [DataContract, KnownType(typeof(XTimeProtocol))]
-  class XEditSessionsProtocol : SyraTro.Reel.XReelProtocol.EditSessionsProtocol
+  class XEditSessionsProtocol : SyraTro.Reel.EditSessionsProtocol
   {
     /// <summary>
     /// Stored as a data member so the edit sessions element is serialized together with the object.

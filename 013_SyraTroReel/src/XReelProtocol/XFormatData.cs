@@ -11,7 +11,7 @@ namespace SyraTro.Reel.XReelProtocol
   ///  used to hold element data from XML format for job, intended to build data in protocol and order xml serialization
   /// </summary>
   [DataContract, KnownType(typeof(XUsesInFormatDescData)), KnownType(typeof(XLanesDescData))]
-  class XFormatData : SyraTro.Reel.XReelProtocol.FormatData
+  class XFormatData : SyraTro.Reel.FormatData
   {
     /// <summary>
     /// Holds the format child elements in output order: unit, length, width, then uses or lanes.

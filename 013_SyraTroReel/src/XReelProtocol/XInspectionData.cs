@@ -154,16 +154,16 @@ namespace SyraTro.Reel.XReelProtocol {
     	/// Report element named after the source inspection element, with one child per section
     	/// that was read; sections that are null are left out.
     	/// </summary>
-    	internal override SyraTro.Utility.ReportElement GetReportElem() {
+    	internal override SyraTro.Reel.ReportElement GetReportElem() {
             
-            SyraTro.Utility.ReportElement resultElem = new SyraTro.Utility.ReportElement(inspectionElem.Name.ToString());
+            SyraTro.Reel.ReportElement resultElem = new SyraTro.Reel.ReportElement(inspectionElem.Name.ToString());
             
             if (shutDowns != null) {
-                List<SyraTro.Utility.ReportElement> downTimeList = shutDowns.GetTimeProtReportElems();
+                List<SyraTro.Reel.ReportElement> downTimeList = shutDowns.GetTimeProtReportElems();
                 // The DownTimes container is added once and then looked up by name for each entry,
                 // so the entries land under the first DownTimes child.
                 resultElem.Add(new XElement("DownTimes"));
-                foreach (SyraTro.Utility.ReportElement dtReportElem in downTimeList)
+                foreach (SyraTro.Reel.ReportElement dtReportElem in downTimeList)
                     (resultElem.Element("DownTimes")).Add(dtReportElem);
             }
 
@@ -194,12 +194,35 @@ namespace SyraTro.Reel.XReelProtocol {
         internal XInspectionParamGeometriesRanges(InspectionParamGeometriesRanges data) : base(data) {}
 
         /// <summary>
+        /// One ParamRange element per range (its positions and reference image), holding the
+        /// geometry and the value set of each geometry in it.
+        /// </summary>
+        internal SyraTro.Reel.ReportElement GetReportElem(string elemName) {
+            SyraTro.Reel.ReportElement result = new SyraTro.Reel.ReportElement(elemName);
+            foreach (InspectionParamGeometries range in this) {
+                SyraTro.Reel.ReportElement rangeElem = new SyraTro.Reel.ReportElement("ParamRange");
+                rangeElem.SetAttributeValue("start", ReadWriteVals.valStringFromVal(range.StartAbsPosition));
+                rangeElem.SetAttributeValue("end", ReadWriteVals.valStringFromVal(range.EndAbsPosition));
+                rangeElem.SetAttributeValue("refImgId", range.RefImgId);
+                rangeElem.SetAttributeValue("isRefImgNew", range.IsRefImgsNew);
+                rangeElem.SetAttributeValue("change", range.Change);
+                foreach (InspectionParamGeometryWithChanges geom in range.ParamGeometries) {
+                    bool geomChange = (geom.Change != null) && geom.Change.ContainsGeometryChange();
+                    rangeElem.Add(GeometryReport(geom.ParamGeometry, geomChange));
+                    rangeElem.Add(ValueSetReport(geom.ParamGeometry, (geom.ChangingClasses != null) ? geom.ChangingClasses.Split(',') : null));
+                }
+                result.Add(rangeElem);
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Builds the ParamValueSet report for one parameter set. changesSplit lists the parameter
         /// keys to flag as new; null flags none of them.
         /// </summary>
-        private SyraTro.Utility.ReportElement ValueSetReport(InspectionParamGeometryDataSet paramGeom, string[] changesSplit) {
+        private SyraTro.Reel.ReportElement ValueSetReport(InspectionParamGeometryDataSet paramGeom, string[] changesSplit) {
 
-            SyraTro.Utility.ReportElement valueSetResult = new SyraTro.Utility.ReportElement("ParamValueSet");
+            SyraTro.Reel.ReportElement valueSetResult = new SyraTro.Reel.ReportElement("ParamValueSet");
             valueSetResult.SetAttributeValue("isStandard", paramGeom.IsStandardParamSet);
             valueSetResult.SetAttributeValue("noInspect", paramGeom.IsNoInspect);
             if (paramGeom.ParamValueSetName != null) {
@@ -211,23 +234,23 @@ namespace SyraTro.Reel.XReelProtocol {
 
             // A no-inspect set gets only its attributes, with no ParamValues child.
             if (!paramGeom.IsNoInspect) {
-                SyraTro.Utility.ReportElement paramValsResult = new SyraTro.Utility.ReportElement("ParamValues");
+                SyraTro.Reel.ReportElement paramValsResult = new SyraTro.Reel.ReportElement("ParamValues");
 
                 foreach (KeyValuePair<string, InspectionParamValues> val in paramGeom.ParamValues) {
-                    SyraTro.Utility.ReportElement kvp = new SyraTro.Utility.ReportElement(val.Key);
+                    SyraTro.Reel.ReportElement kvp = new SyraTro.Reel.ReportElement(val.Key);
 
                     // Value-based and average-based limits are written as those words in place of
                     // a number; only the remaining case writes the stored value.
-                    if (val.Value.ErrorSpecVal == InspectionParamValues.SpecVal.ValueBased) {
+                    if (val.Value.ErrorSpecVal == InspectionParamValues.SpecialValType.ValueBased) {
                         kvp.SetAttributeValue("errorVal", "value-based");
-                    } else if (val.Value.ErrorSpecVal == InspectionParamValues.SpecVal.SetupSetAverageBased) {
+                    } else if (val.Value.ErrorSpecVal == InspectionParamValues.SpecialValType.SetupSetAverageBased) {
                         kvp.SetAttributeValue("errorVal", "average-based");
                     } else {
                         kvp.SetAttributeValue("errorVal", ReadWriteVals.valStringFromVal(val.Value.ErrorVal));
                     }
-                    if (val.Value.WarnSpecVal == InspectionParamValues.SpecVal.ValueBased) {
+                    if (val.Value.WarnSpecVal == InspectionParamValues.SpecialValType.ValueBased) {
                         kvp.SetAttributeValue("warnVal", "value-based");
-                    } else if (val.Value.WarnSpecVal == InspectionParamValues.SpecVal.SetupSetAverageBased) {
+                    } else if (val.Value.WarnSpecVal == InspectionParamValues.SpecialValType.SetupSetAverageBased) {
                         kvp.SetAttributeValue("warnVal", "average-based");
                     } else {
                         kvp.SetAttributeValue("warnVal", ReadWriteVals.valStringFromVal(val.Value.WarnVal));
@@ -254,9 +277,9 @@ namespace SyraTro.Reel.XReelProtocol {
         /// Builds the Geometry report for one parameter set, adding the adapted section plus its
         /// lower and upper Y extended sections.
         /// </summary>
-        private SyraTro.Utility.ReportElement GeometryReport(InspectionParamGeometryDataSet paramGeom, bool isGeometryChange) {
+        private SyraTro.Reel.ReportElement GeometryReport(InspectionParamGeometryDataSet paramGeom, bool isGeometryChange) {
 
-            SyraTro.Utility.ReportElement geometryResult = new SyraTro.Utility.ReportElement("Geometry");
+            SyraTro.Reel.ReportElement geometryResult = new SyraTro.Reel.ReportElement("Geometry");
             geometryResult.SetAttributeValue("id", paramGeom.GeometryId);
             geometryResult.SetAttributeValue("isStandard", paramGeom.IsStandardGeometry);
             geometryResult.SetAttributeValue("zOrder", paramGeom.GeometryZOrder);
@@ -373,8 +396,8 @@ namespace SyraTro.Reel.XReelProtocol {
             }
         }
 
-    	internal override SyraTro.Utility.ReportElement GetReportElem() {
-            return new SyraTro.Utility.ReportElement(locImgElement);
+    	internal override SyraTro.Reel.ReportElement GetReportElem() {
+            return new SyraTro.Reel.ReportElement(locImgElement);
         }
     }
 
@@ -395,8 +418,8 @@ namespace SyraTro.Reel.XReelProtocol {
             }
         }
 
-    	internal override SyraTro.Utility.ReportElement GetReportElem() {
-            return new SyraTro.Utility.ReportElement(clipImgElement);
+    	internal override SyraTro.Reel.ReportElement GetReportElem() {
+            return new SyraTro.Reel.ReportElement(clipImgElement);
         }
     }
 
@@ -470,10 +493,10 @@ namespace SyraTro.Reel.XReelProtocol {
     	/// Returns null when the range is not valid, so callers must check before adding the
     	/// result.
     	/// </summary>
-    	internal override SyraTro.Utility.ReportElement GetReportElem() {
-            SyraTro.Utility.ReportElement retElem = null;
+    	internal override SyraTro.Reel.ReportElement GetReportElem() {
+            SyraTro.Reel.ReportElement retElem = null;
             if(range.IsValid() == true){
-                retElem = new SyraTro.Utility.ReportElement(inspectStatusElement);
+                retElem = new SyraTro.Reel.ReportElement(inspectStatusElement);
                 range.AddStartToReportElem(retElem);
             }
             return retElem;

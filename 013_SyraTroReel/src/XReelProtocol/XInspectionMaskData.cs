@@ -3,7 +3,6 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
-using SyraTro.Shares;
 
 namespace SyraTro.Reel.XReelProtocol
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Runtime.Serialization;
 using SyraTro.Logging;
+using ValueType = SyraTro.Reel.InspectionValueDefClass.ValueType;
 
 namespace SyraTro.Reel.XReelProtocol
 {

@@ -9,7 +9,7 @@ namespace SyraTro.Reel.XReelProtocol
   /// used to hold element data from XML format for job, intended to build data in protocol and order xml serialization
   /// </summary>
   [DataContract, KnownType(typeof(XFormatData))]
-  class XJobData : SyraTro.Reel.XReelProtocol.JobData
+  class XJobData : SyraTro.Reel.JobData
   {
     [DataMember]
     private XElement jobElement;

@@ -10,6 +10,10 @@ namespace SyraTro.Reel.XReelProtocol
     [DataContract]
     class XMacuAreaStatusData : MacuAreaStatusData
     {
+        private const string _macuAreaStatusElemString = Constants.ElemStatus;
+        // the time is expected, the date is optional
+        private const bool _addDate = true;
+        private const bool _notSet = false;
         // Contains the maculature area status in an XML element.
         [DataMember]
         XElement macuStatusElement;

@@ -31,6 +31,14 @@ namespace SyraTro.Reel.XReelProtocol
     }
 
     /// <summary>
+    /// The order element read or built, or null.
+    /// </summary>
+    internal XElement XOrderElem
+    {
+      get { return orderElement; }
+    }
+
+    /// <summary>
     /// used to restore/parse protocol data into objects with an element of order
     /// </summary>
     /// <param name="orderRootElement"></param>

@@ -48,6 +48,14 @@ namespace SyraTro.Reel.XReelProtocol
     }
 
     /// <summary>
+    /// The protocol as XML text, as Save writes it; null while no root element exists.
+    /// </summary>
+    internal string XmlText
+    {
+      get { return orderProtocolRootElement?.ToString(); }
+    }
+
+    /// <summary>
     /// Writes nothing while no root element exists, leaving the file untouched.
     /// </summary>
     internal void Save(FileStream file)
@@ -230,6 +238,66 @@ namespace SyraTro.Reel.XReelProtocol
         }
       }
       return false;
+    }
+
+    /// <summary>
+    /// Takes a new reel protocol package into the order: the first protocol brings the order
+    /// data, the protocol location goes into the production protocol, and the reel it holds
+    /// becomes a new base reel (named by the protocol id) in the reel history. False when the
+    /// protocol can't be read or is in the order already.
+    /// </summary>
+    internal bool InsertNewProtocol(ProtocolAndOrderLocationData protLoc, string reelProtocolSchema, CustomerReelIdModeData idMode,
+      bool isClientCustId, string machine, bool isValid, bool cut, string cutIdMode)
+    {
+      if (protLoc == null || orderProtocolRootElement == null)
+        return false;
+      ProtocolDataElement protData = protLoc.GetProtData();
+      if (protData == null)
+        return false;
+      XReelProtocolMetaData meta = new XReelProtocolMetaData(protData, Path.GetDirectoryName(protLoc.ProtocolFileLocation));
+      string protId = meta.ProtFileId;
+      if (string.IsNullOrEmpty(protId) || (reelHistoryInfo != null && reelHistoryInfo.IsAlreadyIn(protId)))
+        return false;
+
+      XOrderData metaOrder = meta.OrderInfo as XOrderData;
+      if (!orderInfo.Any() && metaOrder != null && metaOrder.XOrderElem != null)
+      {
+        XElement orderElem = new XElement(metaOrder.XOrderElem);
+        orderElem.Name = "reelHistory";
+        orderProtocolRootElement.AddFirst(orderElem);
+        orderInfo.Add(new XOrderData(orderElem));
+      }
+
+      XElement prodElem = orderProtocolRootElement.Element("productionProtocol");
+      XProductionProtocolData prodData;
+      if (prodElem == null || prodProtocolInfo == null)
+      {
+        prodData = new XProductionProtocolData("productionProtocol", absProtPath, orderProtDirSepChar);
+        prodElem?.Remove();
+        orderProtocolRootElement.Add(prodData.XProdProtocolElem);
+      }
+      else
+        prodData = new XProductionProtocolData(prodElem, prodProtocolInfo, absProtPath, orderProtDirSepChar);
+      if (prodData.InsertNewProtocol(protId, protLoc) == null)
+        return false;
+      prodProtocolInfo = prodData.ProductionInfo;
+
+      XElement reelHistElem = orderProtocolRootElement.Element("reelHistoryProtocol");
+      XReelHistoryData reelHistoryData;
+      if (reelHistElem == null || reelHistoryInfo == null)
+      {
+        reelHistoryData = new XReelHistoryData("reelHistoryProtocol");
+        reelHistElem?.Remove();
+        prodData.XProdProtocolElem.AddAfterSelf(reelHistoryData.ReelHistoryElem);
+      }
+      else
+        reelHistoryData = new XReelHistoryData(reelHistElem, reelHistoryInfo);
+      ReelLanesLengthStats stats = new ReelLanesLengthStats(meta.GetInspectionStatus(), null, null, meta.Length, (Dictionary<string, LaneDefData>)null);
+      ReelProtocolAccess reelAccess = new ReelProtocolAccess(protId, stats);
+      if (!reelHistoryData.InsertNewBaseReel(protId, reelAccess, new ProcessStepOp(machine, ""), isValid, idMode ?? new CustomerReelIdModeData(), isClientCustId))
+        return false;
+      reelHistoryInfo = reelHistoryData.ReelHistoryInfo;
+      return true;
     }
 
     internal bool SetReportDone(string reelId, string reportId)

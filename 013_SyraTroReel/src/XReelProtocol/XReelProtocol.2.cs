@@ -383,6 +383,34 @@ namespace SyraTro.Reel.XReelProtocol
     }
 
     /// <summary>
+    /// Marks a reel deleted (or active again) in the history XML and data. The customer ids of the
+    /// other base reels that the client did not choose are then calculated anew, since the
+    /// deleted base reels take part in that calculation.
+    /// </summary>
+    /// <returns>True if the reel was found and updated</returns>
+    internal bool SetReelDeleted(string reelId, bool delete, CustomerReelIdModeData custIdCalcMode)
+    {
+      if (reelId == null || this.reelDataHist == null || !this.reelDataHist.ContainsKey(reelId))
+        return false;
+      XElement rde = this.reelHistoryElement.Elements(XReelDefData.ReelDefElementName)
+        .FirstOrDefault(e => (e.Attribute(XReelDefData.ReelIdAttrName) != null) && (e.Attribute(XReelDefData.ReelIdAttrName).Value == reelId));
+      if (rde == null)
+        return false;
+      XReelDefData reelDefData = new XReelDefData(rde, this.reelDataHist[reelId]);
+      reelDefData.SetDeleted(delete);
+      this.reelDataHist[reelId] = reelDefData.ReelDefInfo;
+      if (custIdCalcMode != null)
+      {
+        List<string> deletedReelsIds = this.reelDataHist.Where(kvp => kvp.Value.IsBaseReel() && kvp.Value.IsReelDeleted()).Select(kvp => kvp.Key).ToList();
+        foreach (string baseReelId in this.reelDataHist.Where(kvp => kvp.Value.IsBaseReel() && !kvp.Value.IsReelDeleted() && !kvp.Value.IsClientCustId).Select(kvp => kvp.Key).ToList())
+        {
+          InsertCustomerReelId(baseReelId, custIdCalcMode.GetId(baseReelId, deletedReelsIds));
+        }
+      }
+      return true;
+    }
+
+    /// <summary>
     /// Recreate the Xml Information for the reel data history when a customer reel id is changed
     /// </summary>
     /// <param name="reelId">The reel id of the reel to which the customer reel id change is applied</param>

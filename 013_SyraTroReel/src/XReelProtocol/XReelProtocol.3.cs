@@ -9,10 +9,10 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 using SyraTro.Logging;
 using SyraTro.Reel.XReelProtocol;
-using SyraTro.Reel.ReelDataStorage;
 
 namespace SyraTro.Reel.XReelProtocol
 {
+#if ORIGINAL_REPEAT // repeat of XReelProtocolException, built from XSubProtocolSet.cs
     /// <summary>
     /// Thrown if an exception occurs in the executing of the loading, merging or saving process of protocol elements
     /// </summary>
@@ -25,6 +25,7 @@ namespace SyraTro.Reel.XReelProtocol
         public XReelProtocolException(string msg) : base(msg) { }
     }
 
+#endif
     /// <summary>
     /// Holds the reel protocol both as typed section objects and as the XML tree they were read
     /// from. Each change updates the XML element and then replaces the matching info field.
@@ -43,6 +44,7 @@ namespace SyraTro.Reel.XReelProtocol
     [KnownType(typeof(XSporadicInspectionData))]
     class XReelProtocolData : ReelProtocolData
     {
+        private static readonly double SMALLEPS = ReadWriteCoords.epsVal;
         /// <summary>
         /// 
         /// the xml representation of the root element in a protocol data set
@@ -61,7 +63,8 @@ namespace SyraTro.Reel.XReelProtocol
             /// </summary>
             reelOngoing = 0,
             reelOk,
-            undef
+            undef,
+            BreakOnGoing, Close, Examined, wound
         }
 
         /// <summary>

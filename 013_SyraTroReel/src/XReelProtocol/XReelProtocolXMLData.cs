@@ -20,7 +20,7 @@ namespace SyraTro.Reel.XReelProtocol
         // @expectDateTime determines whether the presence of the Element Date, Time, DateTime is mandatory.
         // @largestFormatFlag determines whether the data structure represents the largest image format or the
         // currently smallest image format.
-        public XFormatDateTimeData(XElement locElem, bool expectDateTime, bool largestFormatFlag)
+        public XFormatDateTimeData(XElement locElem, bool expectDateTime = true, bool largestFormatFlag = false)
             : this(locElem, expectDateTime)
         {
             // Only this public read constructor and the format-number constructor record the
@@ -471,7 +471,7 @@ namespace SyraTro.Reel.XReelProtocol
             return retVal;
         }
 
-        public void MoveTo(XElement rangeParentElement, double pos1, double pos2)
+        public bool MoveTo(XElement rangeParentElement, double pos1, double pos2)
         {
             // The copies take the current start and end as end flags false and true, so each side
             // keeps its role before it is moved.
@@ -498,6 +498,7 @@ namespace SyraTro.Reel.XReelProtocol
             rangeParentElement.Elements(Reel.Validation.XProtocolElements.headerImageStartPostionElem).ToList().First().Remove();
             rangeParentElement.Element(Reel.Validation.XProtocolElements.headerImageEndPostionElem).AddAfterSelf(this.endElem);
             rangeParentElement.Elements(Reel.Validation.XProtocolElements.headerImageEndPostionElem).ToList().First().Remove();
+            return true;
         }
     }
 

@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using System.Xml.Linq;
 using System.Runtime.Serialization;
-using SyraTro.Common;
 
 namespace SyraTro.Reel.XReelProtocol
 {

@@ -121,7 +121,7 @@ namespace SyraTro.Reel.XReelProtocol
             }
         }
 
-        public XUseAreaSetStatusData(string xElName, string setId, string areaId, LStatus newStatus)
+        public XUseAreaSetStatusData(string xElName, string setId, string areaId, UseAreaStatusData.LStatus newStatus)
         {
             useAreaSetStatusElement = new XElement(xElName);
             useAreaSetStatusElement.SetAttributeValue("Id", setId);
@@ -145,7 +145,7 @@ namespace SyraTro.Reel.XReelProtocol
         /// <summary>
         /// Appends only when setId matches this set; returns false otherwise and changes nothing.
         /// </summary>
-        public bool Add(string setId, string areaId, LStatus newStatus)
+        public bool Add(string setId, string areaId, UseAreaStatusData.LStatus newStatus)
         {
             if (setId == id)
             {
@@ -195,7 +195,7 @@ namespace SyraTro.Reel.XReelProtocol
             }
         }
 
-        public XUseAreaSetsStatusData(string xElName, string setId, string areaId, LStatus newStatus)
+        public XUseAreaSetsStatusData(string xElName, string setId, string areaId, UseAreaStatusData.LStatus newStatus)
         {
             useAreaSetsStatusElement = new XElement(xElName);
             // The result is always true here, since the element was just created and the list is
@@ -212,7 +212,7 @@ namespace SyraTro.Reel.XReelProtocol
         /// Adds the new status to the latest set with the same Id, or appends a new set when none
         /// matches or the state is empty.
         /// </summary>
-        public bool SetLaneStatus(string setId, string areaId, LStatus newStatus)
+        public bool SetLaneStatus(string setId, string areaId, UseAreaStatusData.LStatus newStatus)
         {
             
             if ((useAreaSetsStatus != null) && (useAreaSetsStatus.Count > 0) && (useAreaSetsStatusElement != null) &&
@@ -247,7 +247,7 @@ namespace SyraTro.Reel.XReelProtocol
         /// Fails when either the list or the element is null; otherwise adds to both so their
         /// indexes stay aligned.
         /// </summary>
-        private bool Add(string setId, string areaId, LStatus newStatus)
+        private bool Add(string setId, string areaId, UseAreaStatusData.LStatus newStatus)
         {
             if (useAreaSetsStatus != null)
             {

@@ -16,6 +16,20 @@ namespace SyraTro.Reel.XReelProtocol
     [KnownType(typeof(XUsesDescData))]
     class XUseDescriptionSet : UseDescriptionSet
     {
+        private const string _lanesDescElemString = "lanesDesc";
+        private const string _usesDescElemString = "usesDesc";
+        private const string _editUseAreasDescElemString = "editUseAreasDesc";
+        private const string _winderUseAreasDescElemString = "winderUseAreasDesc";
+        private const string _useSetIdAttrStr = "useSetId";
+        private const string _originAttrStr = "origin";
+        private const string _standardFlagAttrStr = "isStandard";
+        // the text XAttribute writes for a true flag
+        private const string _standardFlagAttrYesValue = "true";
+        private const bool _isStandard = true;
+        private const bool _isNotStandard = false;
+        // add date and time are both expected
+        private const bool _addDate = true;
+        private const bool _alwaysSet = true;
         // Contains one use description set in an XML element.
         [DataMember]
         XElement useDescSetElement;

@@ -13,6 +13,8 @@ namespace SyraTro.Reel.XReelProtocol
     [DataContract]
     class XUseDescriptionSets : UseDescriptionSets
     {
+        private const string _useDescSetElemRootString = "useDescSet";
+        private const string _uDescSetsRootElemName = ReelProtocolFileNames.UsesDescRootElementName;
         // Contains one or more use description sets in XML elements.
         [DataMember]
         XElement useDescSetsElement;

@@ -13,6 +13,9 @@ namespace SyraTro.Reel.XReelProtocol
     [DataContract]
     class XUsesInFormatDescData : UsesInFormatDescData
     {
+        private const string _directionAttrName = "direction";
+        private const string _xlUsesGridDefAttrName = "xlUsesGridDef";
+        private const string _xlLanesDefAttrName = "xlLanesDef";
         // Contains the layout of the uses in the reel in an XML element.
         [DataMember]
         XElement usesInFormatDescElement;

@@ -8,7 +8,7 @@ namespace SyraTro.Reel.XReelProtocol
   /// used to hold protocol data about a winder
   /// </summary>
   [DataContract, KnownType(typeof(XWinderTurnProtocol))]
-  class XWinderProtocol : SyraTro.Reel.XReelProtocol.WinderProtocol
+  class XWinderProtocol : SyraTro.Reel.WinderProtocol
   {
     /// <summary>
     /// The XML element is kept as a data member so the protocol tree travels with the object when

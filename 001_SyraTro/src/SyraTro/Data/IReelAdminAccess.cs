@@ -15,7 +15,18 @@ namespace SyraTro.Data
         DestNotExist,
         FileBlocked,
         OrderInUse,
-        undef
+        undef,
+        FileOperationError,
+        OfoDBerror,
+        NoError = Ok,
+        OP_RESULT_SUCCESS = Ok,
+        UnknownError = Error,
+        OfoUnknown = Error,
+        ProdIdNotExists = SourceNotExist,
+        OfoOrderIsDeleted = SourceNotExist,
+        OfoTargetPathNotExist = DestNotExist,
+        OperationInProgress = OrderInUse,
+        OfoHelperFileError = FileOperationError
     }
 
 

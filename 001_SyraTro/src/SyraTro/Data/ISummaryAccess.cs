@@ -12,7 +12,10 @@ namespace SyraTro.Data
     {
         Orig,
         Current,
-        undef
+        undef,
+        TEMPORARY = Current,
+        REMOTE = Current,
+        Saved = Orig
     }
 
     /// <summary>

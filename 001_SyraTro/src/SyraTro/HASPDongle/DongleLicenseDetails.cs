@@ -8,7 +8,14 @@ namespace SyraTro.HASPDongle
         valid,
         demoMode,
         tooManyUsers,
-        undef
+        undef,
+        ERROR,
+        OLD_SERVER,
+        NO_LICENSE,
+        OK = valid,
+        NO_ERROR = valid,
+        LICENSE_TIMEOUT = demoMode,
+        FEATURE_ACCESS_DENIED = NO_LICENSE
     }
 
 
@@ -20,6 +27,13 @@ namespace SyraTro.HASPDongle
         valid,
         noDongle,
         tooManyUsers,
-        undef
+        undef,
+        NoLicenseAvailable,
+        Warning,
+        Licensed = valid,
+        AlreadyAddedAndLicensed = valid,
+        Ok = valid,
+        ok = valid,
+        Error = NoLicenseAvailable
     }
 }
