@@ -5,7 +5,6 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.Xml.Linq;
-using SyraTro.Data.WcfInterfaces;
 
 namespace SyraTro.Data.Archiver
 {

@@ -298,6 +298,11 @@ namespace SyraTro.Data.Archiver
         public static int MinimumFreeSpaceMB { get; set; }
 
         /**
+          * @brief Property for the archiving timer period in seconds.
+      */
+        public static int Timer { get; set; }
+
+        /**
           * @brief Loading the Configuration from File.
           * @param root reference to XML-Element
           * @return True if Parameters successfully have loaded.
@@ -346,6 +351,7 @@ namespace SyraTro.Data.Archiver
                     // A value of 0, the default, is stored as read; this class applies no range
                     // check to it or to the two day counts above.
                     MinimumFreeSpaceMB = XMLElement(config, "MinimumFreeSpaceMB", 0);
+                    Timer = XMLElement(config, "Timer", 3600);
                     // The logger is started only after its level, path and time span are read.
                     // Errors logged by the reads above happen before this call.
                     Log.Init(Logging_Level, AppName, Logging_Path, Logging_TimeSpan);
@@ -411,6 +417,7 @@ namespace SyraTro.Data.Archiver
                 // The root name must stay NetLog, because loading rejects any other root.
                 System.Xml.Linq.XElement XEroot = new System.Xml.Linq.XElement("NetLog");
                 System.Xml.Linq.XElement XEconfig = new System.Xml.Linq.XElement("Configuration");
+                XEconfig.Add(new XElement("IP", IP));
                 XEconfig.Add(new XElement("Port", Port));
                 XEconfig.Add(new XElement("SvrPort", SvrPort));
                 XEconfig.Add(new XElement("AppName", AppName));
@@ -426,6 +433,7 @@ namespace SyraTro.Data.Archiver
                 XEconfig.Add(new XElement("ArchivAfterDays", ArchivAfterDays));
                 XEconfig.Add(new XElement("ReloadedArchivAfterDays", ReloadedArchivAfterDays));
                 XEconfig.Add(new XElement("MinimumFreeSpaceMB", MinimumFreeSpaceMB));
+                XEconfig.Add(new XElement("Timer", Timer));
                 XEroot.Add(XEconfig);
                 doc.Add(XEroot);
                 // Saving goes to ConfigFilePath, not ConfigFile. Only the empty string is caught

@@ -82,7 +82,7 @@ namespace SyraTro.Data.Archiver
 
                 // Also write to log file
                 bool append = false;
-                String logfilePath = String.Format(@"{0}\{1}.log", Configuration.Logging_Path, Configuration.AppName);
+                String logfilePath = Path.Combine(Configuration.Logging_Path, Configuration.AppName + ".log");
                 // Nothing is written to file when the logging directory is absent; the directory
                 // is never created here.
                 if (Directory.Exists(Configuration.Logging_Path))
@@ -181,8 +181,8 @@ namespace SyraTro.Data.Archiver
                         var endPointConfig = cfgServiceHost.Description.Endpoints[0];
                         // Endpoint 0 must exist in the application config, otherwise indexing
                         // throws and Main falls into its catch. The same port setting is also used
-                        // by OpenAllSvrPorts.
-                        endPointConfig.Address = new EndpointAddress(String.Format(Binds.GetIndividualStreamBindingUri, Configuration.SvrPort));
+                        // by OpenAllSvrPorts, under another path.
+                        endPointConfig.Address = new EndpointAddress(String.Format(Binds.GetIndividualStreamBindingUri, Configuration.SvrPort) + nameof(ArchiveConfig));
                         cfgServiceHost.Description.Endpoints[0] = endPointConfig;
 
                         cfgServiceHost.Open();
@@ -304,7 +304,7 @@ namespace SyraTro.Data.Archiver
             {
                 // Any single channel dropping sends DIST_SVR_CONN_CLOSED, pausing the state
                 // machine until all three are back.
-                fsm.ProcessEvent(FSM.Events.DIST_SVR_CONN_CLOSED);
+                fsm.ProcessEvent(FSM.Events.RscClose);
             }
 
             // If all the ports are open then wake up the fsm and resume operation
@@ -313,7 +313,7 @@ namespace SyraTro.Data.Archiver
             {
                 if(connectCnt == maxConnection)
                 {
-                    fsm.ProcessEvent(FSM.Events.ALL_DIST_SVR_CONNECTED);
+                    fsm.ProcessEvent(FSM.Events.RscOpen);
                 }
             }
         }
@@ -345,7 +345,7 @@ namespace SyraTro.Data.Archiver
                 // configuration host in Main.
                 archiveService = new ServiceHost(typeof(ArchiveAccess));
                 var endPointAccess = archiveService.Description.Endpoints[0];
-                endPointAccess.Address = new EndpointAddress(String.Format(Binds.GetIndividualStreamBindingUri, Configuration.SvrPort));
+                endPointAccess.Address = new EndpointAddress(String.Format(Binds.GetIndividualStreamBindingUri, Configuration.SvrPort) + nameof(ArchiveAccess));
                 archiveService.Description.Endpoints[0] = endPointAccess;
 
                 archiveService.Open();

@@ -4,10 +4,8 @@ using System.Linq;
 using System.Threading;
 using System.Timers;
 
-using ReelAdminDataClasses;
 using System.IO;
 using SyraTro.Data.Archiver.DBQuery;
-using ReelInspectParam;
 
 namespace SyraTro.Data.Archiver
 {
@@ -43,6 +41,7 @@ namespace SyraTro.Data.Archiver
             MoveSkip,
             MoveManu, 
             TimerElapsed,
+            STOP,
         }
         #endregion
         #region Classes
@@ -224,7 +223,7 @@ namespace SyraTro.Data.Archiver
             // the source folder. On failure an archive returns to Idle and keeps its source.
             fsm[States.RemoveOrderDD] = new FSMState(new FSMStateEvDic() { { Events.Trans, new List<EvGuard>()
             {
-                new EvGuard(check_RemoveOrderDD, removeFromReloadedList, States.RemoveOrderDB),
+                new EvGuard(check_RemoveOrderDD, removeFromReloadedList, States.DeleteOrder),
                 new EvGuard(check_TypeArchive, null, States.Idle),
                 new EvGuard(null, null, States.CleanUpFailedCopy)
             } } }, enter_stRemoveOrderDD, null);
@@ -269,6 +268,10 @@ namespace SyraTro.Data.Archiver
         /// <param name="theEvent"></param>
         public void ProcessEvent(Events theEvent)
         {
+            // One event at a time: the timer, the service requests and FolderMove's Finish come on
+            // threads of their own.
+            lock (fsm)
+            {
             States nextState = States.NULL;
             // RscClose is handled outside the table, so it leaves any state for RscFault, except
             // RscFault itself, which would only re-run its own enter action.
@@ -314,6 +317,7 @@ namespace SyraTro.Data.Archiver
             // is Trans run through in a chain until a state waits on an external event such as
             // MoveFinish or TimerElapsed. The recursion depth grows with the length of that chain.
             ProcessEvent(Events.Trans);
+            }
         }
 
         /// <summary>
@@ -405,7 +409,7 @@ namespace SyraTro.Data.Archiver
             // the same Id can occur in different archive DBs.
             if (moveDBOrders.Find((x) => { if(x.DBPath == tmp.DBPath) return x.Id == tmp.Id; else return false; }) != null) return false;
 
-            if (actOrder.Type == ProcessType.ArchiveManu || actOrder.Type == ProcessType.Reload)
+            if (actOrder.Type == ProcessType.DeleteDB || actOrder.Type == ProcessType.Reload)
             {
                 if (actOrder.DBPath == dbPath)
                     if (actOrder.DBUnit.Id == dbOrderId)
@@ -597,7 +601,7 @@ namespace SyraTro.Data.Archiver
                 }
                 else
                 {
-                    actOrder.Type = ProcessType.ArchiveManu;
+                    actOrder.Type = ProcessType.DeleteDB;
                 }
 
                 bool retB = moveDBOrders.Remove(moveDBOrders.First());
@@ -613,9 +617,9 @@ namespace SyraTro.Data.Archiver
                 actOrder.SrcPath = new DirectoryInfo(actOrder.ProtUnit.ProtPath);
                 actOrder.Tokken = moveDataDist.Item3;
                 if (moveDataDist.Item2)
-                    actOrder.Type = ProcessType.DeleteDataDist;
-                else
                     actOrder.Type = ProcessType.ArchiveManu;
+                else
+                    actOrder.Type = ProcessType.DeleteDataDist;
 
                 bool retB = moveDataDistOrders.Remove(moveDataDistOrders.First());
                 return;
@@ -884,7 +888,7 @@ namespace SyraTro.Data.Archiver
         /// </summary>
         private void addOrderToDD()
         {
-            scpReelAdmin.AddOrder(Path.Combine(actOrder.DstPath.FullName, "reel.txt"));
+            scpReelAdmin.AddOrder(Path.Combine(actOrder.DstPath.FullName, ORDERPROTFNAME));
         }
 
         private void addToReloadedList()

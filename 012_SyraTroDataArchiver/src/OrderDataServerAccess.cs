@@ -1,6 +1,5 @@
 using System;
 using System.ServiceModel;
-using SyraTro.Data.WcfInterfaces;
 
 namespace SyraTro.Data.Archiver
 {
@@ -52,9 +51,9 @@ namespace SyraTro.Data.Archiver
             try
             {
                 _connectCount += 1;
-                EndpointAddress address = new EndpointAddress(string.Format("net.tcp://{0}:{1}/transfer", _ip, _port));
-                System.ServiceModel.NetTcpBinding myBinding = SyraTro.Data.Archiver.Binds.GetStreamBinding();
-                this._factoryOrder = new ChannelFactory<SyraTro.Data.WcfInterfaces.IOrderProtocolAccess>(myBinding, address);
+                EndpointAddress address = new EndpointAddress(string.Format("net.tcp://{0}:{1}/OrderPortAccess", _ip, _port));
+                System.ServiceModel.NetTcpBinding myBinding = Binds.GetStreamBinding();
+                this._factoryOrder = new ChannelFactory<IOrderProtocolAccess>(myBinding, address);
                 _channelOrder = this._factoryOrder.CreateChannel();
                 ret = _channelOrder.CheckConnection();
                 checkSendChange();

@@ -115,8 +115,6 @@ namespace SyraTro.Data.Archiver
             {
                 bool connect = Connect();
             }
-
-            _aliveTimer.Enabled = false;
         }
 
         private void checkSendChange()

@@ -4,7 +4,6 @@ using System.IO;
 using System.ServiceModel;
 using System.Threading;
 using System.Timers;
-using SyraTro.Data.WcfInterfaces;
 
 namespace SyraTro.Data.Archiver
 {
@@ -46,7 +45,7 @@ namespace SyraTro.Data.Archiver
             try
             {
                 _connectCount++;
-                EndpointAddress address = new EndpointAddress(string.Format("net.tcp://{0}:{1}/data/test", _ip, _port));
+                EndpointAddress address = new EndpointAddress(string.Format("net.tcp://{0}:{1}/SummaryDataAccess", _ip, _port));
                 NetTcpBinding tcpbinding = Binds.GetStreamBinding();
 
                 _factorySummary = new ChannelFactory<ISummaryAccess>(tcpbinding, address);
@@ -147,7 +146,6 @@ namespace SyraTro.Data.Archiver
             {
                 var breturn = Connect();
             }
-            _aliveTimer.Enabled = false;
         }
 
         private void checkSendChange()

@@ -632,9 +632,14 @@ namespace SyraTro.Reel
       HANDLED = handled, StatusCut = cut,
     };
     /// <summary>
-    /// The defect status that counts as valid (relevant) for the defect areas.
+    /// The defect status that counts as valid for the defect areas: a defect as the inspection
+    /// created it, not edited since (DefectEditEntry.DefaultStatus).
     /// </summary>
-    public static class EdgeStatus { public const DefectStatusType VALID = DefectStatusType.relevant; }
+    public static class EdgeStatus { public const DefectStatusType VALID = DefectStatusType.creation; }
+    /// <summary>
+    /// The defect status the winder has to look at: not reviewed yet, i.e. as created.
+    /// </summary>
+    public static class DefectVirtualStatusType { public const DefectStatusType TO_BE_REVIEWED = DefectStatusType.creation; }
     /// <summary>
     /// Winder statuses: suppressed is skipped by the winder, taken is handled by it.
     /// </summary>

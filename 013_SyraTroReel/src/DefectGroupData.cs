@@ -403,7 +403,7 @@ namespace SyraTro.Reel
         /// </summary>
         /// <param name="laneId"></param>
         /// <returns></returns>
-        public DefectData.DefectStatusType Status(String laneId)
+        public DefectData.DefectStatusType Status(String laneId = null)
         {
             if (defects != null)
             {
@@ -509,24 +509,23 @@ namespace SyraTro.Reel
                         {
                             if (defData.AssignedTo(useAreaId))
                             {
-                                // A single assigned defect already cut or partially cut makes the
-                                // whole result false, because a first cut needs every assigned
-                                // defect to be uncut.
+                                // A single assigned defect not cut (nor partially cut) keeps the
+                                // group in.
                                 if ((defData.WinderStatus(useAreaId) == DefectData.DefectWinderStatusType.StatusCut) ||
                                     (defData.WinderStatus(useAreaId) == DefectData.DefectWinderStatusType.StatusPartiallyCut))
                                 {
-                                    return false;
+                                    cut = true;
                                 }
                                 else
                                 {
-                                    cut = true;
+                                    return false;
                                 }
                             }
                         }
                     }
                 }
-                // True only when at least one defect is assigned to the use area and none of them
-                // is cut.
+                // True only when at least one defect is assigned to the use area and all of them
+                // are cut.
                 return cut;
             }
         }

@@ -6,6 +6,8 @@ namespace SyraTro.Reel
   [DataContract]
   public class IcmMeasureData : ColorModulesMeasureData
   {
+    /// <summary>The sample inspection module of this measure.</summary>
+    public InspectionModules Module() { return InspectionModules.icm; }
     [DataMember]
     private IcmReferenceData referenceData;
 

@@ -290,14 +290,14 @@ namespace SyraTro.Reel
                 FileStream protFileStream = null;
                 if (File.Exists(loc))
                 {
-                    // WriteThrough with a zero buffer makes each write go straight to disk.
+                    // WriteThrough with a one-byte (no) buffer makes each write go straight to disk.
                     protFileStream = new FileStream (loc, FileMode.Truncate, FileAccess.Write, 
-                        FileShare.None, 0, FileOptions.WriteThrough);
+                        FileShare.None, 1, FileOptions.WriteThrough);
                 }
                 else
                 {
                     protFileStream = new FileStream (loc, FileMode.Create, FileAccess.Write, 
-                        FileShare.None, 0, FileOptions.WriteThrough);
+                        FileShare.None, 1, FileOptions.WriteThrough);
                 }
                 if (protFileStream != null)
                 {

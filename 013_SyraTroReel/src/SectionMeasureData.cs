@@ -29,8 +29,8 @@ namespace SyraTro.Reel
 	[DataContract]
 	public class MeasureData : ExtendSectionFormatDateTime
 	{
-		/// <summary>The status of a failing measure that counts as error: relevant.</summary>
-		public static class EdgeStatus { public const DefectData.DefectStatusType ERROR = DefectData.DefectStatusType.relevant; }
+		/// <summary>The status of a failing measure that counts as error: as created, not edited since.</summary>
+		public static class EdgeStatus { public const DefectData.DefectStatusType ERROR = DefectData.DefectStatusType.creation; }
 		/// <summary>Indicate if the measure was at the origin of a defect report.</summary>
 		[DataMember]
 		protected bool isError;
@@ -759,6 +759,8 @@ namespace SyraTro.Reel
 	[DataContract]
 	public class SisMeasureData : MeasureData
 	{
+		/// <summary>The sample inspection module of this measure.</summary>
+		public InspectionModules Module() { return InspectionModules.sis; }
 		/// <summary>Rating value.</summary>
 		[DataMember]
 		protected double rating;
@@ -1402,6 +1404,8 @@ namespace SyraTro.Reel
 	[DataContract]
 	public class RlmMeasureData : MeasureData
 	{
+		/// <summary>The sample inspection module of this measure.</summary>
+		public InspectionModules Module() { return InspectionModules.rlm; }
 		/// <summary>Web Current length during acquisition.</summary>
 		[DataMember]
 		protected double currLength;

@@ -196,6 +196,8 @@ namespace SyraTro.Reel
     [DataContract]
     public class SpectralColorMeasureData : ColorModulesMeasureData
     {
+        /// <summary>The sample inspection module of this measure.</summary>
+        public InspectionModules Module() { return InspectionModules.spcolor; }
         [DataMember]
         protected double dd = 0;
         [DataMember]

@@ -80,7 +80,7 @@ namespace SyraTro.Data.Distributor
             statusMsg = "";
             try
             {
-                status = DataDistributor.LicenseServer.CheckAndGetLicenseInfoForClient(client, dnsname, ref info);
+                status = DataDistributor.LicenseServer.CheckAndGetLicenseInfoForClient(client, dnsname, out info);
                 statusMsg = DataDistributor.LicenseServer.DongleMessage();
                 DataDistributor.WriteMessage(Log.LogLevel.INFO, client + ": Number of remaining CSR Licences: " + DataDistributor.LicenseServer.NBLicensesRemain.ToString() + " (Logged licenses: )");
             }

@@ -1306,6 +1306,15 @@ namespace SyraTro.Data.Distributor
         }
 
         /// <summary>
+        /// Tells whether the order is locked for saving stuff from outside
+        /// </summary>
+        /// <param name="orderId"></param>
+        public bool IsOrderLocked(string orderId)
+        {
+            return IsLockedFromExternal(orderId);
+        }
+
+        /// <summary>
         /// To lift lock for saving stuff from outside
         /// </summary>
         /// <param name="orderId"></param>

@@ -339,7 +339,7 @@ namespace SyraTro.Data.Distributor
                         string protFileLocationInOrderFile;
                         // Returns false when no order is assigned. retStatus then stays undef and
                         // the link file goes to the error folder.
-                        if(DataDistributor.DataPathManager.GetAssignedOrderFile(currentSelectedLF, false, out currOriginOrderFile, out currOriginProtocolFileDir, out workingProtDir, out protFileLocationInOrderFile))
+                        if(DataDistributor.DataPathManager.GetAssignedOrderFile(currentSelectedLF, false, out currOriginOrderFile, out protFileLocationInOrderFile, out currOriginProtocolFileDir, out workingProtDir))
                         {
                             retStatus = tryToInsert(currLinkFileName, currOriginProtocolFileDir,
                                  workingProtDir, currOriginOrderFile,
@@ -353,7 +353,7 @@ namespace SyraTro.Data.Distributor
                         // another.
                         if(retStatus == ReelInsertStatus.AlreadyIn)
                         {
-                            if(DataDistributor.DataPathManager.GetAssignedOrderFile(currentSelectedLF, true, out currOriginOrderFile, out currOriginProtocolFileDir, out workingProtDir, out protFileLocationInOrderFile))
+                            if(DataDistributor.DataPathManager.GetAssignedOrderFile(currentSelectedLF, true, out currOriginOrderFile, out protFileLocationInOrderFile, out currOriginProtocolFileDir, out workingProtDir))
                             {
                                 retStatus = tryToInsert(currLinkFileName, currOriginProtocolFileDir,
                                      workingProtDir, currOriginOrderFile,

@@ -1,13 +1,5 @@
 using System;
 using System.IO;
-using SyraTro.Common.DataTypes;
-using SyraTro.Common;
-using SyraTro.Common.XmlSupport;
-using SyraTro.Common.SuperCoreReelsXml;
-using SyraTro.Common.Enumerations;
-using SyraTro.Common.WcfInterfaces;
-using SyraTro.Common.ServiceClient;
-using SyraTro.Common.ServiceSupport;
 using SyraTro.Logging;
 
 namespace SyraTro.Data.Distributor

@@ -476,7 +476,7 @@ namespace SyraTro.Data.Distributor
                             {
                               if (File.Exists(tempFileName))
                               {
-                                File.Copy(tempFileName, extPathToProtFile[0], true);
+                                File.Copy(tempFileName, reelData[reelId].ReelProtPath, true);
                               }
                             }
                             DataDistributor.WriteMessageAndException(Log.LogLevel.ERROR,

@@ -299,7 +299,7 @@ namespace SyraTro.Data
                 // later reads so that their errors are written with these settings.
                 SyraTro.Logging.Log.Init(Logging_Level, AppName, Logging_Path, Logging_TimeSpan);
 
-                Interval = XMLElement(settings, "Interval", 5000);
+                Interval = XMLElement(settings, "Interval", 5);
                 LocalRootPath = XMLElement(settings, "LocalRootPath", "reels");
                 if (!Path.IsPathRooted(LocalRootPath))
                 {

@@ -21,6 +21,17 @@ namespace SyraTro.Placement
 		public Configuration(string configDir) : base(configDir)
 		{
 		}
+		// Defaults of the settings that Placement.xml leaves out: the PLC on this machine
+		public static class ADSSettings
+		{
+			public const string DEFADSNetId = @"127.0.0.1.1.1";
+		}
+		private const int DefadsPortPlacement = 851;
+		private const bool DefjustVisNoPlace = false;
+		private const bool DefadaptPlaceEnd = false;
+		private const bool DefadaptEndHandle = false;
+		private const bool DefenableTeachInterval = false;
+		private const int DefteachSignalDuration = 1000; // ms
 		public ReelWinderStatus RewinderReelStatus { get; set; }
 		public int BlockmarkCount { get; set; }
 		public double ReelOffset { get; set; }

@@ -217,7 +217,7 @@ namespace SyraTro.Placement
         private Boolean withinMacu;
         private Boolean isMacu;
 
-        public DefectGroupInfo(String group, String defect, String lane, String useArea, Boolean isInMacu)
+        public DefectGroupInfo(String group, String defect, String lane, String useArea, Boolean isInMacu = false)
         {
             groupId = group;
             defectId = defect;

@@ -6,7 +6,6 @@ using System.Reflection;
 using SyraTro.Data.Query;
 using SyraTro.Misc;
 using SyraTro.Reel;
-using SyraTro.Placement.Adapters;
 
 namespace SyraTro.Placement
 {
@@ -17,7 +16,12 @@ namespace SyraTro.Placement
       Ok,
       NoWinderMode, // cannot connect to PLC
       WinderSimuMode, // exists, not used
-      undef
+      undef,
+      // Names used by 007's rewind work area
+      Normal = Ok,
+      Abort = undef + 1,
+      ReelMotorSpeedMmSecTooLow,
+      ReelMotorSpeedMmSecTooHigh
     }
 
     const double InvalidPosConst = double.MinValue;
@@ -83,24 +87,24 @@ namespace SyraTro.Placement
       if (_configuration != null)
 	{
 	  // check some constellations which are not valid
-	  if (_configuration.PlacementHowToVisPlaceArea == Configuration.PlacementHowToVisPlaceSomethingType.VisOnlyInCase)
+	  if (_configuration.PlacementHowToVisPlaceArea == AreaVisPlaceMode.VisOnlyInCase)
 	    {
 
 	      // When area stops are shown only in some cases, Sync cut handling is rejected if MACU or
 	      // defects can produce stops.
-	      if (_configuration.PlacementHowToHandleMacu == Configuration.PlacementHowToHandleMacuType.HandleAsDefect
+	      if (_configuration.PlacementHowToHandleMacu == MacuHandlingMode.HandleAsDefect
 		  ||
-		  _configuration.PlacementHowToHandleDefects == Configuration.PlacementHowToHandleDefectsType.Report)
+		  _configuration.PlacementHowToHandleDefects == DefectHandlingMode.Report)
 		{
-		  if (_configuration.PlacementHowToHandleCutAreas == Configuration.PlacementHowToHandleCutAreasType.Sync)
+		  if (_configuration.PlacementHowToHandleCutAreas == CutAreaHandlingMode.Sync)
 		    throw new PlaceModuleException("Unsupported configuration option for placeArea visualisation: Stop vis but Sync asap (in the past) for area cuts");
 		}
 
 	    }
 
-	  if (_configuration.PlacementHowToVisPlaceDefects == Configuration.PlacementHowToVisPlaceSomethingType.NoVis
+	  if (_configuration.PlacementHowToVisPlaceDefects == DefectVisPlaceMode.NoVis
 	      &&
-	      _configuration.PlacementHowToHandleDefects == Configuration.PlacementHowToHandleDefectsType.Visualize)
+	      _configuration.PlacementHowToHandleDefects == DefectHandlingMode.Visualize)
 	    {
 	      throw new PlaceModuleException ("Unsupported configuration option for defect visualisation: No vis but Vis defects");
 	    }
@@ -329,7 +333,7 @@ namespace SyraTro.Placement
 	  nbUsesYStop = 1; // default
 
 	  // NbUsesYStopAMethod is read only when defects are not shown; otherwise it stays at 1.
-	  if (_configuration.PlacementHowToVisPlaceDefects == Configuration.PlacementHowToVisPlaceSomethingType.NoVis)
+	  if (_configuration.PlacementHowToVisPlaceDefects == DefectVisPlaceMode.NoVis)
 	    if (_configuration.PLCParameters.ToDictionary().TryGetValue(
 		          WinderInterfaceControl.WinderConfigParams[
 					      (int)WinderInterfaceControl.WinderConfigParamIndex.
@@ -351,20 +355,20 @@ namespace SyraTro.Placement
 					     _configuration.PlacementHowToPlaceStartInFormat,
 					     _configuration.PlacementAdaptPlaceEnd,
 					     _configuration.PlacementHowToVisPlaceMacu
-					     == Configuration.PlacementHowToVisPlaceSomethingType.Visalways,
+					     == MacuVisPlaceMode.Visalways,
 					     _configuration.PlacementHowToVisPlaceDefects
-					     == Configuration.PlacementHowToVisPlaceSomethingType.Visalways,
+					     == DefectVisPlaceMode.Visalways,
 		                       (_configuration.PlacementHowToVisPlaceDefects
-					     == Configuration.PlacementHowToVisPlaceSomethingType.NoVis),
+					     == DefectVisPlaceMode.NoVis),
 					     (_configuration.PlacementHowToHandleSkips
-					      == Configuration.PlacementHowToHandleSkipsType.HandleAsDefect)
+					      == SkipMode.HandleAsDefect)
 					     || (_configuration.PlacementHowToHandleSkips
-						   == Configuration.PlacementHowToHandleSkipsType.VisualizeAndHandleAsDefect
+						   == SkipMode.VisualizeAndHandleAsDefect
 						),
 					     _configuration.PlacementHowToHandleSkips
-					     == Configuration.PlacementHowToHandleSkipsType.VisualizeAndHandleAsDefect
+					     == SkipMode.VisualizeAndHandleAsDefect
 			|| _configuration.PlacementHowToHandleSkips
-			== Configuration.PlacementHowToHandleSkipsType.VisualizeOnly,
+			== SkipMode.VisualizeOnly,
 					     _configuration.PlacementHowToHandleMacu,
 					     _configuration.PlacementHowToHandleDefects,
 					     _configuration.PlacementHowToHandleCutAreas,
@@ -386,25 +390,25 @@ namespace SyraTro.Placement
 	  // The MACU flags and the plain area flags exclude each other: any shown area mode sets the
 	  // MACU ones, so placeAreaStart and placeAreaEnd stay false.
 	  placeAreaMacuStart = _configuration.PlacementHowToVisPlaceArea
-			       == Configuration.PlacementHowToVisPlaceSomethingType.Visalways
+			       == AreaVisPlaceMode.Visalways
 			       || _configuration.PlacementHowToVisPlaceArea
-			       == Configuration.PlacementHowToVisPlaceSomethingType.VisOnlyInCase;
+			       == AreaVisPlaceMode.VisOnlyInCase;
 	  placeAreaMacuEnd = _configuration.PlacementHowToVisPlaceArea
-		               == Configuration.PlacementHowToVisPlaceSomethingType.Visalways
+		               == AreaVisPlaceMode.Visalways
 	                       || _configuration.PlacementHowToVisPlaceArea
-			       == Configuration.PlacementHowToVisPlaceSomethingType.VisOnlyInCase;
+			       == AreaVisPlaceMode.VisOnlyInCase;
 	  placeAreaStart = !placeAreaMacuStart
 	                       && (_configuration.PlacementHowToVisPlaceArea
-			           == Configuration.PlacementHowToVisPlaceSomethingType.Visalways
+			           == AreaVisPlaceMode.Visalways
 		                   || _configuration.PlacementHowToVisPlaceArea
-				       == Configuration.PlacementHowToVisPlaceSomethingType.VisOnlyInCase);
+				       == AreaVisPlaceMode.VisOnlyInCase);
 	  placeAreaEnd = !placeAreaMacuEnd
 	                 && (_configuration.PlacementHowToVisPlaceArea
-			       == Configuration.PlacementHowToVisPlaceSomethingType.Visalways
+			       == AreaVisPlaceMode.Visalways
 	                   || _configuration.PlacementHowToVisPlaceArea
-			       == Configuration.PlacementHowToVisPlaceSomethingType.VisOnlyInCase);
+			       == AreaVisPlaceMode.VisOnlyInCase);
 	  asyncCut = _configuration.PlacementHowToHandleCutAreas
-	             == Configuration.PlacementHowToHandleCutAreasType.AsyncActivity;
+	             == CutAreaHandlingMode.AsyncActivity;
 	}
       else
 	{
@@ -884,7 +888,7 @@ namespace SyraTro.Placement
 
 	      if (cutsAtEndReached && reelCutActive
 	          && _configuration.PlacementHowToHandleCutAreas
-		     == Configuration.PlacementHowToHandleCutAreasType.Sync)
+		     == CutAreaHandlingMode.Sync)
 		{
 	          bool deactivated = ActivateCut(false);
 		}
@@ -955,7 +959,7 @@ namespace SyraTro.Placement
 			  // ActivateCut throws if a cut is already open.
 			  if (nextDefects.Curr.IsExtended && placeAreaEnd
 			      && _configuration.PlacementHowToHandleCutAreas ==
-			      Configuration.PlacementHowToHandleCutAreasType.Sync)
+			      CutAreaHandlingMode.Sync)
 			    {
 				bool activated = ActivateCut(true);
 			    }
@@ -967,7 +971,7 @@ namespace SyraTro.Placement
 			  // end stop of area
 			  if (nextDefects.Curr.IsExtended && reelCutActive
 			      && _configuration.PlacementHowToHandleCutAreas ==
-			      Configuration.PlacementHowToHandleCutAreasType.Sync)
+			      CutAreaHandlingMode.Sync)
 			    {
 				bool deactivated = ActivateCut(false);
 			    }
@@ -1384,9 +1388,9 @@ namespace SyraTro.Placement
 
       bool handleAtAreaStop = false;
       if (_configuration.PlacementHowToHandleCutAreas ==
-	  Configuration.PlacementHowToHandleCutAreasType.Sync
+	  CutAreaHandlingMode.Sync
 	  || _configuration.PlacementHowToHandleCutAreas
-	  == Configuration.PlacementHowToHandleCutAreasType.AsyncBeforeCut)
+	  == CutAreaHandlingMode.AsyncBeforeCut)
 	{
 	  handleAtAreaStop = true;
 	}

@@ -842,7 +842,7 @@ namespace SyraTro.Placement
                 {
                     bool success = macuInfo.TryGetValue(key, out currMacu);
                     // Waste zone entries are flagged true and carry no lane.
-                    defectTypeSortedPosList.Add(new DefectTypePos(key, currMacu, true, null, startPosInFormat, adaptToFormatLength));
+                    defectTypeSortedPosList.Add(new DefectTypePos(key, currMacu, true, (string)null, startPosInFormat, adaptToFormatLength));
                 }
             }
             if (allDefects != null && accountDefects == true)

@@ -1,4 +1,5 @@
 using SyraTro.Misc;
+using SyraTro.Reel;
 using System;
 using System.Collections.Generic;
 using TwinCAT.Ads;

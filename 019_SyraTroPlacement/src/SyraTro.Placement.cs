@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Resources;
 using SyraTro.Data.Query;
 using SyraTro.Reel;
-using SyraTro.FirstPlaceModule;
 using SyraTro.Placement;
 using SyraTro.Logging;
 using TwinCAT.Ads;
@@ -113,7 +112,11 @@ namespace SyraTro.Placement
 		PlaceMacuStart = 6,
 		PlaceMacuEnd = 7,
 		PlaceIndividualStart = 8,
-		undef
+		undef,
+		// Names used by Configuration's defaults and by PlaceControl
+		VIS_PLACE_AREA_SIMPLIFIED,
+		Visalways,
+		VisOnlyInCase
 	}
 
 	public enum CutAreaHandlingMode
@@ -124,32 +127,51 @@ namespace SyraTro.Placement
 		CutAlongProtocolInteractive,
 		CutFreeAtPosInteractive,
 		CutInteractiveAsync,
-		undef
+		undef,
+		// Names used by Configuration's defaults and by PlaceControl
+		AsyncActivity = CutInteractiveAsync,
+		CUTAREAMODESTART = undef + 1,
+		Sync,
+		AsyncBeforeCut
 	}
 
 	public enum DefectHandlingMode
 	{
 		HandleWithoutCutAuto = 0,
 		HandleCutArea = 1,
-		Ignore = 2
+		Ignore = 2,
+		// Names used by Configuration's defaults and by PlaceControl
+		DEFECT_MODE_IGNORE_WHEN_EQUAL_OR_AFTER,
+		Report,
+		Visualize
 	}
 
 	public enum DefectVisPlaceMode
 	{
 		PlaceEachUseArea = 0,
 		PlaceArea = 1,
-		Ignore = 2
+		Ignore = 2,
+		// Names used by Configuration's defaults and by PlaceControl
+		NoVis = Ignore,
+		VIS_PLACE_DEFECTS_WHERE_IDENTIFIED,
+		Visalways
 	}
 
 	public enum MacuHandlingMode
 	{
-		HandleCutArea = 0
+		HandleCutArea = 0,
+		// Names used by Configuration's defaults and by PlaceControl
+		MACUMODENORMAL = HandleCutArea,
+		HandleAsDefect
 	}
 
 	public enum MacuVisPlaceMode
 	{
 		PlaceArea = 0,
-		Ignore = 1
+		Ignore = 1,
+		// Names used by Configuration's defaults and by PlaceControl
+		VIS_PLACE_MACU_ON_START_POSITION,
+		Visalways
 	}
 
 	public enum PlaceOnStackType
@@ -157,7 +179,11 @@ namespace SyraTro.Placement
 		Waste = 0,
 		Control = 1,
 		None = 2,
-		undef = 3
+		undef = 3,
+		// Names used by PlaceControl and WinderInterfaceControl (coded 0, 1, 2 for the PLC)
+		Main = Waste,
+		Auxiliary = Control,
+		Normal = None
 	}
 
 	public enum ReelWinderStatus
@@ -165,7 +191,14 @@ namespace SyraTro.Placement
 		NoValidSync = 0,
 		OngoingAfterSync = 1,
 		AfterLastDefectAfterSync = 2,
-		undef = 3
+		undef = 3,
+		// Names used by PlaceControl.ReelStatus and by 007
+		Undefined = NoValidSync,
+		SlowdownDistNotWorking = OngoingAfterSync,
+		UseSlowdownDist = AfterLastDefectAfterSync,
+		STOP = undef + 1,
+		RUNNING,
+		NA
 	}
 	
 
@@ -174,13 +207,22 @@ namespace SyraTro.Placement
 		SkipAlongProtocolWriteSkipEntries = 0,
 		SkipAlongProtocolNoNewSkipEntries = 1,
 		IgnoreProtocolSkipsWriteSkipEntries = 2,
-		IgnoreAll = 3
+		IgnoreAll = 3,
+		// Names used by Configuration's defaults and by PlaceControl
+		SKIPMODEIGNOREUNTIL,
+		HandleAsDefect,
+		VisualizeAndHandleAsDefect,
+		VisualizeOnly
 	}
 	public enum WinderControlMode
 	{
 		Place = 0,
 		DeterminePos = 1,
-		undef = 2
+		undef = 2,
+		// Names used by PlaceControl and WinderInterfaceControl
+		PLACER = Place,
+		SlowdownDistPlace = Place,
+		SlowdownDistVis = DeterminePos
 	}
 
 	public enum WinderPositioningStatus
@@ -191,6 +233,15 @@ namespace SyraTro.Placement
 		RegularFinalStop = 3,
 		FinalStopAfterMachineStop = 4,
 		WasteStop = 5,
-		Undef = 6
+		Undef = 6,
+		// Names used by PlaceControl and WinderInterfaceControl
+		NotInitialized = Undef,
+		outOfPositioning = WaitForPositioning,
+		rampUp = PositioningStarted,
+		slowdown = Slowdown,
+		inPositioningStop = RegularFinalStop,
+		fullSpeed = Undef + 1,
+		inPositioningWindow,
+		noFinalStopPosAvailable
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using TwinCAT.Ads;
 using SyraTro.Misc;
+using SyraTro.Reel;
 
 namespace SyraTro.Placement
 {
@@ -23,17 +24,34 @@ namespace SyraTro.Placement
             syncFlag,
             readyFlag,
             labelDist,
-            teachFlag,
+            slowDownDist,
             currentToStopPos,
             stackType,
             lanes,
-            slowDownDist
+            teachFlag
         }
 
         public enum WinderStatus
         {
-            stop, run, undef
+            stop, run, undef,
+            Stop = stop
         }
+
+        //! PLC parameters (Placement.xml PLCParameters) that PlaceControl reads, by WinderConfigParamIndex
+        public enum WinderConfigParamIndex
+        {
+            DefectPosAreaConfigAposDivisors,
+            ReplayPosAreaConfigRposDivisors,
+            ToleranceDist,
+            ReelStartOffset,
+            WasteStopMinLen,
+            FreeCutOffset,
+            AreaStopOffset,
+            SigleStopOffset,
+            NbUsesYStopAMethod
+        }
+
+        public static readonly string[] WinderConfigParams = Enum.GetNames(typeof(WinderConfigParamIndex));
 
 
         //! winder mode

@@ -11,7 +11,8 @@ namespace SyraTro.Reel
             none,
             standard,
             big,
-            undef
+            undef,
+            Simple
         }
 
 

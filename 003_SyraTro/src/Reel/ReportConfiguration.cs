@@ -11,6 +11,7 @@ namespace SyraTro.Reel
     public class ReportConfiguration : Misc.ConfigurationBase
     {
         #region Private Members
+        private const string m_sModuleName = "ReportConfiguration";
         private ReportFilesConfiguration filesConfig;
         private GeneralReportContentConfiguration genContentConfig;
         private Dictionary<string, IndividualReportContentConfiguration> allIndivContentConfig;
@@ -881,6 +882,19 @@ namespace SyraTro.Reel
         #endregion
 
         #region Public Methodes
+        /// <summary>
+        /// The content of one report layout: its own settings, the general ones, and whether it is
+        /// printed automatically. Null for an unknown id.
+        /// </summary>
+        public ReportContentConfiguration GetCurrContentConfig(string indivContentConfigId)
+        {
+            if (indivContentConfigId == null || allIndivContentConfig == null || !allIndivContentConfig.ContainsKey(indivContentConfigId))
+                return null;
+
+            return new ReportContentConfiguration(genContentConfig, allIndivContentConfig[indivContentConfigId],
+                autoPrintConfig != null && autoPrintConfig.Contains(indivContentConfigId));
+        }
+
         /// <summary>
         /// Fills this object from an already parsed root element. isFormerVersion selects the
         /// References/Report/GenReportData layout. Otherwise the newer layout is read, where an

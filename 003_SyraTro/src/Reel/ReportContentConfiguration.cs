@@ -6,7 +6,6 @@ using System.Windows.Threading;
 using System.Windows.Markup;
 using System.Windows.Controls;
 using SyraTro.Data;
-using SyraTro.Presets;
 using SyraTro.Logging;
 
 

@@ -33,8 +33,10 @@ namespace SyraTro.Reel
         {
             get
             {
-                // FopDirectoryParameter must not be null; Path.Combine throws on null.
-                string fopBatFile = Path.Combine(FopDirectoryParameter, @"fop.bat");
+                // FopDirectoryParameter must not be null; Path.Combine throws on null. The file is
+                // started as "java -jar", so it is FOP's jar, which finds its libraries from the FOP
+                // folder (the working folder while FOP runs).
+                string fopBatFile = Path.Combine(FopDirectoryParameter, @"fop.jar");
                 return GetLocalPathFromParameter(fopBatFile, false);
             }
         }
@@ -57,12 +59,12 @@ namespace SyraTro.Reel
             get { return GetLocalPathFromParameter(JavaPathParameter, true); }
         }
 
-        public string BrivonorELogoFileParameter { get; set; }
-        public string BrivonorELogoFileUri
+        public string VeltaTorLogoFileParameter { get; set; }
+        public string VeltaTorLogoFileUri
         {
             get
             {
-                string logoFile = GetLocalPathFromParameter(BrivonorELogoFileParameter, false);
+                string logoFile = GetLocalPathFromParameter(VeltaTorLogoFileParameter, false);
                 if (logoFile != null)
                 {
                     // Forward slashes for use as a file URI in the stylesheet output, e.g.

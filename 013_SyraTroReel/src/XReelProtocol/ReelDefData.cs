@@ -785,8 +785,9 @@ namespace SyraTro.Reel.XReelProtocol
                 //Find optional status of this reel definition.
                 //Default is empty string.
                 XAttribute statusElem = reelDefElem.Attribute(REEL_STATUS_ATT);
-                // The status attribute is optional. When it is absent, status keeps its base
-                // default.
+                // The status attribute is optional and written only once a reel was deleted or
+                // restored: a reel without it is active.
+                status = ReelStatus.Active;
                 if (statusElem != null)
                 {
                     string statusValue = statusElem.Value;
@@ -913,6 +914,8 @@ namespace SyraTro.Reel.XReelProtocol
                             ReelProtocolAccess prot)
         {
             reelDefElement = new XElement(reelDefElemName);
+            // A new reel is active; the status attribute is written once it gets deleted.
+            status = ReelStatus.Active;
 
             //Construct new process step ID for the target to have an ID.
             XReelProductionData prodInfo = new XReelProductionData(reelDefElement, new ProcessStepDef(stepParams, prot.GetLengthStatistics()));

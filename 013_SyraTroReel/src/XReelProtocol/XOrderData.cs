@@ -31,14 +31,6 @@ namespace SyraTro.Reel.XReelProtocol
     }
 
     /// <summary>
-    /// The order element read or built, or null.
-    /// </summary>
-    internal XElement XOrderElem
-    {
-      get { return orderElement; }
-    }
-
-    /// <summary>
     /// used to restore/parse protocol data into objects with an element of order
     /// </summary>
     /// <param name="orderRootElement"></param>

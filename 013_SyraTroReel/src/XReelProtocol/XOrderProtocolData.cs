@@ -242,9 +242,9 @@ namespace SyraTro.Reel.XReelProtocol
 
     /// <summary>
     /// Takes a new reel protocol package into the order: the first protocol brings the order
-    /// data, the protocol location goes into the production protocol, and the reel it holds
-    /// becomes a new base reel (named by the protocol id) in the reel history. False when the
-    /// protocol can't be read or is in the order already.
+    /// data and the uses and lanes, the protocol location goes into the production protocol, and
+    /// the reel it holds becomes a new base reel (named by the protocol id) in the reel history.
+    /// False when the protocol can't be read or is in the order already.
     /// </summary>
     internal bool InsertNewProtocol(ProtocolAndOrderLocationData protLoc, string reelProtocolSchema, CustomerReelIdModeData idMode,
       bool isClientCustId, string machine, bool isValid, bool cut, string cutIdMode)
@@ -259,13 +259,11 @@ namespace SyraTro.Reel.XReelProtocol
       if (string.IsNullOrEmpty(protId) || (reelHistoryInfo != null && reelHistoryInfo.IsAlreadyIn(protId)))
         return false;
 
-      XOrderData metaOrder = meta.OrderInfo as XOrderData;
-      if (!orderInfo.Any() && metaOrder != null && metaOrder.XOrderElem != null)
+      if (!orderInfo.Any() && meta.OrderInfo != null && meta.OrderInfo.JobInfo != null)
       {
-        XElement orderElem = new XElement(metaOrder.XOrderElem);
-        orderElem.Name = "reelHistory";
-        orderProtocolRootElement.AddFirst(orderElem);
-        orderInfo.Add(new XOrderData(orderElem));
+        XOrderData orderData = new XOrderData("reelHistory", meta.OrderInfo);
+        orderProtocolRootElement.AddFirst(orderData.XOrderDataElement());
+        orderInfo.Add(orderData);
       }
 
       XElement prodElem = orderProtocolRootElement.Element("productionProtocol");
@@ -297,6 +295,11 @@ namespace SyraTro.Reel.XReelProtocol
       if (!reelHistoryData.InsertNewBaseReel(protId, reelAccess, new ProcessStepOp(machine, ""), isValid, idMode ?? new CustomerReelIdModeData(), isClientCustId))
         return false;
       reelHistoryInfo = reelHistoryData.ReelHistoryInfo;
+      // An order without uses and lanes takes them from its first reel.
+      if (useDescriptionSets == null && meta.GetOrigLanesAndUsesDesc() != null)
+      {
+        ExtendUseDescriptions("reelProtocol:" + protId, true, meta.GetOrigLanesAndUsesDesc());
+      }
       return true;
     }
 

@@ -169,9 +169,9 @@ namespace SyraTro.Reel.XReelProtocol
             startTimeStruct.SetAttributes(timeElement.Element("StartTime"));
             timeElement.SetElementValue("EndTime", "");
             endTimeStruct.SetAttributes(timeElement.Element("EndTime"));
-            // Comment is always written, even when empty, so a new element always has the
-            // four-child layout the reader accepts.
-            timeElement.SetElementValue("Comment", comment);
+            // Comment is always written, even when empty (a null value would remove it), so a new
+            // element always has the StartTime, EndTime, Comment layout the reader accepts.
+            timeElement.SetElementValue("Comment", comment ?? "");
         }
 
         internal XElement XTimeProtElement()
@@ -202,7 +202,7 @@ namespace SyraTro.Reel.XReelProtocol
             }
             XDateTimeData endTimeStruct = new XDateTimeData();
             endTimeStruct.SetAttributes(timeElement.Element("EndTime"));
-            timeElement.SetElementValue("Comment", comment);
+            timeElement.SetElementValue("Comment", comment ?? "");
         }
     }
     [KnownType(typeof(XTimeProtocolEntry))]
@@ -356,9 +356,10 @@ namespace SyraTro.Reel.XReelProtocol
         {
             if (protocolElem != null)
             {
-                // Sessions read from a log must carry name, status and subProtocolId; a session
-                // missing any of them fails the read.
-                XTimeProtocol tmpProt = new XTimeProtocol(protocolElem, "Session", true, true, true);
+                // Sessions read from a log must carry name and status; a session missing either
+                // fails the read. The sub-protocol id is the winder turn's, StartSession writes
+                // none on the session.
+                XTimeProtocol tmpProt = new XTimeProtocol(protocolElem, "Session", true, true, false);
                 protocol = tmpProt.Protocol;
                 sessionsElement = protocolElem;
             }

@@ -1,5 +1,4 @@
 using SyraTro.Data;
-using SyraTro.Data.WcfInterfaces;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
@@ -46,7 +45,7 @@ namespace SyraTro.Data.Fetch
                 // CheckConnection returns true.
                 _connectCount++;
 
-                EndpointAddress serviceIOrigReelManagementAccess = new EndpointAddress(string.Format("net.tcp://{0}:{1}/OrigReelManagementAccessService", _ip, _port));
+                EndpointAddress serviceIOrigReelManagementAccess = new EndpointAddress(string.Format("net.tcp://{0}:{1}/OrigReelManagementAccess", _ip, _port));
                 NetTcpBinding connectionBindingReelManagement = Binds.GetStreamBinding();
 
                 // Each call builds a new factory and channel and replaces the old references

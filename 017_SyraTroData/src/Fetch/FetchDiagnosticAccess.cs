@@ -38,7 +38,7 @@ namespace SyraTro.Data.Fetch
 			try
 			{
 				this._connectCount++;
-				var address = new EndpointAddress(string.Format("net.tcp://{0}:{1}/SyraTro.Server.DiagnosticAccess.Service", this._ip, this._port));
+				var address = new EndpointAddress(string.Format("net.tcp://{0}:{1}/DiagnosticAccess", this._ip, this._port));
 				var binding = Binds.GetStreamBinding();
 
 				// Each call builds a new factory and channel and overwrites the previous ones

@@ -1,4 +1,3 @@
-using SyraTro.Data.WcfInterfaces;
 using SyraTro.Logging;
 using System;
 using System.Collections.Generic;
@@ -38,6 +37,42 @@ namespace SyraTro.Data.Fetch
 
 		public ReelFetch() { }
 
+		static void Main(string[] args)
+		{
+			// The config file is the first argument, relative to the executable's folder.
+			Configuration.ConfigFile = new Uri(new Uri(Assembly.GetEntryAssembly().Location), args.Length >= 1 ? args[0] : "ReelFetch.xml");
+			if (!Configuration.LoadConfigFromFile())
+			{
+				ConsoleWriteLine(string.Format("Unable to read configuration file parameters {0}", Configuration.ConfigFile));
+				return;
+			}
+			ShowWindow(GetConsoleWindow(), Configuration.WindowVisibleState);
+
+			// The reel links go where the data server reads them: NEW and INSERTED below the local root.
+			_newFetchDirPath = Path.Combine(Configuration.LocalRootPath, "NEW");
+			_insertedDirPath = Path.Combine(Configuration.LocalRootPath, "INSERTED");
+			dataServerAccess = new FetchDataServerAccess(Configuration.IP, Configuration.Port);
+			dataServerAccess.ConnectStatusChangedEvent += DataServer_ConnectStatusChangedEvent;
+			diagnosticAccess = new FetchDiagnosticAccess(Configuration.IP, Configuration.Port);
+			// Every pass reports to the DataServer's diagnostics, so the fetch starts once it answers.
+			while (true)
+			{
+				try
+				{
+					if (diagnosticAccess.Connect())
+						break;
+				}
+				catch (Exception e)
+				{
+					WriteExceptionMessage("Diagnostic access to the DataServer failed", e.ToString());
+				}
+				Thread.Sleep(5000);
+			}
+
+			_fetchThread = new Thread(FetchReels);
+			_fetchThread.Start();
+		}
+
 		internal static void WriteMessage(Log.LogLevel theLevel, string text)
 		{
 			DateTime now = DateTime.Now;
@@ -62,7 +97,7 @@ namespace SyraTro.Data.Fetch
 			try
 			{
 				Console.WriteLine(text);
-				string logFilePath = string.Format(@"{0}ReelFetch.dll_{1}.log", Configuration.Logging_Path, Configuration.AppName);
+				string logFilePath = Path.Combine(Configuration.Logging_Path, string.Format(@"ReelFetch.dll_{0}.log", Configuration.AppName));
 
 				if (Directory.Exists(Configuration.Logging_Path))
 				{
@@ -110,21 +145,18 @@ namespace SyraTro.Data.Fetch
 			if (html != "")
 			{
 				// Trennzeichen für die Links aufsplitten
-				string[] linkPrefix = { "<a href", "<a href=" };
+				string[] linkPrefix = { "<a href", "<A HREF" };
 
-				// The two separators overlap. "<a href" matches first, so fragments usually start
-				// with "=".
+				// Each fragment after a separator starts with "=" and holds the quoted link.
 				string[] htmlSplitted = html.Split(linkPrefix, StringSplitOptions.RemoveEmptyEntries);
 				foreach (string link in htmlSplitted)
 				{
-					// Only the upper-case "HREF=" spelling is accepted. Lower-case anchors are
-					// split off but never yield a link.
-					if (link.Contains("HREF="))
+					if (link.StartsWith("="))
 					{
 						try
 						{
-							// extract actual link
-							string realLink = link.Substring(link.IndexOf('\"') + 1, link.LastIndexOf('>') - link.IndexOf(':') - 2);
+							// extract actual link: the text between the first two quotes
+							string realLink = link.Substring(link.IndexOf('\"') + 1, link.IndexOf('\"', link.IndexOf('\"') + 1) - link.IndexOf('\"') - 1);
 							string ext = Path.GetExtension(realLink).ToLower();
 							if (realLink != string.Empty)
 							{
@@ -272,6 +304,11 @@ namespace SyraTro.Data.Fetch
 						}
 						// unterster Ordner muss angebunden werden
 						// Extract last folder from ZIP-File-Name
+						if (link.IndexOf('_') == link.LastIndexOf('_'))
+						{
+							WriteMessage(Log.LogLevel.W, string.Format("Link {0} has no folder between two underscores", link));
+							continue;
+						}
 						string extractDirPrev = link.Substring(link.IndexOf('_') + 1, link.LastIndexOf('_') - link.IndexOf('_') - 1);
 						string extractDir = Path.GetFullPath(Configuration.LocalRootPath + @"/" + extractDirPrev);
 						if (!IsBelowLocalRoot(extractDir))

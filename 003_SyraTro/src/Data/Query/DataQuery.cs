@@ -64,6 +64,8 @@ namespace SyraTro.Data.Query
         protected object _lockAccessToLastSummaryData;
 
         private const string SpecialLocalIp = "127.0.0.1";
+        // User name under which reports load their reels.
+        private const string DEFAULT_USER = "report";
         private bool isDataserverLocal;
 
         private ClientManagementCb clientManagementObj;
@@ -253,27 +255,27 @@ namespace SyraTro.Data.Query
 
                     lock (_lockAccessToChannelInstances)
                     {
-                        EndpointAddress endpointOrder = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/Order", _ip, _port));
+                        EndpointAddress endpointOrder = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/OrderPortAccess", _ip, _port));
                         _factoryOrder = new ChannelFactory<IOrderProtocolAccess>(stream_binding, endpointOrder);
                         _channelOrder = _factoryOrder.CreateChannel();
                         con0 = _channelOrder.CheckConnection();
 
-                        EndpointAddress endpointSummarry = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/Summary", _ip, _port));
+                        EndpointAddress endpointSummarry = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/SummaryDataAccess", _ip, _port));
                         _factorySummary = new ChannelFactory<ISummaryAccess>(stream_binding, endpointSummarry);
                         _channelSummary = _factorySummary.CreateChannel();
                         con2 = _channelSummary.CheckConnection();
 
-                        EndpointAddress endpointImage = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/Image", _ip, _port));
+                        EndpointAddress endpointImage = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/ImageDataAccess", _ip, _port));
                         _factoryImage = new ChannelFactory<IImageAccess>(stream_binding, endpointImage);
                         _channelImage = _factoryImage.CreateChannel();
                         con3 = _channelImage.CheckConnection();
 
-                        EndpointAddress endpointProt = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/Diagnostic", _ip, _port));
+                        EndpointAddress endpointProt = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/DiagnosticAccess", _ip, _port));
                         _factoryDiagnostic = new ChannelFactory<IDiagnosticAccess>(stream_binding, endpointProt);
                         _channelDiagnostic = _factoryDiagnostic.CreateChannel();
                         con4 = _channelDiagnostic.CheckConnection(_client);
 
-                        EndpointAddress endpointReelAdmin = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/ReelAdmin", _ip, _port));
+                        EndpointAddress endpointReelAdmin = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/ReelAdminAccess", _ip, _port));
                         _factoryReelAdmin = new ChannelFactory<IReelAdminAccess>(stream_binding, endpointReelAdmin);
                         _channelReelAdmin = _factoryReelAdmin.CreateChannel();
                         con1 = _channelReelAdmin.CheckConnection();
@@ -1057,7 +1059,7 @@ namespace SyraTro.Data.Query
                                 return _channelOrder.InsertNewReels(_orderId, _client, myRootReelId, subProts,
                                     user,
                                     stepId,
-                                    ref secPartId);
+                                    out secPartId);
                             }
                         }
 
@@ -1119,7 +1121,7 @@ namespace SyraTro.Data.Query
                                 return _channelOrder.InsertNewReels(_orderId, _client, myRootReelId, subProts,
                                     user,
                                     stepId,
-                                    ref secPartId);
+                                    out secPartId);
                             }
                         }
 
@@ -1216,7 +1218,7 @@ namespace SyraTro.Data.Query
                             result = _channelOrder.InsertNewReels(_orderId, _client, myRootReelId, subProts,
                                 user,
                                 stepId,
-                                ref myNewRootReelId);
+                                out myNewRootReelId);
                         }
 
                         if (result)
@@ -1557,7 +1559,7 @@ namespace SyraTro.Data.Query
                     if (_lastCurrentReelSummaryData != null)
                     {
                         // The current order id is read once, before the loop. It is only used by
-                        // the ID_INFO filter.
+                        // the CurrentOrder filter.
                         string curOrderId = GetCurrOrderId();
                         foreach (string orderId in _lastCurrentReelSummaryData.Keys)
                         {
@@ -1569,15 +1571,15 @@ namespace SyraTro.Data.Query
                                 {
                                     // The filter matches whole orders. All reels of a matching
                                     // order are added.
-                                    if ((FilterCategory == EFilterCategory.ORDERNUMBER && _lastCurrentReelSummaryData[orderId].ContainsOrderNumber(Filtertext)) ||
-                                        (FilterCategory == EFilterCategory.ORDERNAME && _lastCurrentReelSummaryData[orderId].ContainsOrderName(Filtertext)) ||
-                                        (FilterCategory == EFilterCategory.CUSTOMER && _lastCurrentReelSummaryData[orderId].ContainsCustomer(Filtertext)) ||
-                                        (FilterCategory == EFilterCategory.MACHINE && _lastCurrentReelSummaryData[orderId].ContainsMachine(Filtertext)) ||
-                                        (FilterCategory == EFilterCategory.REEL && _lastCurrentReelSummaryData[orderId].ContainsReel(Filtertext)) ||
-                                        (FilterCategory == EFilterCategory.OPERATOR && _lastCurrentReelSummaryData[orderId].ContainsOperator(Filtertext)) ||
-                                        (FilterCategory == EFilterCategory.STEPID && _lastCurrentReelSummaryData[orderId].ContainsLastStepId(Filtertext)) ||
-                                        (FilterCategory == EFilterCategory.DATE && _lastCurrentReelSummaryData[orderId].ContainsDate(StartTime, EndTime)) ||
-                                        (FilterCategory == EFilterCategory.ID_INFO && orderId == curOrderId)
+                                    if ((FilterCategory == EFilterCategory.Ordernumber && _lastCurrentReelSummaryData[orderId].ContainsOrderNumber(Filtertext)) ||
+                                        (FilterCategory == EFilterCategory.Ordername && _lastCurrentReelSummaryData[orderId].ContainsOrderName(Filtertext)) ||
+                                        (FilterCategory == EFilterCategory.Customer && _lastCurrentReelSummaryData[orderId].ContainsCustomer(Filtertext)) ||
+                                        (FilterCategory == EFilterCategory.Machine && _lastCurrentReelSummaryData[orderId].ContainsMachine(Filtertext)) ||
+                                        (FilterCategory == EFilterCategory.Reel && _lastCurrentReelSummaryData[orderId].ContainsReel(Filtertext)) ||
+                                        (FilterCategory == EFilterCategory.Operator && _lastCurrentReelSummaryData[orderId].ContainsOperator(Filtertext)) ||
+                                        (FilterCategory == EFilterCategory.LastStepID && _lastCurrentReelSummaryData[orderId].ContainsLastStepId(Filtertext)) ||
+                                        (FilterCategory == EFilterCategory.Date && _lastCurrentReelSummaryData[orderId].ContainsDate(StartTime, EndTime)) ||
+                                        (FilterCategory == EFilterCategory.CurrentOrder && orderId == curOrderId)
                                         )
                                     {
                                         foreach (string reelId in reelsData.Keys)
@@ -1882,9 +1884,9 @@ namespace SyraTro.Data.Query
 
             try
             {
-                _channelDiagnostic.AskForDataServerSetup(ref ServerLogLevel,
-                                                                  ref ServerLogRoot,
-                                                                  ref ServerLogTimeSpan);
+                _channelDiagnostic.AskForDataServerSetup(out ServerLogLevel,
+                                                                  out ServerLogRoot,
+                                                                  out ServerLogTimeSpan);
             }
             catch (System.Exception e)
             {
@@ -2470,6 +2472,24 @@ namespace SyraTro.Data.Query
         }
 
         /// <summary>
+        /// Builds the report element with the sections chosen in the content configuration and
+        /// renders it to PDF through FOP.
+        /// </summary>
+        private bool DoReporting(ReelDataReport report, ReportContentConfiguration currConfig, bool openViewer, bool enableFileCopy, string fileNameForCopy)
+        {
+            ReelDataReportContentConfiguration sections = new ReelDataReportContentConfiguration(currConfig.ReportRefImage,
+                currConfig.ReportStatistics, currConfig.ReportProduction, currConfig.ReportReelStatistics, currConfig.ReportReelProduction,
+                currConfig.ReportReelMap, currConfig.ReportReelSettings, currConfig.ReportReelMarkers, currConfig.ReportReelTable);
+            ReportElement reportElem = report.GetReportDataElement(sections);
+            if (reportElem == null)
+            {
+                Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.ERROR, this, "[DataQuery::DoReporting]", "report has no reel");
+                return false;
+            }
+            return _formattedReport.RenderPdfProtocol(reportElem, currConfig, openViewer, enableFileCopy, fileNameForCopy);
+        }
+
+        /// <summary>
         /// Loads the reels under a separate client id, builds the report, outputs it, and closes
         /// that access again. Returns false without action when the content config or formatter is
         /// missing.
@@ -2535,7 +2555,7 @@ namespace SyraTro.Data.Query
 
                         // The reel data is built in REPORT mode with the configured direction. s
                         // receives the status and is not used afterwards.
-                        reelData = new ReelData(currReelDataId, ReelData.ApplicationMode.REPORT, DEFAULT_USER, contentId, currReelData, currConfig.ReportReelDirectionMode, ref mode, ref s);
+                        reelData = new ReelData(currReelDataId, ReelData.ApplicationMode.REPORT, DEFAULT_USER, contentId, currReelData, currConfig.ReportReelDirectionMode, out mode, out s);
                     }
                     catch (System.Exception exc)
                     {

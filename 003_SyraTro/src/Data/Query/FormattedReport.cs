@@ -3,9 +3,7 @@ using System.IO;
 using System.Xml;
 using System.Xml.Xsl;
 using System.Diagnostics;
-using SyraTro.Common.Configuration;
 using SyraTro.Logging;
-using SyraTro.Common;
 using SyraTro.Reel;
 namespace SyraTro.Data.Query
 {
@@ -78,7 +76,7 @@ namespace SyraTro.Data.Query
                 string xmlFopTmp = System.IO.Path.GetTempFileName();
                 string xmlFop = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(xmlFopTmp) + ".xml");
                 string pdfFileTmp = System.IO.Path.GetTempFileName();
-                string pdfFile = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(pdfFileTmp) + ".xml");
+                string pdfFile = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(pdfFileTmp) + ".pdf");
 
                 reportElem.Save(xmlRender);
                 
@@ -160,7 +158,7 @@ namespace SyraTro.Data.Query
 
                 Log.Save(Log.LogType.INFORMATION, Log.LogLevel.LOW, this, DisplayContent.QUERY_FORMATTING, DisplayContent.QUERY_FORMATTING_FILE);
                 Process p = new Process();
-                string commandArguments = "/c " + "\"" + files.JavaPath + "\" -jar " + "\"" + files.FopBatFile + "\" \"" + xmlFop + "\" \"" + pdfFile + "\"";
+                string commandArguments = "\"" + files.JavaPath + "\" -jar " + "\"" + files.FopBatFile + "\" \"" + xmlFop + "\" \"" + pdfFile + "\"";
                 // The FOP configuration file is optional, and the -c switch is added only when one
                 // is configured.
                 if (files.FopConfigFile != null)

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using SyraTro.Data.WcfInterfaces;
+using SyraTro.Data;
 using SyraTro.Logging;
 using SyraTro.Reel;
 
@@ -118,7 +118,7 @@ namespace SyraTro.Data.Query
                 // together, so no other thread can run between the two steps.
                 lock (this.lockAccessToImageData)
                 {
-                    imgPart.GetImgCoordsRel(ref x, ref y, ref w, ref h);
+                    imgPart.GetImgCoordsRel(out x, out y, out w, out h);
                     dirft = imgPart.DirectionTurned;
                     return GetBitmapPart(imgSrc, turnSide, x, y, w, h, dirft);
                 }
@@ -319,7 +319,7 @@ namespace SyraTro.Data.Query
                         }
 
                         // Ausschnitt holen:
-                        refPart.GetImgCoordsRel(ref relX, ref relY, ref relWidth, ref relHeight);
+                        refPart.GetImgCoordsRel(out relX, out relY, out relWidth, out relHeight);
                         // Cropping is skipped when both relative sizes are at least 0.999, so
                         // rounding noise near the full size returns the whole cached bitmap.
                         // Example: relWidth 0.9995 counts as the full width.
@@ -474,7 +474,7 @@ namespace SyraTro.Data.Query
                         }
 
                         // Ausschnitt holen:
-                        refPart.GetImgCoordsRel(ref relX, ref relY, ref relWidth, ref relHeight);
+                        refPart.GetImgCoordsRel(out relX, out relY, out relWidth, out relHeight);
                         // Same 0.999 tolerance as in GetReferenceBitmapPart; near-full regions are
                         // only scaled and not cropped.
                         if (relWidth < 0.999 || relHeight < 0.999)
@@ -799,7 +799,7 @@ namespace SyraTro.Data.Query
                 if (refPart != null)
                 {
                     // Bildausschnitt-Koordinaten holen:
-                    refPart.GetImgCoordsRel(ref relStartX, ref relStartY, ref relWidth, ref relHeight);
+                    refPart.GetImgCoordsRel(out relStartX, out relStartY, out relWidth, out relHeight);
                     // Komplettes Bild holen:
                     System.Drawing.Bitmap currentReelRefImage = GetReferenceDBitmap(refImgId, file);
                     // A null bitmap from GetReferenceDBitmap is handled inside

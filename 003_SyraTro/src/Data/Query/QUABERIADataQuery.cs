@@ -531,7 +531,7 @@ namespace SyraTro.Data.Query
                     akReelData = new ReelData(reelDataXmlData,
                         ReelData.ApplicationMode.eProduction, "", "",
                         reelDataAccess, ReelData.ReelDirectionMode.eTopToBottom,
-                        ref returnMode, ref reelStatus);
+                        out returnMode, out reelStatus);
 
                     bool modified = false;
 
@@ -568,7 +568,7 @@ namespace SyraTro.Data.Query
                         // The reel is saved as finished, whatever status it had before; the
                         // statistics come back through the ref arguments and are handed on to
                         // DoCloseReel.
-                        success = akReelData.Close(ReelData.Status.eFinished, ref analyzeData, ref reelLanesLengthStats);
+                        success = akReelData.Close(ReelData.Status.eFinished, out analyzeData, out reelLanesLengthStats);
                         if (success)
                         {
                             // 2c. close the reel within the order

@@ -134,7 +134,7 @@ namespace SyraTro.Data.Query
                 return false;
             }
 
-            Log.Save(Log.LogType.FILE, Log.LogLevel.ERROR
+            Log.Save(Log.LogType.FILE, Log.LogLevel.INFO
                 , System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.ToString()
                 , string.Format("Successfully saved custom query config file to the directory:\r\n\"{0}\"\r\n{1}", ConfigDirectory, ConfigFile));
             return true;

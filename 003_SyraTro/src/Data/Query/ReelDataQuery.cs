@@ -22,6 +22,7 @@ namespace SyraTro.Data.Query
         /// it to null. Members that check it return their default value when it is null. Members
         /// that do not check it throw inside their try, log the error and return the same default.
         /// </summary>
+        private const int DefPixArrayMaxImgWidth = 4096;
         private ReelData reelData = null;
         /// <summary>
         /// Guards reelData and both event invocation lists. It is created once in the constructor
@@ -225,7 +226,7 @@ namespace SyraTro.Data.Query
                     // The field is assigned only if the constructor returns. If it throws, the
                     // previously loaded reel, or null, stays in place and the method returns
                     // Error.
-                    this.reelData = new ReelData(rDataId, mode, user, stepId, rDataAccess, offset, dirMode, insertTurn, ref ret, ref status);
+                    this.reelData = new ReelData(rDataId, mode, user, stepId, rDataAccess, offset, dirMode, insertTurn, out ret, out status);
                 }
                 catch (Exception ex)
                 {
