@@ -236,7 +236,7 @@ namespace SyraTro.Data.ReelManager
             Boolean Success = false;
             try
             {
-                XElement root = XElement.Load(string.Format(@"file://{0}", ConfigFile.ToString()));
+                XElement root = XElement.Load(ConfigFile.ToString());
                 if (root != null)
                 {
                     // Only a root named Config_File_V5 is accepted; any other root is treated as a

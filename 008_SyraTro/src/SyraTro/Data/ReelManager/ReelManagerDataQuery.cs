@@ -48,7 +48,7 @@ namespace SyraTro.Data.ReelManager
                 // Counts consecutive attempts. It goes back to 0 only after a successful check.
                 _connectCount++;
 
-                EndpointAddress address = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/access", _ip, _port));
+                EndpointAddress address = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/OrigReelManagementAccess", _ip, _port));
 
                 NetTcpBinding tcpBinding = Binds.GetStreamBinding();
 
