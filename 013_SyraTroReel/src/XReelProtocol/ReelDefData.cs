@@ -734,7 +734,7 @@ namespace SyraTro.Reel.XReelProtocol
         private const string CLIENT_CUST_ID_ATT = "clientCustId";
         private const string TRUE_FLAG = "true";
         private const string REELS_DONE_ATT = "reelsDone";
-        private const char REEL_LIST_SEP = ',';
+        private const char REEL_LIST_SEP = ';';
         private const string PROT_ACCESS_ELEM = "ReelProtocolAccess";
         // Names the reel history (XReelHistoryData) reads and writes the reel definitions under.
         internal const string ReelDefElementName = "ReelDefinition";

@@ -39,7 +39,7 @@ namespace SyraTro.Reel
         internal const string protIdKey = "id";
         internal const string orderInfoRootElemNameValue = ReelProtocolFileNames.OrderDataRootElementName;
         internal const string prodInfoRootElemNameValue = ReelProtocolFileNames.ProdDataRootElementName;
-        internal const string inspectAndDefectRootElemNameValue = ReelProtocolFileNames.DefInspectionRootElementName;
+        internal const string inspectAndDefectRootElemNameValue = ReelProtocolFileNames.InspectRootElementName;
         internal const string spradicInspectAndDefectRootElemNameValue = ReelProtocolFileNames.SporadicInspectionRootLongName;
         internal const string sporDefectRootElemNameValue = ReelProtocolFileNames.SporadicInspectionRootElementName;
         internal const string orderUseDescriptionSetsElemNameValue = ReelProtocolFileNames.UsesDescRootElementName;

@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using SyraTro.Reel;
+using Xunit;
+
+namespace SyraTro.Tests
+{
+    /// <summary>
+    /// 013's jobs: order and reel protocols written through its own classes and read back, a
+    /// reel's lanes, defects and uses, and the report built from a reel.
+    /// </summary>
+    public class ReelProtocolTests : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "syratro013_" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(root))
+                Directory.Delete(root, true);
+        }
+
+        [Fact]
+        public void OrderProtocol_WrittenAndReadBack()
+        {
+            string orderFile = ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1", "R2");
+
+            OrderProtocolHandle order = new OrderProtocolHandle(orderFile, null);
+            Assert.Equal("4711", order.OrderInfo.Number);
+            Assert.Equal(new[] { "R1", "R2" }, order.ReelsProductionInfo.Keys.OrderBy(k => k));
+            Assert.Equal(2, order.GetLanes(out bool editable).Count);
+            // The same package again is refused, and a deleted reel stays deleted.
+            string r2 = Path.Combine(root, "4711", "R2");
+            Assert.True(order.ProtocolDataAlreadyIn(new ProtocolAndOrderLocationData("R2.zip", r2, r2, "R2")));
+            Assert.True(order.SetReelDeleted("R2", true, new CustomerReelIdModeData("")));
+            order.CloseCancelCloseReels();
+
+            OrderProtocolHandle reread = new OrderProtocolHandle(orderFile, null);
+            Assert.Equal(order.Id, reread.Id);
+            Assert.False(reread.ReelsProductionInfo["R1"].IsReelDeleted());
+            Assert.True(reread.ReelsProductionInfo["R2"].IsReelDeleted());
+            Assert.Equal(ReelLoadableStatus.WriteAccess, reread.DetermineReelLoadableStatus("R1"));
+            Assert.Equal(ReelLoadableStatus.PermissionDenied, reread.DetermineReelLoadableStatus("R2"));
+        }
+
+        [Fact]
+        public void Reel_LanesDefectsAndUses()
+        {
+            OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1"), null);
+            ReelData reel = ReelSamples.LoadReel(order, "R1", true, out string openedId, ReelData.ApplicationMode.Winder);
+
+            Dictionary<string, LaneDefData> lanes = reel.GetLanes();
+            Assert.Equal(new[] { "L1", "L2" }, lanes.Keys.OrderBy(k => k));
+            Assert.Equal(800, lanes.Values.Max(l => l.End_LeftUpperOrigin) - lanes.Values.Min(l => l.Start_LeftUpperOrigin), 3);
+
+            Dictionary<string, DefectGroupData> defects = reel.GetAllDefects();
+            Assert.Equal(2, defects.Count);
+            Assert.All(defects.Values, d => Assert.True(d.AbsEnd() > d.AbsStart() && d.AbsEnd() <= reel.GetReelLength()));
+            // Each defect lies on the lane its position is in, and on that lane only.
+            Assert.Equal(new[] { "G1" }, reel.GetDefectsByLane("L1").Keys.Select(k => k.Substring(k.Length - 2)));
+            Assert.Equal(new[] { "G2" }, reel.GetDefectsByLane("L2").Keys.Select(k => k.Substring(k.Length - 2)));
+
+            // Uses: the winder splits the reel in two use areas along its width.
+            Assert.True(reel.AddWinderUseAreaDef(1, 2));
+            Assert.Equal(2, reel.GetWinderUseAreaDef().UseAreas.Count);
+        }
+
+        [Fact]
+        public void ReelProtocol_EditsWrittenAndReadBack()
+        {
+            OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1"), null);
+            ReelData reel = ReelSamples.LoadReel(order, "R1", true, out string openedId, ReelData.ApplicationMode.Winder);
+            // A reel open for writing can't be opened again, for writing or reading.
+            Assert.Null(ReelSamples.LoadReel(order, "R1", true, out _));
+            Assert.Null(ReelSamples.LoadReel(order, "R1", false, out _));
+
+            string g1 = reel.GetDefectsByLane("L1").Keys.Single();
+            Assert.True(reel.DefectSetStatus(InspectionModules.printInspection, g1, DefectData.DefectStatusType.other, "L1"));
+            Assert.True(reel.InsertMacuArea(MaculatureAreaData.MacuStatus.New, 100000, 200000));
+            var statuses = reel.GetAllDefects().ToDictionary(d => d.Key, d => d.Value.Status("L1"));
+            MaculatureAreaData written = reel.Maculature(MaculatureAreaData.MacuStatus.New).Values.Single();
+            double[] macuRange = { written.StartAbsPosition, written.EndAbsPosition };
+            Assert.Equal(ReelData.ReturnMode.Ok, reel.Save(out AllProdProtocolDataAccess protData));
+            order.SaveReel(openedId, protData);
+            order.CancelCloseReel(openedId);
+            order.CloseCancelCloseReels();
+
+            OrderProtocolHandle reopened = new OrderProtocolHandle(Path.Combine(root, "4711", "orderProt.xml"), null);
+            ReelData reread = ReelSamples.LoadReel(reopened, "R1", false, out _);
+            Assert.Equal(statuses, reread.GetAllDefects().ToDictionary(d => d.Key, d => d.Value.Status("L1")));
+            Assert.Equal(DefectData.DefectStatusType.other, statuses[g1]);
+            MaculatureAreaData macu = reread.Maculature(MaculatureAreaData.MacuStatus.New).Values.Single();
+            Assert.Equal(macuRange, new[] { macu.StartAbsPosition, macu.EndAbsPosition });
+            Assert.Equal(100000, macu.EndAbsPosition - macu.StartAbsPosition, 0);
+        }
+
+        [Fact]
+        public void Report_BuiltFromReel()
+        {
+            OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1"), null);
+            ReelData reel = ReelSamples.LoadReel(order, "R1", false, out _);
+
+            ReelDataReport report = reel.GetReport(order.OrderInfo, null, "4711", new Dictionary<string, ProcessStepOp>());
+            ReportElement element = report.GetReportDataElement(new ReelDataReportContentConfiguration(false, true, true, true, true, true, true, true, true));
+
+            Assert.Equal("R1", (string)element.Element("Reel").Attribute("ReelId"));
+            Assert.Equal("4711", (string)element.Element("OrderData").Attribute("number"));
+            // Each defect is reported with the lane it lies on.
+            var details = element.Descendants("MeasDetail").ToDictionary(d => ((string)d.Attribute("id")).Substring(((string)d.Attribute("id")).Length - 2));
+            Assert.Equal(new[] { "G1", "G2" }, details.Keys.OrderBy(k => k));
+            Assert.Equal("LAS_ACCESS", details["G1"].Element("Lanes").Element("L1").Value);
+            Assert.Equal("LAS_NO_ACCESS", details["G1"].Element("Lanes").Element("L2").Value);
+            Assert.Equal("LAS_ACCESS", details["G2"].Element("Lanes").Element("L2").Value);
+            // The inspection settings: the not inspected mask over the inspected range.
+            var geometry = element.Descendants("InspectionParams").Descendants("Geometry").Single();
+            Assert.Equal("M1", (string)geometry.Attribute("id"));
+            Assert.Equal("true", (string)geometry.Parent.Element("ParamValueSet").Attribute("noInspect"));
+        }
+    }
+}
