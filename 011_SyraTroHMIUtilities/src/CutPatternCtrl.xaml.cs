@@ -177,6 +177,20 @@ namespace SyraTro.HMI.Utilities
                   }
                }
             }
+            else
+            {
+               // Each entry of the pattern holds the lane ids of one reel: a lane that belongs to
+               // another entry than the lane before it starts a new reel (cut enabled).
+               int lastGroup = -1;
+               foreach (Lanedef aLane in LaneCoordinates)
+               {
+                  if (aLane.KindOfLane != Lanedescription.isLane)
+                     continue;
+                  int group = _cutDict.FindIndex(g => g != null && g.Contains(aLane.ID));
+                  aLane.CutEnabled = (lastGroup >= 0 && group != lastGroup) ? LaneCutDescrition.CutEnabled : LaneCutDescrition.CutDisabled;
+                  lastGroup = group;
+               }
+            }
          }
       }
       #endregion

@@ -9,6 +9,10 @@ namespace SyraTro.HMI.Utilities
       Blue,
       Yellow,
       Red,
-      None
+      None,
+      blink,
+      // names the title bar uses: a lit and a dark lamp
+      on = Green,
+      off = None
    }
 }

@@ -7,6 +7,8 @@ namespace SyraTro.HMI.Utilities
    {
       CutEnabled,
       CutNotEnabled,
-      undef
+      undef,
+      CutDisabled = CutNotEnabled,
+      CutUndefined = undef
    }
 }

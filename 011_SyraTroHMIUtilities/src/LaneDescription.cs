@@ -9,6 +9,9 @@ namespace SyraTro.HMI.Utilities
       isLane,
       betweenArea,
       rightEdge,
-      undef
+      undef,
+      // names the lane cut pattern dialog uses
+      JOB_LANE = isLane,
+      NO_LANE = betweenArea
    }
 }

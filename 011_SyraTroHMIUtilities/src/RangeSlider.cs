@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Markup;
 
 using SyraTro.HMI.Utilities.EventArguments;
-using SyraTro.HMI.Utilities.Serialization;
 
 namespace SyraTro.HMI.Utilities
 {

@@ -455,6 +455,59 @@ namespace SyraTro.HMI.Utilities
             ExpandSelectedItem();
         }
 
+        /// <summary>
+        /// Groups the reels that pass the filter by root path, order number, order id (the
+        /// production unit) and customer reel id: the levels the tree shows and that a selection
+        /// path remembers. Production date filters on the reel's end time between the two dates;
+        /// every other category keeps the reels whose field contains the filter text (case is
+        /// ignored, an empty text keeps all), All looking in each of these fields.
+        /// </summary>
+        private Dictionary<string, RootPath> ReadReelOrderHirarchie()
+        {
+            Dictionary<string, RootPath> rootOrderReelList = new Dictionary<string, RootPath>();
+            EFilterCategoryTreeView category = ComboBoxFilterCategory.SelectedIndex < 0 ? EFilterCategoryTreeView.All : EFilterCategorie;
+            string text = (FilterText ?? "").Trim().ToUpperInvariant();
+
+            foreach (AvailableReel reel in _reelList)
+            {
+                if (reel == null)
+                    continue;
+                string[] fields;
+                switch (category)
+                {
+                    case EFilterCategoryTreeView.ProductionDate:
+                        if (DatePickerStart.SelectedDate.HasValue && reel.Endtime < FilterStartDate)
+                            continue;
+                        if (DatePickerEnd.SelectedDate.HasValue && reel.Endtime > FilterEndDate)
+                            continue;
+                        fields = null;
+                        break;
+                    case EFilterCategoryTreeView.CustomerOrderNumber: fields = new[] { reel.Customer }; break;
+                    case EFilterCategoryTreeView.InternalOrderNumber: fields = new[] { reel.Ordernumber }; break;
+                    case EFilterCategoryTreeView.ProductionUnitId: fields = new[] { reel.OrderId }; break;
+                    case EFilterCategoryTreeView.ReelId: fields = new[] { reel.CustomerReelId }; break;
+                    default: fields = new[] { reel.RootPath, reel.Ordernumber, reel.OrderId, reel.CustomerReelId, reel.Customer }; break;
+                }
+                if (fields != null && text.Length > 0 && !fields.Any(f => f != null && f.ToUpperInvariant().Contains(text)))
+                    continue;
+
+                string rootKey = reel.RootPath ?? "";
+                string orderKey = reel.Ordernumber ?? "";
+                string prodUnitKey = reel.OrderId ?? "";
+                string reelKey = reel.CustomerReelId ?? reel.UniqueReelId ?? "";
+                if (!rootOrderReelList.ContainsKey(rootKey))
+                    rootOrderReelList.Add(rootKey, new RootPath());
+                RootPath rootPath = rootOrderReelList[rootKey];
+                if (!rootPath.OrderList.ContainsKey(orderKey))
+                    rootPath.OrderList.Add(orderKey, new Order());
+                Order order = rootPath.OrderList[orderKey];
+                if (!order.ProdUnitList.ContainsKey(prodUnitKey))
+                    order.ProdUnitList.Add(prodUnitKey, new ProductionUnit());
+                order.ProdUnitList[prodUnitKey].ReelList[reelKey] = reel;
+            }
+            return rootOrderReelList;
+        }
+
         private void ExpandSelectedItem()
         {
             if (TreeViewReels != null)

@@ -11,6 +11,10 @@ namespace SyraTro.HMI.Utilities
    {
       None,
       Lower,
-      Upper
+      Upper,
+      BOTH,
+      NotSelected = None,
+      LeftSelected = Lower,
+      RightSelected = Upper
    }
 }

@@ -1,5 +1,8 @@
+using System;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Media.Animation;
 
 namespace SyraTro.HMI.Utilities
 {
@@ -21,6 +24,8 @@ namespace SyraTro.HMI.Utilities
             set
             {
                 _status = value;
+                // Every new state ends a running blink.
+                EllipseLED.BeginAnimation(UIElement.OpacityProperty, null);
                 switch (_status)
                 {
                     case LEDStatus.Green:
@@ -36,6 +41,12 @@ namespace SyraTro.HMI.Utilities
                         break;
                     case LEDStatus.Red:
                         EllipseLED.Fill = new RadialGradientBrush(Colors.Red, Colors.Black);
+                        break;
+                    case LEDStatus.blink:
+                        // The lit lamp fades out and in again, twice a second.
+                        EllipseLED.Fill = new RadialGradientBrush(Colors.Lime, Colors.Black);
+                        EllipseLED.BeginAnimation(UIElement.OpacityProperty,
+                            new DoubleAnimation(1.0, 0.2, new Duration(TimeSpan.FromMilliseconds(250))) { AutoReverse = true, RepeatBehavior = RepeatBehavior.Forever });
                         break;
                     case LEDStatus.None:
                         // None shows a grey lamp rather than a dark one, so "no status" stays

@@ -60,6 +60,30 @@ namespace SyraTro.HMI.Utilities
         }
 
         /// <summary>
+        /// Shorter forms of Show: an OK box without icon, and boxes without or with a preset check box.
+        /// Each hands on to the full form below.
+        /// </summary>
+        public static TouchMessageBoxResult Show(string message, string caption)
+        {
+            return Show(message, caption, MessageBoxButton.OK, MessageBoxImage.None, false, false, "");
+        }
+
+        public static TouchMessageBoxResult Show(string message, string caption, MessageBoxButton buttons, MessageBoxImage image)
+        {
+            return Show(message, caption, buttons, image, false, false, "");
+        }
+
+        public static TouchMessageBoxResult Show(string message, string caption, MessageBoxButton buttons, MessageBoxImage image, bool isCheckBoxVisible)
+        {
+            return Show(message, caption, buttons, image, isCheckBoxVisible, false, "");
+        }
+
+        public static TouchMessageBoxResult Show(string message, string caption, MessageBoxButton buttons, MessageBoxImage image, bool isCheckBoxVisible, bool isCheckBoxChecked)
+        {
+            return Show(message, caption, buttons, image, isCheckBoxVisible, isCheckBoxChecked, "");
+        }
+
+        /// <summary>
         /// Show the TouchMessageBox, which is a Modal window that closes when one of the buttons have been pressed.
         /// The TouchMessageBox has a minimum height and width, but is sized like a regular WPF screen (not a regular WPF MessageBox)
         /// </summary>

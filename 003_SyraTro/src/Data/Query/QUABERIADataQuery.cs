@@ -795,6 +795,27 @@ namespace SyraTro.Data.Query
             return false;
         }
 
+        // Checks if the opened reel is the one still in production.
+        public bool IsOpenReelInProduction()
+        {
+            lock (_lockAccessToQUABERIADataQuery)
+            {
+                try
+                {
+                    if (IsReelAccessValid() && isCurrentReelDataAccess)
+                    {
+                        return currReelAccess.ReelKeyInProduction == GetReelId();
+                    }
+                }
+                catch (Exception e)
+                {
+                    Log.Save(Log.LogType.ISDT, Log.LogLevel.WARNING, this, "IsOpenReelInProduction", e.ToString());
+                }
+            }
+
+            return false;
+        }
+
         /// <summary>
         /// A reel counts as completed only when it can be reached through the data server and has
         /// no stored status changes waiting; only such reels are unlocked.
@@ -922,7 +943,7 @@ namespace SyraTro.Data.Query
         /// <param name="newStatus"></param>
         /// <param name="laneId"></param>
         /// <returns></returns>
-        public bool DefectSetStatus(InspectionModules module, string defId, DefectData.DefectStatusType newStatus, string laneId)
+        public bool DefectSetStatus(InspectionModules module, string defId, DefectData.DefectStatusType newStatus, string laneId = null)
         {
             bool success = false;
 
