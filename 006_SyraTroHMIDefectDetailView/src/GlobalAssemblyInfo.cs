@@ -2,6 +2,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Markup;
 using System.Runtime.Versioning;
+using System.Resources;
 
 // Make internal classes visible to test project
 [assembly: InternalsVisibleTo("DefectDetailView.Test")]

@@ -1,4 +1,3 @@
-using Defects.SrbDataAccess;
 using SyraTro.Logging;
 using System;
 using System.Diagnostics.CodeAnalysis;

@@ -33,7 +33,13 @@ namespace SyraTro.SrbDataAccess
             // this thread sees a non-null context.
             if (syncContext == null)
             {
-                SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext());
+                try
+                {
+                    SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext());
+                }
+                // Mono's WindowsBase has no dispatcher context: the thread then keeps none, and
+                // completions and events run on pool threads.
+                catch (NotImplementedException) { }
                 syncContext = SynchronizationContext.Current;
             }
             dataAccess = new QUABERIADataQuery();
@@ -103,7 +109,7 @@ namespace SyraTro.SrbDataAccess
             Write2Console("srbConnection" + appName + " started on startup function");
             //Load the config file
             string fname = new System.Uri(new System.Uri(Assembly.GetEntryAssembly().Location), @"SrbDataAccessConfig.xml").LocalPath;
-            SrbInterfaceConfig srbConfig = new SrbInterfaceConfig(fname);
+            SrbInterfaceConfig srbConfig = new SrbInterfaceConfig(System.IO.Path.GetDirectoryName(fname));
             if (srbConfig != null)
             {
                 // If loading fails no server is created, so server_comp stays null and OnShutdown

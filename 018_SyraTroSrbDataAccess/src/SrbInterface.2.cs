@@ -8,7 +8,6 @@ using SyraTro.Misc;
 using System.ComponentModel;
 using System.Threading;
 using System.Linq;
-using SyraTro.Data.WcfInterfaces;
 
 namespace SyraTro.SrbDataAccess
 {

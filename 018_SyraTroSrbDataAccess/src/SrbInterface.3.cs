@@ -7,13 +7,7 @@ using Microsoft.Win32;
 
 using SyraTro.Misc;
 
-using SyraTro.Data.Services;
 using SyraTro.Data.Query;
-using SyraTro.DataServer;
-using SyraTro.DataServer.Data;
-using SyraTro.DataServer.DataClient;
-using SyraTro.DataServer.Data.Events;
-using SyraTro.DataServer.Data.Output;
 
 using SyraTro.Reel;
 
@@ -231,11 +225,11 @@ namespace SyraTro.SrbDataAccess
             Write2Console("QADisplayReelData_getValue");
 
             //Formats
-            lanlador.Rcrddscr infoFields_ID = new lanlador.Rcrddscr(
+            lanlador.Rcrddscr infoFields_ID = new lanlador.Rcrddscr(string.Join(";",
                 "REEL_ID", "PROD_ORD_ID", "REEL_DATA_SOURCE", "FIRST_LOCATION",
-                "LAST_LOCATION", "REEL_LENGTH", "GRADE", "STATUS");
-            lanlador.Rcrddscr infoFields_StatusPos = new lanlador.Rcrddscr("STATUS_NAME", "STATUS_POS");
-            lanlador.Rcrddscr Insp_InfoFields_Lane = new lanlador.Rcrddscr("LANE_NO", "LANE_POS", "CAM_ON");
+                "LAST_LOCATION", "REEL_LENGTH", "GRADE", "STATUS"));
+            lanlador.Rcrddscr infoFields_StatusPos = new lanlador.Rcrddscr("STATUS_NAME;STATUS_POS");
+            lanlador.Rcrddscr Insp_InfoFields_Lane = new lanlador.Rcrddscr("LANE_NO;LANE_POS;CAM_ON");
 
             lanlador.Mrcrd result = new lanlador.Mrcrd();
             try

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SyraTro.Data.Query;
 using SyraTro.Reel;
-using SyraTro.Utils;
 using SyraTro.Logging;
 using lanlador;
 
@@ -335,9 +334,8 @@ namespace SyraTro.SrbDataAccess
         Mstr currReelWatchListGenerator()
         {
             Write2Console("-- currReelWatchListGenerator -->>");
-            // The list is built with size 1 but index 1 is also set, so two paths are watched:
-            // notify events and reel acquisition.
-            Mstr watchListString = new Mstr(1);
+            // Two paths are watched: notify events and reel acquisition.
+            Mstr watchListString = new Mstr(2);
 
             watchListString.set(0, "PluginInterface.notify");
             watchListString.set(1, "PluginInterface.reelAcquisition");

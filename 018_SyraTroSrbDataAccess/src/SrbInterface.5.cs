@@ -273,7 +273,7 @@ namespace SyraTro.SrbDataAccess
                     // condition.
                     if (noImageAtAll)
                     {
-                        for (int i = 1; i < defectDetailsCount; ++i)
+                        for (int i = 0; i < defectDetailsCount; ++i)
                         {
                             defectData = defectDetails[i];
                                 if (defectData.ClassInfo.Magnitude > maxMagnitude)

@@ -1,18 +1,7 @@
 using lanlador;
-using lanlador.Grid;
 using System;
 using System.Windows;
-using SyraTro.Common;
-using SyraTro.Common.Data;
-using SyraTro.Common.Enums;
-using SyraTro.Common.Helpers;
-using SyraTro.Common.XmlSettings;
-using SyraTro.Common.Logging;
-using SyraTro.Common.WcfInterfaces;
-using SyraTro.Common.WcfInterfaces.Event;
-using SyraTro.Common.SrbInterfaces;
 using SyraTro.Reel;
-using SyraTro.Common.SrbModule.SrbInterafaces;
 
 namespace SyraTro.SrbDataAccess
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using SyraTro;
 using SyraTro.Reel;
 using SyraTro.Data.Query;
-using SyraTro.Data.WcfInterfaces;
 
 using lanlador;
 using SyraTro.Logging;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using lanlador;
 using SyraTro.Reel;
-using SyraTro.Data.Query.PlantQueryModel;
 using SyraTro.Data.Query;
 using static System.Math;
 using SyraTro.Logging;
@@ -425,7 +424,7 @@ using SyraTro.Logging;
             DateTime currTime = System.DateTime.Now;
             Console.WriteLine(currTime.ToString("dd MMM yyyy - hh:mm:ss") +
              '.' +
-             currTime.Millisecond.ToString("fff") +
+             currTime.Millisecond.ToString("000") +
              " - " + text);
         }
 
@@ -434,7 +433,8 @@ using SyraTro.Logging;
         /// The members are numbered from 0 upward in declaration order, so watch is 0 and undef is
         /// 4.
         /// </summary>
-        enum RessourceQueryType { watch = 0, queryInitial, queryUser, queryQueue, undef };
+        enum RessourceQueryType { watch = 0, queryInitial, queryUser, queryQueue, undef,
+            None = undef, NONE = undef, QAUERYTYPE_NOQUERY = undef, CurrReelWatchlist = watch, OPEN, EVENT, CURRENTREEL, CurrReelSample = CURRENTREEL };
         #endregion query_flag
 
 
@@ -486,7 +486,7 @@ using SyraTro.Logging;
             {
                 // The exception is logged to file together with the configuration directory, and
                 // it is not rethrown.
-                Log.Save(Log.LogType.FILE, Log.LogLevel.ERROR, "SrbInterfaceConfig::GetConfigFromXElement",
+                SyraTro.Logging.Log.Save(SyraTro.Logging.Log.LogType.FILE, SyraTro.Logging.Log.LogLevel.ERROR, "SrbInterfaceConfig::GetConfigFromXElement",
                     string.Format("Cannot construct the SrbInterfaceConfig from the configuration director > {0} <, due reason:", ConfigDirectory), ex.ToString());
                 return false;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using lanlador;
 using System.Threading;
-using SyraTro.Assets;
 using SyraTro.Reel;
 using SyraTro.Data.Query;
 using System.Linq;
@@ -57,21 +56,21 @@ namespace SyraTro.SrbDataAccess
             Write2Console("*                    Setup PQIdle ToolComp");
 
 
-            m_tableAvailableOrderReelData = new IfTable("TableAvailableOrderReelData", this, null, null, null, null, null);
+            m_tableAvailableOrderReelData = new IfTable("QATableAvailableOrderReelData", this, null, null, null, null, null);
 
-            m_postOrderReelId = new IfPost("PostOrderReelId", this, null, null, null);
+            m_postOrderReelId = new IfPost("QAPostOrderReelId", this, null, null, null);
 
-            m_displayDefectClassDefinition = new IfDisplay("DisplayDefectClassDefinition", this, null, null, null, null, null);
+            m_displayDefectClassDefinition = new IfDisplay("QADisplayDefectClassDefinition", this, null, null, null, null, null);
 
-            m_tableDefectData = new IfTable("TableDefectData", this, null, null, null, null, null);
+            m_tableDefectData = new IfTable("QATableDefectData", this, null, null, null, null, null);
 
-            m_displayReelData = new IfDisplay("DisplayReelData", this, null, null, null, null, null);
+            m_displayReelData = new IfDisplay("QADisplayReelData", this, null, null, null, null, null);
 
-            m_currentReelRequest = new IfTrigger("CurrentReelRequest", this, null, null, null);
+            m_currentReelRequest = new IfTrigger("QACurrentReelRequest", this, null, null, null);
 
-            m_toggleRelevance = new IfPost("ToggleRelevance", this, null, null, null);
+            m_toggleRelevance = new IfPost("QAToggleRelevance", this, null, null, null);
 
-            m_unlockReel = new IfPost("UnlockReel", this, null, null, null);
+            m_unlockReel = new IfPost("QAUnlockReel", this, null, null, null);
 
             // Only the value, connect, open, close and respond callbacks are wired for the order
             // location input; the two null slots leave those events unhandled.
@@ -108,7 +107,13 @@ namespace SyraTro.SrbDataAccess
             // which means syncContext always refers to that thread afterwards.
             if (syncContext == null)
             {
-                SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext());
+                try
+                {
+                    SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext());
+                }
+                // Mono's WindowsBase has no dispatcher context: the thread then keeps none, and
+                // completions and events run on pool threads.
+                catch (NotImplementedException) { }
                 syncContext = SynchronizationContext.Current;
             }
 
