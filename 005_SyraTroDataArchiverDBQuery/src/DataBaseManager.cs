@@ -219,7 +219,9 @@ namespace SyraTro.Data.Archiver.DBQuery
             }
 
             connection = new SQLite.SQLiteConnection();
-            connection.ConnectionString = "Data Source= " + dbFile.FullName;
+            // Enlist=False: the archive database never joins an ambient transaction (Mono leaves one
+            // open on a thread that has opened a WCF service host).
+            connection.ConnectionString = "Data Source= " + dbFile.FullName + ";Enlist=False";
             connection.Open();
 
             return connection;

@@ -19,8 +19,8 @@ namespace SyraTro.Data.Archiver.DBQuery
         [DbConfigurationType(typeof(SQLiteConfiguration))]
         private partial class DatabaseContext
         {
-            /// <summary>Opens the SQLite database file given by its full path; the tables are made by CreateDB.</summary>
-            public DatabaseContext(string file) : base(new SQLiteConnection("Data Source=" + file), true) { }
+            /// <summary>Opens the SQLite database file given by its full path (tables made by CreateDB; no ambient transaction, as in OpenConnection).</summary>
+            public DatabaseContext(string file) : base(new SQLiteConnection("Data Source=" + file + ";Enlist=False"), true) { }
         }
 
         /// <summary>

@@ -192,7 +192,7 @@ namespace SyraTro.Data.Archiver
             fsm[States.SetActOrder] = new FSMState(new FSMStateEvDic() { { Events.Trans,  new List<EvGuard>()
             {
                 new EvGuard(check_TypeArchive, null, States.LockOrder),
-                new EvGuard(check_TypeDeleteDataDist, null, States.RemoveOrderDD),
+                new EvGuard(check_TypeDeleteDataDist, null, States.LockOrder),
                 new EvGuard(check_TypeReload, null, States.CopyOrder),
                 new EvGuard(check_TypeDeleteDB, null, States.RemoveOrderDB),
                 new EvGuard(null, null, States.CheckMoreOrders)
@@ -202,7 +202,7 @@ namespace SyraTro.Data.Archiver
             fsm[States.LockOrder] = new FSMState(new FSMStateEvDic() { { Events.Trans, new List<EvGuard>()
             {
                 new EvGuard(check_LockOrderFail, SendStatus, States.Idle),
-                new EvGuard(check_TypeDeleteDataDist, null, States.DeleteOrder),
+                new EvGuard(check_TypeDeleteDataDist, null, States.RemoveOrderDD),
                 new EvGuard(null, null, States.CopyOrder)
             } } }, enter_stLockOrder, null);
             // A reload puts the copied order back into the live data and then removes it from the

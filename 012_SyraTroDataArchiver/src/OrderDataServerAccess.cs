@@ -55,7 +55,9 @@ namespace SyraTro.Data.Archiver
                 System.ServiceModel.NetTcpBinding myBinding = Binds.GetStreamBinding();
                 this._factoryOrder = new ChannelFactory<IOrderProtocolAccess>(myBinding, address);
                 _channelOrder = this._factoryOrder.CreateChannel();
-                ret = _channelOrder.CheckConnection();
+                // One call at a time on the channel: the alive timer and the state machine share it,
+                // and Mono's net.tcp channel fails two calls in flight at once.
+                lock (this) ret = _channelOrder.CheckConnection();
                 checkSendChange();
 
                 if (ret == true)
@@ -85,7 +87,7 @@ namespace SyraTro.Data.Archiver
             {
                 if (this._channelOrder != null)
                 {
-                    return this._channelOrder.CheckConnection();
+                    lock (this) return this._channelOrder.CheckConnection();
                 }
                 return false;
             }
@@ -136,7 +138,7 @@ namespace SyraTro.Data.Archiver
             {
                 if (_channelOrder != null)
                 {
-                    ret = _channelOrder.LockOrderFromExternal(orderId);
+                    lock (this) ret = _channelOrder.LockOrderFromExternal(orderId);
                 }
             }
             catch (Exception ex)
@@ -156,7 +158,7 @@ namespace SyraTro.Data.Archiver
             {
                 if (_channelOrder != null)
                 {
-                    ret = _channelOrder.UnlockOrderFromExternal(orderId);
+                    lock (this) ret = _channelOrder.UnlockOrderFromExternal(orderId);
                 }
             }
             catch (Exception ex)
@@ -176,7 +178,7 @@ namespace SyraTro.Data.Archiver
             {
                 if (_channelOrder != null)
                 {
-                    ret = _channelOrder.IsOrderLocked(orderId);
+                    lock (this) ret = _channelOrder.IsOrderLocked(orderId);
                 }
             }
             catch (Exception ex)

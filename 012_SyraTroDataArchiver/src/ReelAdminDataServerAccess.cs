@@ -58,7 +58,9 @@ namespace SyraTro.Data.Archiver
 
                 // The channel is only proven usable by this call; creating it does not contact the
                 // server.
-                open = _channelReelAdmin.CheckConnection();
+                // One call at a time on the channel: the alive timer and the state machine share it,
+                // and Mono's net.tcp channel fails two calls in flight at once.
+                lock (this) open = _channelReelAdmin.CheckConnection();
                 bool rtn = open;
 
                 // Raises the status event before returning so the archiver's connection counter
@@ -93,7 +95,7 @@ namespace SyraTro.Data.Archiver
             {
                 if (_channelReelAdmin != null)
                 {
-                    return _channelReelAdmin.CheckConnection();
+                    lock (this) return _channelReelAdmin.CheckConnection();
                 }
                 else
                 {
@@ -140,7 +142,8 @@ namespace SyraTro.Data.Archiver
                 // With no channel yet, the call returns false rather than throwing.
                 if (_channelReelAdmin != null)
                 {
-                    OrderFileOpResult OrderRes = _channelReelAdmin.RemoveOrderFromList(orderId);
+                    OrderFileOpResult OrderRes;
+                    lock (this) OrderRes = _channelReelAdmin.RemoveOrderFromList(orderId);
                     // Only OP_RESULT_SUCCESS counts as removed; any other result returns false.
                     if (OrderRes == OrderFileOpResult.OP_RESULT_SUCCESS)
                     {
@@ -161,7 +164,7 @@ namespace SyraTro.Data.Archiver
             {
                 if (_channelReelAdmin != null)
                 {
-                    _channelReelAdmin.UpdateOrderListFromFile(path);
+                    lock (this) _channelReelAdmin.UpdateOrderListFromFile(path);
                 }
             }
             catch (Exception ex)

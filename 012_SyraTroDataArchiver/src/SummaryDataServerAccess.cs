@@ -50,7 +50,9 @@ namespace SyraTro.Data.Archiver
 
                 _factorySummary = new ChannelFactory<ISummaryAccess>(tcpbinding, address);
                 _channelSummary = _factorySummary.CreateChannel();
-                bRet = _channelSummary.CheckConnection();
+                // One call at a time on the channel: the alive timer and the state machine share it,
+                // and Mono's net.tcp channel fails two calls in flight at once.
+                lock (this) bRet = _channelSummary.CheckConnection();
                 checkSendChange();
 
                 if (bRet)
@@ -76,7 +78,7 @@ namespace SyraTro.Data.Archiver
             try
             {
                 if (_channelSummary != null)
-                    return _channelSummary.CheckConnection();
+                    lock (this) return _channelSummary.CheckConnection();
 
                 return false;
             }
@@ -93,7 +95,8 @@ namespace SyraTro.Data.Archiver
             {
                 if (_channelSummary != null)
                 {
-                    var data = _channelSummary.GetAdminSummary(mode, _client);
+                    AvailableData data;
+                    lock (this) data = _channelSummary.GetAdminSummary(mode, _client);
                     foreach(KeyValuePair<string, AvailableOrderReelPathData> kvp in data)
                     {
                         Order order = new Order();

@@ -10,7 +10,7 @@ namespace SyraTro.Reel
 	/// Time and date are kept as strings taken from the current culture's DateTimeOffset text, so
 	/// comparisons between them are plain string comparisons.
 	/// </summary>
-	[System.Runtime.Serialization.DataContract]
+	[System.Runtime.Serialization.DataContract(IsReference = true)]
 	public class DateTimeData
 	{
 		[System.Runtime.Serialization.DataMember]

@@ -7,6 +7,7 @@ namespace SyraTro.Reel
     /// Serializable order record: order number, certainty status and job.
     /// </summary>
     [DataContract]
+    [KnownType(typeof(XReelProtocol.XOrderData))]
     public class OrderData
     {
         public enum StatusType { Standard, Uncertain, Undef, Started, Completed };

@@ -8,7 +8,7 @@ namespace SyraTro.Reel
     /// <summary>
     /// Ordered list of process steps of a reel; the first entry is the initial step.
     /// </summary>
-    [DataContract]
+    [DataContract(IsReference = true)]
     public class ReelProductionData
     {
         [DataMember]

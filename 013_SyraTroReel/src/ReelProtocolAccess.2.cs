@@ -267,7 +267,7 @@ namespace SyraTro.Reel
         }
     }
 
-    [DataContract]
+    [DataContract(IsReference = true)]
     public class ProtocolSectionDef
     {
         [DataMember]
@@ -344,7 +344,7 @@ namespace SyraTro.Reel
 
 
     [KnownType(typeof(XReelProtocolAccess))]
-    [DataContract]
+    [DataContract(IsReference = true)]
     [KnownType(typeof(XProtocolSectionDef))]
     public class ReelProtocolAccess
     {

@@ -691,7 +691,8 @@ namespace SyraTro.Reel
         }
     }
 
-    [DataContract]
+    [DataContract(IsReference = true)]
+    [KnownType(typeof(XReelProtocol.XFormatData))]
     public class Format
     {
         [DataMember]
