@@ -10,6 +10,11 @@ namespace SyraTro.Reel
   public class DefectData : SectionFormatDateTime
   {
     /// <summary>
+    /// Display priority of a defect in the roll map, 0 first; not relevant defects draw with the first.
+    /// </summary>
+    public enum ShowInfoDefectLevel : byte { Priority0, Priority1, Priority2, Priority3, Priority4, NotRelevant = Priority0 }
+
+    /// <summary>
     /// Locations of the defect in the format
     /// </summary>
     [DataMember]
@@ -613,7 +618,8 @@ namespace SyraTro.Reel
       undef,
       creation, other, confirmed, desired, inspection, StatusInvalid,
       DefectStatusEnabled, DefectStatusDisabled, Qualified, check, eAccepted, normal,
-      ACQUIRED, USER_DETECTED, OpeDeleted, OpeReinsp,
+      OpeDeleted, OpeReinsp,
+      ACQUIRED = creation, USER_DETECTED = confirmed,
       NonRelevant = nonrelevant, NotRelevant = nonrelevant, Relevant = relevant,
     };
     /// <summary>
@@ -628,7 +634,7 @@ namespace SyraTro.Reel
       cut,
       undef,
       DLFE, DLSK, LE, EL, PBR, WA, retained, mixed, StatusPartiallyCut, fakelyMaculated, StatusInvalid,
-      MANUAL_SKIP, NONE,
+      MANUAL_SKIP, NONE, confirmed,
       HANDLED = handled, StatusCut = cut,
     };
     /// <summary>
@@ -665,6 +671,14 @@ namespace SyraTro.Reel
   [DataContract]
   public class DefectGroupDataByUseArea
   {
+    /// <summary>
+    /// Winder statuses a group is compared with.
+    /// </summary>
+    public static class TStatus
+    {
+      public const DefectData.DefectWinderStatusType confirmed = DefectData.DefectWinderStatusType.confirmed;
+    }
+
     /// <summary>
     /// for all view types and use areas the same groups are generated
     /// </summary>

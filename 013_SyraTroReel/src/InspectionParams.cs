@@ -37,7 +37,9 @@ namespace SyraTro.Reel
             ADD, DELETE, CHANGEGEOM, CHANGEPARAMS, CHANGEPARARSNEW, CHANGEZORDER,
             Inserted = ADD, InsertedAtVeryBeginning = ADD, ChangedGeom = CHANGEGEOM, ChangedOrder = CHANGEZORDER,
             NoInspectionFlagChanged = CHANGEPARAMS, SensSettingAssignmentChanged = CHANGEPARAMS,
-            start = CHANGEPARAMS, reset = CHANGEPARARSNEW
+            start = CHANGEPARAMS, reset = CHANGEPARARSNEW,
+            Size = CHANGEGEOM, Start = CHANGEGEOM, End = CHANGEGEOM, ParamValue = CHANGEPARAMS, OneParamValue = CHANGEPARAMS,
+            ParamValueCategory = CHANGEPARARSNEW, ParamValueSetId = CHANGEPARARSNEW, OneParamValueNotOverriden = CHANGEPARARSNEW
         }
 
         private readonly InspectionParamGeometriesRanges allParams = new InspectionParamGeometriesRanges();

@@ -15,9 +15,14 @@ namespace SyraTro.Reel
         // sample (sporadic) inspection modules
         sis, barcode, icm, spcolor, rlm,
         // names of the screen, the roll map and the SRB access
-        ccd, TEC, SIS, Lane, mainView, incoCheck, OPERATOR, BARCODE_READER,
-        inspectionmoduletc, inspectionmoduleSIS, inspectionmoduleICM, inspectionmoduleBarCodes, inspectionmoduleIncoCheck, inspectionmoduleRLM,
-        Csm, Sis, Mcd, Bcr, Scc, Rlm, Tc, Icm, Barcode, Spectralcolor
+        ccd, OPERATOR,
+        // each module under the other spellings the parts compare across
+        Lane = ccd, mainView = ccd, inspectionmoduletc = ccd, Csm = ccd, Tc = ccd,
+        SIS = sis, Sis = sis, inspectionmoduleSIS = sis,
+        Mcd = ICM, Icm = ICM, inspectionmoduleICM = ICM,
+        Bcr = barcode, Barcode = barcode, BARCODE_READER = barcode, inspectionmoduleBarCodes = barcode,
+        TEC = spcolor, incoCheck = spcolor, Scc = spcolor, Spectralcolor = spcolor, inspectionmoduleIncoCheck = spcolor,
+        Rlm = RLM, inspectionmoduleRLM = RLM
     }
 
     /// <summary>

@@ -23,7 +23,8 @@ namespace SyraTro.Reel
             SensitivityValue,
             Magnitude,
             undef,
-            DefValByFromAllThreshold, DefValByPerRModuleThreshold, FIXED, Value,
+            DefValByFromAllThreshold, DefValByPerRModuleThreshold, Value,
+            FIXED = Magnitude,
             SensitivityBased = SensitivityValue, MAGNITUDE = Magnitude
         }
         public enum ThresholdDataMode
