@@ -57,6 +57,44 @@ namespace SyraTro.HMI.UserManager
         private void UserManagerControl_Loaded(object sender, RoutedEventArgs e)
         { }
 
+        /// <summary>
+        /// shows MyUsers.ModifiedUser (the logged user at first) in the grids and text boxes;
+        /// false reloads the users from disc first (dropping unsaved changes), true keeps the list
+        /// and lets the name be edited
+        /// </summary>
+        private void InitHMI(bool editName)
+        {
+            if (!editName || MyUsers.Count == 0)
+            {
+                string name = MyUsers.ModifiedUser != null ? MyUsers.ModifiedUser.Name : (_myCurrentUser != null ? _myCurrentUser.Name : "");
+                MyUsers.LoadFromDisc();
+                MyUsers.CurrendUser = MyUsers.Find(_myCurrentUser != null ? _myCurrentUser.Name : "");
+                MyUsers.ModifiedUser = MyUsers.Find(name);
+                if (MyUsers.ModifiedUser.Name.Length == 0)
+                {
+                    MyUsers.ModifiedUser = MyUsers[0];
+                }
+                _isNewUser = false;
+            }
+
+            User user = MyUsers.ModifiedUser;
+            UsersGrid.ItemsSource = MyUsers;
+            UsersGrid.SelectedItem = user;
+            ProfileGrid.ItemsSource = user.Profile;
+            TextBoxName.Text = user.Name;
+            PWBox.Password = user.PassWord;
+            PWBoxConfirm.Password = user.ConfirmPassword;
+            AutoCheckBox.IsChecked = user.AutoLogin;
+
+            TextBoxName.IsEnabled = editName;
+            UsersGrid.IsEnabled = !user.isModified;
+            ButtonNewUser.IsEnabled = !_isNewUser;
+            ButtonDeleteUser.IsEnabled = !_isNewUser;
+            ButtonUserProfil.IsEnabled = MyUserProfiles.IsLoaded;
+            PWBox.IsEnabled = PWBoxConfirm.IsEnabled = AutoCheckBox.IsEnabled = ProfileGrid.IsEnabled = true;
+            OK_Button.IsEnabled = CancelButton.IsEnabled = true;
+        }
+
         private void ButtonNewUser_Click(object sender, RoutedEventArgs e)
         {
             MyUsers.InitNewUser("", "", "empty");
@@ -71,9 +109,9 @@ namespace SyraTro.HMI.UserManager
                 MyUsers.ModifiedUser.isModified = false;
                 MyUsers.ModifiedUser.SaveToArchiv("UserDeleted", MyUsers.ArchivName, _coding_on);
 
-                MyUsers.DeleteUser(MyUsers.ModifiedUser);
-
                 Logging.Log.Save(Logging.Log.LogType.Info, Logging.Log.LogLevel.Full, this, "UserDeleted", MyUsers.ModifiedUser.Name);
+
+                MyUsers.DeleteUser(MyUsers.ModifiedUser);
 
                 bool bOK = MyUsers.SaveToDisc(_coding_on);
             }

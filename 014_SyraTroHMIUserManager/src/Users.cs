@@ -193,7 +193,7 @@ namespace SyraTro.HMI.UserManager
                 {
                     myUserprofiles = new UserProfiles();
                 }
-                UserProfile newprofile = myUserprofiles.InitNewProfile(u.sSupervisor, Logging.Profile.LevelSupervisor);
+                UserProfile newprofile = myUserprofiles.InitNewProfile(u.sSupervisor, (uint)User.eRights.RIGHT_ALL);
 
                 this.InitNewUser(u.sSupervisor, "1234", u.sSupervisor);
             }
