@@ -396,7 +396,7 @@ namespace SyraTro.Reel
             status = newStatus;
         }
 
-        public enum LStatus { accepted, rejected, undef, UseDefined, EnabledBranchUART, DisabledBranchUART, NONE = UseDefined, Active, Deactiv, PERFECT, good }
+        public enum LStatus { accepted, rejected, undef, UseDefined, EnabledBranchUART, DisabledBranchUART, Active, Deactiv, PERFECT, good, NONE = UseDefined }
 
         [DataMember]
         public LStatus Status
