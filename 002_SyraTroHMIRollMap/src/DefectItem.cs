@@ -75,7 +75,7 @@ namespace SyraTro.HMI.RollMap
             _displayManagment = dispManagement;
 
             ItemDataType = ItemDataType.SisData;
-            InspectModule = InspectionModules.inspectionmoduletc;
+            InspectModule = InspectionModules.inspectionmoduleSIS;
 
             DefectItemId = sisMeasureId;
             SisModuleData = moduleData;
@@ -106,7 +106,7 @@ namespace SyraTro.HMI.RollMap
             _displayManagment = dispManagement;
 
             ItemDataType = ItemDataType.IcmData;
-            InspectModule = InspectionModules.inspectionmoduletc;
+            InspectModule = InspectionModules.inspectionmoduleICM;
 
             DefectItemId = icmMeasureId;
             IcmModuleData = moduleData;
@@ -135,7 +135,7 @@ namespace SyraTro.HMI.RollMap
             _displayManagment = dispManagement;
 
             ItemDataType = ItemDataType.BarcodeData;
-            InspectModule = InspectionModules.inspectionmoduletc;
+            InspectModule = InspectionModules.inspectionmoduleBarCodes;
 
 
             DefectItemId = bcMeasureId;
@@ -165,7 +165,7 @@ namespace SyraTro.HMI.RollMap
             _displayManagment = dispManagement;
 
             ItemDataType = ItemDataType.SpectralData;
-            InspectModule = InspectionModules.inspectionmoduletc;
+            InspectModule = InspectionModules.inspectionmoduleIncoCheck;
 
 
             DefectItemId = bcMeasureId;
@@ -195,7 +195,7 @@ namespace SyraTro.HMI.RollMap
             _displayManagment = dispManagement;
 
             ItemDataType = ItemDataType.RlmData;
-            InspectModule = InspectionModules.inspectionmoduletc;
+            InspectModule = InspectionModules.inspectionmoduleRLM;
 
             DefectItemId = rlmMeasureId;
             RlmModuleData = moduleData;
@@ -237,6 +237,23 @@ namespace SyraTro.HMI.RollMap
         // data
 
         public ItemDataType ItemDataType { get; set; }
+
+        /// <summary>
+        /// Item types as the display management names them, and the defect levels it gives the
+        /// sporadic measurements: an error or exceeded measurement is critical (level 5), one
+        /// within its specification simple (level 0).
+        /// </summary>
+        public static class DefectItemDataType
+        {
+            public const SyraTro.HMI.RollMap.ItemDataType Defect = SyraTro.HMI.RollMap.ItemDataType.Defect;
+            public const SyraTro.HMI.RollMap.ItemDataType Startposition = SyraTro.HMI.RollMap.ItemDataType.StartPos;
+            public const ushort ModuleErrorOrExceededM = 5;
+            public const ushort SisSpecification = 0;
+            public const ushort IcmSpecification = 0;
+            public const ushort BarcodeSpecification = 0;
+            public const ushort IncoCheckSpecification = 0;
+            public const ushort RlmSpecification = 0;
+        }
         public InspectionModules InspectModule { get; set; }
         public string DefectItemId { get; set; }
         public double AbsStart { get; set; }

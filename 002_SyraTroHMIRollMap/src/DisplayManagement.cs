@@ -16,7 +16,7 @@ namespace SyraTro.HMI.RollMap
     /// Items are keyed by string, and the dictionaries are rebuilt through LINQ ToDictionary so
     /// that enumeration order follows the sort key.
     /// </summary>
-    public class DisplayManagement
+    public partial class DisplayManagement
     {
         /// <summary>
         /// Enumeration for different elements that can be marked in the roll map.
@@ -2942,10 +2942,10 @@ namespace SyraTro.HMI.RollMap
                                                     // A manual-switch marker is shown only when the
                                                     // switch value is 1. An automatic-status marker is
                                                     // shown only when its status is 1.
-                                                    showMarker = (mark.Switch() == 1) ? true : false;
+                                                    showMarker = ((int)mark.Switch() == 1) ? true : false;
                                                     break;
                                                 case SyraTro.Reel.MarkerType.automaticStatus:
-                                                    showMarker = (mark.Status() == 1) ? true : false;
+                                                    showMarker = ((int)mark.Status() == 1) ? true : false;
                                                     break;
                                                 case SyraTro.Reel.MarkerType.classifiedActivatableByTimer:
                                                     showMarker = (inspectionsClass.AllDefClasses[mark.Type()].ActivateStatus == mark.Status()) ? true : false;

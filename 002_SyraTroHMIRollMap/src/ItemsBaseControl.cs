@@ -344,6 +344,15 @@ namespace SyraTro.HMI.RollMap
         StartPos,
         SyncMarker,
         Undefined,
+        Unknown,
+        Defect,
+        IdSys,
+        // the measurements of the sporadic modules are placed as defects of their module
+        SisData = Defect,
+        IcmData = Defect,
+        BarcodeData = Defect,
+        SpectralData = Defect,
+        RlmData = Defect,
     }
 
     /// <summary>
@@ -353,7 +362,32 @@ namespace SyraTro.HMI.RollMap
     {
         Edit,
         Rewind,
-        Undefined
+        Undefined,
+        OneCameraInspection,
+        // The pieces and the screen name the two modes also by what is done in them: Edit shows
+        // the whole reel on a widened canvas for inspecting and editing it, Rewind a window that
+        // follows the rewinder's position.
+        normal = Edit,
+        InspectionMode = Edit,
+        View = Edit,
+        Classification = Edit,
+        Rewinder = Rewind,
+        offset = Rewind,
+        ProductionReel = Rewind,
+        EvaluationReel = Rewind,
+        Production = Rewind,
+        Maculature = Rewind,
+        OperationModeOffline = Rewind
+    }
+
+    /// <summary>
+    /// How the items place themselves: the whole reel from its start (OverView) or the zoom window
+    /// (ZoomIn)
+    /// <summary>
+    public static class OperationModeStatus
+    {
+        public const OperationMode OverView = OperationMode.Edit;
+        public const OperationMode ZoomIn = OperationMode.Rewind;
     }
 
     /// <summary>
@@ -363,7 +397,11 @@ namespace SyraTro.HMI.RollMap
     {
         Sync,
         ShiftedStop,
-        undefined
+        undefined,
+        DefectMarker,
+        SelectedLane,
+        VisibleLanes,
+        Synchronisation = Sync
     }
 
     public enum MeasDataToShow
@@ -371,14 +409,31 @@ namespace SyraTro.HMI.RollMap
         All,
         OnlyDefects,
         None,
-        Undefined
+        Undefined,
+        GOODONLY,
+        overdetections,
+        NONE,
+        ALWAYS = All,
+        NEVER = None,
+        no_data = None
     }
 
     public enum LaneDisplayDirection
     {
         LeftToRight,
         RightToLeft,
-        Undefined
+        Undefined,
+        Normal,
+        DownTop,
+        BottomToUp = DownTop
+    }
+
+    /// <summary>
+    /// Lane directions as the items name them
+    /// <summary>
+    public static class LaneDirection
+    {
+        public const LaneDisplayDirection BottomToUp = LaneDisplayDirection.BottomToUp;
     }
 
     /// <summary>

@@ -16,11 +16,8 @@ using SyraTro.Reel;
 using System.Linq;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
-using SyraTro.HMI.RollMap.Enum;
 using System.Windows.Threading;
-using SyraTro.HMI.Utilities.Language;
 using SyraTro.HMI.RollMap.Properties;
-using SyraTro.HMI.RollMap.Visuals;
 
 namespace SyraTro.HMI.RollMap
 {

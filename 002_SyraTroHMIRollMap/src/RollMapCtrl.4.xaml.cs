@@ -314,8 +314,8 @@ namespace SyraTro.HMI.RollMap
 
                                         // VisColor must hold at least three bytes, read as R, G,
                                         // B.
-                                        Flag.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(tmpSyncMarkerItem.MarkerDefClass.VisColor[0],
-                                            tmpSyncMarkerItem.MarkerDefClass.VisColor[1], tmpSyncMarkerItem.MarkerDefClass.VisColor[2]));
+                                        Flag.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)tmpSyncMarkerItem.MarkerDefClass.VisColor[0],
+                                            (byte)tmpSyncMarkerItem.MarkerDefClass.VisColor[1], (byte)tmpSyncMarkerItem.MarkerDefClass.VisColor[2]));
                                         Flag.StrokeThickness = 2;
                                         Flag.Stroke = Brushes.Black;
 

@@ -204,7 +204,7 @@ namespace SyraTro.HMI.RollMap
                                             // The ratios are passed by ref and declared once
                                             // outside the loop; they are only read right after
                                             // this call for the same finding.
-                                            visInfo.GetImgCoordsRel(ref leftAbsRatio, ref lenAbsRatio, ref widthRelRatio, ref heightRelRatio);
+                                            visInfo.GetImgCoordsRel(out leftAbsRatio, out lenAbsRatio, out widthRelRatio, out heightRelRatio);
 
                                             if (distanceM < minDistanceM)
                                             {
@@ -343,9 +343,9 @@ namespace SyraTro.HMI.RollMap
                     if (grid != null)
                     {
                         // VisColor must hold at least three bytes, read as red, green and blue.
-                        SolidColorBrush colorGrey = new SolidColorBrush(Color.FromRgb(marker.MarkerDefClass.VisColor[0],
-                                                                                      marker.MarkerDefClass.VisColor[1],
-                                                                                      marker.MarkerDefClass.VisColor[2]));
+                        SolidColorBrush colorGrey = new SolidColorBrush(Color.FromRgb((byte)marker.MarkerDefClass.VisColor[0],
+                                                                                      (byte)marker.MarkerDefClass.VisColor[1],
+                                                                                      (byte)marker.MarkerDefClass.VisColor[2]));
                         SolidColorBrush colorBlack = new SolidColorBrush(System.Windows.Media.Colors.Black);
 
                         // Old rows are cleared first, since the same tooltip grid is reused for

@@ -4,11 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using SyraTro.Data.Exceptions;
 using SyraTro.Data.Query;
-using SyraTro.Data.SchemaSpecial;
-using SyraTro.Data.UTIL;
-using SyraTro.Data.UTIL.Connection;
 using SyraTro.Misc;
 using SyraTro.Reel;
 using SyraTro.HMI.RollMap.EventArguments;
@@ -38,7 +34,7 @@ namespace SyraTro.HMI.RollMap
                         // The first three bytes of VisColor are taken as red, green and blue, so
                         // VisColor needs at least three entries. Only the title row uses this
                         // colour; every other row is black.
-                        SolidColorBrush brush = new SolidColorBrush(Color.FromRgb(marker.MarkerDefClass.VisColor[0], marker.MarkerDefClass.VisColor[1], marker.MarkerDefClass.VisColor[2]));
+                        SolidColorBrush brush = new SolidColorBrush(Color.FromRgb((byte)marker.MarkerDefClass.VisColor[0], (byte)marker.MarkerDefClass.VisColor[1], (byte)marker.MarkerDefClass.VisColor[2]));
 
                         SolidColorBrush blackbrush = new SolidColorBrush(Colors.Black);
 
@@ -223,6 +219,14 @@ namespace SyraTro.HMI.RollMap
             {
                 this._displayManagement.ReadMaculatureFromDB();
             }
+        }
+
+        /// <summary>
+        /// Redraws the whole map, with the statistics unless updateStatistics is false.
+        /// </summary>
+        public void UpdateView(bool updateStatistics = true)
+        {
+            UpdateView(updateStatistics, false);
         }
 
         /// <summary>

@@ -159,6 +159,7 @@ public partial class RollMapCtrl : UserControl
     _macuMouseClickPosX = 0;
     _isNewMacuOp = false;
 
+    _columnLaneCheckWidth = ColumnLaneCheck.Width.Value;
   }
 
   private void _defectsVisual_MouseEnter(object sender, MouseEventArgs e)

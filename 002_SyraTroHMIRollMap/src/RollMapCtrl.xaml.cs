@@ -7,9 +7,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using SyraTro.Reel;
-using SyraTro.Reel.DefectData;
-using SyraTro.Reel.UseAreaStatusData;
-using SyraTro.Reel.ParameterSet;
+using static SyraTro.Reel.DefectData;
+using static SyraTro.Reel.UseAreaStatusData;
 using SyraTro.Data.Query;
 using SyraTro.HMI.Utilities;
 
@@ -163,7 +162,7 @@ namespace SyraTro.HMI.RollMap
                     {
                         _keyStrgIsPressed = false;
                     }
-                    else if (e.Key == Key.Delete && _isEditAllowed)
+                    else if (e.Key == Key.Delete && _isEditAllowed && _displayManagement.GetSelectedMacuCount() == 0)
                     {
                        bool result = this._displayManagement.SwitchSelectedDefectsStatus();
                         // Passing false here makes the finally block call UpdateView(false, true),

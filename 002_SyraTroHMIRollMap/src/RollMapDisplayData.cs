@@ -5,8 +5,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using SyraTro.Reel;
-using SyraTro.Reel.InspectionParams;
-using SyraTro.Reel.ReelParams;
+using static SyraTro.Reel.InspectionParams;
 namespace SyraTro.HMI.RollMap
 {
     public class RewinderLineItem

@@ -298,7 +298,7 @@ namespace SyraTro.HMI.RollMap
                                 
                             if (defectItem.IsDisplayed)
                             {
-                                if (defectItem.ItemDataType == DefectData.ItemDataTypes.IdSys)
+                                if (defectItem.ItemDataType == ItemDataType.IdSys)
                                 {
                                     Rect coordRect = new Rect(defectItem.DisplayCoords.Left, defectItem.DisplayCoords.Top,
                                                               defectItem.DisplayCoords.Width, defectItem.DisplayCoords.Height);
