@@ -316,7 +316,7 @@ namespace SyraTro.Data.Fetch
 							WriteMessage(Log.LogLevel.W, string.Format("Link {0} points outside of the local root path", link));
 							continue;
 						}
-						resultFileName = Path.GetFileNameWithoutExtension(reelFileNameOnly.Replace(@"/", @"\")) + ".dfref";
+						resultFileName = Path.GetFileNameWithoutExtension(reelFileNameOnly.Replace(@"\", @"/")) + ".dfref";
 						resultFile = Path.Combine(_newFetchDirPath, resultFileName);
 						resultFileInserted = Path.Combine(_insertedDirPath, resultFileName);
 						// The key is the path in the inserted folder, because the cleanup below
