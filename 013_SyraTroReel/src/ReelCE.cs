@@ -186,7 +186,8 @@ namespace SyraTro.Reel {
         [System.Runtime.Serialization.DataMemberAttribute]
         private ReelData.ApplicationMode genAppMode;
         public enum ReelDirectionMode {ForwardAsPrint, BackwardAgainstPrint, DirectionFromDataCurrentStep, DirectionFromDataNextStep, undef,
-            MACHINE, eTopToBottom, TopCenterInSpoolOut, Input, AgainstFlow = BackwardAgainstPrint};
+            TopCenterInSpoolOut, AgainstFlow = BackwardAgainstPrint,
+            eTopToBottom = ForwardAsPrint, MACHINE = DirectionFromDataCurrentStep, Input = DirectionFromDataCurrentStep};
         public enum PosInFormatMode {FormatStart, FormatMean, AllPos, EndInFormat, InMeters, relToFormat, CALC, START = FormatStart};
         public enum ReturnMode {Error = -1, Ok, WarningEditMiss, undef, LoadedInitialized, NotLoadedFunctionError, NOK, NotSuccessfull,
             AllDone, DBNothingFound, DBSuccess, FailReadConstProt, ForcedAll, JustLoadProduct, JustUserRight,

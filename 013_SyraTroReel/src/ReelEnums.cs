@@ -15,8 +15,9 @@ namespace SyraTro.Reel
         // sample (sporadic) inspection modules
         sis, barcode, icm, spcolor, rlm,
         // names of the screen, the roll map and the SRB access
-        ccd, OPERATOR,
-        // each module under the other spellings the parts compare across
+        // each module under the other spellings the parts compare across; the main (100 %) inspection
+        // and the operator's edits of its defects are the print inspection
+        ccd = printInspection, OPERATOR = printInspection,
         Lane = ccd, mainView = ccd, inspectionmoduletc = ccd, Csm = ccd, Tc = ccd,
         SIS = sis, Sis = sis, inspectionmoduleSIS = sis,
         Mcd = ICM, Icm = ICM, inspectionmoduleICM = ICM,

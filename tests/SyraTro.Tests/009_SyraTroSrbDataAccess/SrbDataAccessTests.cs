@@ -1,0 +1,156 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Xml.Linq;
+using Xunit;
+
+namespace SyraTro.Tests
+{
+    /// <summary>
+    /// The SRB access program (009+018) started as the README says, against a DataDistributor (016)
+    /// holding one reel with two defect groups (013's sample), on loopback ports; a local client of the lanlador stand-in
+    /// (stubs/lanlador) plays the SRB peer on the program's served ports.
+    /// </summary>
+    public sealed class SrbDataAccessTests : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "srb_" + Guid.NewGuid().ToString("N"));
+        private DataServerProcess server;
+        private Process srb;
+        private TcpClient peer;
+        private StreamReader fromSrb;
+        private StreamWriter toSrb;
+        private readonly System.Text.StringBuilder output = new System.Text.StringBuilder();
+
+        private static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        private static bool WaitFor(Func<bool> done, int seconds)
+        {
+            for (var until = DateTime.Now.AddSeconds(seconds); DateTime.Now < until; Thread.Sleep(250))
+                if (done()) return true;
+            return false;
+        }
+
+        private static bool Accepts(int port)
+        {
+            try { using (var c = new TcpClient()) { c.Connect(IPAddress.Loopback, port); return true; } }
+            catch (SocketException) { return false; }
+        }
+
+        /// <summary>Sends "port verb [argument]" to the stand-in and returns its one-line JSON answer.</summary>
+        private string Ask(string port, string verbAndArgument)
+        {
+            toSrb.WriteLine("srb.localhost." + port + " " + verbAndArgument);
+            try { return fromSrb.ReadLine(); }
+            catch (IOException) { lock (output) throw new TimeoutException(port + " " + verbAndArgument + " got no answer:\n" + output); }
+        }
+
+        public SrbDataAccessTests()
+        {
+            try
+            {
+                server = new DataServerProcess(data => NewReels.Add(data, "M1", "ORDER-S", "REEL-S1"));
+                Assert.True(server.Channel<SyraTro.Data.IOrigReelManagementAccess>("OrigReelManagementAccess").CheckForNewReels("test"));
+
+                // The program in a folder of its own: it reads ../config/syraTro.Query.xml (003).
+                string bin = Path.Combine(root, "bin");
+                Directory.CreateDirectory(bin);
+                foreach (string f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+                    File.Copy(f, Path.Combine(bin, Path.GetFileName(f)));
+                Directory.CreateDirectory(Path.Combine(root, "config"));
+                new XElement("Config", new XElement("DataServerLocationInfo",
+                    new XElement("Server0", new XElement("IP", "127.0.0.1"), new XElement("Port", server.Port))))
+                    .Save(Path.Combine(root, "config", "syraTro.Query.xml"));
+
+                int lanladorPort = FreePort();
+                var start = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "SrbDataAccess.exe") + "\" SrbDataAccessConfig.xml")
+                {
+                    UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
+                    RedirectStandardError = true, WorkingDirectory = bin,
+                };
+                start.EnvironmentVariables["LANLADOR_PORT"] = lanladorPort.ToString();
+                srb = Process.Start(start);
+                srb.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                srb.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                srb.BeginOutputReadLine();
+                srb.BeginErrorReadLine();
+                Assert.True(WaitFor(() => Accepts(lanladorPort), 90), "SrbDataAccess did not open its ports:\n" + output);
+
+                peer = new TcpClient();
+                peer.Connect(IPAddress.Loopback, lanladorPort);
+                peer.ReceiveTimeout = 60000;
+                fromSrb = new StreamReader(peer.GetStream());
+                toSrb = new StreamWriter(peer.GetStream()) { AutoFlush = true };
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        public void Dispose()
+        {
+            try { toSrb?.WriteLine("shutdown"); fromSrb?.ReadLine(); } catch (IOException) { }
+            peer?.Close();
+            if (srb != null)
+            {
+                if (!srb.WaitForExit(10000)) srb.Kill();
+                srb.Dispose();
+            }
+            server?.Dispose();
+            try { Directory.Delete(root, true); } catch (IOException) { }
+        }
+
+        [Fact]
+        public void LatestReel_IsListed_Posted_Shown_AndADefectToggled()
+        {
+            // The order location closes: the program takes the order with the latest reel.
+            Assert.Contains("\"retval\":0", Ask("CurrentOrderLocIdIn", "close"));
+            Assert.Contains("\"attached\":true", Ask("TableAvailableOrderReelData", "attach"));
+            string listed = Ask("TableAvailableOrderReelData", "release");
+            string order = Regex.Match(listed, "\"containsLatestReel([^\"]+)\"").Groups[1].Value;
+            Assert.NotEqual("", order);
+
+            // An order that is neither tagged nor the latest one is not opened.
+            Ask("PostOrderReelId", "attach");
+            Ask("DisplayReelData", "attach");
+            Assert.Contains("\"retval\":0", Ask("PostOrderReelId", "deliver x;NoSuchOrder;NoSuchReel"));
+            Thread.Sleep(1000);
+            Assert.DoesNotContain("REEL_ID", Ask("DisplayReelData", "release"));
+
+            // The latest order's reel, posted with the order tag, is loaded and shown.
+            string reel = "REEL-S1";
+            Assert.Contains("\"retval\":0", Ask("PostOrderReelId", "deliver JalneliaOrderId;" + order + ";" + reel));
+            string shown = null;
+            Assert.True(WaitFor(() => (shown = Ask("DisplayReelData", "release")).Contains("\"REEL_ID\""), 30), shown + "\n" + output);
+            Assert.Contains("\"REEL_LENGTH\":", shown);
+
+            // Its defects are listed, and their values are read by key.
+            Ask("TableDefectData", "attach");
+            var keys = Regex.Matches(Regex.Match(Ask("TableDefectData", "release"), "\"itemlist\":\\[([^\\]]*)\\]").Groups[1].Value, "\"([^\"]+)\"")
+                .Cast<Match>().Select(m => m.Groups[1].Value).ToList();
+            Assert.NotEmpty(keys);
+            string values = Ask("TableDefectData", "query_value " + keys[0] + "|gkey;groupOn;status");
+            Assert.Contains("\"gkey\":\"" + keys[0] + "\"", values);
+            Assert.Contains("\"groupOn\":[", values);
+
+            // Toggling a defect's relevance pushes the changed row to the table's clients.
+            Ask("TableDefectData", "events");
+            Ask("ToggleRelevance", "attach");
+            Assert.Contains("\"retval\":0", Ask("ToggleRelevance", "deliver " + keys[0]));
+            Assert.Contains("\"items\":[\"" + keys[0] + "\"]", Ask("TableDefectData", "events"));
+        }
+    }
+}
