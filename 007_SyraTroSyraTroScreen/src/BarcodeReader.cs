@@ -7,8 +7,8 @@ using SyraTro.SyraTroScreen.EventArguments;
 namespace SyraTro.SyraTroScreen
 {
     /// <summary>
-    /// Reads scanner input on a background thread and raises BarcodeReceivedEvent per received
-    /// chunk.
+    /// Reads scanner input on a background thread and raises BarcodeReceivedEvent per code
+    /// ended by a carriage return.
     /// </summary>
     public class BarcodeReader
     {
@@ -36,6 +36,9 @@ namespace SyraTro.SyraTroScreen
 
         public event EventHandler<BarcodeReceivedEventArgs> BarcodeReceivedEvent;
 
+        // received text not yet ended by a carriage return
+        private string _received = "";
+
         public bool IsOpen
         {
             get => _serialPort?.IsOpen ?? false;
@@ -57,10 +60,16 @@ namespace SyraTro.SyraTroScreen
 
                     if (count > 0)
                     {
-                        // The whole buffer is decoded as one code; a scan split across two polls
-                        // arrives as two events, and handlers run on the read thread, not the UI
-                        // thread.
-                        BarcodeReceivedEvent?.Invoke(this, new BarcodeReceivedEventArgs(Encoding.UTF8.GetString(comBuffer)));
+                        // Input is collected until a carriage return ends a code, so a scan split
+                        // across two polls still arrives as one event, ending with its '\r' as the
+                        // handlers expect. Handlers run on the read thread, not the UI thread.
+                        _received += Encoding.UTF8.GetString(comBuffer, 0, count);
+                        int end;
+                        while ((end = _received.IndexOf('\r')) >= 0)
+                        {
+                            BarcodeReceivedEvent?.Invoke(this, new BarcodeReceivedEventArgs(_received.Substring(0, end + 1)));
+                            _received = _received.Substring(end + 1).TrimStart('\n');
+                        }
                     }
 
                     // Sleeps only after a successful read; a TimeoutException skips this pause and

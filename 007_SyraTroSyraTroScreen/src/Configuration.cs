@@ -4,7 +4,7 @@ using SyraTro.HMI.UserManager;
 using SyraTro.Logging;
 using SyraTro.Misc;
 using SyraTro.Reel;
-using ReelCutDlg;
+using static SyraTro.SyraTroScreen.ReelCutDlg;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -151,6 +151,16 @@ namespace SyraTro.SyraTroScreen {
 		public bool UseTouchpad { get; set; }
 
 		/// <summary>
+		/// The title bar shows the rewinder status while a reel is in rewind.
+		/// </summary>
+		public bool ShowRewinderStatus { get { return StateReelInRewind; } }
+
+		/// <summary>
+		/// Help is offered when a browser for it is configured.
+		/// </summary>
+		public bool IsHelpAvailable { get { return !string.IsNullOrEmpty(WebbrowserPath); } }
+
+		/// <summary>
 		/// True if there is a runable backup of the ordermaster from last edit
 		/// </summary>
 		public bool IsReelInterrupted { get; set; }
@@ -246,7 +256,7 @@ namespace SyraTro.SyraTroScreen {
 					ProductName = XMLElement(formerElement, EXMLTextPositions.ProductName, EXMLTextPositions.ProductNameDef);
 
 					// Startup
-					StartupSubapp = (Subapp)XMLElement(typeof(Subapp), formerElement, EXMLTextPositions.StartupSubapp, Subapp.NotSpecified);
+					StartupSubapp = (Subapp)XMLElement(typeof(Subapp), formerElement, EXMLTextPositions.StartupSubapp, Subapp.Undefined);
 					// Work modes default to enabled, so a file without these entries starts with
 					// all of them on.
 					EnableSubappEdit = XMLElement(formerElement, EXMLTextPositions.EnableSubappEdit, true);
@@ -286,7 +296,7 @@ namespace SyraTro.SyraTroScreen {
 					// 5000 ms.
 					ReelSummaryUpdateInterval = UInt16XMLElement(formerElement, EXMLTextPositions.ReelSummaryUpdateInterval, 5000);
 
-					WindowMode = (WindowMode)XMLElement(typeof(WindowMode), formerElement, EXMLTextPositions.WindowMode, WindowMode.Window);
+					WindowMode = (WindowMode)XMLElement(typeof(WindowMode), formerElement, EXMLTextPositions.WindowMode, WindowMode.Maximized);
 					// The default window is 1280 x 1024 at the screen origin. It is used when no
 					// stored rectangle exists.
 					WindowRect = XMLElement(formerElement, EXMLTextPositions.WindowRect, new Rect(0, 0, 1280, 1024));
@@ -305,7 +315,7 @@ namespace SyraTro.SyraTroScreen {
 					XElement tcElement = auxElement.Element(EXMLTextPositions.TCSection);
 					DispUpdateInterval = XMLElement(tcElement, EXMLTextPositions.DispUpdateInterval, 200);
 					MinRewindDistForUpdate = XMLElement(tcElement, EXMLTextPositions.MinRewindDistForUpdate, 0);
-					HowToShowReelCutDlg = (ReelCutDlgShowMode)XMLElement(typeof(ReelCutDlgShowMode), tcElement, EXMLTextPositions.HowToShowReelCutDlg, ReelCutDlgShowMode.ShowOnAutostart);
+					HowToShowReelCutDlg = (ReelCutDlgShowMode)XMLElement(typeof(ReelCutDlgShowMode), tcElement, EXMLTextPositions.HowToShowReelCutDlg, ReelCutDlgShowMode.AfterLoad);
 
 					// ReelCutter
 					XElement reelCutterElement = auxElement.Element(EXMLTextPositions.ReelCutterSection);
@@ -356,7 +366,7 @@ namespace SyraTro.SyraTroScreen {
 					ProductName = XMLElement(programmElement, EXMLTextPositions.ProductName, EXMLTextPositions.ProductNameDef);
 
 					// Startup
-					StartupSubapp = (Subapp)XMLElement(typeof(Subapp), programmElement, EXMLTextPositions.StartupSubapp, Subapp.NotSpecified);
+					StartupSubapp = (Subapp)XMLElement(typeof(Subapp), programmElement, EXMLTextPositions.StartupSubapp, Subapp.Undefined);
 					EnableSubappEdit = XMLElement(programmElement, EXMLTextPositions.EnableSubappEdit, true);
 					EnableSubappRewind = XMLElement(programmElement, EXMLTextPositions.EnableSubappRewind, true);
 					EnableSubappProtocolViewer = XMLElement(programmElement, EXMLTextPositions.EnableSubappProtocolViewer, true);
@@ -410,14 +420,14 @@ namespace SyraTro.SyraTroScreen {
 					SwitchAppWindowTitle = XMLElement(personalWorkspaceElement, EXMLTextPositions.SwitchAppWindowTitle, EXMLTextPositions.SwitchAppWindowTitleDef);
 					SwitchAppProcName = XMLElement(personalWorkspaceElement, EXMLTextPositions.SwitchAppProcName, string.Empty);
 					SwitchProcArguments = XMLElement(personalWorkspaceElement, EXMLTextPositions.SwitchProcArguments, string.Empty);
-					WindowMode = (WindowMode)XMLElement(typeof(WindowMode), personalWorkspaceElement, EXMLTextPositions.WindowMode, WindowMode.Window);
+					WindowMode = (WindowMode)XMLElement(typeof(WindowMode), personalWorkspaceElement, EXMLTextPositions.WindowMode, WindowMode.Maximized);
 					WindowRect = XMLElement(personalWorkspaceElement, EXMLTextPositions.WindowRect, new Rect(0, 0, 1280, 1024));
 					ReelFilterCategorie = XMLElement(personalWorkspaceElement, EXMLTextPositions.ReelFilterCategorie, string.Empty);
 					ReelFilterText = XMLElement(personalWorkspaceElement, EXMLTextPositions.ReelFilterText, string.Empty);
 					ReelSummaryUpdateInterval = UInt16XMLElement(personalWorkspaceElement, EXMLTextPositions.ReelSummaryUpdateInterval, 5000);
 					DispUpdateInterval = XMLElement(personalWorkspaceElement, EXMLTextPositions.DispUpdateInterval, 200);
 					MinRewindDistForUpdate = XMLElement(personalWorkspaceElement, EXMLTextPositions.MinRewindDistForUpdate, 0);
-					HowToShowReelCutDlg = (ReelCutDlgShowMode)XMLElement(typeof(ReelCutDlgShowMode), personalWorkspaceElement, EXMLTextPositions.HowToShowReelCutDlg, ReelCutDlgShowMode.ShowOnAutostart);
+					HowToShowReelCutDlg = (ReelCutDlgShowMode)XMLElement(typeof(ReelCutDlgShowMode), personalWorkspaceElement, EXMLTextPositions.HowToShowReelCutDlg, ReelCutDlgShowMode.AfterLoad);
 				}
 			} catch (Exception e) {
 				Log.Save(Log.LogType.Dfct, Log.LogLevel.Error, EXMLTextPositions.LogSystem, string.Format("Error while loading config '{0}'", ConfigDirectory), e.ToString());
@@ -426,6 +436,11 @@ namespace SyraTro.SyraTroScreen {
 			return true;
 		}
 
+
+		public bool SaveConfigToFile() {
+			// the service window saves changed user settings, so no backup is made
+			return SaveConfigToFile(false);
+		}
 
 		/// <summary>
 		/// Save information which are contained in a configuration to :ConfigBase.XMLConfigFile

@@ -1,4 +1,5 @@
 using SyraTro.HMI.Utilities;
+using InputMode = SyraTro.HMI.Utilities.InputMode;
 using System.Windows;
 using System.Windows.Input;
 using Application = System.Windows.Application;

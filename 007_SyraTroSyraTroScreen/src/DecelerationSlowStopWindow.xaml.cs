@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SyraTro.HMI.Utilities;
+using InputMode = SyraTro.HMI.Utilities.InputMode;
 
 namespace SyraTro.SyraTroScreen
 {
@@ -84,6 +85,27 @@ namespace SyraTro.SyraTroScreen
                 // set textbox text to keyboard string
                 textBox.Text = keyboard.Text;
             }
+        }
+
+        // Set while one box is filled from the other, so the second TextChanged does not answer.
+        private bool _updating;
+
+        /// <summary>
+        /// Keeps the two boxes in step (time = velocity / deceleration): an edited time gives the
+        /// deceleration, an edited deceleration the time. Text that is not a positive number
+        /// leaves the other box as it is.
+        /// </summary>
+        private void Textbox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            double value;
+            if (_updating || !IsLoaded || !double.TryParse(((TextBox)sender).Text, out value) || value <= 0)
+                return;
+            _updating = true;
+            if (sender == TextBoxDeccTime)
+                TextBoxDecc.Text = (_slowVelocity / value).ToString();
+            else
+                TextBoxDeccTime.Text = (_slowVelocity / value).ToString();
+            _updating = false;
         }
 
         private void ButtonOk_Click(object sender, RoutedEventArgs e)

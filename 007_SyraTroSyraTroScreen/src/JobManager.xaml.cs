@@ -15,6 +15,7 @@ using SyraTro.HMI.Utilities.EventArguments;
 using SyraTro.SyraTroScreen.EventArguments;
 using SyraTro.Data.Query;
 using SyraTro.Logging;
+using SyraTro.Misc;
 
 using NavigationCommands = SyraTro.Commands.NavigationCommands;
 
@@ -142,13 +143,13 @@ namespace SyraTro.SyraTroScreen
       {
         if (((App)Application.Current).Configuration.SelectedReels.Count > 0)
         {
-          // Undefined is treated like Edit. Subapps other than Edit, Rewind and Undefined are
-          // ignored by this button.
-          if ((((App)Application.Current).Configuration.ActualSubapp == EDetectionSubappType.Undefined) || (((App)Application.Current).Configuration.ActualSubapp == EDetectionSubappType.Edit))
+          // Undefined and ProtocolViewer are treated like Edit (the protocol viewer opens the
+          // edit roll map read-only). Other subapps are ignored by this button.
+          if ((((App)Application.Current).Configuration.ActualSubapp == Subapp.Undefined) || (((App)Application.Current).Configuration.ActualSubapp == Subapp.Edit) || (((App)Application.Current).Configuration.ActualSubapp == Subapp.ProtocolViewer))
           {
             NavigationCommands.ReelSelectedInEditMode.Execute(null, null);
           }
-          else if (((App)Application.Current).Configuration.ActualSubapp == EDetectionSubappType.Rewind)
+          else if (((App)Application.Current).Configuration.ActualSubapp == Subapp.Rewind)
           {
             NavigationCommands.ReelSelectedInRewindMode.Execute(null, null);
           }
@@ -286,8 +287,8 @@ namespace SyraTro.SyraTroScreen
         ((App)Application.Current).Configuration.SelectedReels = reels;
       else ((App)Application.Current).Configuration.SelectedReels = null;
 
-      // A selection event (as opposed to a click) opens the subapp right away. Edit, Undefined and
-      // Rewind act only on exactly one reel. PDFReport accepts one or more reels. Any other subapp
+      // A selection event (as opposed to a click) opens the subapp right away. Edit, Undefined,
+      // ProtocolViewer and Rewind act only on exactly one reel. PDFReport accepts one or more reels. Any other subapp
       // does nothing here.
       if (((App)Application.Current).Configuration.SelectedReels != null)
       {
@@ -295,23 +296,24 @@ namespace SyraTro.SyraTroScreen
 
         if (((App)Application.Current).Configuration.SelectedReels.Count == 1)
         {
-          if ((((App)Application.Current).Configuration.ActualSubapp == EDetectionSubappType.Undefined) ||
-              (((App)Application.Current).Configuration.ActualSubapp == EDetectionSubappType.Edit))
+          if ((((App)Application.Current).Configuration.ActualSubapp == Subapp.Undefined) ||
+              (((App)Application.Current).Configuration.ActualSubapp == Subapp.Edit) ||
+              (((App)Application.Current).Configuration.ActualSubapp == Subapp.ProtocolViewer))
           {
             NavigationCommands.ReelSelectedInEditMode.Execute(null, null);
           }
-          else if (((App)Application.Current).Configuration.ActualSubapp == EDetectionSubappType.Rewind)
+          else if (((App)Application.Current).Configuration.ActualSubapp == Subapp.Rewind)
           {
             NavigationCommands.ReelSelectedInRewindMode.Execute(null, null);
           }
-          else if (((App)Application.Current).Configuration.ActualSubapp == EDetectionSubappType.PDFReport)
+          else if (((App)Application.Current).Configuration.ActualSubapp == Subapp.Report)
           {
             NavigationCommands.ReelSelectedInPDFReportMode.Execute(null, null);
           }
         }
         else if (((App)Application.Current).Configuration.SelectedReels.Count > 1)
         {
-          if (((App)Application.Current).Configuration.ActualSubapp == EDetectionSubappType.PDFReport)
+          if (((App)Application.Current).Configuration.ActualSubapp == Subapp.Report)
           {
             NavigationCommands.ReelSelectedInPDFReportMode.Execute(null, null);
           }
@@ -388,8 +390,8 @@ namespace SyraTro.SyraTroScreen
       // The machine selector is shown only in Rewind outside window mode, in PDFReport, or in
       // Undefined, and only when at least one data server location is configured. In every other
       // case the row is collapsed to zero height.
-      if ((((App)Application.Current).Configuration.ActualSubapp == EDetectionSubappType.Rewind && ((App)Application.Current).Configuration.WindowMode != EWindowMode.WindowMode ||
-        ((App)Application.Current).Configuration.ActualSubapp == EDetectionSubappType.PDFReport || ((App)Application.Current).Configuration.ActualSubapp == EDetectionSubappType.Undefined) &&
+      if ((((App)Application.Current).Configuration.ActualSubapp == Subapp.Rewind && ((App)Application.Current).Configuration.WindowMode != WindowMode.Maximized ||
+        ((App)Application.Current).Configuration.ActualSubapp == Subapp.Report || ((App)Application.Current).Configuration.ActualSubapp == Subapp.Undefined) &&
         (((App)Application.Current).DataServer != null) &&
         (((App)Application.Current).DataServer.Configuration != null) &&
         (((App)Application.Current).DataServer.Configuration.DataServerLocationInfoList != null) &&
@@ -424,7 +426,7 @@ namespace SyraTro.SyraTroScreen
       // PDFReport shows every identification column. All other subapps show only Ordername. Each
       // category gets an entry in both branches, so the grid receives a full map.
       Dictionary<EFilterCategory, bool> dict = new Dictionary<EFilterCategory, bool>();
-      if (((App)Application.Current).Configuration.ActualSubapp == EDetectionSubappType.PDFReport)
+      if (((App)Application.Current).Configuration.ActualSubapp == Subapp.Report)
       {
         dict.Add(EFilterCategory.Ordernumber, true);
         dict.Add(EFilterCategory.Ordername, true);
@@ -452,16 +454,16 @@ namespace SyraTro.SyraTroScreen
       // Undefined, Edit and Rewind force single selection. Other subapps keep the control's
       // current setting, which lets PDFReport handle several reels in
       // ReelSelectViewCtrl_ReelSelectedEvent.
-      if (((App)Application.Current).Configuration.ActualSubapp == EDetectionSubappType.Undefined)
+      if (((App)Application.Current).Configuration.ActualSubapp == Subapp.Undefined)
       {
         ReelSelectViewCtrl.IsMultiselect = false;
       }
-      else if (((App)Application.Current).Configuration.ActualSubapp == EDetectionSubappType.Edit)
+      else if (((App)Application.Current).Configuration.ActualSubapp == Subapp.Edit)
       {
         ReelSelectViewCtrl.IsMultiselect = false;
 
       }
-      else if (((App)Application.Current).Configuration.ActualSubapp == EDetectionSubappType.Rewind)
+      else if (((App)Application.Current).Configuration.ActualSubapp == Subapp.Rewind)
       {
         ReelSelectViewCtrl.IsMultiselect = false;
       }
@@ -516,13 +518,56 @@ namespace SyraTro.SyraTroScreen
 
 
     /// <summary>
+    /// Fetches the reel list for the control's current filter from the data server and hands it
+    /// to the grid, with the interrupted reel and the unit it marks.
+    /// </summary>
+    void ActualizeDataGrid()
+    {
+      Configuration cfg = ((App)Application.Current).Configuration;
+      ReelSelectViewCtrl.UseTouchpad = cfg.UseTouchpad;
+      ReelSelectViewCtrl.IsRewindSubapp = cfg.ActualSubapp == Subapp.Rewind;
+      ReelSelectViewCtrl.IsReelInterrupted = cfg.IsReelInterrupted;
+      ReelSelectViewCtrl.InterruptedOrderId = cfg.InterruptedOrderId;
+      ReelSelectViewCtrl.InterruptedSubreelId = cfg.InterruptedSubreelId;
+      ReelSelectViewCtrl.FormatBaseUnit = UnitDividers.GetFormatBaseUnit();
+      ReelSelectViewCtrl.FormatBaseUnitDivider = UnitDividers.GetFormatBaseUnitDivider();
+      List<AvailableReel> reels = null;
+      if (((App)Application.Current).DataServer != null)
+        reels = ((App)Application.Current).DataServer.GetOrderFilterSummary(ReelSelectViewCtrl.EFilterCategorie, ReelSelectViewCtrl.FilterText, ReelSelectViewCtrl.FilterStartDate, ReelSelectViewCtrl.FilterEndDate);
+      ReelSelectViewCtrl.ReelList = reels ?? new List<AvailableReel>();
+    }
+
+    /// <summary>
+    /// Shows the buttons the work area uses, enables them by the selection, and shows the data
+    /// server's name and connection state.
+    /// </summary>
+    void ActualizeButtonsAndStatus()
+    {
+      Configuration cfg = ((App)Application.Current).Configuration;
+      int selected = cfg.SelectedReels == null ? 0 : cfg.SelectedReels.Count;
+      bool connected = ((App)Application.Current).IsDataserverConnected;
+      bool report = cfg.ActualSubapp == Subapp.Report;
+
+      ColumnButtonOpen.Width = new GridLength(report ? 0 : _columnButtonsWidth);
+      ColumnButtonReport.Width = new GridLength(report ? _columnButtonsWidth : 0);
+      ButtonOpen.IsEnabled = connected && selected == 1;
+      ButtonPDFReport.IsEnabled = connected && selected > 0;
+      ButtonPDFLabel.IsEnabled = connected && selected > 0;
+      ButtonLaneCut.IsEnabled = connected && selected > 0;
+      ButtonHide.IsEnabled = connected && selected == 1;
+      ButtonSetReelId.IsEnabled = connected && selected > 0;
+
+      LabelConnect.Content = ((App)Application.Current).DataServer != null ? ((App)Application.Current).DataServer.Name : "";
+      StatusLEDConnect.Status = connected ? LEDStatus.Green : LEDStatus.Red;
+    }
+
+    /// <summary>
     /// Barcode empfangen
     /// </summary>
     protected void BarcodeReader_BarcodeReceivedEvent(object sender, BarcodeReceivedEventArgs e)
     {
-      // Everything from the first carriage return onward is cut off. If the scanned text has no
-      // '\r', IndexOf returns -1 and Remove throws, so the reader's data must end with a carriage
-      // return.
+      // Everything from the first carriage return onward is cut off. The reader raises one event
+      // per code, ended by '\r'.
       string tmpText = e.Barcode.Remove(e.Barcode.IndexOf('\r'));
       string strOrderId = null;
       string strUniqueReelId = null;
@@ -534,7 +579,7 @@ namespace SyraTro.SyraTroScreen
         if (((App)Application.Current).Configuration.EnableBarcodeReader == true)
         {
           // Suche in der Datenbank nach dem Barcode
-          if (((App)Application.Current).DataServer.GetOrderAndReelFromBarcodeId(tmpText, ref strOrderId, ref strUniqueReelId) == true)
+          if (((App)Application.Current).DataServer.GetOrderAndReelFromBarcodeId(tmpText, out strOrderId, out strUniqueReelId) == true)
           {
             if (strOrderId != String.Empty)
             {

@@ -6,6 +6,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Interop;
 using System.Windows.Input;
 using SyraTro.HMI.Utilities;
+using InputMode = SyraTro.HMI.Utilities.InputMode;
 using SyraTro.Misc;
 using SyraTro.HMI.RollMap;
 using SyraTro.Logging;
@@ -546,7 +547,7 @@ namespace SyraTro.SyraTroScreen
                     CutPatternCtrl.LaneEnumeration = DataServer.GetLaneDataEnumeration();
                     // GetLanes also reports through isEditable whether the lanes may be changed.
                     // That value controls every input and the OK button.
-                    CutPatternCtrl.LaneDict = DataServer.GetLanes(ref isEditable);
+                    CutPatternCtrl.LaneDict = DataServer.GetLanes(out isEditable);
                     _lanesCount = CutPatternCtrl.LaneDict.Count;
 
                     DlgIsEditable = isEditable;

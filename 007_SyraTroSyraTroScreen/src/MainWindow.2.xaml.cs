@@ -26,7 +26,7 @@ namespace SyraTro.SyraTroScreen
         /// </summary>
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            // Host name and port are filled in by PlaceControl.IsTwinCATAvailable through ref.
+            // Host name and port are filled in by PlaceControl.IsTwinCATAvailable through out.
             // They stay empty and 0 unless the startup subapp is Rewind.
             string hostNameControl = "";
             int portControl = 0;
@@ -42,7 +42,7 @@ namespace SyraTro.SyraTroScreen
                     Title = ((App)Application.Current).Configuration.ProductName;
                     switch (((App)Application.Current).Configuration.WindowMode)
                     {
-                        case SyraTro.HMI.Utilities.WindowMode.Maximized:
+                        case WindowMode.Maximized:
                             SyraTro.HMI.Utilities.SplashScreen.BeginDisplay(Properties.Resources.SplashScreenMsgAppLoading + Assembly.GetExecutingAssembly().GetName().Version.ToString());
                             SyraTro.HMI.Utilities.SplashScreen.Loading(FindResource(Properties.Resources.ResourceTranslateStartupSyraTroScreen68Key).ToString());
                             WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
@@ -65,13 +65,13 @@ namespace SyraTro.SyraTroScreen
                             break;
                         // TC_Parallel always runs borderless and maximized, whatever subapp is
                         // enabled.
-                        case SyraTro.HMI.Utilities.WindowMode.TC_Parallel:
+                        case WindowMode.TC_Parallel:
                             WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
                             WindowState = System.Windows.WindowState.Maximized;
                             WindowStyle = System.Windows.WindowStyle.None;
                             ResizeMode = System.Windows.ResizeMode.NoResize;
                             break;
-                        case SyraTro.HMI.Utilities.WindowMode.TC_Integrated:
+                        case WindowMode.TC_Integrated:
                             WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
                             // WindowState must be Normal here. In WPF a maximized window ignores
                             // Left, Top, Width and Height, so the configured rectangle below would
@@ -135,6 +135,7 @@ namespace SyraTro.SyraTroScreen
                 CommandBindings.Add(new CommandBinding(SyraTro.Commands.NavigationCommands.ShowReelManagerInReportMode, CmdHandleShowReelManagerInReportModeExecuted, CmdHandleShowReelManagerInReportModeCanExecute));
                 CommandBindings.Add(new CommandBinding(SyraTro.Commands.NavigationCommands.ShowServiceInEditMode, CmdHandleShowServiceInEditModeExecuted, CmdHandleShowServiceInEditModeCanExecute));
                 CommandBindings.Add(new CommandBinding(SyraTro.Commands.NavigationCommands.ShowServiceInRewindMode, CmdHandleShowServiceInRewindModeExecuted, CmdHandleShowServiceInRewindModeCanExecute));
+                CommandBindings.Add(new CommandBinding(SyraTro.Commands.NavigationCommands.ShowServiceInReportMode, CmdHandleShowServiceInReportModeExecuted, CmdHandleShowServiceInRewindModeCanExecute));
                 CommandBindings.Add(new CommandBinding(SyraTro.Commands.NavigationCommands.ReelSelectedInEditMode, CmdHandleReelSelectedInEditModeExecuted));
                 CommandBindings.Add(new CommandBinding(SyraTro.Commands.NavigationCommands.ReelSelectedInPDFReportMode, CmdHandleReelSelectedInPDFReportModeExecuted));
                 CommandBindings.Add(new CommandBinding(SyraTro.Commands.NavigationCommands.ReelSelectedInPDFLabelMode, CmdHandleReelSelectedInPDFLabelModeExecuted));
@@ -274,7 +275,7 @@ namespace SyraTro.SyraTroScreen
                 // TwinCAT connection check
                 if (((App)Application.Current).Configuration.StartupSubapp == Subapp.Rewind)
                 {
-                    bool success = PlaceControl.IsTwinCATAvailable(ref hostNameControl, ref portControl);
+                    bool success = PlaceControl.IsTwinCATAvailable(out hostNameControl, out portControl);
                     SyraTro.HMI.Utilities.SplashScreen.Loading(FindResource(Properties.Resources.ResourceTranslateStartupSyraTroScreen80Key).ToString().Replace(Properties.Resources.ReplacementSymbolIP, hostNameControl).Replace(Properties.Resources.ReplacementSymbolPort, portControl.ToString()));
                     DateTime timeStart = DateTime.Now;
                     while (success == false && (DateTime.Now - timeStart).TotalSeconds < 10)
@@ -282,7 +283,7 @@ namespace SyraTro.SyraTroScreen
                         // Math.Round turns the remaining time into whole seconds. For example,
                         // after 2.6 s, 10 - 2.6 = 7.4 is shown as 7.
                         SyraTro.HMI.Utilities.SplashScreen.Loading(FindResource(Properties.Resources.ResourceTranslateStartupSyraTroScreen81Key).ToString().Replace(Properties.Resources.ReplacementSymbolIP, hostNameControl).Replace(Properties.Resources.ReplacementSymbolPort, (Math.Round(10 - (DateTime.Now - timeStart).TotalSeconds)).ToString()));
-                        success = PlaceControl.IsTwinCATAvailable(ref hostNameControl, ref portControl);
+                        success = PlaceControl.IsTwinCATAvailable(out hostNameControl, out portControl);
                     }
                 }
 

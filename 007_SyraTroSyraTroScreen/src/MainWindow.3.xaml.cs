@@ -160,7 +160,7 @@ namespace SyraTro.SyraTroScreen
         {
             try
             {
-                SyraTro.HMI.UserManager.LoginWindow window = new SyraTro.HMI.UserManager.LoginWindow(((App)Application.Current).Configuration.LoggedUser);
+                LoginWindow window = new LoginWindow(((App)Application.Current).Configuration.LoggedUser);
                 bool? bOK = window.ShowDialog();
                 // Cancelling the dialog or picking an operator with an empty name keeps the
                 // current user; the service view is still refreshed and the sub-app check below
@@ -184,7 +184,7 @@ namespace SyraTro.SyraTroScreen
                 Log.Save(Log.LogType.DEBUG, Log.LogLevel.INFO, this, "CmdHandleChangeUserExecuted", ((App)(Application.Current)).Configuration.LoggedUser.Name);
 
                 // if no admin make it redefect or edit
-                if (((App)Application.Current).Configuration.ActualSubapp == Subapp.EDIT_SUBAPP)
+                if (((App)Application.Current).Configuration.ActualSubapp == Subapp.Edit)
                 {
                     if (!((App)(Application.Current)).Configuration.LoggedUser.has_RIGHT_ADMINREELS())
                     {
@@ -495,7 +495,7 @@ namespace SyraTro.SyraTroScreen
             try
             {
                 // Actual sub app
-                ((App)(Application.Current)).Configuration.ActualSubapp = Subapp.EDIT_SUBAPP;
+                ((App)(Application.Current)).Configuration.ActualSubapp = Subapp.Edit;
                 ((App)(Application.Current)).Configuration.ActualSubappName = this.FindResource("TxtTabButtonBarEditCaption").ToString();
 
                 // The licence is re-checked each time edit is selected, so a returned or removed

@@ -7,6 +7,7 @@ namespace SyraTro.SyraTroScreen
     using System.Windows;
     using System.Windows.Input;
     using SyraTro.Commands;
+    using NavigationCommands = SyraTro.Commands.NavigationCommands;
     using SyraTro.HMI.RollMap;
     using SyraTro.HMI.UserManager;
     using SyraTro.Logging;
@@ -31,11 +32,11 @@ namespace SyraTro.SyraTroScreen
         {
             try
             {
-                ((App)Application.Current).Configuration.ActualSubapp = SyraTro.Commands.Subapp.Rewind;
+                ((App)Application.Current).Configuration.ActualSubapp = Subapp.Rewind;
                 ((App)Application.Current).Configuration.ActualSubappName = this.FindResource("SubappRewind").ToString(); ;
-                // Rewind and Report both switch to inspection licensing, and the protocol viewer
-                // switches to edit licensing. ReelAdmin leaves the licence mode as it was.
-                this.updateLicenseManagement(SyraTro.Data.LicenseMode.LICMODE_INSPECTION, SyraTro.Data.ServiceMode.INSPECTIONMODE);//Define: Menu selection is inspection
+                // Rewind, Report and the protocol viewer re-check the licence for the work area
+                // just set (App.SubAppNeedsDongleLicense). ReelAdmin leaves the licence as it was.
+                this.updateLicenseManagement(5, 50);//Define: Menu selection is inspection
 
                 // The button bar is swapped before the main content, and both are in place before
                 // the navigation path and the recovery prompt.
@@ -130,13 +131,37 @@ namespace SyraTro.SyraTroScreen
         }
 
         /// <summary>
+        /// Handle the SelectSubapp{Edit,Rewind,Report,ProtocolViewer} commands: a work area can be
+        /// chosen when the configuration enables it.
+        /// </summary>
+        private void CmdHandleSelectSubappEditCanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = ((App)(Application.Current)).Configuration.EnableSubappEdit;
+        }
+
+        private void CmdHandleSelectSubappRewindCanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = ((App)(Application.Current)).Configuration.EnableSubappRewind;
+        }
+
+        private void CmdHandleSelectSubappReportCanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = ((App)(Application.Current)).Configuration.EnableSubappReport;
+        }
+
+        private void CmdHandleSelectSubappProtocolViewerCanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = ((App)(Application.Current)).Configuration.EnableSubappProtocolViewer;
+        }
+
+        /// <summary>
         /// Handles the SelectSubappReelAdmin command
         /// </summary>
         private void CmdHandleSelectSubappReelAdminExecuted(object sender, ExecutedRoutedEventArgs e)
         {
             try
             {
-                ((App)Application.Current).Configuration.ActualSubapp = SyraTro.Commands.Subapp.ReelAdmin;
+                ((App)Application.Current).Configuration.ActualSubapp = Subapp.ReelAdmin;
                 ((App)Application.Current).Configuration.ActualSubappName = this.FindResource("SubappReelAdmin").ToString(); ;
 
                 // ReelAdmin has no side buttons, so the empty bar takes their place.
@@ -170,9 +195,9 @@ namespace SyraTro.SyraTroScreen
         {
             try
             {
-                ((App)Application.Current).Configuration.ActualSubapp = SyraTro.Commands.Subapp.ProtocolView;
+                ((App)Application.Current).Configuration.ActualSubapp = Subapp.ProtocolViewer;
                 ((App)Application.Current).Configuration.ActualSubappName = this.FindResource("SubappProtocolView").ToString(); ;
-                this.updateLicenseManagement(SyraTro.Data.LicenseMode.LICMODE_EDIT, SyraTro.Data.ServiceMode.EDITMODE);//Define: Menu selection is edit mode
+                this.updateLicenseManagement(5, 50);//Define: Menu selection is edit mode
 
                 ContentPresenterVerticalButtonBarEdit.Content = _wndTabButtonBarEdit.RootGrid;
                 ContentPresenterMain.Content = _wndJobmanager.RootGrid;
@@ -197,9 +222,9 @@ namespace SyraTro.SyraTroScreen
         {
             try
             {
-                ((App)Application.Current).Configuration.ActualSubapp = SyraTro.Commands.Subapp.Report;
+                ((App)Application.Current).Configuration.ActualSubapp = Subapp.Report;
                 ((App)Application.Current).Configuration.ActualSubappName = this.FindResource("SubappReport").ToString(); ;
-                this.updateLicenseManagement(SyraTro.Data.LicenseMode.LICMODE_INSPECTION, SyraTro.Data.ServiceMode.INSPECTIONMODE);//Define: Menu selection is inspection
+                this.updateLicenseManagement(5, 50);//Define: Menu selection is inspection
 
                 ContentPresenterVerticalButtonBarEdit.Content = _wndTabButtonBarReport.RootGrid;
                 ContentPresenterMain.Content = _wndJobmanager.RootGrid;
@@ -377,6 +402,27 @@ namespace SyraTro.SyraTroScreen
             {
                 Log.Save(Log.LogType.ERROR, Log.LogLevel.NORMAL, this,
                     "CmdHandleShowServiceInRewindModeExecuted", ex.ToString());
+                throw ex;
+            }
+        }
+
+        /// <summary>
+        /// Handles the ShowServiceInReportMode command (its CanExecute is the rewind one: no reel open, a user logged in)
+        /// </summary>
+        private void CmdHandleShowServiceInReportModeExecuted(object sender, ExecutedRoutedEventArgs e)
+        {
+            try
+            {
+                ContentPresenterMain.Content = _wndService.RootGrid;
+
+                NavigationCommands.NavigationPath.Execute(((App)Application.Current).Configuration.ActualSubappName +
+                    @" - " + this.FindResource("ModeInspection").ToString() +
+                    @" - " + this.FindResource("SubappReport").ToString(), null);
+            }
+            catch (Exception ex)
+            {
+                Log.Save(Log.LogType.ERROR, Log.LogLevel.NORMAL, this,
+                    "CmdHandleShowServiceInReportModeExecuted", ex.ToString());
                 throw ex;
             }
         }

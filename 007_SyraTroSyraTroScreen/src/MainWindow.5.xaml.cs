@@ -182,7 +182,7 @@ namespace SyraTro.SyraTroScreen
             try
             {
                 TouchMessageBoxResult result;
-                if(((App)Application.Current).Configuration.LoggedUser != null && ((App)Application.Current).Configuration.ActualSubapp == SyraTro.Common.Enums.Subapplications.OnBoardOperation &&
+                if(((App)Application.Current).Configuration.LoggedUser != null && ((App)Application.Current).Configuration.ActualSubapp == Subapp.Edit &&
                         ((App)Application.Current).Configuration.LoggedUser.has_RIGHT_EDITREEL_EDITMODE())
                 {
                     result = HMI.Utilities.TouchMessageBox.Show(FindResource("MENUITEM_ONBOARD_OPERATION").ToString(),
@@ -232,7 +232,7 @@ namespace SyraTro.SyraTroScreen
                     ((App)Application.Current).Configuration.StateReelInEdit = false;
                     // Runs after the state flag is cleared, so the licence handling sees the reel
                     // as no longer in edit.
-                    updateLicenseManagement(true, false);
+                    updateLicenseManagement(5, 50);
 
                     ContentPresenterMain.Content = _wndJobmanager.RootGrid;
                     _wndTabButtonBarEdit.RadioButtonReelManager.IsChecked = false;

@@ -8,12 +8,9 @@ using System.Windows.Input;
 using SyraTro.Misc;
 using SyraTro.Commands;
 using SyraTro.Logging;
-using SyraTro.Utilities;
 using SyraTro.Data;
 using SyraTro.HMI.Utilities;
-using SyraTro.HMI.Widgets;
 using SyraTro.HMI.UserManager;
-using SyraTro.Data.Events;
 using SyraTro.Data.Query;
 using SyraTro.Reel;
 using SyraTro.Placement;
@@ -48,7 +45,7 @@ namespace SyraTro.SyraTroScreen
                     Dictionary<string, double[]> thresholds = new Dictionary<string, double[]>();
                     DefectLevelClassData defectLevelClassData;
                     Dictionary<string, InspectionDefClass> inspClasses = inspDefDef.AllDefClasses;
-                    if (((App)Application.Current).Configuration.DefectLevelThresholdMode == Configuration.DEFECT_THRESHOLDS_MODE.MAGNITUDE)
+                    if (((App)Application.Current).Configuration.DefectLevelThresholdMode == DefectLevelClassData.ThresholdMode.Magnitude)
                     {
                         foreach (string key in inspClasses.Keys)
                         {
@@ -104,7 +101,7 @@ namespace SyraTro.SyraTroScreen
                                         // severe. The cast assumes every class here is an
                                         // InspectionValueDefClass, and any other class type throws
                                         // an InvalidCastException.
-                                        double[] actDefect = FilterUtilities.GetTwoThresholdsFromDefectMinMaxValue(minMaxDefValues[key], (((InspectionValueDefClass)inspClasses[key]).ValOrientation == InspectionValueDefClass.ORIENTATION.VALMAX ? true : false));
+                                        double[] actDefect = FilterUtilities.GetTwoThresholdsFromDefectMinMaxValue(minMaxDefValues[key], (((InspectionValueDefClass)inspClasses[key]).ValOrientation == InspectionValueDefClass.ValueOrientation.positive ? true : false));
                                         if (actDefect != null)
                                         {
                                             thresholds.Add(key, actDefect);
@@ -127,9 +124,9 @@ namespace SyraTro.SyraTroScreen
                     }
                     ((ReelDataQuery)((App)Application.Current).DataServer).CalcDefectLevelClassAssigns(defectLevelClassData);
                 }
-                ((App)Application.Current).Configuration.StateReelInEdit      = (((App)Application.Current).Configuration.ActualSubapp == Configuration.SUBAPP.ROLLMAP_EDIT)      ? true : false;
-                ((App)Application.Current).Configuration.StateReelInProtocolView = (((App)Application.Current).Configuration.ActualSubapp == Configuration.SUBAPP.REWIND_PROTOCOL)   ? true : false;
-                ((App)Application.Current).Configuration.StateReelInRewind       = (((App)Application.Current).Configuration.ActualSubapp == Configuration.SUBAPP.ROLLMAP_REWIND) ? true : false;
+                ((App)Application.Current).Configuration.StateReelInEdit      = (((App)Application.Current).Configuration.ActualSubapp == Subapp.Edit)      ? true : false;
+                ((App)Application.Current).Configuration.StateReelInProtocolView = (((App)Application.Current).Configuration.ActualSubapp == Subapp.ProtocolViewer)   ? true : false;
+                ((App)Application.Current).Configuration.StateReelInRewind       = (((App)Application.Current).Configuration.ActualSubapp == Subapp.Rewind) ? true : false;
                 // SelectedReels must contain at least one reel. Otherwise indexing throws and the
                 // whole handler fails after the interrupted state has already been cleared.
                 SyraTro.Commands.NavigationCommands.NavigationPath.Execute(String.Format("{0} > {1} '{2}' - {3}",
@@ -148,7 +145,7 @@ namespace SyraTro.SyraTroScreen
                 // The reel number label is filled only in maximized window mode and when the
                 // customer reel id is non-empty. It is set on the edit window even though the
                 // rewind grid is the one shown.
-                if ((((App)Application.Current).Configuration.WindowMode == Configuration.WINDOW_MODE.MAXIMIZED)
+                if ((((App)Application.Current).Configuration.WindowMode == WindowMode.Maximized)
                     && (((App)Application.Current).Configuration.SelectedReels[0].CustomerReelId != ""))
                 {
                     _wndRollMapEdit.LabelReelNumber.Content  = String.Format("{0} {1}", this.FindResource("Reel").ToString(), ((App)Application.Current).Configuration.SelectedReels[0].CustomerReelId);
@@ -255,7 +252,7 @@ namespace SyraTro.SyraTroScreen
                     // Unlike the slow-to-stop handler, the boolean result is ignored here, so the
                     // dialog opens even when reading the current values fails, using the zero
                     // defaults.
-                    bool result = ((App)Application.Current).PlaceControl.GetValuesToControlFullToSlow(ref actSep, ref resultDistSensor, ref actDecc, ref reserve1, ref reserve2);
+                    bool result = ((App)Application.Current).PlaceControl.GetValuesToControlFullToSlow(out actSep, out resultDistSensor, out actDecc, out reserve1, out reserve2);
                     DeccFullToSlowWindow deccFullToSlowWindow = new DeccFullToSlowWindow(actDecc, actSep);
                     bool? dlgResult = deccFullToSlowWindow.ShowDialog();
                     // Only a positive value is written. A zero value, for example after a
@@ -299,7 +296,7 @@ namespace SyraTro.SyraTroScreen
                 if (((App)Application.Current).PlaceControl != null)
                 {
                     string resultDistSensor = null, reserve1 = null, reserve2 = null;
-                    bool result = ((App)Application.Current).PlaceControl.GetValuesToControlSlowToStop(ref actSep, ref resultDistSensor, ref actDecc, ref reserve1, ref reserve2);
+                    bool result = ((App)Application.Current).PlaceControl.GetValuesToControlSlowToStop(out actSep, out resultDistSensor, out actDecc, out reserve1, out reserve2);
                     // The dialog is shown only when the current values could be read.
                     if (result == true)
                     {

@@ -1,10 +1,9 @@
 using SyraTro.Commands;
-using SyraTro.Configuration;
+using NavigationCommands = SyraTro.Commands.NavigationCommands;
 using SyraTro.Data;
 using SyraTro.Logging;
 using SyraTro.Misc;
 using SyraTro.Reel;
-using SyraTro.HMI.Utilities.Print;
 using SyraTro.Placement;
 using System;
 using System.Collections.Generic;
@@ -18,22 +17,11 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using SyraTro.HMI.RollMap;
 using SyraTro.HMI.DefectDetailView;
-using SyraTro.HMI.DefectLabel;
 using SyraTro.Data.Query;
 using System.Diagnostics;
-using SyraTro.Simulation;
 using SyraTro.HMI.Utilities;
-using SyraTro.HMI.CatalogManager;
-using SyraTro.HMI.LogViewer;
 using SyraTro.HMI.UserManager;
-using SyraTro.HMI.Information;
-using SyraTroScreen.UserControls;
-using SyraTro.ReportGenerator;
 using SyraTro.HMI.DefectSkipView;
-using SyraTro.Data.WcfInterfaces;
-using SyraTro.HMI.FilmLengthGauge;
-using SyraTro.HMI.MachineSimulator;
-using SyraTroScreen.Windows.DoubleCheck;
 
 namespace SyraTro.SyraTroScreen
 {
@@ -286,8 +274,8 @@ namespace SyraTro.SyraTroScreen
                     switch (((App)Application.Current).Configuration.ActualSubapp)
                     {
                         //LOAD THE REEL DATA FOR THE EDITOR
-                        case Subapp.None:
-                        // None is loaded the same way as Edit, through the editor path with input
+                        case Subapp.Undefined:
+                        // Undefined is loaded the same way as Edit, through the editor path with input
                         // direction.
                         case Subapp.Edit:
                             {
@@ -300,6 +288,18 @@ namespace SyraTro.SyraTroScreen
                                         ReelData.ReelDirectionMode.Input,
                                         ((App)Application.Current).Configuration.LoggedUser.Name,
                                         ((App)Application.Current).Configuration.EditStationName);
+
+                                break;
+                            }
+                        //LOAD THE REEL DATA FOR THE PROTOCOL VIEWER, under its own station name
+                        case Subapp.ProtocolViewer:
+                            {
+                                loadedMode =
+                                    ((App)Application.Current).DataServer.LoadReelDataForProtocol(
+                                        new string[] { ((App)Application.Current).Configuration.SelectedReels[0].UniqueReelId },
+                                        ReelData.ReelDirectionMode.Input,
+                                        ((App)Application.Current).Configuration.LoggedUser.Name,
+                                        ((App)Application.Current).Configuration.ProtocolViewerStationName);
 
                                 break;
                             }
@@ -336,9 +336,9 @@ namespace SyraTro.SyraTroScreen
             }
 
             var id = Thread.CurrentThread.ManagedThreadId;
-            // The result pairs the original argument, the reload flag, with the load mode in that
-            // order. The completed handler unpacks it in the same order.
-            e.Result = new object[] { e.Argument, loadedMode };
+            // The result holds the original argument (the reload flag), the load mode and the
+            // worker's thread id, in that order. The completed handler unpacks it in the same order.
+            e.Result = new object[] { e.Argument, loadedMode, id };
         }
 
         /// <summary>

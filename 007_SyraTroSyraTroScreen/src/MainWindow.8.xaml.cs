@@ -14,22 +14,17 @@ using System.Management;
 using System.Security.Principal;
 
 using SyraTro.Commands;
+using NavigationCommands = SyraTro.Commands.NavigationCommands;
 using SyraTro.HMI.Utilities;
-using SyraTro.Utilities;
 using SyraTro.Data.Query;
 using SyraTro.HMI.UserManager;
 using SyraTro.Logging;
-using SyraTro.RollMap;
 using SyraTro.Placement;
-using SyraTro.Inspection;
-using SyraTro.UploadReel;
-using SyraTro.Data.WcfInterfaces.Data;
 using SyraTro.HMI.RollMap;
 using SyraTro.HMI.DefectSkipView;
 using SyraTro.Misc;
 using System.ServiceModel;
 using System.Windows.Threading;
-using SyraTro.Data.WcfInterfaces;
 using System.Windows.Media.Animation;
 using SyraTro.Reel;
 
@@ -44,7 +39,7 @@ namespace SyraTro.SyraTroScreen
         /// <summary>
         /// Runs when the background reel-protocol load completes, so it runs on the UI thread.
         /// e.Result must be an object[] of length 3: [0] a bool that says whether the roll list may
-        /// be loaded, [1] a ReelData.ReturnMode, [2] not read here. Any other shape is logged as an
+        /// be loaded, [1] a ReelData.ReturnMode, [2] the worker's thread id, not read here. Any other shape is logged as an
         /// error and shown as a DB error. Every exit passes through the finally block, which
         /// re-enables the main content.
         /// </summary>
@@ -84,7 +79,7 @@ namespace SyraTro.SyraTroScreen
                                         if (((App)Application.Current).Configuration.SelectedReels.Count > 0)
                                         {
                                             // Reel in Bearbeitung markieren
-                                            if(((App)Application.Current).Configuration.ActualSubapp == (int)SubApp.Edit)
+                                            if(((App)Application.Current).Configuration.ActualSubapp == Subapp.Edit)
                                             {
                                                 // When the roll list may not be loaded, this path
                                                 // resumes a reel. The interrupted state is kept only
@@ -134,7 +129,7 @@ namespace SyraTro.SyraTroScreen
                                                 // configuration. A class with no entry, or with
                                                 // fewer than 2 values, gets {0.0, 0.0}, so every
                                                 // class in classDefs ends up with exactly one entry.
-                                                if(((App)Application.Current).Configuration.DefectLevelThresholdMode == (int)DefectLevelClassData.ThresholdMode.FIXED)
+                                                if(((App)Application.Current).Configuration.DefectLevelThresholdMode == DefectLevelClassData.ThresholdMode.FIXED)
                                                 {
                                                     foreach(string defClassName in classDefs.Keys)
                                                     {
@@ -199,9 +194,9 @@ namespace SyraTro.SyraTroScreen
                                                                     // Any other type throws InvalidCastException, which
                                                                     // the outer catch reports as a load error. The bool
                                                                     // tells the helper whether the value orientation is
-                                                                    // normal.
+                                                                    // positive.
                                                                     double[] thresholds = FilterUtilities.GetTwoThresholdsFromDefectMinMaxValue(actMinMaxValues[defClassName],
-                                                                        ((InspectionValueDefClass)classDefs[defClassName]).ValOrientation == (int)InspectionValueDefClass.ValueOrientation.NORMAL_ORIENTATION);
+                                                                        ((InspectionValueDefClass)classDefs[defClassName]).ValOrientation == InspectionValueDefClass.ValueOrientation.positive);
                                                                     if(thresholds != null)
                                                                         values.Add(defClassName, thresholds);
                                                                 }
@@ -262,15 +257,13 @@ namespace SyraTro.SyraTroScreen
                                                     }
                                                 }
 
-                                                ((App)Application.Current).Configuration.StateReelInEdit = ((App)Application.Current).Configuration.ActualSubapp == (int)SubApp.Edit;
-                                                ((App)Application.Current).Configuration.StateReelInProtocolView = ((App)Application.Current).Configuration.ActualSubapp == (int)SubApp.ProtocolView;
-                                                ((App)Application.Current).Configuration.StateReelInRewind = ((App)Application.Current).Configuration.ActualSubapp == (int)SubApp.Rewind;
+                                                ((App)Application.Current).Configuration.StateReelInEdit = ((App)Application.Current).Configuration.ActualSubapp == Subapp.Edit;
+                                                ((App)Application.Current).Configuration.StateReelInProtocolView = ((App)Application.Current).Configuration.ActualSubapp == Subapp.ProtocolViewer;
+                                                ((App)Application.Current).Configuration.StateReelInRewind = ((App)Application.Current).Configuration.ActualSubapp == Subapp.Rewind;
 
-                                                // ActualSubapp 0 is treated like ProtocolView and
-                                                // opens the edit roll map. The Edit subapp reaches
-                                                // neither this branch nor Rewind, so in that case
-                                                // the view is not switched.
-                                                if(((App)Application.Current).Configuration.ActualSubapp == 0 || ((App)Application.Current).Configuration.ActualSubapp == (int)SubApp.ProtocolView)
+                                                // Edit (0) and ProtocolViewer open the edit roll map;
+                                                // Rewind opens the rewind view.
+                                                if(((App)Application.Current).Configuration.ActualSubapp == 0 || ((App)Application.Current).Configuration.ActualSubapp == Subapp.ProtocolViewer)
                                                 {                                   
                                                     NavigationCommands.NavigationPath.Execute(
                                                         string.Format("{0}\\{1}\\{2}{3}{4}",
@@ -286,12 +279,10 @@ namespace SyraTro.SyraTroScreen
                                                     // when it becomes visible.
                                                     _wndRollMapEdit.Init(bMayLoadRollList);
 
-                                                    // This branch is reached only for ActualSubapp 0 or
-                                                    // ProtocolView, so this test is false here and the
-                                                    // label is always cleared.
-                                                    if(((App)Application.Current).Configuration.ActualSubapp == (int)SubApp.Edit)
+                                                    // The reel label is shown in the edit subapp only.
+                                                    if(((App)Application.Current).Configuration.ActualSubapp == Subapp.Edit)
                                                     {
-                                                        if(((App)Application.Current).Configuration.WindowMode == (int)WindowMode.SmallWindow)
+                                                        if(((App)Application.Current).Configuration.WindowMode == WindowMode.TC_Integrated)
                                                         {
                                                             if (((App)Application.Current).Configuration.SelectedReels[0].CustomerReelId != "")
                                                                 _wndRollMapEdit.LabelReelNumber.Content = string.Format("{0} {1}", (string)this.FindResource("TABBUTTON_EDIT_CONTENT"),
@@ -308,7 +299,7 @@ namespace SyraTro.SyraTroScreen
                                                     ContentPresenterMain.Content = _wndRollMapEdit.RootGrid;
                                                     _wndTabButtonBarEdit.RadioButtonReelProtocol.IsChecked = true;
                                                 }
-                                                else if (((App)Application.Current).Configuration.ActualSubapp == (int)SubApp.Rewind)
+                                                else if (((App)Application.Current).Configuration.ActualSubapp == Subapp.Rewind)
                                                 {
                                                     #region Wechsel auf Rewind
                                                     NavigationCommands.NavigationPath.Execute(
@@ -330,7 +321,7 @@ namespace SyraTro.SyraTroScreen
                                                     // This writes the reel label of the edit view, not
                                                     // the rewind view, even though the rewind view is
                                                     // the one about to be shown.
-                                                    if(((App)Application.Current).Configuration.WindowMode == (int)WindowMode.SmallWindow)
+                                                    if(((App)Application.Current).Configuration.WindowMode == WindowMode.TC_Integrated)
                                                     {
                                                         if (((App)Application.Current).Configuration.SelectedReels[0].CustomerReelId != "")
                                                             _wndRollMapEdit.LabelReelNumber.Content = string.Format("{0} {1}", (string)this.FindResource("TABBUTTON_EDIT_CONTENT"),
@@ -367,7 +358,7 @@ namespace SyraTro.SyraTroScreen
                                                     // HowToShowReelCutDlg is 2 and the logged-in user
                                                     // holds the cut right. In every other case the list
                                                     // stays empty.
-                                                    if (((App)Application.Current).Configuration.HowToShowReelCutDlg == 2
+                                                    if (((App)Application.Current).Configuration.HowToShowReelCutDlg == ReelCutDlg.ReelCutDlgShowMode.AfterLoad
                                                         && ((App)Application.Current).Configuration.LoggedUser != null
                                                         && ((App)Application.Current).Configuration.LoggedUser.has_RIGHT_CUTREEL())
                                                     {

@@ -1,21 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using TDefectList = System.Collections.Generic.List<SyraTro.Common.Defect>;
-using SyraTro.DefectSkipView;
 using SyraTro.Misc;
 using SyraTro.HMI.UserManager;
 using SyraTro.HMI.RollMap;
 using SyraTro.Data.Query;
-using SyraTro.DefectDetailView;
 using SyraTro.HMI.Utilities;
 using SyraTro.Reel;
-using SyraTro.Data.WcfInterfaces;
 using System.Management;
 using SyraTro.Logging;
 using System.Windows.Forms;
 using SyraTro.Placement;
-using OperatingSystem = SyraTro.Logging.OperatingSystem;
 
 namespace SyraTro.SyraTroScreen
 {
@@ -24,6 +19,16 @@ namespace SyraTro.SyraTroScreen
 	/// </summary>
 	public partial class MainWindow : Window
 	{
+		// The window's elements, built in code by InitializeComponent (MainWindow.9); there is no MainWindow.xaml.
+		private MainWindow mainWindow;
+		private bool _contentLoaded;
+		private System.Windows.Controls.Grid RootGrid;
+		private System.Windows.Controls.ColumnDefinition TabButtonColumn;
+		private System.Windows.Controls.RowDefinition TitleBarRow, NavigationBarRow;
+		private System.Windows.Controls.ContentPresenter ContentPresenterTitleBar, ContentPresenterNavigationBar, ContentPresenterVerticalButtonBarGlobal, ContentPresenterVerticalButtonBarEdit, ContentPresenterMain;
+		private System.Windows.Controls.Canvas CanvasMain;
+		private System.Windows.Shapes.Rectangle RectangleMainBorderShadow;
+
 		/// <summary>
 		/// fenster, die von der hauptseite aufgerufen werden
 		/// </summary>

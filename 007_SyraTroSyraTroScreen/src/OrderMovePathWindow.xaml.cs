@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using SyraTro.HMI.Utilities;
+using InputMode = SyraTro.HMI.Utilities.InputMode;
 using SyraTro.Misc;
 
 namespace SyraTro.SyraTroScreen

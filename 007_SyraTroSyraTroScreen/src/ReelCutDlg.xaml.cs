@@ -59,8 +59,9 @@ namespace SyraTro.SyraTroScreen
             InitializeComponent();
             _useTouchpad = ((App) Application.Current).Configuration.UseTouchpad;
             CutPatternCtrl.UseTouchpad = _useTouchpad;
-            // Set to true only when the configured inspection position is the rewind stand.
-            CutPatternCtrl.IsRewind = Configuration.Config.Instance.InspectionPosition == InspectSide.RewindStand;
+            // Set to true only at the rewind stand, i.e. in the Rewind work area (the only one that
+            // opens this dialog).
+            CutPatternCtrl.IsRewind = ((App)Application.Current).Configuration.ActualSubapp == Subapp.Rewind;
             _dataServer = dataServer;
         }
 
@@ -119,7 +120,7 @@ namespace SyraTro.SyraTroScreen
                 FormatWidth = _dataServer.GetFormatInfo().Width;
                 FormatLength = _dataServer.GetFormatInfo().Length;
 
-                var refImage = _dataServer.GetExemplaryReferenceBitmap();
+                var refImage = _dataServer.GetExemplaryReferenceBitmap(true);
 
                 RefImage = refImage;
 

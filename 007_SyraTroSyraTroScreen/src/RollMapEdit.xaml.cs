@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using SyraTro.Commands;
 using SyraTro.Data;
-using SyraTro.Data.WcfInterfaces;
 using SyraTro.HMI.RollMap;
 using SyraTro.HMI.RollMap.EventArguments;
 using SyraTro.HMI.DefectDetailView;
@@ -22,7 +21,6 @@ using SyraTro.Data.Query;
 using Size = System.Windows.Size;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
-using SyraTro.HMI.XmlResources;
 
 namespace SyraTro.SyraTroScreen
 {
@@ -437,6 +435,21 @@ namespace SyraTro.SyraTroScreen
          }
       }
 
+      /// <summary>
+      /// Starts the close-reel check, which runs every ReelSummaryUpdateInterval ms while the
+      /// screen is loaded.
+      /// </summary>
+      private void RootGrid_Loaded(object sender, RoutedEventArgs e)
+      {
+         if (_closeReelTimer == null)
+         {
+            _closeReelTimer = new System.Windows.Threading.DispatcherTimer();
+            _closeReelTimer.Tick += _closeReelTimer_Tick;
+         }
+         _closeReelTimer.Interval = TimeSpan.FromMilliseconds(Math.Max((int)((App)Application.Current).Configuration.ReelSummaryUpdateInterval, 100));
+         _closeReelTimer.IsEnabled = true;
+      }
+
       private void RootGrid_Unloaded(object sender, RoutedEventArgs e)
       {
          // Stops the close-reel tick while the screen is not loaded.
@@ -455,7 +468,7 @@ namespace SyraTro.SyraTroScreen
             {
                if (((App)Application.Current).Configuration.ActualSubapp == App.ReelView)
                {
-                  if (((App) Application.Current).Configuration.WindowMode == ScreenTypes.RollMapEdit)
+                  if (((App) Application.Current).Configuration.StateReelInEdit)
                   {
                      if (CurrentJobSummaryAccess.IsChoosen)
                      {
@@ -1026,8 +1039,8 @@ namespace SyraTro.SyraTroScreen
                            // before the final scaling to the overlay.
                            Rect rotatedVisSectionOverlay = ((ImageDataQuery) ((App) Application.Current).DataServer).RotateClip(visualization.ImgClipCoords,
                                                                                                                                 visualization.DirectionTurned
-                                                                                                                                   ? ImageDataQuery.RotateClipDirection.RotateLeft
-                                                                                                                                   : ImageDataQuery.RotateClipDirection.NoRotation,
+                                                                                                                                   ? ImageDataQuery.RotateClipDirection.left
+                                                                                                                                   : ImageDataQuery.RotateClipDirection.no,
                                                                                                                                 _selectedDefectGroup.VisRect.Width,
                                                                                                                                 _selectedDefectGroup.VisRect.Height);
 
@@ -1035,8 +1048,8 @@ namespace SyraTro.SyraTroScreen
 
                            Int32Rect overlayImageCoords = ((ImageDataQuery)((App)Application.Current).DataServer).IntRotateClip(rotatedVisSectionOverlay,
                                                                                                                                  directionTurned
-                                                                                                                                     ? ImageDataQuery.RotateClipDirection.RotateLeft
-                                                                                                                                     : ImageDataQuery.RotateClipDirection.NoRotation,
+                                                                                                                                     ? ImageDataQuery.RotateClipDirection.left
+                                                                                                                                     : ImageDataQuery.RotateClipDirection.no,
                                                                                                                                  ((App)Application.Current).DataServer.GetFormatInfo().Width,
                                                                                                                                  ((App)Application.Current).DataServer.GetFormatInfo().Length);
 
@@ -1252,15 +1265,15 @@ namespace SyraTro.SyraTroScreen
                         }
 
                         Rect rotatedFirstDefectRect = ((ImageDataQuery)((App)Application.Current).DataServer).RotateClip(defectInfo.Section_UpperLeftOrigin(_selectedDefectGroup.VisRect),
-                                                                                                                         ImageDataQuery.RotateClipDirection.NoRotation,
+                                                                                                                         ImageDataQuery.RotateClipDirection.no,
                                                                                                                          _selectedDefectGroup.VisRect.Width,
                                                                                                                          _selectedDefectGroup.VisRect.Height);
 
 
                         Int32Rect overlayDefectCoords = ((ImageDataQuery)((App)Application.Current).DataServer).IntRotateClip(rotatedFirstDefectRect,
                                                                                                                               directionTurned
-                                                                                                                                  ? ImageDataQuery.RotateClipDirection.RotateLeft
-                                                                                                                                  : ImageDataQuery.RotateClipDirection.NoRotation,
+                                                                                                                                  ? ImageDataQuery.RotateClipDirection.left
+                                                                                                                                  : ImageDataQuery.RotateClipDirection.no,
                                                                                                                               ((App)Application.Current).DataServer.GetFormatInfo().Width,
                                                                                                                               ((App)Application.Current).DataServer.GetFormatInfo().Length);
                         FormatOverviewCtrl.OverlayCoords = overlayDefectCoords;
@@ -1435,6 +1448,50 @@ namespace SyraTro.SyraTroScreen
                }
             }
          }
+      }
+
+      /// <summary>
+      /// Fills the defect filter with one entry per defect class of the reel, with the thresholds
+      /// of the active threshold mode: the saved ones, else (as at reel load) 50/70 for magnitude
+      /// or two thresholds from the class's min/max values. Once the screen is initialised the
+      /// roll map is recalculated with them.
+      /// </summary>
+      private void UpdateDefectFilterCtrl()
+      {
+         Dictionary<string, DefectClassInfo> infos = new Dictionary<string, DefectClassInfo>();
+         InspectionDefectClassDefinition definitions = ((ReelDataQuery)((App)Application.Current).DataServer).GetInspectionClassesDef();
+         if (definitions != null)
+         {
+            bool magnitude = ((App)Application.Current).Configuration.DefectLevelThresholdMode == DefectLevelClassData.ThresholdMode.Magnitude;
+            Dictionary<string, double[]> saved = magnitude ? ((App)Application.Current).Configuration.DefectClassMagnitudeThresholds : ((App)Application.Current).Configuration.DefectClassValueThresholds;
+            Dictionary<string, double[]> minMax = magnitude ? null : ((ReelDataQuery)((App)Application.Current).DataServer).GetDefectMinMaxValues();
+            foreach (KeyValuePair<string, InspectionDefClass> defClass in definitions.AllDefClasses)
+            {
+               double min = 0.0, max = 100.0, divider = 1.0;
+               string unit = string.Empty;
+               double[] thresholds = null;
+               if (!magnitude)
+               {
+                  if (minMax != null && minMax.ContainsKey(defClass.Key) && minMax[defClass.Key] != null && minMax[defClass.Key].Length >= 2)
+                  {
+                     min = minMax[defClass.Key][0];
+                     max = minMax[defClass.Key][1];
+                     thresholds = FilterUtilities.GetTwoThresholdsFromDefectMinMaxValue(minMax[defClass.Key], defClass.Value.ValOrientation == InspectionValueDefClass.ValueOrientation.positive);
+                  }
+                  if (defClass.Value.ValType != InspectionValueDefClass.ValueType.ORDINAL)
+                     UnitDividers.GetUnitAndDivider(defClass.Value.ValType == InspectionValueDefClass.ValueType.CROSSWISE ? UnitDividers.ValUnitsType.WIDTH : UnitDividers.ValUnitsType.LENGTH, out unit, out divider);
+               }
+               if (saved != null && saved.ContainsKey(defClass.Key) && saved[defClass.Key] != null && saved[defClass.Key].Length >= 2)
+                  thresholds = saved[defClass.Key];
+               if (thresholds == null)
+                  thresholds = magnitude ? new double[] { 50.0, 70.0 } : new double[] { min, max };
+               infos.Add(defClass.Key, new DefectClassInfo(defClass.Key, defClass.Value.VisColor, thresholds, min, max, unit, divider));
+            }
+         }
+         DefectFilterCtrl.DefectClassInfos = infos;
+         DefectFilterCtrl.IsEditAllowed = RollMapCtrl.IsEditAllowed;
+         DefectFilterCtrl.UpdateDisplay();
+         DefectFilterCtrl_ValueChangedEvent(this, EventArgs.Empty);
       }
 
       /// <summary>

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 
 
-using SyraTro.Data.WcfInterfaces;
 using SyraTro.Misc;
 using SyraTro.Logging;
 using SyraTro.HMI.DefectSkipView.EventArguments;
@@ -261,7 +260,7 @@ namespace SyraTro.SyraTroScreen
                         // The cut is placed at _currentPos. LaneIdsToCut is cleared whatever the
                         // result is. Only a non empty new reel id updates the first selected reel
                         // and triggers a reload.
-                        bool result = ((App)Application.Current).DataServer.CloseReelWithInsertReelsAlongLaneCutPatternAtPos(_currentPos, dlg.LanesToCut, dlg.SeperateReelsIds, "", ref uniqueReelId);
+                        bool result = ((App)Application.Current).DataServer.CloseReelWithInsertReelsAlongLaneCutPatternAtPos(_currentPos, dlg.LanesToCut, dlg.SeperateReelsIds, "", out uniqueReelId);
                         ((App)Application.Current).Configuration.LaneIdsToCut = null;
 
                         if (uniqueReelId != string.Empty)
@@ -274,6 +273,139 @@ namespace SyraTro.SyraTroScreen
             }
         }
         
+        /// <summary>
+        /// The sync button syncs the winder to the position chosen on the roll map.
+        /// </summary>
+        private void ButtonSync_Click(object sender, RoutedEventArgs e)
+        {
+            if (_posToSync != Const.UNDEF)
+            {
+                SyncTo(_posToSync);
+            }
+        }
+
+        /// <summary>
+        /// The sync button of a defect's pop-up on the roll map syncs to that defect's start.
+        /// </summary>
+        protected void RollMapCtrl_SyncPosClickedEvent(object sender, RollMapOffsetEventArgs e)
+        {
+            SyncTo(e.Offset);
+        }
+
+        /// <summary>
+        /// The skip view's sync button syncs to the position of the defect it shows.
+        /// </summary>
+        protected void DefectSkipViewCtrl_SyncDefectEvent(object sender, SyncDefectEventArgs e)
+        {
+            SyncTo(e.Position);
+        }
+
+        /// <summary>
+        /// Tells the placement engine that the reel stands at pos. On success the chosen sync
+        /// position is cleared and both views are refreshed; otherwise the no-sync label shows.
+        /// Ignored while another placement operation holds the lock.
+        /// </summary>
+        private void SyncTo(double pos)
+        {
+            if (_lockPlacement == false && ((App)Application.Current).PlaceControl != null)
+            {
+                try
+                {
+                    _lockPlacement = true;
+
+                    bool synced = ((App)Application.Current).PlaceControl.Sync(pos);
+                    LabelNoSync.Visibility = synced ? Visibility.Hidden : Visibility.Visible;
+                    if (synced)
+                    {
+                        _posToSync = Const.UNDEF;
+                        ButtonSync.IsEnabled = false;
+                        BlinkingRectangleSync.Visibility = Visibility.Hidden;
+                        ActualizeSkipView();
+                        ActualizeRollmap();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LabelNoSync.Visibility = Visibility.Visible;
+                    SyraTro.Logging.Log.Save(SyraTro.Logging.Log.LogType.HMI, SyraTro.Logging.Log.LogLevel.INFO, this, Const.LOGGING_METHOD__REWINDING, ex.ToString());
+                }
+                finally
+                {
+                    _lockPlacement = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The periodic rewinder update (every DispUpdateInterval ms while a reel is loaded): lets
+        /// the placement engine follow the winder, moves the roll map to the reel position once it
+        /// has moved MinRewindDistForUpdate (mm), refreshes the skip view and the roll map, keeps
+        /// the winder state and the position of the reel in rewind for a later resume, and shows
+        /// velocity and stop states in the title bar.
+        /// </summary>
+        private void _rewinderTimer_Tick(object sender, EventArgs e)
+        {
+            PlaceControl placeControl = ((App)Application.Current).PlaceControl;
+            if (_lockPlacement || placeControl == null)
+            {
+                return;
+            }
+            try
+            {
+                _lockPlacement = true;
+
+                placeControl.Update();
+
+                double pos;
+                bool running = placeControl.IsRunning(out pos);
+                _currentPos = pos;
+                double minDist = ((App)Application.Current).Configuration.MinRewindDistForUpdate / ProtocolInterface.UnitToMMFac(((App)Application.Current).DataServer);
+                if (Math.Abs(pos - _lastPos) >= minDist)
+                {
+                    _lastPos = pos;
+                    RollMapCtrl.SetCurrentPositions(pos, placeControl.CurrentShiftedStopPos());
+                }
+
+                ActualizeSkipView();
+                ActualizeRollmap();
+
+                WinderPositioningStatus positioning = placeControl.PositioningStatus();
+                placeControl.Configuration.RewinderReelStatus = positioning == WinderPositioningStatus.NotInitialized ? ReelWinderStatus.NA
+                                                                : (running ? ReelWinderStatus.RUNNING : ReelWinderStatus.STOP);
+                LabelNoSync.Visibility = placeControl.ReelStatus == ReelWinderStatus.Undefined ? Visibility.Visible : Visibility.Hidden;
+
+                Configuration cfg = ((App)Application.Current).Configuration;
+                if (cfg.SelectedReels != null && cfg.SelectedReels.Count > 0)
+                {
+                    cfg.InterruptedOrderId = cfg.SelectedReels[0].OrderId;
+                    cfg.InterruptedOrderNumber = cfg.SelectedReels[0].Ordernumber;
+                    cfg.InterruptedSubreelId = cfg.SelectedReels[0].UniqueReelId;
+                    cfg.InterruptedReelPos = (int)pos;
+                }
+
+                string velocityUnit;
+                uint velocity = placeControl.Velocity(out velocityUnit);
+                MainWindow mainWindow = Application.Current.MainWindow as MainWindow;
+                if (mainWindow != null)
+                {
+                    mainWindow.SetTitleBarInfos(new object[] { velocity.ToString(), velocityUnit, running,
+                        positioning == WinderPositioningStatus.Slowdown,
+                        positioning == WinderPositioningStatus.RegularFinalStop,
+                        positioning == WinderPositioningStatus.FinalStopAfterMachineStop,
+                        positioning == WinderPositioningStatus.WasteStop,
+                        placeControl.LabelCounterFail() });
+                }
+            }
+            catch (Exception ex)
+            {
+                SyraTro.Logging.Log.Save(SyraTro.Logging.Log.LogType.HMI, SyraTro.Logging.Log.LogLevel.DEBUG, this, Const.LOGGING_METHOD__REWINDING, ex.Message);
+            }
+            finally
+            {
+                _lockPlacement = false;
+            }
+        }
+
         protected void RollMapCtrl_VerticalScrollEvent(object sender, RollMapOffsetEventArgs e)
         {
             LaneStatusCtrl.SetVerticalScrollEventOffset(e.Offset);
@@ -440,7 +572,7 @@ namespace SyraTro.SyraTroScreen
                             {
                                 // LoadDefault writes the start position into targetPos. The roll
                                 // map is placed there rather than at 0.
-                                loadResult = ((App)Application.Current).PlaceControl.LoadDefault(((App)Application.Current).DataServer, ref targetPos);
+                                loadResult = ((App)Application.Current).PlaceControl.LoadDefault(((App)Application.Current).DataServer, out targetPos);
                                 this.RollMapCtrl.Offset = targetPos;
                                 this.RollMapCtrl.SetCurrentPositions(targetPos, targetPos);
                             }
@@ -461,8 +593,8 @@ namespace SyraTro.SyraTroScreen
                         // speedLimit. So after this call those three hold the slow to stop values.
                         // The context is filled only when both getters succeed. Otherwise the
                         // positions become UNDEF and the units become empty.
-                        if (((App)Application.Current).PlaceControl.GetValuesToControlFullToSlow(ref fullToSlowPos, ref fullToSlowUnit, ref speedBitMask, ref speedValue, ref speedLimit) &&
-                            ((App)Application.Current).PlaceControl.GetValuesToControlSlowToStop(ref slowToStopPos, ref slowToStopUnit, ref speedBitMask, ref speedValue, ref speedLimit))
+                        if (((App)Application.Current).PlaceControl.GetValuesToControlFullToSlow(out fullToSlowPos, out fullToSlowUnit, out speedBitMask, out speedValue, out speedLimit) &&
+                            ((App)Application.Current).PlaceControl.GetValuesToControlSlowToStop(out slowToStopPos, out slowToStopUnit, out speedBitMask, out speedValue, out speedLimit))
                         {
                             // Positions are rounded to two decimals before they go out as strings.
                             // For example, 12.3456 becomes "12.35". ToString uses the current
@@ -677,8 +809,8 @@ namespace SyraTro.SyraTroScreen
                         string speedLimit = null;
 
                         // get actual defined speeds
-                        if (((App)Application.Current).PlaceControl.GetValuesToControlFullToSlow(ref fullToSlowPos, ref fullToSlowUnit, ref speedBitMask, ref speedValue, ref speedLimit) &&
-                            ((App)Application.Current).PlaceControl.GetValuesToControlSlowToStop(ref slowToStopPos, ref slowToStopUnit, ref speedBitMask, ref speedValue, ref speedLimit))
+                        if (((App)Application.Current).PlaceControl.GetValuesToControlFullToSlow(out fullToSlowPos, out fullToSlowUnit, out speedBitMask, out speedValue, out speedLimit) &&
+                            ((App)Application.Current).PlaceControl.GetValuesToControlSlowToStop(out slowToStopPos, out slowToStopUnit, out speedBitMask, out speedValue, out speedLimit))
                         {
                             context[PlacementConst.RESULT_CONTEXT_FULLTOSLOW__POS] = (Math.Round(fullToSlowPos, 2)).ToString();
                             context[PlacementConst.RESULT_CONTEXT_FULLTOSLOW__UNIT] = fullToSlowUnit;

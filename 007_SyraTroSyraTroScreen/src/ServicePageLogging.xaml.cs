@@ -6,9 +6,9 @@ using System.Windows.Controls;
 using System.Xml.Linq;
 using SyraTro.HMI.DefectDetailView;
 using SyraTro.HMI.Utilities;
+using InputMode = SyraTro.HMI.Utilities.InputMode;
 using SyraTro.Logging;
 using Log = SyraTro.Logging.Log;
-using SyraTro.HMI.SyraTroScreen;
 using System.Windows.Input;
 
 
@@ -231,9 +231,9 @@ namespace SyraTro.SyraTroScreen
                 ComboBoxLevel.Items.Clear();
                 ComboBoxHistoryLevel.Items.Clear();
                 ComboBoxLevelServ.Items.Clear();
-                // All three level lists are filled from Log.LogLevel in declaration order, so an
+                // All three level lists are filled with the level names in level order, so an
                 // item's index is the numeric level that gets stored and compared.
-                string[] levels = Enum.GetNames(typeof(Log.LogLevel));
+                string[] levels = Log.LevelNames;
                 foreach (string s in levels)
                 {
                     int addItem = ComboBoxLevel.Items.Add(s);
@@ -249,8 +249,8 @@ namespace SyraTro.SyraTroScreen
                 TextBoxLoggingHours.Text = ((App) Application.Current).Configuration.Logging_TimeSpan.Hours.ToString();
                 TextBoxLoggingMinutes.Text = ((App) Application.Current).Configuration.Logging_TimeSpan.Minutes.ToString();
 
-                ((App) Application.Current).DataServer.AskForDataServerSetup(ref ServerLogLevel, ref ServerLogRoot,
-                    ref ServerLogTimeSpan);
+                ((App) Application.Current).DataServer.AskForDataServerSetup(out ServerLogLevel, out ServerLogRoot,
+                    out ServerLogTimeSpan);
 
                 TextBoxLoggingServDays.Text = ServerLogTimeSpan.Days.ToString();
                 TextBoxLoggingServHours.Text = ServerLogTimeSpan.Hours.ToString();

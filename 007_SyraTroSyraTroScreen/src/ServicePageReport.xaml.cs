@@ -8,23 +8,20 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
-using SyraTro.Data.Connection;
-using SyraTro.Data.ConfigurationFile.DataModel;
-using SyraTro.Data.ConfigurationFile;
 using SyraTro.Data.Query;
-using SyraTro.Data.WcfInterfaces;
 
 using SyraTro.HMI.DefectDetailView;
 using SyraTro.HMI.DefectSkipView;
 using SyraTro.HMI.RollMap;
 using SyraTro.HMI.Utilities;
+using InputMode = SyraTro.HMI.Utilities.InputMode;
 
 using SyraTro.Logging;
 
 using SyraTro.Misc;
 
 using SyraTro.Reel;
-using SyraTro.Reel.ReelData;
+using static SyraTro.Reel.ReelData;
 
 using SyraTro.Placement;
 
@@ -620,6 +617,121 @@ namespace SyraTro.SyraTroScreen
         /// Every control bound to a rule holds that same rule object in Tag, which is how edits
         /// reach the list. With an empty list the grid ends up with no rows.
         /// </summary>
+        /// <summary>
+        /// Fills the page from the data server's report configuration. The language, unit, date
+        /// and time combo boxes start with the current value as entry 0 (SaveSettings keeps the
+        /// value for entry 0). Selecting the first print format loads its values through
+        /// InitPrintFormat. The auto-generation rules are copied into the working list.
+        /// </summary>
+        public void Init()
+        {
+            try
+            {
+                ReportConfiguration rc = ((App)Application.Current).DataServer.ReportConfiguration;
+                if (rc == null)
+                    return;
+
+                FillComboBox(ComboBoxLanguage, new[] { rc.ReportLanguageKey, "en", "de" });
+                FillComboBox(ComboBoxUnits, new[] { rc.ReportUnit, "ppm", "part/billion" });
+                FillComboBox(ComboBoxDateNotation, new[] { rc.ReportDateFormat, "dd.MM.yyyy", "dd/MM/yyyy", "MM/dd/yyyy", "yyyy-MM-dd" });
+                FillComboBox(ComboBoxTimeNotation, new[] { rc.ReportTimeFormat, "HH:mm:ss", "HH:mm", "hh:mm:ss tt" });
+                ComboBoxLanguage.SelectedIndex = ComboBoxUnits.SelectedIndex = ComboBoxDateNotation.SelectedIndex = ComboBoxTimeNotation.SelectedIndex = 0;
+
+                TextBoxReportStylesheetFile.Text = rc.ReportStylesheetFile;
+                TextBoxLogoFile.Text = rc.ReportCustomerLogoFile;
+
+                FillComboBox(ComboBoxReelDirection, Enum.GetValues(typeof(ReelData.ReelDirectionMode)).Cast<object>().Select(v => v.ToString()).Distinct().ToArray());
+                FillComboBox(ComboBoxReportDetailImages, Enum.GetValues(typeof(IndividualReportContentConfiguration.ReportDetailImagesType)).Cast<object>().Select(v => v.ToString()).Distinct().ToArray());
+                FillComboBox(ComboBoxPaperFormat, new[] { this.FindResource("LID4_PaperFormatUser").ToString() }.Concat(PrintPaperFormats.FormatIds).ToArray());
+
+                string[] ids = rc.IndivContentConfigIds ?? new string[0];
+                FillComboBox(ComboBoxPrintFormat, ids);
+                if (ids.Length > 0)
+                    ComboBoxPrintFormat.SelectedIndex = 0;
+
+                FillComboBox(ComboBoxAutoPrint, ids);
+                CheckBoxAutomaticPrint.IsChecked = rc.AutoPrintConfig != null && rc.AutoPrintConfig.Count > 0;
+                if (CheckBoxAutomaticPrint.IsChecked == true)
+                    ComboBoxAutoPrint.SelectedItem = rc.AutoPrintConfig[0];
+
+                CheckBoxShowFopTrace.IsChecked = rc.ShowFopTraceWindow;
+
+                _autoGenerateList = new List<ReportAutoGenerateConfiguration>();
+                if (rc.AutoGenerateConfig != null)
+                {
+                    foreach (var rule in rc.AutoGenerateConfig)
+                        _autoGenerateList.Add(new ReportAutoGenerateConfiguration(rule));
+                }
+                InitAutoGenerate();
+            }
+            catch (Exception ex)
+            {
+                Log.Save(Log.LogType.HMI, Log.LogLevel.ERROR, this, "REPORT_SETTING_INIT", ex.ToString());
+            }
+        }
+
+        private static void FillComboBox(ComboBox comboBox, string[] items)
+        {
+            comboBox.Items.Clear();
+            foreach (string item in items)
+                comboBox.Items.Add(item);
+        }
+
+        /// <summary>
+        /// Shows the stored values of one print format (the individual content configuration id).
+        /// The paper format is the predefined one of the stored size, else the user-defined entry.
+        /// Filling the controls does not mark the page as changed.
+        /// </summary>
+        private void InitPrintFormat(string printFormatId)
+        {
+            bool initCompleted = _initCompleted;
+            _initCompleted = false;
+            try
+            {
+                ReportConfiguration rc = ((App)Application.Current).DataServer.ReportConfiguration;
+                double width, height;
+                PaperFormat paperFormat = null;
+                if (double.TryParse(rc.GetReportPaperWidth(printFormatId), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out width) &&
+                    double.TryParse(rc.GetReportPaperHeight(printFormatId), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out height))
+                    paperFormat = PrintPaperFormats.GetPaperFormatFromSize(width, height);
+                ComboBoxPaperFormat.SelectedItem = paperFormat != null ? paperFormat.Id : this.FindResource("LID4_PaperFormatUser").ToString();
+
+                TextBoxPaperWidth.Text = rc.GetReportPaperWidth(printFormatId);
+                TextBoxPaperHeight.Text = rc.GetReportPaperHeight(printFormatId);
+                TextBoxPaperMarginHor.Text = rc.GetReportPaperMarginLeftRight(printFormatId);
+                TextBoxPaperMarginVert.Text = rc.GetReportPaperMarginTopBottom(printFormatId);
+                LabelPaperWidthUnit.Content = LabelPaperHeightUnit.Content = LabelPaperMarginHorUnit.Content = LabelPaperMarginVertUnit.Content = rc.GetReportPaperUnit(printFormatId);
+
+                ComboBoxReelDirection.SelectedItem = rc.GetReportReelDirectionMode(printFormatId).ToString();
+                CheckBoxPrintHeader.IsChecked = !rc.GetReportPrintNoHeader(printFormatId);
+                CheckBoxPrintFooter.IsChecked = !rc.GetReportPrintNoFooter(printFormatId);
+                CheckBoxReportOrderData.IsChecked = rc.GetReportOrderData(printFormatId);
+                CheckBoxNoFormatLength.IsChecked = rc.GetReportNoFormatLength(printFormatId);
+                CheckBoxReportRefImage.IsChecked = rc.GetReportRefImage(printFormatId);
+                CheckBoxProduction.IsChecked = rc.GetReportProduction(printFormatId);
+                CheckBoxLastStepProduction.IsChecked = rc.GetReportLastStepProduction(printFormatId);
+                CheckBoxReportOrderStatistics.IsChecked = rc.GetReportStatistics(printFormatId);
+                CheckBoxReportLaneMaps.IsChecked = rc.GetReportLaneMaps(printFormatId);
+                CheckBoxIsUseStatistics.IsChecked = rc.GetReportIsUsesStatistics(printFormatId);
+                CheckBoxIsClassesStatistics.IsChecked = rc.GetReportClassesStatistics(printFormatId);
+                CheckBoxReportReelId.IsChecked = rc.GetReportReelId(printFormatId);
+                CheckBoxReportReelBarcodeId.IsChecked = rc.GetReportReelBarcodeId(printFormatId);
+                CheckBoxReportReelProduction.IsChecked = rc.GetReportReelProduction(printFormatId);
+                CheckBoxReportReelStatistics.IsChecked = rc.GetReportReelStatistics(printFormatId);
+                CheckBoxReportReelMap.IsChecked = rc.GetReportReelMap(printFormatId);
+                CheckBoxReportReelTable.IsChecked = rc.GetReportReelTable(printFormatId);
+                CheckBoxReportReelMarkers.IsChecked = rc.GetReportReelMarkers(printFormatId);
+                CheckBoxReportReelSettings.IsChecked = rc.GetReportReelSettings(printFormatId);
+                CheckBoxReportDefectTime.IsChecked = rc.GetReportDefectTime(printFormatId);
+                ComboBoxReportDetailImages.SelectedItem = rc.GetReportDetailImages(printFormatId).ToString();
+            }
+            catch (Exception ex)
+            {
+                Log.Save(Log.LogType.HMI, Log.LogLevel.ERROR, this, "REPORT_SETTING_INIT", ex.ToString());
+            }
+            _initCompleted = initCompleted;
+        }
+
         public void InitAutoGenerate()
         {
             // Children and rows are both cleared, so a rebuild never leaves stale controls that

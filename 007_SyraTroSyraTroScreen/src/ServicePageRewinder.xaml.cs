@@ -8,10 +8,11 @@ namespace SyraTro.SyraTroScreen
     using System.Globalization;
     using System.Text.RegularExpressions;
     using SyraTro.HMI.Utilities;
+    using InputMode = SyraTro.HMI.Utilities.InputMode;
     using SyraTro.Misc;
     using SyraTro.Placement;
     using SyraTro.Reel;
-    using ReelCutDlg;
+    using static ReelCutDlg;
     using Log = Logging.Log;
     using System.Windows.Threading;
     using System.Collections.ObjectModel;
@@ -254,6 +255,105 @@ namespace SyraTro.SyraTroScreen
         /// invalid field, and that field turns red. Fields handled before it stay changed in memory
         /// but are not written to the file.
         /// </summary>
+        /// <summary>
+        /// Fills the controls from the placement and screen configurations: ADS address, teach
+        /// signal, roll map update, placement options (each combo lists its enum's names), and one
+        /// row per visible PLC parameter (a check box for BOOL, a text box otherwise), each with
+        /// its parameter in Tag for SaveSettings.
+        /// </summary>
+        public void Init()
+        {
+            try
+            {
+                var pc = ((App)App.Current).PlaceControl.Configuration;
+                var cfg = ((App)App.Current).Configuration;
+
+                TextBoxNetID.Text = pc.ADSNetId;
+                TextBoxPort.Text = pc.ADSPort.ToString();
+                CheckBoxSignalDuration.IsChecked = pc.EnableTeachInterval;
+                TextBoxSignalDuration.Text = pc.TeachSignalDuration.ToString();
+                TextBoxUpdateInterval.Text = cfg.DispUpdateInterval.ToString();
+                TextBoxMinDist.Text = cfg.MinRewindDistForUpdate.ToString();
+
+                FillEnumComboBox(ComboBoxShowReelCutDlg, cfg.HowToShowReelCutDlg);
+                FillEnumComboBox(ComboBoxHowToPlaceMacu, pc.PlacementHowToVisPlaceMacu);
+                FillEnumComboBox(ComboBoxHowToPlaceDefects, pc.PlacementHowToVisPlaceDefects);
+                FillEnumComboBox(ComboBoxHowToPlaceArea, pc.PlacementHowToVisPlaceArea);
+                FillEnumComboBox(ComboBoxHowToPlaceStart, pc.PlacementHowToPlaceStartInFormat);
+                FillEnumComboBox(ComboBoxHowToHandleSkips, pc.PlacementHowToHandleSkips);
+                FillEnumComboBox(ComboBoxHowToHandleMacu, pc.PlacementHowToHandleMacu);
+                FillEnumComboBox(ComboBoxHowToHandleDefects, pc.PlacementHowToHandleDefects);
+                FillEnumComboBox(ComboBoxHowToHandleCutAreas, pc.PlacementHowToHandleCutAreas);
+                FillEnumComboBox(ComboBoxHowToStartHandle, pc.PlacementHowToStartHandleInFormat);
+                CheckBoxJustVisNoPlace.IsChecked = pc.PlacementJustVisNoPlace;
+                CheckBoxAdaptPlaceEnd.IsChecked = pc.PlacementAdaptPlaceEnd;
+                CheckBoxAdaptEndHandle.IsChecked = pc.PlacementAdaptEndHandle;
+
+                _plcParametersList.Clear();
+                GridPlcParams.Children.Clear();
+                GridPlcParams.RowDefinitions.Clear();
+                if (GridPlcParams.ColumnDefinitions.Count == 0)
+                {
+                    GridPlcParams.ColumnDefinitions.Add(new ColumnDefinition());
+                    GridPlcParams.ColumnDefinitions.Add(new ColumnDefinition());
+                }
+                if (pc.PLCParameters != null && pc.PLCParameters.ParameterList != null)
+                {
+                    foreach (PLCParameter parameter in pc.PLCParameters.ParameterList)
+                    {
+                        if (!parameter.IsVisible)
+                            continue;
+                        _plcParametersList.Add(parameter);
+                        GridPlcParams.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                        int row = GridPlcParams.RowDefinitions.Count - 1;
+
+                        Label label = new Label { Content = parameter.Name + (string.IsNullOrEmpty(parameter.Unit) ? "" : " [" + parameter.Unit + "]") };
+                        Grid.SetRow(label, row);
+                        GridPlcParams.Children.Add(label);
+
+                        Control input;
+                        if (parameter.Type == "BOOL")
+                        {
+                            CheckBox checkBox = new CheckBox { Tag = parameter, IsChecked = string.Equals(parameter.Value, "True", StringComparison.OrdinalIgnoreCase) };
+                            checkBox.Checked += CheckBox_Checked;
+                            checkBox.Unchecked += CheckBox_Unchecked;
+                            input = checkBox;
+                        }
+                        else
+                        {
+                            TextBox textBox = new TextBox { Tag = parameter, Text = parameter.Value, MinWidth = 100 };
+                            textBox.TextChanged += TextBox_TextChanged;
+                            textBox.PreviewMouseLeftButtonUp += Textbox_PreviewMouseLeftButtonUp;
+                            textBox.PreviewTouchUp += Textbox_PreviewTouchUp;
+                            input = textBox;
+                        }
+                        Grid.SetRow(input, row);
+                        Grid.SetColumn(input, 1);
+                        GridPlcParams.Children.Add(input);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Save(Log.LogType.Exception, Log.LogLevel.Error, this, "Init", ex.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Lists an enum's names (each value once, aliases left out) and selects the current one,
+        /// the text SaveSettings parses back.
+        /// </summary>
+        private static void FillEnumComboBox(ComboBox comboBox, Enum current)
+        {
+            comboBox.Items.Clear();
+            foreach (object value in Enum.GetValues(current.GetType()))
+            {
+                if (!comboBox.Items.Contains(value.ToString()))
+                    comboBox.Items.Add(value.ToString());
+            }
+            comboBox.SelectedItem = current.ToString();
+        }
+
         public bool SaveSettings()
         {
             string strOld;
@@ -520,7 +620,7 @@ namespace SyraTro.SyraTroScreen
                     {
                         if (((App)App.Current).PlaceControl.Configuration != null)
                         {
-                            ((App)App.Current).PlaceControl.Configuration.SaveConfigToFile();
+                            ((App)App.Current).PlaceControl.Configuration.SaveConfigToFile(false);
                         }
                     }
                     // The new instance replaces the one held by App, so later code uses the new

@@ -7,18 +7,12 @@ using System.Linq;
 using System.Windows.Media;
 using SyraTro.Commands;
 using SyraTro.Logging;
-using SyraTro.SyraTroScreen.Events;
 using SyraTro.HMI.Utilities;
 using System.IO.Ports;
 using System.IO;
 using System.Text.RegularExpressions;
 using SyraTro.Data.Query;
 using System.Windows.Threading;
-using SyraTro.Data.WcfInterfaces;
-using SyraTro.HMI.Defects;
-using SyraTro.Data.DataServerDummy;
-using SyraTro.Data.WcfConnection;
-using SyraTro.SyraTroScreen.BarcodeScannerBase;
 using SyraTro.SyraTroScreen.EventArguments;
 using SyraTro.Misc;
 
@@ -229,6 +223,67 @@ namespace SyraTro.SyraTroScreen
         }
         #endregion //Handlers
         #region Public members
+
+        /// <summary>
+        /// Fills the controls from the screen and data server configurations. Each combo box
+        /// starts with the current value as entry 0 (SaveSettings keeps the value for entry 0),
+        /// followed by the values that can be chosen.
+        /// </summary>
+        public void Init()
+        {
+            try
+            {
+                Configuration cfg = ((App)Application.Current).Configuration;
+                FillComboBox(ComboBoxLanguage, cfg.LanguageKey, new[] { "en", "de" });
+                FillComboBox(ComboBoxUnit, cfg.Unit, new[] { "ppm", "part/billion" });
+                FillComboBox(ComboBoxDateNotation, cfg.DateFormat, new[] { "dd.MM.yyyy", "dd/MM/yyyy", "MM/dd/yyyy", "yyyy-MM-dd" });
+                FillComboBox(ComboBoxTimeNotation, cfg.TimeFormat, new[] { "HH:mm:ss", "HH:mm:ss.fff", "hh:mm:ss tt" });
+                CheckBoxIsUseStatistics.IsChecked = cfg.IsUsesStatistics;
+
+                TextBoxStationname1.Text = cfg.EditStationName;
+                TextBoxStationname2.Text = cfg.RewindStationName;
+                TextBoxStationname3.Text = cfg.ProtocolViewerStationName;
+                TextBoxStationname4.Text = cfg.ReportStationName;
+
+                DataQuery dataServer = ((App)Application.Current).DataServer;
+                if (dataServer != null && dataServer.Configuration != null && dataServer.Configuration.DataServerLocationInfoList != null && dataServer.Configuration.DataServerLocationInfoList.Count > 0)
+                {
+                    TextBoxDataserverIP.Text = dataServer.Configuration.DataServerLocationInfoList.Values.ElementAt(0).IP;
+                    TextBoxDataserverPort.Text = dataServer.Configuration.DataServerLocationInfoList.Values.ElementAt(0).Port.ToString();
+                }
+
+                CheckBoxUseTouchkeyboard.IsChecked = cfg.UseTouchpad;
+                ButtonTouchAlign.Visibility = (cfg.UseTouchpad && ((App)Application.Current).GetValidEloProcPath() != "") ? Visibility.Visible : Visibility.Hidden;
+
+                CheckBoxEnableBarcodeScanner.IsChecked = cfg.EnableBarcodeReader;
+                FillComboBox(ComboBoxPort, cfg.BarcodePortName, SerialPort.GetPortNames());
+                FillComboBox(ComboBoxBaudrate, cfg.BarcodeBaudRate.ToString(), new[] { "1200", "2400", "4800", "9600", "19200", "38400", "57600", "115200" });
+                FillComboBox(ComboBoxParity, cfg.BarcodeParity.ToString(), Enum.GetNames(typeof(Parity)));
+                FillComboBox(ComboBoxDataBits, cfg.BarcodeDataBits.ToString(), new[] { "7", "8" });
+                FillComboBox(ComboBoxStopBits, cfg.BarcodeStopBits.ToString(), Enum.GetNames(typeof(StopBits)));
+                FillComboBox(ComboBoxHandshake, cfg.BarcodeHandshake.ToString(), Enum.GetNames(typeof(Handshake)));
+
+                // Scanned codes are shown in LabelBarcodeText while the page is open.
+                if (((App)Application.Current).BarcodeReader != null)
+                {
+                    ((App)Application.Current).BarcodeReader.BarcodeReceivedEvent -= BarcodeReader_BarcodeReceivedEvent;
+                    ((App)Application.Current).BarcodeReader.BarcodeReceivedEvent += BarcodeReader_BarcodeReceivedEvent;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Save(Log.LogType.Exception, Log.LogLevel.Error, this, "Init", ex.ToString());
+            }
+        }
+
+        private static void FillComboBox(ComboBox comboBox, string current, string[] choices)
+        {
+            comboBox.Items.Clear();
+            comboBox.Items.Add(current);
+            foreach (string choice in choices)
+                comboBox.Items.Add(choice);
+            comboBox.SelectedIndex = 0;
+        }
 
    
         /// <summary>

@@ -5,9 +5,9 @@ using System.Windows.Media.Animation;
 
 using SyraTro.Commands;
 using SyraTro.HMI.Utilities;
+using SyraTro.HMI.UserManager;
 
 using SyraTro.Misc;
-using SyraTro.Network;
 using SyraTro.Placement;
 
 using NavigationCommands = SyraTro.Commands.NavigationCommands;
@@ -68,10 +68,10 @@ namespace SyraTro.SyraTroScreen
 			if (null != _wndServiceInfo)	// Already closed?
 			{
 				// Either (a) exit the service screen recusively (which results in looping if closing the service screen window no more works).
-				if (null != _wndServiceSettings && null != _wndServiceUsers && null != _wndServiceRewinder && null != _wndServiceReport)
+				if (null != _wndServiceSettings && null != _wndServiceUsers && null != _wndServiceRewinder && null != _wndServiceLogging && null != _wndServiceReport)
 				{
 					// SettingsChanged
-					if (_wndServiceInfo.SettingsChanged || _wndServiceSettings.SettingsChanged || _wndServiceRewinder.SettingsChanged || _wndServiceUsers.SettingsChanged || _wndServiceReport.SettingsChanged)
+					if (_wndServiceInfo.SettingsChanged || _wndServiceSettings.SettingsChanged || _wndServiceRewinder.SettingsChanged || _wndServiceUsers.SettingsChanged || _wndServiceLogging.SettingsChanged || _wndServiceReport.SettingsChanged)
 					{
 						// The caller blocks here until the operator answers; both strings are
 						// taken from the window's resources, so those keys must exist or
@@ -80,22 +80,9 @@ namespace SyraTro.SyraTroScreen
 
 						if (_res == MessageBoxResult.Yes)
 						{
-							// These branches are exclusive: with Yes, the first changed page in
-							// the order rewinder, settings, report has its SaveSettings called.
-							// The result is not used, and nothing here writes the configuration
-							// files the way the Apply command does.
-							if (_wndServiceRewinder.SettingsChanged)
-							{
-								bool ok = _wndServiceRewinder.SaveSettings();
-							}
-							else if (_wndServiceSettings.SettingsChanged)
-							{
-								bool ok = _wndServiceSettings.SaveSettings();
-							}
-							else if (_wndServiceReport.SettingsChanged)
-							{
-								bool ok = _wndServiceReport.SaveSettings();
-							}
+							// With Yes, every changed page is saved and its configuration file
+							// written, the same way the Apply command does.
+							CmdHandleApplyServiceChangesExecuted(this, null);
 						}
 					}
 				}
@@ -158,6 +145,53 @@ namespace SyraTro.SyraTroScreen
             e.CanExecute = true;
         }
 
+        /// <summary>
+        /// The other pages can be shown when the logged user's profile grants one of the rights
+        /// of that page (the admin or the user form of it).
+        /// </summary>
+        private static bool LoggedUserHasRight(params string[] rights)
+        {
+            User user = (App.Current as App).Configuration.LoggedUser;
+            if (user == null || user.Profile == null)
+                return false;
+            foreach (UserRight right in user.Profile)
+            {
+                if (right.IsAssigned && Array.IndexOf(rights, right.Name) >= 0)
+                    return true;
+            }
+            return false;
+        }
+
+        private void CmdHandleShowServicePageUsersCanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            User user = (App.Current as App).Configuration.LoggedUser;
+            e.CanExecute = user != null && LoggedUserHasRight(user.RIGHT_USER_ADMIN, user.RIGHT_PASSWORD_ADMIN);
+        }
+
+        private void CmdHandleShowServicePageSettingsCanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            User user = (App.Current as App).Configuration.LoggedUser;
+            e.CanExecute = user != null && LoggedUserHasRight(user.RIGHT_BASICSETTINGS_ADMIN, user.RIGHT_BASICSETTINGS_USER);
+        }
+
+        private void CmdHandleShowServicePageRewinderCanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            User user = (App.Current as App).Configuration.LoggedUser;
+            e.CanExecute = user != null && (App.Current as App).PlaceControl != null && LoggedUserHasRight(user.RIGHT_REWINDERSETTINGS_ADMIN, user.RIGHT_REWINDERSETTINGS_USER);
+        }
+
+        private void CmdHandleShowServicePageLoggingCanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            User user = (App.Current as App).Configuration.LoggedUser;
+            e.CanExecute = user != null && LoggedUserHasRight(user.RIGHT_BASICSETTINGS_ADMIN);
+        }
+
+        private void CmdHandleShowServicePageReportCanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            User user = (App.Current as App).Configuration.LoggedUser;
+            e.CanExecute = user != null && LoggedUserHasRight(user.RIGHT_REPORTSETTINGS_ADMIN, user.RIGHT_REPORTSETTINGS_USER);
+        }
+
         private void CmdHandleShowServicePageSettingsExecuted(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
             NavigationCommands.NavigationPath.Execute((App.Current as App).Configuration.ActualSubappName + "->" + this.FindResource("Service").ToString() + "->" + this.FindResource("PageSettings").ToString(), null);
@@ -214,7 +248,7 @@ namespace SyraTro.SyraTroScreen
                     {
                         if ((App.Current as App).PlaceControl.Configuration != null)
                         {
-                            (App.Current as App).PlaceControl.Configuration.SaveConfigToFile();
+                            (App.Current as App).PlaceControl.Configuration.SaveConfigToFile(false);
                         }
                     }
                 }
@@ -240,7 +274,7 @@ namespace SyraTro.SyraTroScreen
                     {
                         if ((App.Current as App).DataServer.Configuration != null)
                         {
-                            (App.Current as App).DataServer.Configuration.SaveConfigToFile();
+                            (App.Current as App).DataServer.Configuration.SaveConfigToFile(false);
                         }
                     }
                 }
@@ -266,7 +300,7 @@ namespace SyraTro.SyraTroScreen
                     {
                         if ((App.Current as App).DataServer.Configuration != null)
                         {
-                            (App.Current as App).DataServer.Configuration.SaveConfigToFile();
+                            (App.Current as App).DataServer.Configuration.SaveConfigToFile(false);
                         }
                     }
                 }
@@ -283,7 +317,7 @@ namespace SyraTro.SyraTroScreen
                     {
                         if ((App.Current as App).DataServer.ReportConfiguration != null)
                         {
-                            (App.Current as App).DataServer.ReportConfiguration.SaveConfigToFile();
+                            (App.Current as App).DataServer.ReportConfiguration.SaveConfigToFile(false);
                         }
                     }
                 }
@@ -293,7 +327,7 @@ namespace SyraTro.SyraTroScreen
         private void CmdHandleApplyServiceChangesCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             // Apply is enabled while any page, including the info and users pages, reports unsaved
-            // changes. The Unloaded handler's check leaves out the logging page.
+            // changes.
             if (_wndServiceInfo.SettingsChanged || _wndServiceSettings.SettingsChanged || _wndServiceRewinder.SettingsChanged || _wndServiceUsers.SettingsChanged || _wndServiceLogging.SettingsChanged || _wndServiceReport.SettingsChanged)
             {
                 e.CanExecute = true;

@@ -126,17 +126,17 @@ namespace SyraTro.SyraTroScreen
             get
             {
                 // The label text must match the resource text exactly. Any other text, including
-                // the initial empty content, yields eUnknown.
+                // the initial empty content, yields Undefined.
                 if (LabelSubappName.Content.ToString() == FindResource("SubAppName_DefectEdit").ToString())
-                    return Subapp.eEdit;
+                    return Subapp.Edit;
                 else if (LabelSubappName.Content.ToString() == FindResource("SubAppName_DefectRewind").ToString())
-                    return Subapp.eRewind;
+                    return Subapp.Rewind;
                 else if (LabelSubappName.Content.ToString() == FindResource("SubAppName_DefectReport").ToString())
-                    return Subapp.eReport;              
+                    return Subapp.Report;              
                 else if (LabelSubappName.Content.ToString() == FindResource("SubAppName_DefectReel").ToString())
-                    return Subapp.eReelAdmin;
+                    return Subapp.ReelAdmin;
                 else
-                    return Subapp.eUnknown;
+                    return Subapp.Undefined;
             }
 
             // The label text always comes from the configured startup subapp. Replace removes
@@ -148,13 +148,13 @@ namespace SyraTro.SyraTroScreen
                 // van mindhárom nyelv méretének megfelelően elhelyezve a feliratok. Amikor a felhasználó valamelyik subappelt választja, akkor
                 // a nem számára nem fontos karaktereket rendberakjuk.
                 //
-                if( ( (App)App.Current).Configuration.StartupSubapp == Subapp.eEdit)
+                if( ( (App)App.Current).Configuration.StartupSubapp == Subapp.Edit)
                     LabelSubappName.Content = FindResource("SubAppName_DefectEdit").ToString().Replace(" _", "");
-                else if (((App)App.Current).Configuration.StartupSubapp == Subapp.eRewind)
+                else if (((App)App.Current).Configuration.StartupSubapp == Subapp.Rewind)
                     LabelSubappName.Content = FindResource("SubAppName_DefectRewind").ToString().Replace(" _", "");
-                else if (((App)App.Current).Configuration.StartupSubapp == Subapp.eReport)
+                else if (((App)App.Current).Configuration.StartupSubapp == Subapp.Report)
                     LabelSubappName.Content = FindResource("SubAppName_DefectReport").ToString().Replace(" _", "");
-                else if (((App)App.Current).Configuration.StartupSubapp == Subapp.eReelAdmin)
+                else if (((App)App.Current).Configuration.StartupSubapp == Subapp.ReelAdmin)
                     LabelSubappName.Content = FindResource("SubAppName_DefectReel").ToString().Replace(" _", "");
             }
         }

@@ -9,6 +9,7 @@ namespace SyraTro.SyraTroScreen
 
     using SyraTro.Logging;
     using SyraTro.HMI.Utilities;
+    using InputMode = SyraTro.HMI.Utilities.InputMode;
     using System.ComponentModel;
 
     /// <summary>

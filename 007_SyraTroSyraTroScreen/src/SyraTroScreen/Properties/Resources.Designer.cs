@@ -1,4 +1,4 @@
-namespace SyraTroScreen.Properties {
+namespace SyraTro.SyraTroScreen.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>
@@ -44,6 +44,270 @@ namespace SyraTroScreen.Properties {
             }
             set {
                 resourceCulture = value;
+            }
+        }
+        
+        internal static string DB_ERROR {
+            get {
+                return ResourceManager.GetString("DB_ERROR", resourceCulture);
+            }
+        }
+        
+        internal static string DEBUG_LOAD_ROLLMAP {
+            get {
+                return ResourceManager.GetString("DEBUG_LOAD_ROLLMAP", resourceCulture);
+            }
+        }
+        
+        internal static string DEBUG_LOAD_ROLLMAP001 {
+            get {
+                return ResourceManager.GetString("DEBUG_LOAD_ROLLMAP001", resourceCulture);
+            }
+        }
+        
+        internal static string DEBUG_LOAD_ROLLMAP004 {
+            get {
+                return ResourceManager.GetString("DEBUG_LOAD_ROLLMAP004", resourceCulture);
+            }
+        }
+        
+        internal static string DefaultFieldSeparator {
+            get {
+                return ResourceManager.GetString("DefaultFieldSeparator", resourceCulture);
+            }
+        }
+        
+        internal static string LogTextDSConnectAvailable {
+            get {
+                return ResourceManager.GetString("LogTextDSConnectAvailable", resourceCulture);
+            }
+        }
+        
+        internal static string LogTextDSConnectNotAvailable {
+            get {
+                return ResourceManager.GetString("LogTextDSConnectNotAvailable", resourceCulture);
+            }
+        }
+        
+        internal static string LogTextException {
+            get {
+                return ResourceManager.GetString("LogTextException", resourceCulture);
+            }
+        }
+        
+        internal static string LogTextStartupFailed {
+            get {
+                return ResourceManager.GetString("LogTextStartupFailed", resourceCulture);
+            }
+        }
+        
+        internal static string LogTextUserLoggedIn {
+            get {
+                return ResourceManager.GetString("LogTextUserLoggedIn", resourceCulture);
+            }
+        }
+        
+        internal static string LogTextUserLoggedOut {
+            get {
+                return ResourceManager.GetString("LogTextUserLoggedOut", resourceCulture);
+            }
+        }
+        
+        internal static string NEW_REEL_LOADING {
+            get {
+                return ResourceManager.GetString("NEW_REEL_LOADING", resourceCulture);
+            }
+        }
+        
+        internal static string NO_REEL_IN_REWIND_AVAIL {
+            get {
+                return ResourceManager.GetString("NO_REEL_IN_REWIND_AVAIL", resourceCulture);
+            }
+        }
+        
+        internal static string NavigationPathSeparator {
+            get {
+                return ResourceManager.GetString("NavigationPathSeparator", resourceCulture);
+            }
+        }
+        
+        internal static string ReplacementSymbolCount {
+            get {
+                return ResourceManager.GetString("ReplacementSymbolCount", resourceCulture);
+            }
+        }
+        
+        internal static string ReplacementSymbolIP {
+            get {
+                return ResourceManager.GetString("ReplacementSymbolIP", resourceCulture);
+            }
+        }
+        
+        internal static string ReplacementSymbolPort {
+            get {
+                return ResourceManager.GetString("ReplacementSymbolPort", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen19Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen19Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen68Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen68Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen69Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen69Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen70Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen70Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen71Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen71Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen72Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen72Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen73Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen73Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen74Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen74Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen75Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen75Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen77Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen77Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen78Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen78Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen79Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen79Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen80Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen80Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen81Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen81Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen82Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen82Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen83Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen83Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen84Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen84Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen85Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen85Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen86Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen86Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen87Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen87Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen88Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen88Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen89Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen89Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen90Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen90Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen91Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen91Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen92Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen92Key", resourceCulture);
+            }
+        }
+        
+        internal static string ResourceTranslateStartupSyraTroScreen93Key {
+            get {
+                return ResourceManager.GetString("ResourceTranslateStartupSyraTroScreen93Key", resourceCulture);
+            }
+        }
+        
+        internal static string SplashScreenMsgAppLoading {
+            get {
+                return ResourceManager.GetString("SplashScreenMsgAppLoading", resourceCulture);
             }
         }
     }
