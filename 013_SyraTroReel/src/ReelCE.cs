@@ -189,10 +189,12 @@ namespace SyraTro.Reel {
             TopCenterInSpoolOut, AgainstFlow = BackwardAgainstPrint,
             eTopToBottom = ForwardAsPrint, MACHINE = DirectionFromDataCurrentStep, Input = DirectionFromDataCurrentStep};
         public enum PosInFormatMode {FormatStart, FormatMean, AllPos, EndInFormat, InMeters, relToFormat, CALC, START = FormatStart};
-        public enum ReturnMode {Error = -1, Ok, WarningEditMiss, undef, LoadedInitialized, NotLoadedFunctionError, NOK, NotSuccessfull,
-            AllDone, DBNothingFound, DBSuccess, FailReadConstProt, ForcedAll, JustLoadProduct, JustUserRight,
+        public enum ReturnMode {Error = -1, Ok, WarningEditMiss, undef, NotLoadedFunctionError, NOK, NotSuccessfull,
+            AllDone, DBNothingFound, DBSuccess, FailReadConstProt, ForcedAll, JustUserRight,
             NoErrorOrFatal, eExceptionError, eFailure, eReelNotAvailable,
-            ERROR = Error, OK = Ok, eOK = Ok, STATE_OK = Ok, STATE_ERROR = Error};
+            ERROR = Error, OK = Ok, eOK = Ok, STATE_OK = Ok, STATE_ERROR = Error,
+            // a reel loaded and its sessions started
+            LoadedInitialized = Ok, JustLoadProduct = Ok};
         public enum Status {Close = 0, Break, OnGoing, ContinueTurn, NewTurn, undef, NoData, UNLOADED, eFinished, UnknownQuality, Incomplete, Ok};
         [System.Runtime.Serialization.DataMemberAttribute]
         private string operatorName;

@@ -66,6 +66,8 @@ namespace SyraTro.Data.Query
         private const string SpecialLocalIp = "127.0.0.1";
         // User name under which reports load their reels.
         private const string DEFAULT_USER = "report";
+        /// <summary>Message of a failed InsertStartingCut, raised by the rewind work area.</summary>
+        public const string Str_ErrorWhileInsertingStartingCut = "Error while inserting the starting cut";
         private bool isDataserverLocal;
 
         private ClientManagementCb clientManagementObj;

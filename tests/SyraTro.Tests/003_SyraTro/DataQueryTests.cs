@@ -1,0 +1,322 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Xml.Linq;
+using SyraTro.Data;
+using SyraTro.Data.Query;
+using SyraTro.HASPDongle;
+using SyraTro.Reel;
+using Xunit;
+
+namespace SyraTro.Tests
+{
+    /// <summary>
+    /// Runs a DataQuery the way a program hosts it: in an application domain whose entry assembly
+    /// is a program in &lt;root&gt;/bin, so that DataQuery reads syraTro.Query.xml and Report.xml
+    /// from &lt;root&gt;/config (copied from 003_SyraTro/config).
+    /// </summary>
+    public sealed class DataQueryClient : IDisposable
+    {
+        private readonly AppDomain domain;
+
+        public DataQueryClient(string root)
+        {
+            Directory.CreateDirectory(Path.Combine(root, "bin"));
+            CopyDir(Path.Combine(DataQueryTestBase.RepoRoot(), "003_SyraTro", "config"), Path.Combine(root, "config"));
+            string host = Path.Combine(root, "bin", "Host.exe");
+            var options = new CompilerParameters { GenerateExecutable = true, OutputAssembly = host };
+            CompilerResults built = CodeDomProvider.CreateProvider("CSharp").CompileAssemblyFromSource(options, "class Host { static void Main() { } }");
+            Assert.False(built.Errors.HasErrors, "host program not built");
+
+            domain = AppDomain.CreateDomain("DataQueryClient", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            domain.ExecuteAssembly(host);
+            Query = Create<DataQueryRunner>();
+        }
+
+        public DataQueryRunner Query { get; }
+
+        public T Create<T>()
+        {
+            return (T)domain.CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName);
+        }
+
+        public void Dispose()
+        {
+            try { Query.Terminate(); } catch (Exception) { }
+            AppDomain.Unload(domain);
+        }
+
+        internal static void CopyDir(string src, string dst)
+        {
+            Directory.CreateDirectory(dst);
+            foreach (string file in Directory.GetFiles(src))
+                File.Copy(file, Path.Combine(dst, Path.GetFileName(file)), true);
+            foreach (string dir in Directory.GetDirectories(src))
+                CopyDir(dir, Path.Combine(dst, Path.GetFileName(dir)));
+        }
+    }
+
+    /// <summary>
+    /// The calls of the tests, made inside the client's domain.
+    /// </summary>
+    public class DataQueryRunner : MarshalByRefObject
+    {
+        private readonly DataQuery query = new DataQuery();
+
+        public bool ConfigAndReportLoaded { get { return query.Configuration != null && query.ReportConfiguration != null; } }
+        public string ServerAddress(string key) { DataServerLocationInfo i = query.Configuration.DataServerLocationInfoList[key]; return i.IP + ":" + i.Port; }
+        public bool Connect(int port) { return query.Connect("Server0", "127.0.0.1", port); }
+        public ClientLicenseStatus Licence() { string text; return query.GetLicenseStatus(true, out text); }
+
+        /// <summary>Order id, order number and reel id of every reel the server lists.</summary>
+        public string[][] Reels()
+        {
+            return query.GetOrderAdminSummary(ReeldataMode.Current).Select(r => new[] { r.OrderId, r.Ordernumber, r.UniqueReelId }).ToArray();
+        }
+
+        public double LoadReel(string orderId, string reelId)
+        {
+            if (!query.OpenOrderProtocolAccess(orderId))
+                return -1;
+            ReelData.ReturnMode mode = query.LoadReelDataForEditor(new[] { reelId }, ReelData.ReelDirectionMode.DirectionFromDataCurrentStep, "tester", "editor");
+            return mode == ReelData.ReturnMode.Ok ? query.GetReelLength() : -2;
+        }
+
+        public bool[] LockAndUnlock(string orderId)
+        {
+            return new[] { query.LockOrder(orderId), query.IsOrderLocked(orderId), query.UnlockOrder(orderId), query.IsOrderLocked(orderId) };
+        }
+
+        public bool Report(string orderId, string orderNumber, string reelId, string pdfCopy)
+        {
+            return query.GenerateReport(orderId, orderNumber, new[] { reelId }, "0", false, false, true, pdfCopy);
+        }
+
+        public void Terminate() { query.Terminate(); }
+    }
+
+    /// <summary>
+    /// The SRB program's client (QUABERIADataQuery): the inspection pushes the protocol of the reel
+    /// in production, the reel is loaded from it, acquired and completed.
+    /// </summary>
+    public class CurrentReelRunner : MarshalByRefObject
+    {
+        private readonly QUABERIADataQuery query = new QUABERIADataQuery();
+
+        public void Push(string reelId)
+        {
+            var protocol = new XElement("reel-protocol", new XAttribute("id", reelId),
+                new XElement("order-data", new XAttribute("number", "ORDER-C"),
+                    new XElement("jobDataElement", new XAttribute("jobCustomer", "customer"), new XAttribute("jobName", "job"),
+                        new XElement("formatLengthUnit", "mm"), new XElement("formatLength", "1000"), new XElement("formatWidth", "800"))),
+                new XElement("production-data", new XAttribute("operatorName", "operator"), new XAttribute("machine", "M1"),
+                    new XElement("reelLength", "1200000"),
+                    new XElement("timeProduction", new XAttribute("name", "production"), new XAttribute("status", "done"), new XAttribute("subProtocolId", reelId),
+                        new XElement("StartTime", new XAttribute("Date", "2026-12-01"), new XAttribute("Time", "08:00:00")),
+                        new XElement("EndTime", new XAttribute("Date", "2026-12-01"), new XAttribute("Time", "09:30:00")),
+                        new XElement("Comment", ""))));
+            query.UpdateCurrReelContent(protocol, reelId + ".xml");
+        }
+
+        public bool Load(string reelId) { return query.LoadReelData(reelId) == ReelData.ReturnMode.eOK; }
+        public double Length() { return query.GetReelLength(); }
+        public bool[] OngoingAndInProduction() { return new[] { query.IsOpenReelOngoing(), query.IsOpenReelInProduction() }; }
+        public void Acquired(string reelId) { query.CompleteCurrReel(reelId); }
+    }
+
+    /// <summary>
+    /// A DataDistributor (016) started as a program on a loopback port (h016's DataServerProcess),
+    /// with two orders of one reel each delivered and imported as the inspection hands them over.
+    /// </summary>
+    public sealed class DataQueryServer : IDisposable
+    {
+        public readonly DataServerProcess Process = new DataServerProcess(root =>
+        {
+            NewReels.Add(root, "M1", "ORDER-A", "REEL-A1");
+            NewReels.Add(root, "M1", "ORDER-B", "REEL-B1");
+        });
+
+        public DataQueryServer()
+        {
+            Assert.True(Process.Channel<IOrigReelManagementAccess>("OrigReelManagementAccess").CheckForNewReels("h003"));
+        }
+
+        public void Dispose() { Process.Dispose(); }
+    }
+
+    public abstract class DataQueryTestBase : IDisposable
+    {
+        protected readonly string root = Path.Combine(Path.GetTempPath(), "syratro-003-" + Guid.NewGuid().ToString("N"));
+        protected DataQueryClient client;
+
+        protected DataQueryTestBase()
+        {
+            OnPlainThread(() => client = new DataQueryClient(root));
+        }
+
+        public void Dispose()
+        {
+            OnPlainThread(() => client.Dispose());
+            if (Directory.Exists(root)) Directory.Delete(root, true);
+        }
+
+        /// <summary>
+        /// Runs the client on a thread of its own, as a program's thread calls it: not on the test
+        /// framework's threads, whose synchronization context Mono's WCF client then waits on. A
+        /// call that does not return within two minutes fails the test.
+        /// </summary>
+        protected static void OnPlainThread(Action body)
+        {
+            Exception failure = null;
+            var thread = new System.Threading.Thread(() => { try { body(); } catch (Exception e) { failure = e; } });
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromMinutes(2)), "the data query did not return");
+            if (failure != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
+        }
+
+        internal static string RepoRoot([CallerFilePath] string here = "")
+        {
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", ".."));
+        }
+    }
+
+    /// <summary>
+    /// The client's own rules, without a data server.
+    /// </summary>
+    public class DataQueryTests : DataQueryTestBase
+    {
+        [Fact]
+        public void SampleConfigsLoadAndPointAtThisMachine()
+        {
+            OnPlainThread(() =>
+            {
+                Assert.True(client.Query.ConfigAndReportLoaded);
+                Assert.Equal("127.0.0.1:6900", client.Query.ServerAddress("Server0"));
+            });
+        }
+
+        [Fact]
+        public void UnreachableServerAndNoDongleGivesOldServer()
+        {
+            OnPlainThread(() =>
+            {
+                // The server's answer is missing (a warning): without a local dongle the client is
+                // told that the server is old, which CheckLicense accepts.
+                var closed = new TcpListener(IPAddress.Loopback, 0);
+                closed.Start();
+                int port = ((IPEndPoint)closed.LocalEndpoint).Port;
+                closed.Stop();
+                Assert.False(client.Query.Connect(port));
+                Assert.Equal(ClientLicenseStatus.OLD_SERVER, client.Query.Licence());
+            });
+        }
+
+        [Fact]
+        public void CurrentReelPushedByTheInspectionIsLoadedUntilCompleted()
+        {
+            OnPlainThread(() =>
+            {
+                CurrentReelRunner srb = client.Create<CurrentReelRunner>();
+                srb.Push("REEL-C1");
+                Assert.True(srb.Load("REEL-C1"));
+                Assert.Equal(1200000.0, srb.Length());
+                Assert.Equal(new[] { true, true }, srb.OngoingAndInProduction());
+                // Acquired: still ongoing until its last protocol arrives, which completes it.
+                srb.Acquired("REEL-C1");
+                Assert.Equal(new[] { true, false }, srb.OngoingAndInProduction());
+                srb.Push("REEL-C1");
+                Assert.Equal(new[] { false, false }, srb.OngoingAndInProduction());
+            });
+        }
+    }
+
+    /// <summary>
+    /// The jobs of the client against a running DataDistributor.
+    /// </summary>
+    public class DataQueryServerTests : DataQueryTestBase, IClassFixture<DataQueryServer>
+    {
+        private readonly DataServerProcess server;
+
+        public DataQueryServerTests(DataQueryServer fixture)
+        {
+            server = fixture.Process;
+        }
+
+        private DataQueryRunner Connected()
+        {
+            Assert.True(client.Query.Connect(server.Port));
+            return client.Query;
+        }
+
+        [Fact]
+        public void AvailableReelsAndOrdersAreListed()
+        {
+            OnPlainThread(() =>
+            {
+                string[][] reels = Connected().Reels();
+                Assert.True(reels.Select(r => r[0]).Distinct().Count() >= 2, "at least two orders");
+                Assert.All(reels, r => Assert.False(string.IsNullOrEmpty(r[2])));
+            });
+        }
+
+        [Fact]
+        public void ReelDataIsLoaded()
+        {
+            OnPlainThread(() =>
+            {
+                DataQueryRunner query = Connected();
+                string[] reel = query.Reels().First();
+                Assert.True(query.LoadReel(reel[0], reel[2]) > 0);
+            });
+        }
+
+        [Fact]
+        public void OrderIsLockedAndUnlocked()
+        {
+            OnPlainThread(() =>
+            {
+                DataQueryRunner query = Connected();
+                Assert.Equal(new[] { true, true, true, false }, query.LockAndUnlock(query.Reels().First()[0]));
+            });
+        }
+
+        [Fact]
+        public void ClientWithoutDongleGetsNoLicence()
+        {
+            OnPlainThread(() =>
+            {
+                // The server has no dongle and refuses; the local check finds none either.
+                Assert.Equal(ClientLicenseStatus.NO_LICENSE, Connected().Licence());
+            });
+        }
+
+        [Fact]
+        public void PdfReportIsProducedByFopFromAReel()
+        {
+            OnPlainThread(() =>
+            {
+                DataQueryRunner query = Connected();
+                string[] reel = query.Reels().First();
+                string pdf = Path.Combine(root, "out", "report.pdf");
+                string path = Environment.GetEnvironmentVariable("PATH");
+                Environment.SetEnvironmentVariable("PATH", Path.Combine(RepoRoot(), "stubs", "cmd") + Path.PathSeparator + path);
+                try
+                {
+                    Assert.True(query.Report(reel[0], reel[1], reel[2], pdf));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("PATH", path);
+                }
+                byte[] head = File.ReadAllBytes(pdf).Take(5).ToArray();
+                Assert.Equal("%PDF-", System.Text.Encoding.ASCII.GetString(head));
+            });
+        }
+    }
+}
