@@ -63,11 +63,13 @@ namespace SyraTro.SyraTroScreen
         }
 
         /// <summary>
-        /// Reel editing and rewinding take a dongle licence; the other work areas don't.
+        /// The work areas that check the licence take a dongle licence: edit licensing (Edit, the
+        /// protocol viewer) and inspection licensing (Rewind, Report) alike.
         /// </summary>
         public bool SubAppNeedsDongleLicense()
         {
-            return Configuration.ActualSubapp == Subapp.Edit || Configuration.ActualSubapp == Subapp.Rewind;
+            Subapp subapp = Configuration.ActualSubapp;
+            return subapp == Subapp.Edit || subapp == Subapp.ProtocolViewer || subapp == Subapp.Rewind || subapp == Subapp.Report;
         }
 
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
