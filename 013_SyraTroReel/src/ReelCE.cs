@@ -181,7 +181,7 @@ namespace SyraTro.Reel {
             ProtAccessReadWrite,
             ProtAccessRead,
             undef,
-            REELDATA, REPORT, eProduction
+            REPORT, eProduction, REELDATA = ProtAccessReadWrite
         };
         [System.Runtime.Serialization.DataMemberAttribute]
         private ReelData.ApplicationMode genAppMode;
@@ -191,11 +191,11 @@ namespace SyraTro.Reel {
         public enum PosInFormatMode {FormatStart, FormatMean, AllPos, EndInFormat, InMeters, relToFormat, CALC, START = FormatStart};
         public enum ReturnMode {Error = -1, Ok, WarningEditMiss, undef, NotLoadedFunctionError, NOK, NotSuccessfull,
             AllDone, DBNothingFound, DBSuccess, FailReadConstProt, ForcedAll, JustUserRight,
-            NoErrorOrFatal, eExceptionError, eFailure, eReelNotAvailable,
+            eExceptionError, eFailure, eReelNotAvailable, NoErrorOrFatal = Ok,
             ERROR = Error, OK = Ok, eOK = Ok, STATE_OK = Ok, STATE_ERROR = Error,
             // a reel loaded and its sessions started
             LoadedInitialized = Ok, JustLoadProduct = Ok};
-        public enum Status {Close = 0, Break, OnGoing, ContinueTurn, NewTurn, undef, NoData, UNLOADED, eFinished, UnknownQuality, Incomplete, Ok};
+        public enum Status {Close = 0, Break, OnGoing, ContinueTurn, NewTurn, undef, NoData, UNLOADED, eFinished, UnknownQuality, Incomplete, Ok = Close};
         [System.Runtime.Serialization.DataMemberAttribute]
         private string operatorName;
         [System.Runtime.Serialization.DataMemberAttribute]

@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Linq;
+using SyraTro.Reel;
 using Xunit;
 
 namespace SyraTro.Tests
@@ -151,6 +152,24 @@ namespace SyraTro.Tests
             Ask("ToggleRelevance", "attach");
             Assert.Contains("\"retval\":0", Ask("ToggleRelevance", "deliver " + keys[0]));
             Assert.Contains("\"items\":[\"" + keys[0] + "\"]", Ask("TableDefectData", "events"));
+
+            // Clearing the order table ends the edit: the reel is saved and closed on the data server,
+            // whose copy, loaded again, holds the toggled status.
+            Assert.Contains("\"retval\":0", Ask("TableAvailableOrderReelData", "suppress clear"));
+            var orders = server.Channel<SyraTro.Data.IOrderProtocolAccess>("OrderPortAccess");
+            Assert.True(WaitFor(() => orders.OpenOrderProtocolAccess(order, "test"), 30), server.Output);
+            try
+            {
+                Assert.Equal(ReelData.ReturnMode.Ok, orders.LoadReelData(order, "test", false, new[] { reel }, false, true, "user", "",
+                    out string rDataId, out ReelDataAccess access));
+                var saved = new ReelData(rDataId, ReelData.ApplicationMode.ProtAccessRead, "user", "", access,
+                    ReelData.ReelDirectionMode.ForwardAsPrint, out ReelData.ReturnMode ret, out ReelData.Status status);
+                Assert.Equal(DefectData.DefectStatusType.USER_DETECTED, saved.GetAllDefects()[keys[0]].Status());
+            }
+            finally
+            {
+                orders.Close(order, "test");
+            }
         }
     }
 }
