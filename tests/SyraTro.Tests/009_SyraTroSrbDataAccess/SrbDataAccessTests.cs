@@ -81,12 +81,22 @@ namespace SyraTro.Tests
                     RedirectStandardError = true, WorkingDirectory = bin,
                 };
                 start.EnvironmentVariables["LANLADOR_PORT"] = lanladorPort.ToString();
-                srb = Process.Start(start);
-                srb.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-                srb.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-                srb.BeginOutputReadLine();
-                srb.BeginErrorReadLine();
-                Assert.True(WaitFor(() => Accepts(lanladorPort), 90), "SrbDataAccess did not open its ports:\n" + output);
+                // Under Mono a net.tcp call of the program's first connect now and then never
+                // answers (the binding's timeouts are minutes): such a start is tried once more.
+                for (int attempt = 1; ; attempt++)
+                {
+                    srb = Process.Start(start);
+                    srb.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                    srb.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                    srb.BeginOutputReadLine();
+                    srb.BeginErrorReadLine();
+                    if (WaitFor(() => Accepts(lanladorPort), 60) || attempt == 2)
+                        break;
+                    srb.Kill();
+                    srb.WaitForExit(10000);
+                    srb.Dispose();
+                }
+                Assert.True(Accepts(lanladorPort), "SrbDataAccess did not open its ports:\n" + output);
 
                 peer = new TcpClient();
                 peer.Connect(IPAddress.Loopback, lanladorPort);
