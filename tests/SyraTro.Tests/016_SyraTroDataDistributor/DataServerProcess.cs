@@ -20,14 +20,13 @@ namespace SyraTro.Tests
     /// </summary>
     public sealed class DataServerProcess : IDisposable
     {
-        readonly Process process;
-        readonly StringBuilder output = new StringBuilder();
+        readonly ProgramProcess process;
 
         public int Port { get; }
         public string Folder { get; }
         public string DataRoot { get; }
 
-        public string Output { get { lock (output) return output.ToString(); } }
+        public string Output { get { return process.Output; } }
 
         public DataServerProcess(Action<string> fillDataRoot)
         {
@@ -46,35 +45,14 @@ namespace SyraTro.Tests
                 + "<Logging_Level>5</Logging_Level><Logging_Path>logs/</Logging_Path><DataRootPath>data/</DataRootPath>"
                 + "</Config></DataDistributorConfig>");
 
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataDistributor.exe");
-            process = new Process
-            {
-                StartInfo = new ProcessStartInfo("mono", "\"" + exe + "\" \"" + config + "\"")
-                {
-                    UseShellExecute = false,
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
-                    RedirectStandardInput = true,
-                    WorkingDirectory = Folder,
-                }
-            };
-            process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-            process.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-            process.Start();
-            process.BeginOutputReadLine();
-            process.BeginErrorReadLine();
+            process = new ProgramProcess("DataDistributor.exe", config);
 
             // Main opens ClientManagement last.
-            DateTime until = DateTime.Now.AddSeconds(60);
-            while (!Output.Contains("ClientManagement up"))
+            if (!process.WaitForOutput("ClientManagement up", 60))
             {
-                if (process.HasExited || DateTime.Now > until)
-                {
-                    string text = Output;
-                    Dispose();
-                    throw new InvalidOperationException("data server did not start:\n" + text);
-                }
-                Thread.Sleep(100);
+                string text = Output;
+                Dispose();
+                throw new InvalidOperationException("data server did not start:\n" + text);
             }
         }
 
@@ -132,17 +110,6 @@ namespace SyraTro.Tests
 
         public void Dispose()
         {
-            try
-            {
-                if (!process.HasExited)
-                {
-                    process.Kill();
-                    process.WaitForExit(10000);
-                }
-            }
-            catch (InvalidOperationException)
-            {
-            }
             process.Dispose();
             try
             {
