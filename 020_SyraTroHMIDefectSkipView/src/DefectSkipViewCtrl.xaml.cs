@@ -111,7 +111,7 @@ namespace SyraTro.HMI.DefectSkipView
                     foreach (string defectVisId in _nextPlacementDefectsInfo.Keys)
                     {
                         if (value[defectVisId].GetType() == typeof(List<object>) &&
-                            _nextPlacementDefectsInfo[defectVisId].Count == 4)
+                            _nextPlacementDefectsInfo[defectVisId].Count == 3)
                         {
                             if (value[defectVisId][0].GetType() == typeof(List<BitmapImage>))
                             {
