@@ -412,7 +412,8 @@ namespace SyraTro.HMI.DefectDetailView {
 		}
 		
 		/// <summary>
-		/// DetailInfoList[0] feeds thumbnail 1, [1] feeds thumbnail 2 and [2] feeds the main image.
+		/// The entries follow the request: DetailInfoList[0] (selected) feeds the main image, [1]
+		/// (previous) thumbnail 1 and [2] (next) thumbnail 2.
 		/// A missing or null entry leaves that image null, and its thumbnail is then hidden by
 		/// ShowImages. The casts require the stored images to be BitmapImage.
 		/// </summary>
@@ -427,23 +428,23 @@ namespace SyraTro.HMI.DefectDetailView {
 			if(DetailInfoList.Count > 0) {
 				if(DetailInfoList[0] != null) {
 					if(DetailInfoList[0].DefectImage != null) {
-						_defectThumbImage1 = (BitmapImage)DetailInfoList[0].DefectImage;
-						_isDefectForThumb1Available = true;
+						_defectImage = (BitmapImage)DetailInfoList[0].DefectImage;
 					}
 				}
 			}
 			if(DetailInfoList.Count > 1) {
 				if(DetailInfoList[1] != null) {
 					if(DetailInfoList[1].DefectImage != null) {
-						_defectThumbImage2 = (BitmapImage)DetailInfoList[1].DefectImage;
-						_isDefectForThumb2Available = true;
+						_defectThumbImage1 = (BitmapImage)DetailInfoList[1].DefectImage;
+						_isDefectForThumb1Available = true;
 					}
 				}
 			}
 			if(DetailInfoList.Count > 2) {
 				if(DetailInfoList[2] != null) {
 					if(DetailInfoList[2].DefectImage != null) {
-						_defectImage = (BitmapImage)DetailInfoList[2].DefectImage;
+						_defectThumbImage2 = (BitmapImage)DetailInfoList[2].DefectImage;
+						_isDefectForThumb2Available = true;
 					}
 				}
 			}

@@ -86,8 +86,8 @@ namespace SyraTro.SyraTroScreen
                         _selectedDefectGroup = (DefectGroupDataByUseArea)defectData[0];
                         if (_selectedDefectGroup != null) 
                         {
-                           // Keys are indexes into DefectsList, not defect ids. DefectDetailView
-                           // later passes them back through
+                           // Keys are indexes into DefectsList plus 1 (the view takes key 0 as
+                           // "none"), not defect ids. DefectDetailView later passes them back through
                            // DefectDetailView_RequestDefectInfosEvent as e.DefectIndex. Each value
                            // is the defect's class magnitude.
                            for (int i = 0; i < _selectedDefectGroup.DefectsList.Count; i++)
@@ -95,7 +95,7 @@ namespace SyraTro.SyraTroScreen
                               // add only TC defects, that have an referenceImage for all cameras (and the visualization in the camera/zone system)
                               if (_selectedDefectGroup.DefectsList[i].ImageInfo != null && _selectedDefectGroup.DefectsList[i].Visual(_selectedDefectGroup.VisRect) != null && _selectedDefectGroup.DefectsList[i].ClassInfo != null)
                               {
-                                 defectIdList.Add(i, _selectedDefectGroup.DefectsList[i].ClassInfo.Magnitude);
+                                 defectIdList.Add(i + 1, _selectedDefectGroup.DefectsList[i].ClassInfo.Magnitude);
                               }
                            }
 
@@ -109,7 +109,7 @@ namespace SyraTro.SyraTroScreen
                               {
                                  if (_selectedDefectGroup.DefectsList[i].ClassInfo != null)
                                  {
-                                    defectIdList.Add(i, _selectedDefectGroup.DefectsList[i].ClassInfo.Magnitude);
+                                    defectIdList.Add(i + 1, _selectedDefectGroup.DefectsList[i].ClassInfo.Magnitude);
                                  }
                               }
                            }
@@ -936,22 +936,23 @@ namespace SyraTro.SyraTroScreen
       #region DefectDetailViewCtrl Event Handler
       protected void DefectDetailView_RequestDefectInfosEvent(object sender, RequestDefectInfosEventArgs e)
       {
-         int[] defectIndex = e.DefectIndex;
+         // The view's keys are DefectsList indexes plus 1, key 0 meaning none; back to indexes, -1 meaning none.
+         int[] defectIndex = e.DefectIndex.Select(k => k - 1).ToArray();
 
          if (_selectedDefectGroup != null)
          {
-            // Exactly two indexes are expected: [0] for the left pane and [1] for the right pane.
+            // The view asks for [0] the selected defect, [1] the previous and [2] the next one.
             // -1 means empty.
-            if (defectIndex.Length == 2)
+            if (defectIndex.Length == 3)
             {
                List<TCDetailInfo> detailInfo = new List<TCDetailInfo>();
 
-               // left defect info
-               if (defectIndex[0] != -1 && defectIndex[0] < _selectedDefectGroup.DefectsList.Count)
+               // previous defect info (left thumbnail)
+               if (defectIndex[1] != -1 && defectIndex[1] < _selectedDefectGroup.DefectsList.Count)
                {
                   TCDetailInfo info = new TCDetailInfo();
 
-                  DefectData defectInfo = _selectedDefectGroup.DefectsList[defectIndex[0]];
+                  DefectData defectInfo = _selectedDefectGroup.DefectsList[defectIndex[1]];
                   if (defectInfo.ImageInfo != null)
                   {
                      PartVisInfo visualization = defectInfo.Visual(_selectedDefectGroup.VisRect);
@@ -975,12 +976,12 @@ namespace SyraTro.SyraTroScreen
                   detailInfo.Add(null);
                }
 
-               // right defect info
-               if (defectIndex[1] < _selectedDefectGroup.DefectsList.Count)
+               // selected defect info (main image and class info)
+               if (defectIndex[0] < _selectedDefectGroup.DefectsList.Count)
                {
                   TCDetailInfo info = new TCDetailInfo();
 
-                  DefectData defectInfo = _selectedDefectGroup.DefectsList[defectIndex[1]];
+                  DefectData defectInfo = _selectedDefectGroup.DefectsList[defectIndex[0]];
 
                   Dictionary<string,LaneDefData> partLanes = ((App)Application.Current).DataServer.GetLanes();
                   // Only the first lane's coordinates are read, and the lanes dictionary must not
@@ -1287,18 +1288,18 @@ namespace SyraTro.SyraTroScreen
                }
                else
                {
-                  // If the right index is out of range, the detail slot stays empty and the
+                  // If the selected index is out of range, the detail slot stays empty and the
                   // overview is reset.
                   detailInfo.Add(null);
                   FormatOverviewCtrl.SetToDefault();
                }
 
-               // right defect info
-               if (defectIndex[1] != -1 && defectIndex[1] < _selectedDefectGroup.DefectsList.Count)
+               // next defect info (right thumbnail)
+               if (defectIndex[2] != -1 && defectIndex[2] < _selectedDefectGroup.DefectsList.Count)
                {
                   TCDetailInfo info = new TCDetailInfo();
 
-                  DefectData defectInfo = _selectedDefectGroup.DefectsList[defectIndex[1]];
+                  DefectData defectInfo = _selectedDefectGroup.DefectsList[defectIndex[2]];
                   if (defectInfo.ImageInfo != null)
                   {
                      PartVisInfo visualization = defectInfo.Visual(_selectedDefectGroup.VisRect);
@@ -1323,6 +1324,8 @@ namespace SyraTro.SyraTroScreen
                   detailInfo.Add(null);
                }
 
+               // The entries go back in the order of the request: selected, previous, next.
+               detailInfo.Reverse(0, 2);
                DefectDetailView.DetailInfo = detailInfo;
             }
             else
