@@ -35,7 +35,7 @@ namespace SyraTro.SyraTroScreen
     protected void ReelTreeView_ReelSelectedEvent(object sender, ReelEventArgs e)
     {
       var selectedItem = e.Reel;
-      this.ButtonDelete.IsEnabled = this.ButtonMove.IsEnabled = 0 != 0;
+      this.ButtonDelete.IsEnabled = this.ButtonMove.IsEnabled = selectedItem != null;
       if (_selectedReelList != null)
       {
         // Clearing before dropping the reference also empties a list that came from an order
@@ -100,7 +100,7 @@ namespace SyraTro.SyraTroScreen
         // The list is kept by reference, not copied.
         _selectedReelList = selectedItemList;
         this.ButtonDelete.IsEnabled = 
-          this.ButtonMove.IsEnabled = 0 != 0;
+          this.ButtonMove.IsEnabled = 1 != 0;
 
         this.CanvasReelInfo.Visibility = Visibility.Visible;
         this.LabelDate.Visibility =
@@ -180,8 +180,8 @@ namespace SyraTro.SyraTroScreen
         {
           OrderMovePathWindow orderMoveWin = new OrderMovePathWindow();
           var result = orderMoveWin.ShowDialog();
-          // A null Path means the dialog was left without choosing a target, so nothing is moved.
-          if (orderMoveWin.Path != null)
+          // An empty Path means the dialog was cancelled or left without a target, so nothing is moved.
+          if (!string.IsNullOrEmpty(orderMoveWin.Path))
           {
             BackgroundWorker moveThread = new BackgroundWorker();
             moveThread.DoWork += new DoWorkEventHandler(MoveThread_DoWork);
