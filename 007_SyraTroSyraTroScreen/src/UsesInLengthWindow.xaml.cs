@@ -39,8 +39,6 @@ namespace SyraTro.SyraTroScreen
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            this.TextboxBlockmarks.Text = "37";
-
             bool returnValue = this.TextboxBlockmarks.Focus();
         }
 
