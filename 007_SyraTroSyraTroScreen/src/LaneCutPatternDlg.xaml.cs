@@ -332,7 +332,8 @@ namespace SyraTro.SyraTroScreen
 
         private void Window_Closed(object sender, EventArgs e)
         {
-
+            // OK and the window's own close also give the order access back.
+            _dataServer.Cancel();
         }
 
         /// <summary>

@@ -215,6 +215,10 @@ namespace SyraTro.SyraTroScreen
                 Log.Save(Log.LogType.LogAlways, Log.LogLevel.Exception, this,
                     "Set Customer reel ID error", exc.ToString());
             }
+            finally
+            {
+                ((App)Application.Current).DataServer.Cancel();
+            }
         }
 
         private void LoadReelProtocolAsync(bool isReload)
