@@ -24,6 +24,9 @@ namespace SyraTro.Tests
             Assert.True(op.has_RIGHT_EDITREEL_EDITMODE());
             Assert.True(op.has_RIGHT_EDITREEL_REWINDMODE());
             Assert.True(op.has_RIGHT_CUTREEL());
+            // A first rewind load comes back as a not-edited reel; rewinding it and skipping its defects needs these.
+            Assert.True(op.has_RIGHT_REWINDNONEDITEDREELS());
+            Assert.True(op.has_RIGHT_SKIPDEFECTS());
             Assert.False(op.has_RIGHT_ADMINREELS());
             Assert.False(op.has_ALL_RIGHTS());
             Assert.Equal(new[] { "Operator", "Supervisor" }, users.Select(u => u.Name).OrderBy(n => n));
