@@ -189,13 +189,14 @@ namespace SyraTro.Reel {
             TopCenterInSpoolOut, AgainstFlow = BackwardAgainstPrint,
             eTopToBottom = ForwardAsPrint, MACHINE = DirectionFromDataCurrentStep, Input = DirectionFromDataCurrentStep};
         public enum PosInFormatMode {FormatStart, FormatMean, AllPos, EndInFormat, InMeters, relToFormat, CALC, START = FormatStart};
-        public enum ReturnMode {Error = -1, Ok, WarningEditMiss, undef, NotLoadedFunctionError, NOK, NotSuccessfull,
-            AllDone, DBNothingFound, DBSuccess, FailReadConstProt, ForcedAll, JustUserRight,
+        public enum ReturnMode {Error = -1, Ok, WarningEditMiss, undef, NotLoadedFunctionError, NOK,
+            AllDone, DBNothingFound, FailReadConstProt, ForcedAll, JustUserRight,
             eExceptionError, eFailure, eReelNotAvailable, NoErrorOrFatal = Ok,
-            ERROR = Error, OK = Ok, eOK = Ok, STATE_OK = Ok, STATE_ERROR = Error,
+            ERROR = Error, OK = Ok, eOK = Ok, STATE_OK = Ok, STATE_ERROR = Error, NotSuccessfull = Error, DBSuccess = Ok,
             // a reel loaded and its sessions started
             LoadedInitialized = Ok, JustLoadProduct = Ok};
-        public enum Status {Close = 0, Break, OnGoing, ContinueTurn, NewTurn, undef, NoData, UNLOADED, eFinished, UnknownQuality, Incomplete, Ok = Close};
+        public enum Status {Close = 0, Break, OnGoing, ContinueTurn, NewTurn, undef, NoData, eFinished, Ok = Close,
+            UNLOADED = Close, UnknownQuality = Close, Incomplete = Break};
         [System.Runtime.Serialization.DataMemberAttribute]
         private string operatorName;
         [System.Runtime.Serialization.DataMemberAttribute]

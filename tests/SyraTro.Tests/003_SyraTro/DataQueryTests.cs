@@ -87,6 +87,19 @@ namespace SyraTro.Tests
             return mode == ReelData.ReturnMode.Ok ? query.GetReelLength() : -2;
         }
 
+        /// <summary>
+        /// The screen's edit: a reel loaded for editing, a defect set not relevant, saved on
+        /// "complete" (SaveReelProtocol); true if the screen counts the save as done.
+        /// </summary>
+        public bool SaveEdited(string orderId, string reelId)
+        {
+            if (LoadReel(orderId, reelId) <= 0
+                || !query.DefectSetStatus(InspectionModules.OPERATOR, query.GetAllDefects().Keys.First(), DefectData.DefectStatusType.nonrelevant, null))
+                return false;
+            ReelData.ReturnMode mode = query.SaveAndClose(ReelData.Status.UnknownQuality);
+            return (mode == ReelData.ReturnMode.DBSuccess) || (mode == ReelData.ReturnMode.DBNothingFound);
+        }
+
         public bool[] LockAndUnlock(string orderId)
         {
             return new[] { query.LockOrder(orderId), query.IsOrderLocked(orderId), query.UnlockOrder(orderId), query.IsOrderLocked(orderId) };
@@ -139,6 +152,7 @@ namespace SyraTro.Tests
         {
             NewReels.Add(root, "M1", "ORDER-A", "REEL-A1");
             NewReels.Add(root, "M1", "ORDER-B", "REEL-B1");
+            NewReels.Add(root, "M1", "ORDER-C", "REEL-C1");
         });
 
         public DataQueryServer()
@@ -273,6 +287,19 @@ namespace SyraTro.Tests
                 DataQueryRunner query = Connected();
                 string[] reel = query.Reels().First();
                 Assert.True(query.LoadReel(reel[0], reel[2]) > 0);
+            });
+        }
+
+        [Fact]
+        public void EditedReelIsSavedOnTheServer()
+        {
+            OnPlainThread(() =>
+            {
+                DataQueryRunner query = Connected();
+                string order = query.Reels().Single(r => r[1] == "ORDER-C")[0];
+                Assert.True(query.SaveEdited(order, "REEL-C1"));
+                XElement saved = XElement.Load(Directory.GetFiles(server.DataRoot, "REEL-C1.xml", SearchOption.AllDirectories).Single());
+                Assert.Equal("NotRelevant", saved.Descendants("defect_status_edit").Single().Attribute("defectStatus").Value);
             });
         }
 
