@@ -147,7 +147,7 @@ namespace SyraTro.Data.Distributor
                             {
                                 // Get reel info from appropriate list to get the current path...
                                 string currPath = DataDistributor.AvailableDataList[orderId].ProtPath;
-                                string orderName = currPath.Substring(currPath.LastIndexOf('\\'), currPath.Length - currPath.LastIndexOf('\\'));
+                                string orderName = currPath.Substring(currPath.LastIndexOf(Path.DirectorySeparatorChar), currPath.Length - currPath.LastIndexOf(Path.DirectorySeparatorChar));
                                 // Build a new path to the "current" folder in the destination area...
                                 string newDestPath = destPath + orderName;
 
