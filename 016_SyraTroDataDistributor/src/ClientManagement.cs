@@ -164,12 +164,14 @@ namespace SyraTro.Data.Distributor
                 {
                     if (changedData != null)
                     {
+                        List<string> clientsToRemove = null;
+
                         foreach (KeyValuePair<string, IClientManagementCb> entry in clients)
                         {
                             try
                             {
                                 // A failing client is logged and skipped so the remaining clients
-                                // are still notified; it is not removed here.
+                                // are still notified; it is removed after the loop.
                                 entry.Value.ChangedOrder(changedData, toDelete);
                                 // The log names only the first changed item; an empty list logs an
                                 // empty name.
@@ -179,8 +181,15 @@ namespace SyraTro.Data.Distributor
                             {
                                 DataDistributor.WriteMessageAndException(Logging.Log.LogLevel.ERROR,
                                     $"Inform client {entry.Key} about changes in defect information failed", exMessage.ToString());
+
+                                if (clientsToRemove == null)
+                                    clientsToRemove = new List<string>();
+
+                                clientsToRemove.Add(entry.Key);
                             }
                         }
+
+                        RemoveClients(clientsToRemove);
                     }
                 }
             }
