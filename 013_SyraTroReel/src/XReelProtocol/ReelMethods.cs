@@ -188,7 +188,7 @@ namespace SyraTro.Reel.XReelProtocol
                     // add edit entry 
                     if (changed)
                     {
-                        XDefectEditEntry entry = new XDefectEditEntry(defectGroupElement.Name.ToString(), laneId, newStatus);
+                        XDefectEditEntry entry = new XDefectEditEntry(ReelNames.editInfoElName, laneId, newStatus);
                         return localAddEditElement(entry);
                     }
                 }

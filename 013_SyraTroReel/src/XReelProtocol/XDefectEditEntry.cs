@@ -86,13 +86,13 @@ namespace SyraTro.Reel.XReelProtocol
                     {
                         defectStatus = DefectData.DefectStatusType.confirmed;
                     }
-                    else if (statusElem.Value == DefectData.DefectStatusType.desired.ToString())
+                    else if (statusElem.Value == DefectData.DefectStatusType.nonrelevant.ToString())
                     {
-                        defectStatus = DefectData.DefectStatusType.desired;
+                        defectStatus = DefectData.DefectStatusType.nonrelevant;
                     }
-                    else if (statusElem.Value == DefectData.DefectStatusType.inspection.ToString())
+                    else if (statusElem.Value == DefectData.DefectStatusType.relevant.ToString())
                     {
-                        defectStatus = DefectData.DefectStatusType.inspection;
+                        defectStatus = DefectData.DefectStatusType.relevant;
                     }
                     else if (statusElem.Value == DefectData.DefectStatusType.other.ToString())
                     {
@@ -105,9 +105,9 @@ namespace SyraTro.Reel.XReelProtocol
                         throw new XReelProtocolException("Inability to find a defect status for the protocol attribute value "
                             + DefectData.DefectStatusType.confirmed.ToString()
                             + " or "
-                            + DefectData.DefectStatusType.desired.ToString()
+                            + DefectData.DefectStatusType.nonrelevant.ToString()
                             + " or "
-                            + DefectData.DefectStatusType.inspection.ToString()
+                            + DefectData.DefectStatusType.relevant.ToString()
                             + " on "
                             + defEElem.Name.ToString()
                             + " element.");

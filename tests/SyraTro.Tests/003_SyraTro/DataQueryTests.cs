@@ -299,7 +299,8 @@ namespace SyraTro.Tests
                 string order = query.Reels().Single(r => r[1] == "ORDER-C")[0];
                 Assert.True(query.SaveEdited(order, "REEL-C1"));
                 XElement saved = XElement.Load(Directory.GetFiles(server.DataRoot, "REEL-C1.xml", SearchOption.AllDirectories).Single());
-                Assert.Equal("NotRelevant", saved.Descendants("defect_status_edit").Single().Attribute("defectStatus").Value);
+                // One edit entry for the group, one for its defect.
+                Assert.Equal(new[] { "NotRelevant", "NotRelevant" }, saved.Descendants("defect_status_edit").Select(e => e.Attribute("defectStatus").Value));
             });
         }
 

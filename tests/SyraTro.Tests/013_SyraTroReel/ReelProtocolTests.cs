@@ -77,7 +77,7 @@ namespace SyraTro.Tests
             Assert.Null(ReelSamples.LoadReel(order, "R1", false, out _));
 
             string g1 = reel.GetDefectsByLane("L1").Keys.Single();
-            Assert.True(reel.DefectSetStatus(InspectionModules.printInspection, g1, DefectData.DefectStatusType.other, "L1"));
+            Assert.True(reel.DefectSetStatus(InspectionModules.printInspection, g1, DefectData.DefectStatusType.nonrelevant, "L1"));
             Assert.True(reel.InsertMacuArea(MaculatureAreaData.MacuStatus.New, 100000, 200000));
             var statuses = reel.GetAllDefects().ToDictionary(d => d.Key, d => d.Value.Status("L1"));
             MaculatureAreaData written = reel.Maculature(MaculatureAreaData.MacuStatus.New).Values.Single();
@@ -90,7 +90,7 @@ namespace SyraTro.Tests
             OrderProtocolHandle reopened = new OrderProtocolHandle(Path.Combine(root, "4711", "orderProt.xml"), null);
             ReelData reread = ReelSamples.LoadReel(reopened, "R1", false, out _);
             Assert.Equal(statuses, reread.GetAllDefects().ToDictionary(d => d.Key, d => d.Value.Status("L1")));
-            Assert.Equal(DefectData.DefectStatusType.other, statuses[g1]);
+            Assert.Equal(DefectData.DefectStatusType.nonrelevant, statuses[g1]);
             MaculatureAreaData macu = reread.Maculature(MaculatureAreaData.MacuStatus.New).Values.Single();
             Assert.Equal(macuRange, new[] { macu.StartAbsPosition, macu.EndAbsPosition });
             Assert.Equal(100000, macu.EndAbsPosition - macu.StartAbsPosition, 0);
