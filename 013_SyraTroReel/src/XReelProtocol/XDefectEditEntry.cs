@@ -80,34 +80,16 @@ namespace SyraTro.Reel.XReelProtocol
                 XAttribute statusElem = defEElem.Attribute(xAttribute.defectStatus);
                 if (statusElem != null)
                 {
-                    // Status text must match an enum name exactly, case included; any other value
-                    // throws.
-                    if (statusElem.Value == DefectData.DefectStatusType.confirmed.ToString())
+                    // Status text must match a status name exactly, case included, as the
+                    // writers write it (the status's name); any other value throws.
+                    if (Enum.IsDefined(typeof(DefectData.DefectStatusType), statusElem.Value))
                     {
-                        defectStatus = DefectData.DefectStatusType.confirmed;
-                    }
-                    else if (statusElem.Value == DefectData.DefectStatusType.nonrelevant.ToString())
-                    {
-                        defectStatus = DefectData.DefectStatusType.nonrelevant;
-                    }
-                    else if (statusElem.Value == DefectData.DefectStatusType.relevant.ToString())
-                    {
-                        defectStatus = DefectData.DefectStatusType.relevant;
-                    }
-                    else if (statusElem.Value == DefectData.DefectStatusType.other.ToString())
-                    {
-                        defectStatus = DefectData.DefectStatusType.other;
+                        defectStatus = (DefectData.DefectStatusType)Enum.Parse(typeof(DefectData.DefectStatusType), statusElem.Value);
                     }
                     else
                     {
-                        // The message lists only three statuses although "other" is also accepted
-                        // above.
                         throw new XReelProtocolException("Inability to find a defect status for the protocol attribute value "
-                            + DefectData.DefectStatusType.confirmed.ToString()
-                            + " or "
-                            + DefectData.DefectStatusType.nonrelevant.ToString()
-                            + " or "
-                            + DefectData.DefectStatusType.relevant.ToString()
+                            + statusElem.Value
                             + " on "
                             + defEElem.Name.ToString()
                             + " element.");
