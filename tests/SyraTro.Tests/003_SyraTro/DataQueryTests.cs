@@ -2,10 +2,13 @@ using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using SyraTro.Data;
 using SyraTro.Data.Query;
@@ -296,6 +299,23 @@ namespace SyraTro.Tests
             });
         }
 
+        /// <summary>
+        /// The text drawn on the PDF's pages: FOP writes each page's content as a stream whose
+        /// dictionary ends in "/Filter /FlateDecode", zlib data inflated here past its two-byte header.
+        /// </summary>
+        private static string PdfText(string pdf)
+        {
+            Encoding bytes = Encoding.GetEncoding("iso-8859-1");
+            var text = new StringBuilder();
+            foreach (Match stream in Regex.Matches(bytes.GetString(File.ReadAllBytes(pdf)), "/FlateDecode\\s*>>\\s*stream\r?\n(.*?)endstream", RegexOptions.Singleline))
+            {
+                byte[] data = bytes.GetBytes(stream.Groups[1].Value);
+                using (var inflated = new DeflateStream(new MemoryStream(data, 2, data.Length - 2), CompressionMode.Decompress))
+                    text.Append(new StreamReader(inflated, bytes).ReadToEnd());
+            }
+            return text.ToString();
+        }
+
         [Fact]
         public void PdfReportIsProducedByFopFromAReel()
         {
@@ -316,6 +336,10 @@ namespace SyraTro.Tests
                 }
                 byte[] head = File.ReadAllBytes(pdf).Take(5).ToArray();
                 Assert.Equal("%PDF-", System.Text.Encoding.ASCII.GetString(head));
+                // The reel's defects are listed with their classes.
+                string text = PdfText(pdf);
+                Assert.Contains("DefectClassInfo | name: hole", text);
+                Assert.Contains("DefectClassInfo | name: spot", text);
             });
         }
     }
