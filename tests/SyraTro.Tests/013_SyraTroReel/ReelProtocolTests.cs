@@ -53,7 +53,7 @@ namespace SyraTro.Tests
 
             Dictionary<string, LaneDefData> lanes = reel.GetLanes();
             Assert.Equal(new[] { "L1", "L2" }, lanes.Keys.OrderBy(k => k));
-            Assert.Equal(800, lanes.Values.Max(l => l.End_LeftUpperOrigin) - lanes.Values.Min(l => l.Start_LeftUpperOrigin), 3);
+            Assert.Equal(0.8, lanes.Values.Max(l => l.End_LeftUpperOrigin) - lanes.Values.Min(l => l.Start_LeftUpperOrigin), 3);
 
             Dictionary<string, DefectGroupData> defects = reel.GetAllDefects();
             Assert.Equal(2, defects.Count);
@@ -78,7 +78,7 @@ namespace SyraTro.Tests
 
             string g1 = reel.GetDefectsByLane("L1").Keys.Single();
             Assert.True(reel.DefectSetStatus(InspectionModules.printInspection, g1, DefectData.DefectStatusType.other, "L1"));
-            Assert.True(reel.InsertMacuArea(MaculatureAreaData.MacuStatus.New, 100000, 200000));
+            Assert.True(reel.InsertMacuArea(MaculatureAreaData.MacuStatus.New, 100, 200));
             var statuses = reel.GetAllDefects().ToDictionary(d => d.Key, d => d.Value.Status("L1"));
             MaculatureAreaData written = reel.Maculature(MaculatureAreaData.MacuStatus.New).Values.Single();
             double[] macuRange = { written.StartAbsPosition, written.EndAbsPosition };
@@ -93,7 +93,7 @@ namespace SyraTro.Tests
             Assert.Equal(DefectData.DefectStatusType.other, statuses[g1]);
             MaculatureAreaData macu = reread.Maculature(MaculatureAreaData.MacuStatus.New).Values.Single();
             Assert.Equal(macuRange, new[] { macu.StartAbsPosition, macu.EndAbsPosition });
-            Assert.Equal(100000, macu.EndAbsPosition - macu.StartAbsPosition, 0);
+            Assert.Equal(100, macu.EndAbsPosition - macu.StartAbsPosition, 3);
         }
 
         [Fact]

@@ -86,7 +86,7 @@ namespace SyraTro.Tests
             try
             {
                 Assert.Equal("ORDER-A", orders.GetOrderInfo(id, "test").Number);
-                Assert.Equal(800, orders.GetFormatInfo(id, "test").Width);
+                Assert.Equal(0.8, orders.GetFormatInfo(id, "test").Width);
                 Assert.Equal(2, orders.GetLanes(id, "test", out bool editable).Count);
 
                 ReelData.ReturnMode loaded = orders.LoadReelData(id, "test", false, new[] { "REEL-A1" }, false, true, "user", "",

@@ -92,11 +92,14 @@ namespace SyraTro.Tests
         public bool HasFullToSlowValues() { return _place.GetValuesToControlFullToSlow(out _, out _, out _, out _, out _); }
         public void Teach(bool flag) { _place.Teach(flag); }
 
-        /// <summary>Loads the reel (PlacementReel) into PlaceControl; returns the load status.</summary>
-        public PlaceControl.PlaceStatus LoadReel(double startOffset)
+        /// <summary>
+        /// Loads the reel (PlacementReel) into PlaceControl at startOffset, or without one at the
+        /// configured offset (LoadDefault, as the screen's rewind does); returns the load status.
+        /// </summary>
+        public PlaceControl.PlaceStatus LoadReel(double? startOffset = null)
         {
             _query = PlacementReel.Load(Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "data"));
-            return _place.Load(_query, startOffset);
+            return startOffset.HasValue ? _place.Load(_query, startOffset.Value) : _place.LoadDefault(_query, out _);
         }
 
         public string[] DefectGroups() { return _query.DefectGroups(); }
@@ -196,7 +199,7 @@ namespace SyraTro.Tests
             {
                 PlacementRunner run = host.Runner;
                 Assert.Null(run.Start(plcReady: true));
-                Assert.Equal(PlaceControl.PlaceStatus.NoWinderMode, run.LoadReel(0.0));
+                Assert.Equal(PlaceControl.PlaceStatus.NoWinderMode, run.LoadReel());
                 string[] groups = run.DefectGroups();
                 Assert.Equal(2, groups.Length);
 

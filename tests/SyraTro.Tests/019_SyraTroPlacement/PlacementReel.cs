@@ -6,22 +6,17 @@ using SyraTro.Reel;
 namespace SyraTro.Tests
 {
     /// <summary>
-    /// A reel for the winder: 013's sample reel protocol (ReelSamples: lanes L1 and L2, defect
-    /// group G1 on L1 in format 3, G2 on L2 in format 7) with its format in metres, filed into a
-    /// new order through 013's OrderProtocolHandle and loaded into a DataQuery as the winder does.
+    /// A reel for the winder: REEL-A1 of 016's sample data (ReelSamples' protocol: lanes L1 and L2,
+    /// defect group G1 on L1 in format 3, G2 on L2 in format 7, lengths in metres), copied with its
+    /// order into root and loaded into a DataQuery as the winder does.
     /// </summary>
     public static class PlacementReel
     {
         public static ReelQuery Load(string root)
         {
-            const string order = "ORDER-P", reel = "REEL-P1";
-            string reelDir = Path.Combine(root, reel);
-            ReelSamples.WritePackage(reelDir, reel, order, "m");
-            var handle = new OrderProtocolHandle(Path.Combine(root, "orderProt.xml"), null);
-            handle.InsertNewProtocolData(new ProtocolAndOrderLocationData(reel + ".zip", reelDir, reelDir, reel), null, null, false, "M1", true, false, null);
-            handle.Save();
-
-            handle.LoadReelData(false, new[] { reel }, false, false, "operator", "winder", out string reelDataId, out ReelDataAccess access);
+            DataServerProcess.CopySample(root);
+            var handle = new OrderProtocolHandle(Path.Combine(root, "M1", "ORDER-A", "REEL-A1", "orderProt.xml"), null);
+            handle.LoadReelData(false, new[] { "REEL-A1" }, false, false, "operator", "winder", out string reelDataId, out ReelDataAccess access);
             var query = new ReelQuery();
             query.Load(reelDataId, access);
             return query;
