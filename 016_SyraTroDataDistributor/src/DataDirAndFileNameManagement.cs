@@ -379,7 +379,7 @@ namespace SyraTro.Data.Distributor
         {
             List<string> filePaths = new List<string>();
             var directory = Path.GetDirectoryName(path);  // PackageDir/NEW/Machine/REEL
-            string[] directories = directory.Split('\\');
+            string[] directories = directory.Split('\\', '/');
             if (directories.Length >= 6)
             {
                 foreach (string dataRootDir in dataRootDirList)
