@@ -93,6 +93,12 @@ namespace SyraTro.SrbDataAccess
             {
                 // Marks the reel as modified so that later code can tell a write was made on it.
                 reelDataManipulationDone = true;
+                // A reel of the latest order is saved, updated and unlocked when the current reel
+                // resource closes.
+                if (this.dataAccess.OrderId == latestReelOrderId)
+                {
+                    currentOrderReelStatus[this.dataAccess.ReelId] = 1;
+                }
 
                 Write2Console("Defect " + val + " Toggled");
                 // Pushes the toggled id to the defect table so that the displayed row is
@@ -134,9 +140,9 @@ namespace SyraTro.SrbDataAccess
                         if (this.dataAccess.OrderId == latestReelOrderId  &&
                             reelIds.Length == 1 && dataAccess.ReelId != null && dataAccess.ReelId == reelIds[0])
                         {
-                            // Each step returns on failure, so packages are never updated for a
-                            // reel that failed to save, and a reel is never unlocked while its
-                            // package update has failed.
+                            // A failed save returns, so packages are never updated for a reel
+                            // that failed to save. A failed package update (e.g. no protective
+                            // package file for the reel) is reported, and the reel is unlocked.
                             if (this.dataAccess.SaveReel() == true)
                             {
                                 Write2Console("current Reel " + val + " updated");
@@ -159,7 +165,6 @@ namespace SyraTro.SrbDataAccess
                         else
                         {
                             Write2Console("failed to update reel " + val + " status.");
-                            return;
                         }
                         
                         if (this.dataAccess.UnlockReels(latestReelOrderId, new List<string>(reelIds)) == true)
@@ -418,8 +423,8 @@ namespace SyraTro.SrbDataAccess
                     }
 
 
-                    // As in the unlock callback, each failed step returns at once, so later steps
-                    // never run on reels whose previous step failed.
+                    // As in the unlock callback, a failed save returns at once, and a failed
+                    // package update is reported before the reels are unlocked.
                     if (this.dataAccess.UpdatePackages(latestReelOrderId, currentOrderReelStatus.Keys.ToList()) == true)
                     {
                         Write2Console("Reel status updated");
@@ -427,7 +432,6 @@ namespace SyraTro.SrbDataAccess
                     else
                     {
                         Write2Console("failed to update sample status.");
-                        return;
                     }
                     
                     if (this.dataAccess.UnlockReels(latestReelOrderId, currentOrderReelStatus.Keys.ToList()) == true)
@@ -440,6 +444,8 @@ namespace SyraTro.SrbDataAccess
                         return;
                     }
 
+                    // The written reels are done with; a later close acts on new writes only.
+                    currentOrderReelStatus.Clear();
                     Write2Console("closeReel: succes.");
                 }
                 catch (Exception e)

@@ -52,9 +52,10 @@ namespace SyraTro.SrbDataAccess
                                 if (currOrderIn)
                                 {
                                     int sendQueryReturn = cnct.query("", new Mrcrd());
-                                    // A positive return from query leaves nothing pending, so the
+                                    // A positive return means the query was accepted and its reply
+                                    // is awaited; a refused query leaves nothing pending, so the
                                     // next callback or snapshot can send again.
-                                    if (sendQueryReturn > 0)
+                                    if (sendQueryReturn <= 0)
                                     {
                                         expectedResponse = RessourceQueryType.None;
                                     }
@@ -73,9 +74,9 @@ namespace SyraTro.SrbDataAccess
 
                                     expectedResponse = RessourceQueryType.CurrReelWatchlist;
                                     int sendWatchReturn = cnct.watch(new Mstr(), currReelWatchListGenerator());
-                                    // As with query, a positive return from watch means no
+                                    // As with query, a positive return from watch means its
                                     // watchlist reply is awaited.
-                                    if (sendWatchReturn > 0)
+                                    if (sendWatchReturn <= 0)
                                     {
                                         expectedResponse = RessourceQueryType.None;
                                     }
@@ -88,7 +89,7 @@ namespace SyraTro.SrbDataAccess
 
                                     expectedResponse = RessourceQueryType.CurrReelSample;
                                     int sendQueryReturn = cnct.query("", new Mrcrd());
-                                    if (sendQueryReturn > 0)
+                                    if (sendQueryReturn <= 0)
                                     {
                                         expectedResponse = RessourceQueryType.None;
                                     }
@@ -222,13 +223,12 @@ namespace SyraTro.SrbDataAccess
                             {
                                 Write2Console(string.Format("", lastCurrentReelResponse.ToString(), DateTime.Now));
                                 Log.Save(Log.LogType.FileOnly, Log.LogLevel.Info, this, "", "");
-                                // expectedResponse is not set to a pending type here, so its reply
-                                // arrives while it is still None. The callback then clears the
-                                // queue and, if currOrderIn is set, sends its own sample query.
+                                // Once the query is accepted its reply is awaited as a current
+                                // reel sample, which the callback then reads.
                                 int sendQueryReturn = m_resourceCurrentReelData.query("", new Mrcrd());
                                 if (sendQueryReturn > 0)
                                 {
-                                    expectedResponse = RessourceQueryType.None;
+                                    expectedResponse = RessourceQueryType.CurrReelSample;
                                 }
                                 return true;
                             }

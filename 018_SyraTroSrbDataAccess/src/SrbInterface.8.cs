@@ -431,10 +431,12 @@ using SyraTro.Logging;
         #region query_flag
         /// <summary>
         /// The members are numbered from 0 upward in declaration order, so watch is 0 and undef is
-        /// 4.
+        /// 4. The other names are aliases: nothing awaited (None, NONE, QAUERYTYPE_NOQUERY, and
+        /// OPEN and EVENT, which are handled only then), a watch list reply awaited
+        /// (CurrReelWatchlist) and a current reel reply awaited (CURRENTREEL, CurrReelSample).
         /// </summary>
         enum RessourceQueryType { watch = 0, queryInitial, queryUser, queryQueue, undef,
-            None = undef, NONE = undef, QAUERYTYPE_NOQUERY = undef, CurrReelWatchlist = watch, OPEN, EVENT, CURRENTREEL, CurrReelSample = CURRENTREEL };
+            None = undef, NONE = undef, QAUERYTYPE_NOQUERY = undef, CurrReelWatchlist = watch, OPEN = undef, EVENT = undef, CURRENTREEL = queryQueue, CurrReelSample = CURRENTREEL };
         #endregion query_flag
 
 

@@ -14,8 +14,8 @@ namespace SyraTro.Tests
 {
     /// <summary>
     /// The SRB access program (009+018) started as the README says, against a DataDistributor (016)
-    /// holding one reel with two defect groups (013's sample), on loopback ports; a local client of the lanlador stand-in
-    /// (stubs/lanlador) plays the SRB peer on the program's served ports.
+    /// holding one reel with two defect groups (013's sample) and locking the reels it takes in later, on loopback ports;
+    /// a local client of the lanlador stand-in (stubs/lanlador) plays the SRB peer on the program's served ports.
     /// </summary>
     public sealed class SrbDataAccessTests : IDisposable
     {
@@ -61,7 +61,7 @@ namespace SyraTro.Tests
         {
             try
             {
-                server = new DataServerProcess(data => NewReels.Add(data, "M1", "ORDER-S", "REEL-S1"));
+                server = new DataServerProcess(data => NewReels.Add(data, "M1", "ORDER-S", "REEL-S1"), "<LockIncoming>true</LockIncoming>");
                 Assert.True(server.Channel<SyraTro.Data.IOrigReelManagementAccess>("OrigReelManagementAccess").CheckForNewReels("test"));
 
                 // The program in a folder of its own: it reads ../config/syraTro.Query.xml (003).
@@ -124,6 +124,26 @@ namespace SyraTro.Tests
             try { Directory.Delete(root, true); } catch (IOException) { }
         }
 
+        /// <summary>
+        /// Waits until the program has taken in the data server's change notices (no summary change
+        /// reaches the order table's clients for a second): under Mono its summary channel takes one
+        /// call at a time.
+        /// </summary>
+        private void Settle()
+        {
+            do Thread.Sleep(1000);
+            while (Ask("TableAvailableOrderReelData", "events").Contains("\"event\":\"list\""));
+        }
+
+        /// <summary>Posts a reel of an order, waits until the reel display shows it and the program has settled.</summary>
+        private void PostAndShow(string order, string reel)
+        {
+            Assert.Contains("\"retval\":0", Ask("PostOrderReelId", "deliver JalneliaOrderId;" + order + ";" + reel));
+            string shown = null;
+            Assert.True(WaitFor(() => (shown = Ask("DisplayReelData", "release")).Contains("\"REEL_ID\":\"" + reel + "\""), 30), shown + "\n" + output);
+            Settle();
+        }
+
         [Fact]
         public void LatestReel_IsListed_Posted_Shown_AndADefectToggled()
         {
@@ -143,10 +163,8 @@ namespace SyraTro.Tests
 
             // The latest order's reel, posted with the order tag, is loaded and shown.
             string reel = "REEL-S1";
-            Assert.Contains("\"retval\":0", Ask("PostOrderReelId", "deliver JalneliaOrderId;" + order + ";" + reel));
-            string shown = null;
-            Assert.True(WaitFor(() => (shown = Ask("DisplayReelData", "release")).Contains("\"REEL_ID\""), 30), shown + "\n" + output);
-            Assert.Contains("\"REEL_LENGTH\":", shown);
+            PostAndShow(order, reel);
+            Assert.Contains("\"REEL_LENGTH\":", Ask("DisplayReelData", "release"));
 
             // Its defects are listed, and their values are read by key.
             Ask("TableDefectData", "attach");
@@ -180,6 +198,58 @@ namespace SyraTro.Tests
             {
                 orders.Close(order, "test");
             }
+
+            // Two more reels come in, one after the other, each filed into an order of its own in
+            // "M1/ORDER T", and stay locked on the data server until the SRB side unlocks them. The
+            // order table, released again, tells its clients of summary changes and current reels.
+            Ask("TableAvailableOrderReelData", "release");
+            var summary = server.Channel<SyraTro.Data.ISummaryAccess>("SummaryDataAccess");
+            string OrderOf(string id) => summary.GetAdminSummary(SyraTro.Data.ReeldataMode.Orig, "test").Single(o => o.Value.GetReels().ContainsKey(id)).Key;
+            bool Locked(string id) => summary.GetAdminSummary(SyraTro.Data.ReeldataMode.Orig, "test")[OrderOf(id)].GetReels()[id].Locked;
+            foreach (string id in new[] { "REEL-T1", "REEL-T2" })
+            {
+                Settle();
+                NewReels.Add(server.DataRoot, "M1", "ORDER T", id);
+                Assert.True(server.Channel<SyraTro.Data.IOrigReelManagementAccess>("OrigReelManagementAccess").CheckForNewReels("test"));
+                Assert.True(Locked(id));
+            }
+            Settle();
+
+            // The order location of REEL-T1 opens; opening the current reel resource registers its watch list.
+            Assert.Contains("\"retval\":0", Ask("CurrentOrderLocIdIn", "value M1/ORDER;T/REEL-T1"));
+            Ask("ResourceCurrentReelData", "open");
+            lock (output) Assert.Contains("manage OPEN", output.ToString());
+
+            // The watch list's reply asks for the current reel, a notify event asks again: each reply is read
+            // (the order table's clients are told), and the reel in production can be posted.
+            string current = "reply REEL-T9|" + ReelSamples.ReelProtocol("REEL-T9", "ORDER T").ToString(SaveOptions.DisableFormatting);
+            Ask("TableAvailableOrderReelData", "events");
+            Ask("ResourceCurrentReelData", "respond 0");
+            Ask("ResourceCurrentReelData", current);
+            Assert.Contains("\"event\":\"value\"", Ask("TableAvailableOrderReelData", "events"));
+            Ask("ResourceCurrentReelData", "notify PluginInterface.notify;REEL-T9");
+            Ask("ResourceCurrentReelData", current);
+            Assert.Contains("\"event\":\"value\"", Ask("TableAvailableOrderReelData", "events"));
+            string orderT1 = OrderOf("REEL-T1");
+            PostAndShow(orderT1, "REEL-T9");
+
+            // UnlockReel on REEL-T1, after a write on it, saves it and unlocks it on the data server.
+            PostAndShow(orderT1, "REEL-T1");
+            Ask("ToggleRelevance", "deliver " + keys[0].Replace(reel, "REEL-T1"));
+            Ask("UnlockReel", "attach");
+            Assert.Contains("\"retval\":0", Ask("UnlockReel", "deliver REEL-T1"));
+            Assert.True(WaitFor(() => !Locked("REEL-T1"), 30), output.ToString());
+
+            // With the location of REEL-T2, a write on it and the current reel resource's close save it
+            // and unlock it on the data server.
+            Settle();
+            Ask("CurrentOrderLocIdIn", "value M1/ORDER;T/REEL-T2");
+            string orderT2 = OrderOf("REEL-T2");
+            PostAndShow(orderT2, "REEL-T2");
+            Ask("ToggleRelevance", "deliver " + keys[0].Replace(reel, "REEL-T2"));
+            Ask("ResourceCurrentReelData", "close");
+            Assert.True(WaitFor(() => !Locked("REEL-T2"), 30), output.ToString());
+            Assert.Contains("defectStatus=", File.ReadAllText(Path.Combine(server.DataRoot, "M1", "ORDER T", "REEL-T2", "prot", "REEL-T2.xml")));
         }
     }
 }

@@ -16,7 +16,8 @@ namespace SyraTro.Tests
     /// <summary>
     /// The data server (016) as its README command starts it: DataDistributor.exe (beside the test
     /// assembly) with a config in a temporary folder, on a free loopback port, over a data root
-    /// that the caller fills. Dispose ends the process and deletes the folder.
+    /// that the caller fills, and with any further config elements given. Dispose ends the process
+    /// and deletes the folder.
     /// </summary>
     public sealed class DataServerProcess : IDisposable
     {
@@ -28,7 +29,7 @@ namespace SyraTro.Tests
 
         public string Output { get { return process.Output; } }
 
-        public DataServerProcess(Action<string> fillDataRoot)
+        public DataServerProcess(Action<string> fillDataRoot, string moreConfig = "")
         {
             Folder = Path.Combine(Path.GetTempPath(), "DataServer_" + Guid.NewGuid().ToString("N"));
             DataRoot = Path.Combine(Folder, "data");
@@ -43,7 +44,7 @@ namespace SyraTro.Tests
             string config = Path.Combine(Folder, "DataDistributorConfig.xml");
             File.WriteAllText(config, "<DataDistributorConfig><Config><Port>" + Port + "</Port>"
                 + "<Logging_Level>5</Logging_Level><Logging_Path>logs/</Logging_Path><DataRootPath>data/</DataRootPath>"
-                + "</Config></DataDistributorConfig>");
+                + moreConfig + "</Config></DataDistributorConfig>");
 
             process = new ProgramProcess("DataDistributor.exe", config);
 
