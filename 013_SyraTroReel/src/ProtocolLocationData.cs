@@ -198,8 +198,7 @@ namespace SyraTro.Reel
         {
             get
             {
-                // Uses a fixed backslash rather than Path.Combine, so the result is Windows-style.
-                return string.Format(@"{0}\{1}", absOrigProtLocationDir, packageFileName);
+                return string.Format("{0}{1}{2}", absOrigProtLocationDir, Path.DirectorySeparatorChar, packageFileName);
             }
             private set {}
         }
