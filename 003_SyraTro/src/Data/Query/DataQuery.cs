@@ -38,6 +38,9 @@ namespace SyraTro.Data.Query
         //fields
         private object _lockAccessToDataQuery;
         private object _lockAccessToChannelInstances;
+        // Under Mono a streamed client channel takes one call at a time: each call on
+        // _channelSummary is made under this lock, held only around the call itself.
+        private object _lockAccessToChannelSummary;
 
         private System.Windows.Threading.DispatcherTimer _statusTimer;
         private string _orderId, _orderNumber, _orderName;
@@ -122,6 +125,7 @@ namespace SyraTro.Data.Query
 
             _lockAccessToDataQuery = new object();
             _lockAccessToChannelInstances = new object();
+            _lockAccessToChannelSummary = new object();
 
             reportGenerationStore = new List<ReportGenerationStore>();
 
@@ -265,7 +269,7 @@ namespace SyraTro.Data.Query
                         EndpointAddress endpointSummarry = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/SummaryDataAccess", _ip, _port));
                         _factorySummary = new ChannelFactory<ISummaryAccess>(stream_binding, endpointSummarry);
                         _channelSummary = _factorySummary.CreateChannel();
-                        con2 = _channelSummary.CheckConnection();
+                        lock (_lockAccessToChannelSummary) con2 = _channelSummary.CheckConnection();
 
                         EndpointAddress endpointImage = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/ImageDataAccess", _ip, _port));
                         _factoryImage = new ChannelFactory<IImageAccess>(stream_binding, endpointImage);
@@ -705,7 +709,7 @@ namespace SyraTro.Data.Query
             {
                 try
                 {
-                    result = _channelSummary.UpdatePackages(orderId, reelIds);
+                    lock (_lockAccessToChannelSummary) result = _channelSummary.UpdatePackages(orderId, reelIds);
                 }
                 catch (System.Exception exc)
                 {
@@ -1327,7 +1331,8 @@ namespace SyraTro.Data.Query
 
             try
             {
-                AvailableData available = _channelSummary.GetAdminSummary(mode, _client);
+                AvailableData available;
+                lock (_lockAccessToChannelSummary) available = _channelSummary.GetAdminSummary(mode, _client);
 
                 result = new List<AvailableReel>();
 
@@ -1485,7 +1490,8 @@ namespace SyraTro.Data.Query
                 }
                 else
                 {
-                    Dictionary<string, AvailableOrderReelData> availbleReelData =
+                    Dictionary<string, AvailableOrderReelData> availbleReelData;
+                    lock (_lockAccessToChannelSummary) availbleReelData =
                         _channelSummary.GetSummary(newOrderIds, ReeldataMode.TEMPORARY, true, _client);
 
                     if (availbleReelData != null)
@@ -1532,8 +1538,8 @@ namespace SyraTro.Data.Query
                 try
                 {
                     // A null order list requests the summary of every order.
-                    _lastCurrentReelSummaryData = _channelSummary.
-                                                  GetSummary(null, ReeldataMode.TEMPORARY, true, _client);
+                    lock (_lockAccessToChannelSummary) _lastCurrentReelSummaryData = _channelSummary.
+                                                                                     GetSummary(null, ReeldataMode.TEMPORARY, true, _client);
                 }
                 catch (System.Exception exc)
                 {
@@ -1729,7 +1735,7 @@ namespace SyraTro.Data.Query
 
             try
             {
-                result = _channelSummary.IsCurrentOrderInfoAvailable();
+                lock (_lockAccessToChannelSummary) result = _channelSummary.IsCurrentOrderInfoAvailable();
             }
             catch (System.Exception exc)
             {
@@ -1746,7 +1752,7 @@ namespace SyraTro.Data.Query
 
             try
             {
-                result = _channelSummary.IsCurrentOrderValid();
+                lock (_lockAccessToChannelSummary) result = _channelSummary.IsCurrentOrderValid();
             }
             catch (System.Exception exc)
             {
@@ -1770,7 +1776,7 @@ namespace SyraTro.Data.Query
             {
                 lock (_lockAccessToDataQuery)
                 {
-                    result = _channelSummary.SetCurrentOrderLocationId(value);
+                    lock (_lockAccessToChannelSummary) result = _channelSummary.SetCurrentOrderLocationId(value);
                 }
             }
             catch (System.Exception exc)
@@ -1792,7 +1798,7 @@ namespace SyraTro.Data.Query
 
             try
             {
-                result = _channelSummary.GetCurrOrderId();
+                lock (_lockAccessToChannelSummary) result = _channelSummary.GetCurrOrderId();
             }
             catch (System.Exception exc)
             {
@@ -1810,7 +1816,7 @@ namespace SyraTro.Data.Query
 
             if (orderId != null && reelIds != null && reelIds.Any())
             {
-                result = _channelSummary.UnlockReels(orderId, _client, reelIds);
+                lock (_lockAccessToChannelSummary) result = _channelSummary.UnlockReels(orderId, _client, reelIds);
                 Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.WARNING,
                     this, "[DataQuery::UnlockReels]",
                     String.Format("order: {0} client: {1} reel: {2} {3} {4}",
@@ -2684,13 +2690,15 @@ namespace SyraTro.Data.Query
 
                 // The order part of the barcode is lower-cased for the id check. If that check
                 // fails, the full barcode is searched on the server.
-                if (_channelSummary.VerifyIds(orderIdBcId.ToLower(), reelIdBcId, out orderId, out reelId, _client))
+                bool verified;
+                lock (_lockAccessToChannelSummary) verified = _channelSummary.VerifyIds(orderIdBcId.ToLower(), reelIdBcId, out orderId, out reelId, _client);
+                if (verified)
                 {
                     result = true;
                 }
                 else
                 {
-                    result = _channelSummary.SearchForReel(bcId, out orderId, out reelId, _client);
+                    lock (_lockAccessToChannelSummary) result = _channelSummary.SearchForReel(bcId, out orderId, out reelId, _client);
                 }
             }
             catch (System.Exception exc)
