@@ -26,6 +26,7 @@ namespace SyraTro.Tests
         private StreamReader fromSrb;
         private StreamWriter toSrb;
         private readonly System.Text.StringBuilder output = new System.Text.StringBuilder();
+        private string Output { get { lock (output) return output.ToString(); } }
 
         private static int FreePort()
         {
@@ -96,7 +97,7 @@ namespace SyraTro.Tests
                     srb.WaitForExit(10000);
                     srb.Dispose();
                 }
-                Assert.True(Accepts(lanladorPort), "SrbDataAccess did not open its ports:\n" + output);
+                Assert.True(Accepts(lanladorPort), "SrbDataAccess did not open its ports:\n" + Output);
 
                 peer = new TcpClient();
                 peer.Connect(IPAddress.Loopback, lanladorPort);
@@ -124,24 +125,12 @@ namespace SyraTro.Tests
             try { Directory.Delete(root, true); } catch (IOException) { }
         }
 
-        /// <summary>
-        /// Waits until the program has taken in the data server's change notices (no summary change
-        /// reaches the order table's clients for a second): under Mono its summary channel takes one
-        /// call at a time.
-        /// </summary>
-        private void Settle()
-        {
-            do Thread.Sleep(1000);
-            while (Ask("TableAvailableOrderReelData", "events").Contains("\"event\":\"list\""));
-        }
-
-        /// <summary>Posts a reel of an order, waits until the reel display shows it and the program has settled.</summary>
+        /// <summary>Posts a reel of an order and waits until the reel display shows it.</summary>
         private void PostAndShow(string order, string reel)
         {
             Assert.Contains("\"retval\":0", Ask("PostOrderReelId", "deliver JalneliaOrderId;" + order + ";" + reel));
             string shown = null;
-            Assert.True(WaitFor(() => (shown = Ask("DisplayReelData", "release")).Contains("\"REEL_ID\":\"" + reel + "\""), 30), shown + "\n" + output);
-            Settle();
+            Assert.True(WaitFor(() => (shown = Ask("DisplayReelData", "release")).Contains("\"REEL_ID\":\"" + reel + "\""), 30), shown + "\n" + Output);
         }
 
         [Fact]
@@ -208,12 +197,10 @@ namespace SyraTro.Tests
             bool Locked(string id) => summary.GetAdminSummary(SyraTro.Data.ReeldataMode.Orig, "test")[OrderOf(id)].GetReels()[id].Locked;
             foreach (string id in new[] { "REEL-T1", "REEL-T2" })
             {
-                Settle();
                 NewReels.Add(server.DataRoot, "M1", "ORDER T", id);
                 Assert.True(server.Channel<SyraTro.Data.IOrigReelManagementAccess>("OrigReelManagementAccess").CheckForNewReels("test"));
                 Assert.True(Locked(id));
             }
-            Settle();
 
             // The order location of REEL-T1 opens; opening the current reel resource registers its watch list.
             Assert.Contains("\"retval\":0", Ask("CurrentOrderLocIdIn", "value M1/ORDER;T/REEL-T1"));
@@ -238,17 +225,16 @@ namespace SyraTro.Tests
             Ask("ToggleRelevance", "deliver " + keys[0].Replace(reel, "REEL-T1"));
             Ask("UnlockReel", "attach");
             Assert.Contains("\"retval\":0", Ask("UnlockReel", "deliver REEL-T1"));
-            Assert.True(WaitFor(() => !Locked("REEL-T1"), 30), output.ToString());
+            Assert.True(WaitFor(() => !Locked("REEL-T1"), 30), Output);
 
             // With the location of REEL-T2, a write on it and the current reel resource's close save it
             // and unlock it on the data server.
-            Settle();
             Ask("CurrentOrderLocIdIn", "value M1/ORDER;T/REEL-T2");
             string orderT2 = OrderOf("REEL-T2");
             PostAndShow(orderT2, "REEL-T2");
             Ask("ToggleRelevance", "deliver " + keys[0].Replace(reel, "REEL-T2"));
             Ask("ResourceCurrentReelData", "close");
-            Assert.True(WaitFor(() => !Locked("REEL-T2"), 30), output.ToString());
+            Assert.True(WaitFor(() => !Locked("REEL-T2"), 30), Output);
             Assert.Contains("defectStatus=", File.ReadAllText(Path.Combine(server.DataRoot, "M1", "ORDER T", "REEL-T2", "prot", "REEL-T2.xml")));
         }
     }
