@@ -119,7 +119,9 @@ namespace NetTcpPortSharing
                 catch (Exception) { return; } // stopped
                 lock (routers)
                     connections.Add(client);
-                Task t = Forward(client);
+                // A thread of its own: the forwarding waits in blocking reads for the client's
+                // next request, which would hold the program's pool threads.
+                new System.Threading.Thread(() => Forward(client)) { IsBackground = true }.Start();
             }
         }
 
@@ -127,7 +129,7 @@ namespace NetTcpPortSharing
         // (streamed transfer) Mono's listener serves one request per connection and then closes
         // it, while the client sends its next request on the same connection, after a new
         // preamble: each such exchange gets its own connection to the listener.
-        async Task Forward(TcpClient client)
+        void Forward(TcpClient client)
         {
             TcpClient backend = null;
             try
@@ -147,13 +149,13 @@ namespace NetTcpPortSharing
                     if (backend != null)
                         backend.Close();
                     backend = new TcpClient();
-                    await backend.ConnectAsync(IPAddress.Loopback, backendPort);
+                    backend.Connect(IPAddress.Loopback, backendPort);
                     NetworkStream bs = backend.GetStream();
-                    await bs.WriteAsync(copy.GetBuffer(), 0, (int)copy.Length);
+                    bs.Write(copy.GetBuffer(), 0, (int)copy.Length);
                     Task reply = bs.CopyToAsync(cs);
                     if (mode != 1)
                     {
-                        await Task.WhenAny(cs.CopyToAsync(bs), reply);
+                        Task.WaitAny(cs.CopyToAsync(bs), reply);
                         return;
                     }
                     ForwardSingletonRequest(cs, bs);
