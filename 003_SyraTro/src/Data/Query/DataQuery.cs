@@ -41,6 +41,8 @@ namespace SyraTro.Data.Query
         // Under Mono a streamed client channel takes one call at a time: each call on
         // _channelSummary is made under this lock, held only around the call itself.
         private object _lockAccessToChannelSummary;
+        // The same for each call on _channelOrder (held only around the call itself).
+        private object _lockAccessToChannelOrder;
 
         private System.Windows.Threading.DispatcherTimer _statusTimer;
         private string _orderId, _orderNumber, _orderName;
@@ -126,6 +128,7 @@ namespace SyraTro.Data.Query
             _lockAccessToDataQuery = new object();
             _lockAccessToChannelInstances = new object();
             _lockAccessToChannelSummary = new object();
+            _lockAccessToChannelOrder = new object();
 
             reportGenerationStore = new List<ReportGenerationStore>();
 
@@ -264,7 +267,7 @@ namespace SyraTro.Data.Query
                         EndpointAddress endpointOrder = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/OrderPortAccess", _ip, _port));
                         _factoryOrder = new ChannelFactory<IOrderProtocolAccess>(stream_binding, endpointOrder);
                         _channelOrder = _factoryOrder.CreateChannel();
-                        con0 = _channelOrder.CheckConnection();
+                        lock (_lockAccessToChannelOrder) con0 = _channelOrder.CheckConnection();
 
                         EndpointAddress endpointSummarry = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/SummaryDataAccess", _ip, _port));
                         _factorySummary = new ChannelFactory<ISummaryAccess>(stream_binding, endpointSummarry);
@@ -413,13 +416,16 @@ namespace SyraTro.Data.Query
                         {
                             // The new order is opened before the old one is closed, so a failed
                             // open leaves the previous order still open.
-                            if (_channelOrder.OpenOrderProtocolAccess(orderId, _client))
+                            bool opened;
+                            lock (_lockAccessToChannelOrder) opened = _channelOrder.OpenOrderProtocolAccess(orderId, _client);
+                            if (opened)
                             {
                                 if (_orderId != null && _orderId != "")
                                     if (_orderId != orderId)
                                         CloseOrderAccess();
                                 _orderId = orderId;
-                                OrderData orderData = _channelOrder.GetOrderInfo(orderId, _client);
+                                OrderData orderData;
+                                lock (_lockAccessToChannelOrder) orderData = _channelOrder.GetOrderInfo(orderId, _client);
 
                                 if (orderData != null)
                                 {
@@ -462,7 +468,7 @@ namespace SyraTro.Data.Query
                 // The server client id is this instance's id with cl appended, for example
                 // PC01_..._REPORT. This way a second access to the same order does not collide
                 // with the main one.
-                result = _channelOrder.OpenOrderProtocolAccess(oId, _client + cl);
+                lock (_lockAccessToChannelOrder) result = _channelOrder.OpenOrderProtocolAccess(oId, _client + cl);
             }
 
             return result;
@@ -481,7 +487,7 @@ namespace SyraTro.Data.Query
             OrderData result = null;
             try
             {
-                result = _channelOrder.GetOrderInfo(_orderId, _client);
+                lock (_lockAccessToChannelOrder) result = _channelOrder.GetOrderInfo(_orderId, _client);
             }
             catch (System.Exception exc)
             {
@@ -500,7 +506,7 @@ namespace SyraTro.Data.Query
             bool result = false;
             try
             {
-                result = _channelOrder.SaveOrderLaneDef(_orderId, _client, user, laneCoords);
+                lock (_lockAccessToChannelOrder) result = _channelOrder.SaveOrderLaneDef(_orderId, _client, user, laneCoords);
             }
             catch (System.Exception exc)
             {
@@ -519,7 +525,7 @@ namespace SyraTro.Data.Query
             bool result = false;
             try
             {
-                result = _channelOrder.SaveCutPattern(_orderId, _client, laneIds, length, idMode, stepIds);
+                lock (_lockAccessToChannelOrder) result = _channelOrder.SaveCutPattern(_orderId, _client, laneIds, length, idMode, stepIds);
             }
             catch (System.Exception exc)
             {
@@ -539,7 +545,7 @@ namespace SyraTro.Data.Query
 
             if (_channelOrder != null)
             {
-                result = _channelOrder.CloseReelData(oId, cl, rId, protData, lanesLensStats);
+                lock (_lockAccessToChannelOrder) result = _channelOrder.CloseReelData(oId, cl, rId, protData, lanesLensStats);
             }
 
             return result;
@@ -566,7 +572,9 @@ namespace SyraTro.Data.Query
 
                     if (_orderId != null && id != null)
                     {
-                        if (_channelOrder.CloseReelData(_orderId, _client, id, protData, lanesLensStats))
+                        bool closed;
+                        lock (_lockAccessToChannelOrder) closed = _channelOrder.CloseReelData(_orderId, _client, id, protData, lanesLensStats);
+                        if (closed)
                         {
                             result = ReelData.ReturnMode.STATE_OK;
                         }
@@ -616,7 +624,7 @@ namespace SyraTro.Data.Query
             {
                 // The oId and cl parameters are only checked for null. The call itself uses the
                 // current _orderId and _client.
-                result = _channelOrder.Close(_orderId, _client);
+                lock (_lockAccessToChannelOrder) result = _channelOrder.Close(_orderId, _client);
             }
 
             return result;
@@ -638,7 +646,7 @@ namespace SyraTro.Data.Query
                 {
                     if (_orderId != null)
                     {
-                        result = _channelOrder.Close(_orderId, _client);
+                        lock (_lockAccessToChannelOrder) result = _channelOrder.Close(_orderId, _client);
                         Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.INFO, this, "[DataQuery::CloseOrderAccess]", @"Close Order Order: " + _orderId);
                     }
                     else
@@ -684,7 +692,7 @@ namespace SyraTro.Data.Query
                     {
                         // The save keeps the order open. A null id means no reel is loaded, and
                         // the method then returns false.
-                        result = _channelOrder.SaveReelData(_orderId, _client, id, data);
+                        lock (_lockAccessToChannelOrder) result = _channelOrder.SaveReelData(_orderId, _client, id, data);
                     }
                 }
                 catch (System.Exception exc)
@@ -729,7 +737,7 @@ namespace SyraTro.Data.Query
         {
             ReelData.ReturnMode result = ReelData.ReturnMode.STATE_ERROR;
 
-            result = _channelOrder.LoadReelData(lOrderId, lClient,
+            lock (_lockAccessToChannelOrder) result = _channelOrder.LoadReelData(lOrderId, lClient,
                 isDataserverLocal,
                 lReelIds, openForWriteAccess,
                 justAcceptCurrentReels,
@@ -763,7 +771,7 @@ namespace SyraTro.Data.Query
                     // argument.
                     if (isDataserverLocal)
                     {
-                        result = _channelOrder.LoadReelData(_orderId, _client,
+                        lock (_lockAccessToChannelOrder) result = _channelOrder.LoadReelData(_orderId, _client,
                             true,
                             reelIds, true, false,
                             user, stepId,
@@ -772,7 +780,7 @@ namespace SyraTro.Data.Query
                     }
                     else
                     {
-                        result = _channelOrder.LoadReelData(_orderId, _client,
+                        lock (_lockAccessToChannelOrder) result = _channelOrder.LoadReelData(_orderId, _client,
                             false,
                             reelIds, true, false,
                             user, stepId,
@@ -851,7 +859,7 @@ namespace SyraTro.Data.Query
                     {
                         // Winder loads pass openForWriteAccess false and use insertTurn as the
                         // "justAcceptCurrentReels" argument. The direction is always MACHINE.
-                        result = _channelOrder.LoadReelData(_orderId, _client,
+                        lock (_lockAccessToChannelOrder) result = _channelOrder.LoadReelData(_orderId, _client,
                             true,
                             new string[] { sReelId }, false, insertTurn,
                             user, stepId,
@@ -860,7 +868,7 @@ namespace SyraTro.Data.Query
                     }
                     else
                     {
-                        result = _channelOrder.LoadReelData(_orderId, _client,
+                        lock (_lockAccessToChannelOrder) result = _channelOrder.LoadReelData(_orderId, _client,
                             false,
                             new string[] { sReelId }, false, insertTurn,
                             user, stepId,
@@ -922,7 +930,7 @@ namespace SyraTro.Data.Query
                         // Protocol loads register on the server under stepId plus "_PROT", for
                         // example "S1" becomes "S1_PROT". The local ReelData keeps the plain
                         // stepId.
-                        result = _channelOrder.LoadReelData(_orderId, _client,
+                        lock (_lockAccessToChannelOrder) result = _channelOrder.LoadReelData(_orderId, _client,
                         true,
                         reelIds, true, false,
                         user, stepId + "_PROT",
@@ -931,7 +939,7 @@ namespace SyraTro.Data.Query
                     }
                     else
                     {
-                        result = _channelOrder.LoadReelData(_orderId, _client,
+                        lock (_lockAccessToChannelOrder) result = _channelOrder.LoadReelData(_orderId, _client,
                                                                false,
                                                                reelIds, true, false,
                                                                user, stepId + "_PROT",
@@ -981,7 +989,7 @@ namespace SyraTro.Data.Query
 
             try
             {
-                result = _channelOrder.SetCustomerReelId(_orderId, _client,
+                lock (_lockAccessToChannelOrder) result = _channelOrder.SetCustomerReelId(_orderId, _client,
                     reelId, newReelId);
             }
             catch (System.Exception exc)
@@ -1005,7 +1013,7 @@ namespace SyraTro.Data.Query
 
             try
             {
-                result = _channelOrder.SetReelDeleted(_orderId, _client,
+                lock (_lockAccessToChannelOrder) result = _channelOrder.SetReelDeleted(_orderId, _client,
                     reelId, delete);
             }
             catch (System.Exception exc)
@@ -1057,12 +1065,14 @@ namespace SyraTro.Data.Query
 
                         if (reelId != null)
                         {
-                            if (_channelOrder.CloseReelData(_orderId, _client, reelId, dataAccess, lanesLensStats)
+                            bool closed;
+                            lock (_lockAccessToChannelOrder) closed = _channelOrder.CloseReelData(_orderId, _client, reelId, dataAccess, lanesLensStats);
+                            if (closed
                                 && subProts != null)
                             {
                                 // Only the InsertNewReels result is returned on success. The
                                 // result variable stays false.
-                                return _channelOrder.InsertNewReels(_orderId, _client, myRootReelId, subProts,
+                                lock (_lockAccessToChannelOrder) return _channelOrder.InsertNewReels(_orderId, _client, myRootReelId, subProts,
                                     user,
                                     stepId,
                                     out secPartId);
@@ -1121,10 +1131,12 @@ namespace SyraTro.Data.Query
 
                         if (reelId != null)
                         {
-                            if (_channelOrder.CloseReelData(_orderId, _client, reelId, dataAccess, lanesLensStats)
+                            bool closed;
+                            lock (_lockAccessToChannelOrder) closed = _channelOrder.CloseReelData(_orderId, _client, reelId, dataAccess, lanesLensStats);
+                            if (closed
                                 && subProts != null)
                             {
-                                return _channelOrder.InsertNewReels(_orderId, _client, myRootReelId, subProts,
+                                lock (_lockAccessToChannelOrder) return _channelOrder.InsertNewReels(_orderId, _client, myRootReelId, subProts,
                                     user,
                                     stepId,
                                     out secPartId);
@@ -1210,7 +1222,7 @@ namespace SyraTro.Data.Query
                             cId = this.ReelDataClose(ReelData.Status.UNLOADED, out dataAccess, out lanesLensStats);
                             if (cId != null)
                             {
-                                result = _channelOrder.CloseReelData(_orderId, _client, cId, dataAccess, lanesLensStats);
+                                lock (_lockAccessToChannelOrder) result = _channelOrder.CloseReelData(_orderId, _client, cId, dataAccess, lanesLensStats);
                             }
                             else { result = false; }
                         }
@@ -1221,7 +1233,7 @@ namespace SyraTro.Data.Query
 
                         if (result && subProts != null)
                         {
-                            result = _channelOrder.InsertNewReels(_orderId, _client, myRootReelId, subProts,
+                            lock (_lockAccessToChannelOrder) result = _channelOrder.InsertNewReels(_orderId, _client, myRootReelId, subProts,
                                 user,
                                 stepId,
                                 out myNewRootReelId);
@@ -1233,14 +1245,14 @@ namespace SyraTro.Data.Query
                             // after it. Otherwise the current reel leads.
                             if (isTurned)
                             {
-                                result = _channelOrder.AppendReels(_orderId, _client, reelId2, myNewRootReelId, insertNewReelId,
+                                lock (_lockAccessToChannelOrder) result = _channelOrder.AppendReels(_orderId, _client, reelId2, myNewRootReelId, insertNewReelId,
                                     user,
                                     stepId,
                                     out newReelId);
                             }
                             else
                             {
-                                result = _channelOrder.AppendReels(_orderId, _client, myNewRootReelId, reelId2, insertNewReelId,
+                                lock (_lockAccessToChannelOrder) result = _channelOrder.AppendReels(_orderId, _client, myNewRootReelId, reelId2, insertNewReelId,
                                     user,
                                     stepId,
                                     out newReelId);
@@ -1956,7 +1968,7 @@ namespace SyraTro.Data.Query
                 {
                     if (_channelOrder != null && _orderId != null && _orderId != "")
                     {
-                        format = _channelOrder.GetFormatInfo(_orderId, _client);
+                        lock (_lockAccessToChannelOrder) format = _channelOrder.GetFormatInfo(_orderId, _client);
                     }
                 }
             }
@@ -1994,7 +2006,7 @@ namespace SyraTro.Data.Query
                 {
                     if (_channelOrder != null && _orderId != null && _orderId != "")
                     {
-                        result = _channelOrder.GetLanes(_orderId, _client, out isEditable);
+                        lock (_lockAccessToChannelOrder) result = _channelOrder.GetLanes(_orderId, _client, out isEditable);
                     }
                 }
             }
@@ -2022,7 +2034,7 @@ namespace SyraTro.Data.Query
                 {
                     if (_channelOrder != null && _orderId != null && _orderId != "")
                     {
-                        result = _channelOrder.GetLaneDataEnumeration(_orderId, _client);
+                        lock (_lockAccessToChannelOrder) result = _channelOrder.GetLaneDataEnumeration(_orderId, _client);
                     }
                 }
             }
@@ -2101,7 +2113,7 @@ namespace SyraTro.Data.Query
             {
                 if (_channelOrder != null && orderId != null && orderId != "")
                 {
-                    return _channelOrder.LockOrderFromExternal(orderId);
+                    lock (_lockAccessToChannelOrder) return _channelOrder.LockOrderFromExternal(orderId);
                 }
             }
             catch (System.Exception exc)
@@ -2120,7 +2132,7 @@ namespace SyraTro.Data.Query
             {
                 if (_channelOrder != null && orderId != null && orderId != "")
                 {
-                    return _channelOrder.UnlockOrderFromExternal(orderId);
+                    lock (_lockAccessToChannelOrder) return _channelOrder.UnlockOrderFromExternal(orderId);
                 }
             }
             catch (System.Exception exc)
@@ -2136,7 +2148,7 @@ namespace SyraTro.Data.Query
             {
                 if (_channelOrder != null)
                 {
-                    return _channelOrder.IsOrderLocked(orderId);
+                    lock (_lockAccessToChannelOrder) return _channelOrder.IsOrderLocked(orderId);
                 }
             }
             catch (System.Exception exc)
@@ -2525,7 +2537,9 @@ namespace SyraTro.Data.Query
                         Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.DEBUG, "[DataQuery::GenerateReport]", "Open Order Access", "");
                         // Opening the order under the report id is independent of _orderId, so the
                         // instance's own order stays open.
-                        if (!_channelOrder.OpenOrderProtocolAccess(orderId, reelDataId))
+                        bool opened;
+                        lock (_lockAccessToChannelOrder) opened = _channelOrder.OpenOrderProtocolAccess(orderId, reelDataId);
+                        if (!opened)
                         {
                             Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.ERROR, this, "[DataQuery::GenerateReport]", "(ERROR: Open order Access Failed!) orderId: " + orderId);
                             return false;
@@ -2538,7 +2552,7 @@ namespace SyraTro.Data.Query
                         Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.DEBUG, "[DataQuery::GenerateReport]", "Load Reel Data for Report", "");
                         if (isDataserverLocal)
                         {
-                            mode = _channelOrder.LoadReelData(orderId, reelDataId,
+                            lock (_lockAccessToChannelOrder) mode = _channelOrder.LoadReelData(orderId, reelDataId,
                                                                        true,
                                                                        reelIds, false, false,
                                                                        DEFAULT_USER, contentId,
@@ -2547,7 +2561,7 @@ namespace SyraTro.Data.Query
                         }
                         else
                         {
-                            mode = _channelOrder.LoadReelData(orderId, reelDataId,
+                            lock (_lockAccessToChannelOrder) mode = _channelOrder.LoadReelData(orderId, reelDataId,
                                                                    false,
                                                                    reelIds, false, false,
                                                                    DEFAULT_USER, contentId,
@@ -2568,7 +2582,8 @@ namespace SyraTro.Data.Query
                     catch (System.Exception exc)
                     {
                         Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.ERROR, this, "[DataQuery::GenerateReport]", exc.ToString());
-                        bool cler = _channelOrder.Close(orderId, reelDataId);
+                        bool cler;
+                        lock (_lockAccessToChannelOrder) cler = _channelOrder.Close(orderId, reelDataId);
                         return false;
                     }
 
@@ -2577,7 +2592,8 @@ namespace SyraTro.Data.Query
                         if (reelData != null)
                         {
                             Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.DEBUG, "[DataQuery::GenerateReport]", "Get Reference Image Name", "");
-                            string referenceImage = _channelOrder.GetReferenceImageName(orderId, reelDataId);
+                            string referenceImage;
+                            lock (_lockAccessToChannelOrder) referenceImage = _channelOrder.GetReferenceImageName(orderId, reelDataId);
 
                             string tempSaveFile = null;
                             string tempSaveFile2 = null;
@@ -2612,7 +2628,9 @@ namespace SyraTro.Data.Query
                             var lastSteps = DetermineLastSteps(orderId, reelIds);
 
                             Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.DEBUG, "[DataQuery::GenerateReport]", "Generate Report", "");
-                            ReelDataReport report = reelData.GetReport(_channelOrder.GetOrderInfo(orderId, reelDataId), referenceImage, BarcodeIdGenerator.GetOrderBarcodePart(orderId),
+                            OrderData orderInfo;
+                            lock (_lockAccessToChannelOrder) orderInfo = _channelOrder.GetOrderInfo(orderId, reelDataId);
+                            ReelDataReport report = reelData.GetReport(orderInfo, referenceImage, BarcodeIdGenerator.GetOrderBarcodePart(orderId),
                                                                        lastSteps);
 
                             Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.DEBUG, "[DataQuery::GenerateReport]", "Handle Report", "");
@@ -2644,7 +2662,8 @@ namespace SyraTro.Data.Query
                     catch (System.Exception exc)
                     {
                         Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.ERROR, this, "[DataQuery::GenerateReport]", exc.ToString());
-                        bool cler = _channelOrder.Close(orderId, reelDataId);
+                        bool cler;
+                        lock (_lockAccessToChannelOrder) cler = _channelOrder.Close(orderId, reelDataId);
                         return false;
                     }
 
@@ -2657,18 +2676,20 @@ namespace SyraTro.Data.Query
 
                         if (result && storeReportStep)
                         {
-                            result = _channelOrder.CloseAutoReport(orderId, reelDataId, loadedDocId, contentId);
+                            lock (_lockAccessToChannelOrder) result = _channelOrder.CloseAutoReport(orderId, reelDataId, loadedDocId, contentId);
                         }
 
                         // The report's order access is always closed, whatever the result.
-                        bool cler = _channelOrder.Close(orderId, reelDataId);
+                        bool cler;
+                        lock (_lockAccessToChannelOrder) cler = _channelOrder.Close(orderId, reelDataId);
 
                         reelData = null;
                     }
                     catch (System.Exception exc)
                     {
                         Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.ERROR, this, "[DataQuery::SaveAndClose]", exc.ToString());
-                        bool cler = _channelOrder.Close(orderId, reelDataId);
+                        bool cler;
+                        lock (_lockAccessToChannelOrder) cler = _channelOrder.Close(orderId, reelDataId);
                         result = false;
                     }
                 }
@@ -2946,7 +2967,8 @@ namespace SyraTro.Data.Query
         {
             try
             {
-                string referenceImage = _channelOrder.GetReferenceImageName(_orderId, _client);
+                string referenceImage;
+                lock (_lockAccessToChannelOrder) referenceImage = _channelOrder.GetReferenceImageName(_orderId, _client);
                 return GetBitmap(referenceImage, turn90_270);
             }
             catch (System.Exception exc)
