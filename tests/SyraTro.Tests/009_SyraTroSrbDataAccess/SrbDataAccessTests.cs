@@ -205,7 +205,7 @@ namespace SyraTro.Tests
             // The order location of REEL-T1 opens; opening the current reel resource registers its watch list.
             Assert.Contains("\"retval\":0", Ask("CurrentOrderLocIdIn", "value M1/ORDER;T/REEL-T1"));
             Ask("ResourceCurrentReelData", "open");
-            lock (output) Assert.Contains("manage OPEN", output.ToString());
+            Assert.True(WaitFor(() => Output.Contains("manage OPEN"), 30), Output);
 
             // The watch list's reply asks for the current reel, a notify event asks again: each reply is read
             // (the order table's clients are told), and the reel in production can be posted.
