@@ -108,7 +108,8 @@ namespace SyraTro.Reel
         }
         /// <summary>
         /// Clears the cache after a successful save, so the next ProtElem call reads the file
-        /// again.
+        /// again. Without a location (a client that got the data from the server) the element is
+        /// kept for the server, which writes it where the reel lives.
         /// </summary>
         public bool SaveAndClose(ProtocolDataElement newElem)
         {
@@ -122,7 +123,7 @@ namespace SyraTro.Reel
                 }
                 return false;
             }
-            return false;
+            return true;
         }
         /// <summary>
         /// Caches only; nothing is written to disk.

@@ -73,7 +73,7 @@ namespace SyraTro.Tests
 
         public bool ConfigAndReportLoaded { get { return query.Configuration != null && query.ReportConfiguration != null; } }
         public string ServerAddress(string key) { DataServerLocationInfo i = query.Configuration.DataServerLocationInfoList[key]; return i.IP + ":" + i.Port; }
-        public bool Connect(int port) { return query.Connect("Server0", "127.0.0.1", port); }
+        public bool Connect(int port, string host = "127.0.0.1") { return query.Connect("Server0", host, port); }
         public ClientLicenseStatus Licence() { string text; return query.GetLicenseStatus(true, out text); }
 
         /// <summary>Order id, order number and reel id of every reel the server lists.</summary>
@@ -101,6 +101,12 @@ namespace SyraTro.Tests
                 return false;
             ReelData.ReturnMode mode = query.SaveAndClose(ReelData.Status.UnknownQuality);
             return (mode == ReelData.ReturnMode.DBSuccess) || (mode == ReelData.ReturnMode.DBNothingFound);
+        }
+
+        public DefectData.DefectStatusType FirstDefectStatus(string orderId, string reelId)
+        {
+            LoadReel(orderId, reelId);
+            return query.GetAllDefects().Values.First().Status();
         }
 
         public bool[] LockAndUnlock(string orderId)
@@ -304,6 +310,15 @@ namespace SyraTro.Tests
                 XElement saved = XElement.Load(Directory.GetFiles(server.DataRoot, "REEL-C1.xml", SearchOption.AllDirectories).Single());
                 // One edit entry for the group, one for its defect.
                 Assert.Equal(new[] { "NotRelevant", "NotRelevant" }, saved.Descendants("defect_status_edit").Select(e => e.Attribute("defectStatus").Value));
+                // A client on another address gets the data without its location: the server writes the edit.
+                DataQueryRunner remote = client.Create<DataQueryRunner>(), other = client.Create<DataQueryRunner>();
+                Assert.True(remote.Connect(server.Port, "localhost"));
+                string orderB = query.Reels().Single(r => r[1] == "ORDER-B")[0];
+                Assert.True(remote.SaveEdited(orderB, "REEL-B1"));
+                saved = XElement.Load(Directory.GetFiles(server.DataRoot, "REEL-B1.xml", SearchOption.AllDirectories).Single());
+                Assert.Equal(2, saved.Descendants("defect_status_edit").Count());
+                Assert.True(other.Connect(server.Port));
+                Assert.Equal(DefectData.DefectStatusType.nonrelevant, other.FirstDefectStatus(orderB, "REEL-B1"));
             });
         }
 
