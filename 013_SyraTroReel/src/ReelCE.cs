@@ -181,7 +181,7 @@ namespace SyraTro.Reel {
             ProtAccessReadWrite,
             ProtAccessRead,
             undef,
-            REPORT, eProduction, REELDATA = ProtAccessReadWrite
+            REPORT, eProduction = ProtAccessReadWrite, REELDATA = ProtAccessReadWrite
         };
         [System.Runtime.Serialization.DataMemberAttribute]
         private ReelData.ApplicationMode genAppMode;
@@ -195,8 +195,8 @@ namespace SyraTro.Reel {
             ERROR = Error, OK = Ok, eOK = Ok, STATE_OK = Ok, STATE_ERROR = Error, NotSuccessfull = Error, DBSuccess = Ok,
             // a reel loaded and its sessions started
             LoadedInitialized = Ok, JustLoadProduct = Ok};
-        public enum Status {Close = 0, Break, OnGoing, ContinueTurn, NewTurn, undef, NoData, eFinished, Ok = Close,
-            UNLOADED = Close, UnknownQuality = Close, Incomplete = Break};
+        public enum Status {Close = 0, Break, OnGoing, ContinueTurn, NewTurn, undef, NoData, Ok = Close,
+            eFinished = Close, UNLOADED = Close, UnknownQuality = Close, Incomplete = Break};
         [System.Runtime.Serialization.DataMemberAttribute]
         private string operatorName;
         [System.Runtime.Serialization.DataMemberAttribute]
@@ -433,9 +433,9 @@ namespace SyraTro.Reel {
                     throw new ReelDataException("Status assignment whereas open for reading!");
                 default:
                     throw new ReelDataException("ReelData.ApplicationMode value (("+appMode.ToString()+")) not defined: to inscrust? see calling parameters ...");
-                // This case is reached on its own only after a reel was already closed, since
-                // Close and CloseWithoutSave set appMode to ProtAccessReadWrite; no session is
-                // ended again and the status write counts as done.
+                // This case is reached on its own for a reel loaded in this mode (REELDATA,
+                // eProduction) or already closed, since Close and CloseWithoutSave set appMode to
+                // ProtAccessReadWrite; no session is ended and the status write counts as done.
                 case ReelData.ApplicationMode.ProtAccessReadWrite:
                     return true;
             }

@@ -140,7 +140,7 @@ internal class NonRelevantDefectDesc
         try
         {
             //Create/Remove data from nonRelevantDefectStore
-            if (newStatus == DefectData.DefectStatusType.Relevant)
+            if (newStatus == DefectData.DefectStatusType.ACQUIRED)
             {
                 //Remove if element already exists
                 if (this.nonRelevantDefectStore.ContainsKey(defId) == true)
@@ -150,7 +150,7 @@ internal class NonRelevantDefectDesc
                     retVal = this.nonRelevantDefectStore.Remove(defId);
                 }
             }
-            else if (newStatus == DefectData.DefectStatusType.NonRelevant)
+            else if (newStatus == DefectData.DefectStatusType.USER_DETECTED)
             {
                 // A defect already marked non relevant keeps its first module and lane; marking it
                 // again returns false instead of letting Add throw on the duplicate key.
