@@ -236,6 +236,24 @@ namespace SyraTro.Tests
             Ask("ResourceCurrentReelData", "close");
             Assert.True(WaitFor(() => !Locked("REEL-T2"), 30), Output);
             Assert.Contains("defectStatus=", File.ReadAllText(Path.Combine(server.DataRoot, "M1", "ORDER T", "REEL-T2", "prot", "REEL-T2.xml")));
+
+            // The order location of REEL-T3 opens: the reel in production, pushed as the current reel, is posted and a
+            // group toggled. Production goes on at REEL-T2, the reel is filed into the data server, and when the order
+            // location closes (the program then reads the order summary) the toggle is written to its protocol there
+            // and the reel unlocked.
+            Directory.CreateDirectory(Path.Combine(server.DataRoot, "M1", "ORDER T", "REEL-T3"));
+            Ask("CurrentOrderLocIdIn", "value M1/ORDER;T/REEL-T3");
+            Ask("ResourceCurrentReelData", "open");
+            Ask("ResourceCurrentReelData", "respond 0");
+            Ask("ResourceCurrentReelData", "reply REEL-T3|" + ReelSamples.ReelProtocol("REEL-T3", "ORDER T").ToString(SaveOptions.DisableFormatting));
+            PostAndShow(Regex.Match(Ask("TableAvailableOrderReelData", "release"), "\"containsLatestReel([^\"]+)\"").Groups[1].Value, "REEL-T3");
+            Assert.Contains("\"retval\":0", Ask("ToggleRelevance", "deliver " + keys[0].Replace(reel, "REEL-T3")));
+            Ask("CurrentOrderLocIdIn", "value M1/ORDER;T/REEL-T2");
+            PostAndShow(orderT2, "REEL-T2");
+            NewReels.Add(server.DataRoot, "M1", "ORDER T", "REEL-T3");
+            Assert.True(server.Channel<SyraTro.Data.IOrigReelManagementAccess>("OrigReelManagementAccess").CheckForNewReels("test"));
+            string t3 = Path.Combine(server.DataRoot, "M1", "ORDER T", "REEL-T3", "prot", "REEL-T3.xml");
+            Assert.True(WaitFor(() => Ask("CurrentOrderLocIdIn", "close") != null && File.ReadAllText(t3).Contains("defect_status_edit") && !Locked("REEL-T3"), 60), Output);
         }
     }
 }
