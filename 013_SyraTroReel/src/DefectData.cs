@@ -617,9 +617,9 @@ namespace SyraTro.Reel
       nonrelevantbyfilter, //when an internal filter causes it
       undef,
       creation, other, confirmed, desired, inspection, StatusInvalid,
-      DefectStatusEnabled, DefectStatusDisabled, Qualified, check, normal,
+      DefectStatusEnabled, DefectStatusDisabled, Qualified, check, eAccepted, normal,
       OpeDeleted, OpeReinsp,
-      ACQUIRED = creation, USER_DETECTED = confirmed, eAccepted = confirmed,
+      ACQUIRED = creation, USER_DETECTED = confirmed,
       NonRelevant = nonrelevant, NotRelevant = nonrelevant, Relevant = relevant,
     };
     /// <summary>
