@@ -254,6 +254,8 @@ namespace SyraTro.Tests
             Assert.True(server.Channel<SyraTro.Data.IOrigReelManagementAccess>("OrigReelManagementAccess").CheckForNewReels("test"));
             string t3 = Path.Combine(server.DataRoot, "M1", "ORDER T", "REEL-T3", "prot", "REEL-T3.xml");
             Assert.True(WaitFor(() => Ask("CurrentOrderLocIdIn", "close") != null && File.ReadAllText(t3).Contains("defect_status_edit") && !Locked("REEL-T3"), 60), Output);
+            // The update closes only its own access: REEL-T2 stays held by the program.
+            Assert.Equal(ReelLoadableStatus.PermissionDenied, summary.GetAdminSummary(SyraTro.Data.ReeldataMode.Orig, "test")[orderT2].GetReels()["REEL-T2"].Loadable);
         }
     }
 }

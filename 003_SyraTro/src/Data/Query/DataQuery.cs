@@ -622,9 +622,9 @@ namespace SyraTro.Data.Query
 
             if (_channelOrder != null && oId != null && cl != null)
             {
-                // The oId and cl parameters are only checked for null. The call itself uses the
-                // current _orderId and _client.
-                lock (_lockAccessToChannelOrder) result = _channelOrder.Close(_orderId, _client);
+                // Closes the access that DoOpenOrderAccess opened under this instance's id with cl
+                // appended; the main order access stays open.
+                lock (_lockAccessToChannelOrder) result = _channelOrder.Close(oId, _client + cl);
             }
 
             return result;
