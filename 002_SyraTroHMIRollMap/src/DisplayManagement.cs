@@ -1488,7 +1488,7 @@ namespace SyraTro.HMI.RollMap
                 {
                     // Compares the given range with the maculature's display rectangle, so the
                     // start and end must be display coordinates, not reel units. The three cases
-                    // cover containment and overlap at either edge.
+                    // cover containment in either direction and overlap at either edge.
                     if( startPos <= macu.DisplayCoordsRectangle.Left )
                     {
                         if( endPos >= macu.DisplayCoordsRectangle.Right )
@@ -1512,7 +1512,7 @@ namespace SyraTro.HMI.RollMap
                     {
                         if( startPos <= macu.DisplayCoordsRectangle.Right )
                         {
-                            if( endPos >= macu.DisplayCoordsRectangle.Right )
+                            if( endPos >= macu.DisplayCoordsRectangle.Left )
                             {
                                 return true;
                             }
@@ -1964,8 +1964,8 @@ namespace SyraTro.HMI.RollMap
             if (_laneItemList != null)
             {
                 // get old lanes
-                int topind = 0;
-                int botind = 0;
+                int topind = -1;
+                int botind = -1;
 
                 for (int i = 0; i < LaneItemList.Count; i++)
                 {
@@ -1978,7 +1978,7 @@ namespace SyraTro.HMI.RollMap
                         botind = i;
                 }
 
-                if (topind != 0 && botind != 0)
+                if (topind >= 0 && botind >= 0)
                 {
                     // Both the top and bottom indices must have a following lane, otherwise the
                     // window stays where it is.
@@ -2041,9 +2041,9 @@ namespace SyraTro.HMI.RollMap
         {
             Point result = new Point();
 
-            // This adds both margins, while TranslateRollmapImagePosToMetric removes only the left
-            // one. The two translations are therefore not inverses of each other.
-            result.X = point.X / _imageScaleX + DistLeftFirstScale + DistRightLastScale;
+            // This adds the left margin, which TranslateRollmapImagePosToMetric removes. The two
+            // translations are therefore inverses of each other.
+            result.X = point.X / _imageScaleX + DistLeftFirstScale;
             result.Y = point.Y / _imageScaleY;
 
             return result;
@@ -2378,11 +2378,11 @@ namespace SyraTro.HMI.RollMap
                                 // The first defect in a group is always taken. After that, a
                                 // defect replaces it only if it has image and class info and a
                                 // strictly larger magnitude. If the first defect lacks ClassInfo,
-                                // the assignment of maxMag throws.
+                                // maxMag stays 0.
                                 if ( maxDefect == null || defect.ImageInfo != null && defect.ClassInfo != null && defect.ClassInfo.Magnitude > maxMag )
                                 {
                                     maxDefect = defect;
-                                    maxMag = defect.ClassInfo.Magnitude;
+                                    maxMag = defect.ClassInfo != null ? defect.ClassInfo.Magnitude : 0;
                                 }
                             }
 
@@ -2393,9 +2393,8 @@ namespace SyraTro.HMI.RollMap
                                     if (maxDefect.ClassInfo != null)
                                     {
                                         // defClasses stays null when GetInspectionClassesDef
-                                        // returns null. Reaching this line then throws, and the
-                                        // read aborts.
-                                        if (defClasses.ContainsKey(maxDefect.ClassInfo.ClassName))
+                                        // returns null. The group is then skipped.
+                                        if (defClasses != null && defClasses.ContainsKey(maxDefect.ClassInfo.ClassName))
                                         {
                                             bool aboveMinWebWidth;
                                             // Both flags come only from the winder status. A group
@@ -2668,11 +2667,17 @@ namespace SyraTro.HMI.RollMap
             Dictionary<string, MaculatureAreaData> manualMacu = _dataserver.Maculature( MaculatureAreaData.MacuStatus.manual );
 
             // The manual entries are merged into the automatic dictionary. A key present in both
-            // makes Add throw. The null check comes after the dictionaries are used, so it cannot
-            // guard them.
-            foreach (string key in manualMacu.Keys)
+            // keeps the manual entry. A missing set is treated as empty.
+            if (autoMacu == null)
             {
-                autoMacu.Add( key, manualMacu[ key ] );
+                autoMacu = new Dictionary<string, MaculatureAreaData>();
+            }
+            if (manualMacu != null)
+            {
+                foreach (string key in manualMacu.Keys)
+                {
+                    autoMacu[ key ] = manualMacu[ key ];
+                }
             }
 
             if (autoMacu != null)
