@@ -110,14 +110,14 @@ namespace SyraTro.HMI.RollMap
                         {
                             if(_displayManagment.LaneDirection == LaneDisplayDirection.LeftToRight)
                             {
-                                // In LeftToRight mode positions are shifted by RealCanvasHeight
-                                // and doubled; e.g. 100 on a height of 300 becomes -400.
-                                startPos = (startPos - _displayManagment.RealCanvasHeight) * 2;
-                                endPos = (endPos - _displayManagment.RealCanvasHeight) * 2;
+                                // In LeftToRight mode positions are mirrored within RealCanvasHeight;
+                                // e.g. 100 on a height of 300 becomes 200.
+                                startPos = _displayManagment.RealCanvasHeight - startPos;
+                                endPos = _displayManagment.RealCanvasHeight - endPos;
                             }
 
-                            // Min and Abs keep the height non-negative even when the shift above
-                            // makes positions negative or reverses their order.
+                            // Min and Abs keep the height non-negative even when the mirroring
+                            // above reverses their order.
                             DisplayCoords = new System.Windows.Rect(0, Math.Min(startPos, endPos), _displayManagment.CanvasWidth,
                             Math.Abs(startPos - endPos));
                         }
