@@ -71,7 +71,7 @@ namespace SyraTro.HMI.RollMap
             int rollMapEnd = _displayManagement.RollmapWidth - _displayManagement.DistRightLastScale;
 
             // min starts at MaxValue and max at 0 so the first matching item sets both; if nothing
-            // matches, min stays at MaxValue and the rectangle is built from those values.
+            // matches, min stays at MaxValue and the area is set to an empty rectangle.
             double min_x = double.MaxValue;
             double min_y = double.MaxValue;
             double max_x = 0;
@@ -119,6 +119,12 @@ namespace SyraTro.HMI.RollMap
                         }
                     }
                 }
+            }
+
+            if (min_x == double.MaxValue)
+            {
+                DisplayCoords = new Rect(0, 0, 0, 0);
+                return;
             }
 
             // If it leaks off of the left, set the left to the scale start and extend the width to the right

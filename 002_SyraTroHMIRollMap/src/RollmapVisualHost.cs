@@ -120,6 +120,13 @@ namespace SyraTro.HMI.RollMap
                     {
                         PlaceAreaItem placeAreaItem = _displayManagement.PlaceAreaItemList[placeAreaCode];
 
+                        // An area with none of its items on screen has an empty rectangle and is
+                        // not drawn, so its label does not show at the top left.
+                        if (placeAreaItem.DisplayCoords == new Rect(0, 0, 0, 0))
+                        {
+                            continue;
+                        }
+
                         Rect coordRect = new Rect(placeAreaItem.DisplayCoords.Left, placeAreaItem.DisplayCoords.Top, 
                                                   placeAreaItem.DisplayCoords.Width, placeAreaItem.DisplayCoords.Height);
 
