@@ -183,7 +183,7 @@ namespace SyraTro.Data.Query
                             newBitmap.DataStream.Position = 0;
                             res = GetBitmapPart(newBitmap, relX, relY, relWidth, relHeight, dir);
                             // This image is not cached, so its stream is released here; the
-                            // returned bitmap was frozen first.
+                            // returned bitmap was fully loaded at EndInit.
                             newBitmap.DataStream.Dispose();
                             newBitmap = null;
                         }
@@ -313,8 +313,7 @@ namespace SyraTro.Data.Query
                         else
                         {
                             // Cache hit: the display bitmap shares the cached stream, so
-                            // ClearReelRefImages disposing the streams also ends the usability of
-                            // these entries.
+                            // ClearReelRefImages clears these entries together with the streams.
                             returnBitmap = this.reelBitmapDispRefImageDict[refImgId + "_" + dir.ToString()];
                         }
 
@@ -345,8 +344,7 @@ namespace SyraTro.Data.Query
                                 CroppedBitmap newImg = new CroppedBitmap();
                                 newImg.BeginInit();
                                 newImg.Source = returnBitmap as System.Windows.Media.Imaging.BitmapSource;
-                                // Rewinds the cached source stream because the OnDemand bitmap may
-                                // read the stream again while the crop is being built.
+                                // Rewinds the cached source stream before the crop is built.
                                 returnBitmap.StreamSource.Position = 0;
                                 newImg.SourceRect = clipDisp;
                                 newImg.EndInit();
@@ -593,14 +591,12 @@ namespace SyraTro.Data.Query
                         double width = currentData.Width;
                         double height = currentData.Height;
                         returnBitmap = new System.Windows.Media.Imaging.BitmapImage();
-                        // OnDemand-Loading aktivieren, damit der Stream nicht immer gleich weggeräumt wird
+                        // OnLoad-Loading aktivieren, damit der Stream danach weggeräumt werden darf
                         returnBitmap.BeginInit();
-                        // The cache dictionaries hold these bitmaps and their stream, so the
-                        // stream has to stay open while a bitmap is in use. Callers disposing the
-                        // stream afterwards, as GetBitmapPart(string,...) does, rely on Freeze
-                        // having already decoded enough.
+                        // The bitmap is decoded completely at EndInit, so callers may dispose the
+                        // stream afterwards, as GetBitmapPart(string,...) does.
                         returnBitmap.CreateOptions = BitmapCreateOptions.None;
-                        returnBitmap.CacheOption = BitmapCacheOption.OnDemand;
+                        returnBitmap.CacheOption = BitmapCacheOption.OnLoad;
                         if (relWidth < 1.0 || relHeight < 1.0)
                         {
                             // SourceRect is applied to the unrotated decoded image before
@@ -638,7 +634,7 @@ namespace SyraTro.Data.Query
                         // or an earlier decode, so it is rewound before WPF reads it.
                         currentData.DataStream.Position = 0;
                         returnBitmap.StreamSource = currentData.DataStream;
-                        returnBitmap.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnDemand;
+                        returnBitmap.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
                         returnBitmap.EndInit();
                         // Freezing makes the bitmap usable from threads other than the one that
                         // created it, for example the UI thread.
@@ -1021,6 +1017,7 @@ namespace SyraTro.Data.Query
                                     // Re-encoded in the original file format so later decoders see
                                     // the same kind of data as the source file.
                                     bitmap.Save(stream, img.RawFormat);
+                                    stream.Position = 0;
                                     res.DataStream = stream;
                                     dataStreamToProcess = stream;
                                 }
