@@ -258,6 +258,7 @@ namespace SyraTro.Data.Query
                 if (nonRelevantDefectsStore != null && !autoUpdateRunning)
                 {
                     // Lock access to nonRelevantDefectStore ...
+                    lock (_lockAccessToLastSummaryData)
                     lock (nonRelevantDefectsStore)
                     {
                         Log.Save(Log.LogType.ISDT, Log.LogLevel.DEBUG, this, "GetOrderSummary",
@@ -552,7 +553,7 @@ namespace SyraTro.Data.Query
                                 // matching to the string key = the defect id,
                                 // new status = Accepted,
                                 // lane id as specified.
-                                modified = akReelData.DefectSetStatus(entry.Value.Module,
+                                modified |= akReelData.DefectSetStatus(entry.Value.Module,
                                     entry.Key, DefectData.DefectStatusType.eAccepted, entry.Value.LaneId);
                             }
                         }
