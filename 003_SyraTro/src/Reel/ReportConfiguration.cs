@@ -1171,6 +1171,7 @@ namespace SyraTro.Reel
                 {
                     if (File.Exists(ConfigFilePath) && backUpConfig) File.Copy(ConfigFilePath, String.Format("{0}.bak", ConfigFilePath), true);
                     reportDocument.Save(ConfigFilePath);
+                    return true;
                 }
                 else
                 {
