@@ -280,11 +280,11 @@ namespace SyraTro.Logging {
         {
             try
             {
-                // File names end in a full timestamp plus ".XML": seconds sit at length-4 and
+                // File names end in a full timestamp plus ".XML": seconds sit at length-10 and
                 // minutes at length-13, so the name must keep the TimeStamp layout and extension
                 // length or parsing fails.
                 string stemp = file.Substring (file.Length - 10, 6);
-                int Seconds = System.Convert.ToInt32 (file.Substring (file.Length - 4, 2));
+                int Seconds = System.Convert.ToInt32 (file.Substring (file.Length - 10, 2));
                 stemp = file.Substring (file.Length - 17, 6);
                 int Minutes = System.Convert.ToInt32 (file.Substring (file.Length - 13 , 2));
                 try { 
