@@ -14,7 +14,7 @@ namespace SyraTro.HMI.DefectDetailView
 			// This is a linear XYZ to RGB matrix. For white (0.950456, 1, 1.088754), each row
 			// gives about 1.0.
 			fp[0] =  3.2406 * x - 1.5372 * y - 0.4986 * z;
-			fp[1] = -0.9689 * x + 1.8758 * y - 0.0415 * z;
+			fp[1] = -0.9689 * x + 1.8758 * y + 0.0415 * z;
 			fp[2] =  0.0557 * x - 0.2040 * y + 1.0570 * z;
 			for (var i = 0; i < 3; i++)
 			{
