@@ -197,8 +197,9 @@ namespace SyraTro.HMI.DefectDetailView
                 if (_zoomRect != null)
                 {
                     Point p = _zoomRectStartPosition;
-                    if (_zoomRectStartPosition.X != 0 ||
-                        _zoomRectStartPosition.Y != 0)
+                    if ((_zoomRectStartPosition.X != 0 ||
+                        _zoomRectStartPosition.Y != 0) &&
+                        !double.IsNaN(_zoomRect.Width))
                     {
                         Point Position = e.GetPosition(CanvasMainImage);
                         if (Position.X > _zoomRectStartPosition.X)
@@ -231,8 +232,8 @@ namespace SyraTro.HMI.DefectDetailView
                         // Width and height come from the drawn rectangle's size, not from the
                         // mouse-up position. Example: a 100 px wide rectangle over a 400 px wide
                         // image gives 0.25.
-                        _zoomRelWidth = _zoomRect.Width / ImageMain.ActualWidth;
-                        _zoomRelHeight = _zoomRect.Height / ImageMain.ActualHeight;
+                        _zoomRelWidth = Math.Min(_zoomRect.Width / ImageMain.ActualWidth, 1 - _zoomRelLeft);
+                        _zoomRelHeight = Math.Min(_zoomRect.Height / ImageMain.ActualHeight, 1 - _zoomRelTop);
 
                         ButtonZoomAll.Visibility = Visibility.Visible;
 
@@ -246,13 +247,13 @@ namespace SyraTro.HMI.DefectDetailView
                     }
                 }
 
-                // Every Rectangle on the canvas is removed, matching by type name, and this
-                // includes the overlay marker added in UserControl_Loaded. The removals are
+                // Every Rectangle on the canvas is removed, matching by type name, except the
+                // overlay marker added in UserControl_Loaded. The removals are
                 // collected first because Children cannot be changed while it is being enumerated.
                 List<UIElement> RectsList = new List<UIElement>();
                 foreach (UIElement el in CanvasMainImage.Children)
                 {
-                    if (el.GetType().Name == "Rectangle")
+                    if (el.GetType().Name == "Rectangle" && el != _overlayRectangle)
                     {
                         RectsList.Add(el);
                     }
@@ -324,7 +325,7 @@ namespace SyraTro.HMI.DefectDetailView
             if (_zoomRect != null)
             {
                 Point p = _zoomRectStartPosition;
-                if (_zoomRectStartPosition.X != 0 || _zoomRectStartPosition.Y != 0)
+                if ((_zoomRectStartPosition.X != 0 || _zoomRectStartPosition.Y != 0) && !double.IsNaN(_zoomRect.Width))
                 {
                     if (_zoomRelLeft == 0 &&
                         _zoomRelTop == 0 &&
@@ -352,8 +353,8 @@ namespace SyraTro.HMI.DefectDetailView
 
                         _zoomRelLeft = Math.Max(_zoomRelLeft, 0);
                         _zoomRelTop = Math.Max(_zoomRelTop, 0);
-                        _zoomRelWidth = _zoomRect.Width / ImageMain.ActualWidth;
-                        _zoomRelHeight = _zoomRect.Height / ImageMain.ActualHeight;
+                        _zoomRelWidth = Math.Min(_zoomRect.Width / ImageMain.ActualWidth, 1 - _zoomRelLeft);
+                        _zoomRelHeight = Math.Min(_zoomRect.Height / ImageMain.ActualHeight, 1 - _zoomRelTop);
 
                         ButtonZoomAll.Visibility = Visibility.Visible;
 
@@ -365,7 +366,7 @@ namespace SyraTro.HMI.DefectDetailView
             List<UIElement> RectsList = new List<UIElement>();
             foreach (UIElement el in CanvasMainImage.Children)
             {
-                if (el.GetType().Name == "Rectangle")
+                if (el.GetType().Name == "Rectangle" && el != _overlayRectangle)
                 {
                     RectsList.Add(el);
                 }
@@ -436,7 +437,10 @@ namespace SyraTro.HMI.DefectDetailView
         {
             try
             {
-                _overlayRectangle = new System.Windows.Shapes.Rectangle();
+                if (_overlayRectangle == null)
+                {
+                    _overlayRectangle = new System.Windows.Shapes.Rectangle();
+                }
             }
             catch
             {
@@ -476,13 +480,13 @@ namespace SyraTro.HMI.DefectDetailView
                         CroppedBitmap refBitmap = new CroppedBitmap();
                         refBitmap.BeginInit();
                         refBitmap.Source = _referenceImage;
-                        // The fractions are scaled by the bitmap's Width and Height, which are in
-                        // device-independent units, and then truncated to int. Example: Width 800
+                        // The fractions are scaled by the bitmap's PixelWidth and PixelHeight,
+                        // and then truncated to int. Example: PixelWidth 800
                         // with left 0.25 and width 0.5 gives x 200 and width 400.
-                        refBitmap.SourceRect = new Int32Rect((int)(_referenceImage.Width * _zoomRelLeft),
-                                                             (int)(_referenceImage.Height * _zoomRelTop),
-                                                             (int)(_referenceImage.Width * _zoomRelWidth),
-                                                             (int)(_referenceImage.Height * _zoomRelHeight));
+                        refBitmap.SourceRect = new Int32Rect((int)(_referenceImage.PixelWidth * _zoomRelLeft),
+                                                             (int)(_referenceImage.PixelHeight * _zoomRelTop),
+                                                             (int)(_referenceImage.PixelWidth * _zoomRelWidth),
+                                                             (int)(_referenceImage.PixelHeight * _zoomRelHeight));
                         refBitmap.EndInit();
                         this.ImageMain.Source = refBitmap;
                     }
@@ -495,10 +499,10 @@ namespace SyraTro.HMI.DefectDetailView
                         CroppedBitmap defBitmap = new CroppedBitmap();
                         defBitmap.BeginInit();
                         defBitmap.Source = _defectImage;
-                        defBitmap.SourceRect = new Int32Rect((int)(_defectImage.Width * _zoomRelLeft),
-                                                             (int)(_defectImage.Height * _zoomRelTop),
-                                                             (int)(_defectImage.Width * _zoomRelWidth),
-                                                             (int)(_defectImage.Height * _zoomRelHeight));
+                        defBitmap.SourceRect = new Int32Rect((int)(_defectImage.PixelWidth * _zoomRelLeft),
+                                                             (int)(_defectImage.PixelHeight * _zoomRelTop),
+                                                             (int)(_defectImage.PixelWidth * _zoomRelWidth),
+                                                             (int)(_defectImage.PixelHeight * _zoomRelHeight));
                         defBitmap.EndInit();
                         this.ImageMain.Source = defBitmap;
                     }
@@ -574,8 +578,7 @@ namespace SyraTro.HMI.DefectDetailView
 
                     this.CreateReferenceImage();
                     this.CreateDefectImages();
-                    // CreateOverlay replaces the field with a new Rectangle that is not attached
-                    // to the canvas, so the rectangle on the canvas no longer follows the
+                    // CreateOverlay keeps the existing Rectangle on the canvas, so it follows the
                     // visibility changes made in ShowImagesAndToggle.
                     this.CreateOverlay();
 
