@@ -222,7 +222,7 @@ namespace SyraTro.HMI.DefectDetailView {
 			// point (0, 0) is the no-drag marker, so a drag that begins exactly at the canvas
 			// origin is ignored.
 			if(_zoomRelLeft == 0 && _zoomRelTop == 0 && _zoomRelWidth == 1 && _zoomRelHeight == 1) {
-				if(_zoomRect != null && (_zoomRectStartPosition.X != 0 || _zoomRectStartPosition.Y != 0)) {
+				if(_zoomRect != null && !double.IsNaN(_zoomRect.Width) && !double.IsNaN(_zoomRect.Height) && (_zoomRectStartPosition.X != 0 || _zoomRectStartPosition.Y != 0)) {
 					Point zoomRectEndPosition = e.GetPosition(CanvasMainImage);
 					// Converts the drag box to fractions of the displayed image, whichever
 					// direction it was dragged. Example: ImageMain at canvas x 0, 600 wide, drag
@@ -452,7 +452,11 @@ namespace SyraTro.HMI.DefectDetailView {
 
 		private void CreateOverlay() {
 			try {
-				_overlayRectangle = new Rectangle();
+				if(_overlayRectangle == null) {
+					_overlayRectangle = new Rectangle();
+				} else if(!CanvasMainImage.Children.Contains(_overlayRectangle)) {
+					CanvasMainImage.Children.Add(_overlayRectangle);
+				}
 			} catch {
 				_overlayRectangle.Visibility = System.Windows.Visibility.Hidden;
 			}
@@ -477,10 +481,10 @@ namespace SyraTro.HMI.DefectDetailView {
 							// Maps the relative zoom onto source pixels. Example: a 2000 px wide
 							// image with left 0.25 and width 0.5 crops x 500, width 1000. The
 							// unzoomed view crops the whole image.
-							croppedImageMain.SourceRect = new Int32Rect((int)(_defectImage.Width * _zoomRelLeft),
-																		(int)(_defectImage.Height * _zoomRelTop),
-																		(int)(_defectImage.Width * _zoomRelWidth),
-																		(int)(_defectImage.Height * _zoomRelHeight));
+							croppedImageMain.SourceRect = new Int32Rect((int)(_defectImage.PixelWidth * _zoomRelLeft),
+																		(int)(_defectImage.PixelHeight * _zoomRelTop),
+																		(int)(_defectImage.PixelWidth * _zoomRelWidth),
+																		(int)(_defectImage.PixelHeight * _zoomRelHeight));
 							croppedImageMain.EndInit();
 							ImageMain.Source = croppedImageMain;
 						} else {
@@ -495,10 +499,10 @@ namespace SyraTro.HMI.DefectDetailView {
 							CroppedBitmap croppedImageMain = new CroppedBitmap();
 							croppedImageMain.BeginInit();
 							croppedImageMain.Source = _referenceImage;
-							croppedImageMain.SourceRect = new Int32Rect((int)(_referenceImage.Width * _zoomRelLeft),
-																		(int)(_referenceImage.Height * _zoomRelTop),
-																		(int)(_referenceImage.Width * _zoomRelWidth),
-																		(int)(_referenceImage.Height * _zoomRelHeight));
+							croppedImageMain.SourceRect = new Int32Rect((int)(_referenceImage.PixelWidth * _zoomRelLeft),
+																		(int)(_referenceImage.PixelHeight * _zoomRelTop),
+																		(int)(_referenceImage.PixelWidth * _zoomRelWidth),
+																		(int)(_referenceImage.PixelHeight * _zoomRelHeight));
 							croppedImageMain.EndInit();
 							ImageMain.Source = croppedImageMain;
 						}
