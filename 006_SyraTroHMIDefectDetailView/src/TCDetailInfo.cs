@@ -91,7 +91,7 @@ namespace SyraTro.HMI.DefectDetailView
             {
                 TCDetailInfo compareWith = (TCDetailInfo)obj;
                 // The sign follows double.CompareTo: negative, zero or positive.
-                return DefectMagnitude.CompareTo(compareWith.DefectGroupAbsStart);
+                return DefectMagnitude.CompareTo(compareWith.DefectMagnitude);
             }
             else
             {
