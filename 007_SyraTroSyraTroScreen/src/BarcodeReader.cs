@@ -81,6 +81,11 @@ namespace SyraTro.SyraTroScreen
                 {
                     // swallow exception, no bytes to read.
                 }
+                catch (InvalidOperationException)
+                {
+                    // port was closed while polling; stop reading.
+                    break;
+                }
             }
         }
 
@@ -91,6 +96,10 @@ namespace SyraTro.SyraTroScreen
             {
                 if (_serialPort != null)
                 {
+                    if (_serialPort.IsOpen)
+                    {
+                        return true;
+                    }
                     _serialPort.Open();
                     // Cleared before the thread starts so the loop runs after a Close and reopen.
                     _terminateThread = false;
