@@ -149,6 +149,9 @@ namespace SyraTro.SyraTroScreen
         /// <param name="e"></param>
         private void TextboxPwd_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            // A button-up promoted from a touch is left to the touch handler below, which has
+            // opened the keyboard already; WPF promotes it even when the touch event is handled.
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             if (((App)App.Current).Configuration.UseTouchpad)
             {
                 HMI.Utilities.TouchKeyboard Keyboard = new HMI.Utilities.TouchKeyboard(HMI.Utilities.InputMode.Numerical, "");
