@@ -325,10 +325,9 @@ namespace SyraTro.SyraTroScreen
                 // Call help
                 Process proc = new Process();
 
-                // Unlike browserURI checked above, this path goes through GetFullPath and so
-                // resolves against the current working directory; the two can point at different
-                // files when WebbrowserPath is relative.
-                proc.StartInfo.FileName = System.IO.Path.GetFullPath(((App)(Application.Current)).Configuration.WebbrowserPath);
+                // The same browserURI checked above is started, so a relative WebbrowserPath
+                // resolves against the configuration file's directory.
+                proc.StartInfo.FileName = browserURI.LocalPath;
                 proc.StartInfo.Arguments = String.Format("\"{0}\"", helpURI.LocalPath);
 
                 bool ret = proc.Start();
