@@ -207,10 +207,9 @@ namespace SyraTro.SyraTroScreen
                     ((App)Application.Current).Configuration.ShowCustomerReport = result.IsChecked;
                     if (((App)Application.Current).Configuration.ShowCustomerReport == true)
                     {
-                        // The report window only opens on OK, which the YesNoCancel dialog never
-                        // returns, so in practice it opens only on the path for users without the
-                        // right.
-                        if (result.MessageBoxResult == System.Windows.MessageBoxResult.OK)
+                        // The report window opens on any answer except Cancel, so it opens for
+                        // Yes or No in the dialog and on the path for users without the right.
+                        if (result.MessageBoxResult != System.Windows.MessageBoxResult.Cancel)
                         {
                             ReelReportWindow wndReelReport = new ReelReportWindow();
                             bool? wndReelReportResult = wndReelReport.ShowDialog();
