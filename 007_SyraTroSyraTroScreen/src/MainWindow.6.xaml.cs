@@ -280,8 +280,9 @@ namespace SyraTro.SyraTroScreen
                     }
                 }
             }
-            catch
+            catch (Exception Exp)
             {
+                TouchMessageBox.Show(Exp.Message, this.FindResource("Attention").ToString(), MessageBoxButton.OK, MessageBoxImage.Error, true, true, "");
             }
         }
         #endregion
@@ -324,8 +325,9 @@ namespace SyraTro.SyraTroScreen
                     }
                 }
             }
-            catch
+            catch (Exception Exp)
             {
+                TouchMessageBox.Show(Exp.Message, this.FindResource("Attention").ToString(), MessageBoxButton.OK, MessageBoxImage.Error, true, true, "");
             }
         }
         #endregion
@@ -364,8 +366,9 @@ namespace SyraTro.SyraTroScreen
                     }
                 }
             }
-            catch
+            catch (Exception Exp)
             {
+                TouchMessageBox.Show(Exp.Message, this.FindResource("Attention").ToString(), MessageBoxButton.OK, MessageBoxImage.Error, true, true, "");
             }
         }
         #endregion
