@@ -69,10 +69,9 @@ namespace SyraTro.SyraTroScreen
                                 return;
                             else
                             {
-                                // AllDone does not take the reel-setup path. It falls through to
-                                // the error log and the DB_ERROR box below. Only the other modes
-                                // reach the interrupted-reel and threshold setup.
-                                if (returnMode != ReelData.ReturnMode.AllDone)
+                                // Every mode other than Error reaches the interrupted-reel and
+                                // threshold setup.
+                                if (returnMode != ReelData.ReturnMode.Error)
                                 {
                                     if (((App)Application.Current).Configuration.SelectedReels != null)
                                     {
@@ -213,9 +212,7 @@ namespace SyraTro.SyraTroScreen
                                             }
                                             #endregion // Fehlerklassen-Alarmdefinition
 
-                                            // Inside this block returnMode can no longer be
-                                            // AllDone. That value was filtered out above, so only
-                                            // JustLoadProduct actually opens a view here.
+                                            // AllDone and JustLoadProduct open a view here.
                                             if(returnMode == ReelData.ReturnMode.AllDone || returnMode == ReelData.ReturnMode.JustLoadProduct)
                                             {
                                                 Log.Save(Log.LogType.Runtime, Log.LogLevel.Info, 
@@ -415,14 +412,14 @@ namespace SyraTro.SyraTroScreen
                                             }
                                             // Every outcome of the reel setup ends here, so the
                                             // error logging below runs only when there is no
-                                            // selected reel or the mode is AllDone.
+                                            // selected reel.
                                             return;
                                         }
                                     }
                                 }
 
-                                // This is reached when the selection is null or empty, or when the
-                                // mode is AllDone. It is logged at Error level.
+                                // This is reached when the selection is null or empty. It is
+                                // logged at Error level.
                                 if(((App)Application.Current).Configuration.SelectedReels != null)
                                 {
                                     if(((App)Application.Current).Configuration.SelectedReels.Count > 0)
