@@ -82,7 +82,6 @@ namespace SyraTro.SyraTroScreen
                 // The red mark stays until the text changes, when the TextChanged handler sets it
                 // back to white.
                 TextboxOffset.Background = Brushes.Red;
-                DialogResult = false;
                 return;
             }
             _offset = o;
@@ -93,7 +92,6 @@ namespace SyraTro.SyraTroScreen
             if (!int.TryParse(TextboxBlockmarks.Text, out bm))
             {
                 TextboxBlockmarks.Background = Brushes.Red;
-                DialogResult = false;
                 return;
             }
             _blockmarkCount = bm;
