@@ -982,10 +982,10 @@ namespace SyraTro.SyraTroScreen
                         List<BitmapImage>       defectBITMAPS = new List<BitmapImage>();
                         List<Rect>              defectOffset = new List<Rect>();
                         Rect                    formatOffset = new Rect();
-                        // minStart starts at 1000 in display units. If every defect starts beyond
-                        // 1000, minStart stays at 1000. An empty or null group leaves maxEnd at 0,
+                        // minStart starts at the largest double, so it takes the smallest defect
+                        // start in display units. An empty or null group leaves maxEnd at 0,
                         // so the format offset becomes Rect.Empty.
-                        double                  minStart = 1000;
+                        double                  minStart = double.MaxValue;
                         double                  maxEnd = 0;
 
                         if (defectInfos != null)
