@@ -361,7 +361,7 @@ namespace SyraTro.SyraTroScreen
 
                 // The flag is cleared only after the data server accepts the settings. If the call
                 // returns false, the flag stays set, the local fields already hold the new values,
-                // and SaveSettings still returns true.
+                // and SaveSettings returns false.
                 if (DataServerSettingsChanged)
                 {
                     if (((App) Application.Current).DataServer.SaveDataServerSettings(ServerLogLevel, ServerLogRoot,
@@ -375,10 +375,14 @@ namespace SyraTro.SyraTroScreen
                          string.Format("Dataserver log duration is changed from {0} to {1} by {2}.", oldLogTimespanSer, ServerLogTimeSpan.ToString(), ((App)Application.Current).Configuration.LoggedUser.Name));
                         DataServerSettingsChanged = false;
                     }
+                    else
+                    {
+                        return false;
+                    }
                 }
 
-                // Reached only when no exception occurred, so the page counts as saved even if the
-                // server rejected its part.
+                // Reached only when no exception occurred and the data server accepted any changed
+                // settings, so the page then counts as saved.
                 SettingsChanged = false;
             }
             catch (Exception ex)
