@@ -190,7 +190,7 @@ namespace SyraTro.SyraTroScreen
         {
             try
             {
-                CheckBoxSignalDuration.IsEnabled = false;
+                CheckBoxSignalDuration.IsEnabled = !_teachTimer.IsEnabled;
                 if (CheckBoxSignalDuration.IsChecked == false)
                 {
                     if (!_teachTimer.IsEnabled)
@@ -231,9 +231,8 @@ namespace SyraTro.SyraTroScreen
 
         public bool IsValidNetId(string addr)
         {
-            // Optionally 1 or 2, then one or two digits, then five groups, each with an optional
-            // dot and one or more digits from 0 to 5. For example, "5.1.2.3.4.5" matches.
-            string pattern = @"^[1-2]{0,1}[0-9]{1,2}(\.?[0-5]+){5}$";
+            // Six numbers from 0 to 255, separated by dots. For example, "5.1.2.3.4.5" matches.
+            string pattern = @"^((25[0-5]|2[0-4][0-9]|1[0-9]{2}|[1-9]?[0-9])\.){5}(25[0-5]|2[0-4][0-9]|1[0-9]{2}|[1-9]?[0-9])$";
             Regex isIpAddress = new Regex(pattern);
 
             bool valid = false;
