@@ -158,6 +158,7 @@ namespace SyraTro.Data.ReelManager
                     ConsoleWriteLine("--------------------------------------------------------------");
                     ConsoleWriteLine(string.Format("Unable to read configuration file parameters {0}", Configuration.ConfigFile));
                     ConsoleKeyInfo cki = Console.ReadKey();
+                    return;
                 }
             }
             else
