@@ -52,6 +52,11 @@ namespace SyraTro.Data.ReelManager
 
                 NetTcpBinding tcpBinding = Binds.GetStreamBinding();
 
+                if (_channelReelManagement != null)
+                    ((ICommunicationObject)_channelReelManagement).Abort();
+                if (_factoryReelManagement != null)
+                    _factoryReelManagement.Abort();
+
                 _factoryReelManagement = new ChannelFactory<IOrigReelManagementAccess>(tcpBinding, address);
 
                 
