@@ -178,8 +178,8 @@ namespace SyraTro.Misc
                 element = XMLElement(aElement, XMLNode, Default.ToString());
 
                 string[] splitted = element.Split(',');
-                // Text with other than four comma-separated parts returns an all-zero Rect, not
-                // Default, and isLoaded is left unchanged.
+                // Text with other than four comma-separated parts goes to the catch and yields
+                // Default, marking isLoaded.
                 if (splitted.Length == 4)
                 {
                     Rect.X = Convert.ToDouble(splitted[0]);
@@ -187,6 +187,8 @@ namespace SyraTro.Misc
                     Rect.Width = Convert.ToDouble(splitted[2]);
                     Rect.Height = Convert.ToDouble(splitted[3]);
                 }
+                else
+                    throw new FormatException();
 
                 return Rect;
             }
