@@ -25,7 +25,7 @@ namespace SyraTro.Misc
             _paperFormatDict.Add("A4", new PaperFormat("A4", 210, 297));
             _paperFormatDict.Add("A5", new PaperFormat("A5", 148, 210));
             _paperFormatDict.Add("A6", new PaperFormat("A6", 105, 148));
-            _paperFormatDict.Add("A7", new PaperFormat("A7", 84, 105));
+            _paperFormatDict.Add("A7", new PaperFormat("A7", 74, 105));
             _paperFormatDict.Add("A8", new PaperFormat("A8", 52, 74));
             _paperFormatDict.Add("A9", new PaperFormat("A9", 37, 52));
             _paperFormatDict.Add("A10", new PaperFormat("A10", 26, 37));
