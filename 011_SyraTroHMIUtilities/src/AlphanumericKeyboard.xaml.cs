@@ -33,8 +33,8 @@ namespace SyraTro.HMI.Utilities
             this.InitializeComponent();
 
             this.PasswordTextBox.IsPassword = isPassword;
-            // Window_Loaded clears the box and inserts this value, so anything assigned through
-            // Text before the window loads is replaced by it.
+            // Window_Loaded clears the box and inserts this value; the Text setter keeps it
+            // current, so anything assigned through Text before the window loads is kept.
             this._text = text;
         }
 
@@ -71,6 +71,7 @@ namespace SyraTro.HMI.Utilities
                 // spliced in front of the old one.
                 this.PasswordTextBox.InternalText = string.Empty;
                 this.PasswordTextBox.InsertText(value, 0);
+                this._text = value;
             }
         }
 
