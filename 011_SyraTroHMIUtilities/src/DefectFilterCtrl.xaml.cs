@@ -270,6 +270,7 @@ namespace SyraTro.HMI.Utilities
             {
               DefectClassInfo info = (DefectClassInfo)slider.Tag;
 
+              newValue *= info.DefectClassUnitDivider;
               info.DefectClassThresholds[0] = newValue;
               // The range minimum becomes 0, or newValue if that is negative, so a negative entry
               // stretches the slider range downward. For example, entering -10 with a maximum of
@@ -287,7 +288,7 @@ namespace SyraTro.HMI.Utilities
               _sliderLocked = false;
               slider.UpperValue = Math.Abs(info.DefectClassThresholds[1] - info.DefectClassMinValue) / diff;
 
-              tmpBox.Text = DoubleToExpString(info.DefectClassThresholds[0]);
+              tmpBox.Text = DoubleToExpString(info.DefectClassThresholds[0] / info.DefectClassUnitDivider);
 
               ValueChangedEvent?.Invoke(this, new EventArgs());
             }
@@ -319,6 +320,7 @@ namespace SyraTro.HMI.Utilities
             {
               DefectClassInfo info = (DefectClassInfo)slider.Tag;
 
+              newValue *= info.DefectClassUnitDivider;
               info.DefectClassThresholds[1] = newValue;
               // The maximum only grows. Entering 300 with a maximum of 200 makes 300 the new
               // maximum, while entering 50 leaves 200.
@@ -333,7 +335,7 @@ namespace SyraTro.HMI.Utilities
               _sliderLocked = false;
               slider.UpperValue = Math.Abs(info.DefectClassThresholds[1] - info.DefectClassMinValue) / diff;
 
-              tmpBox.Text = DoubleToExpString(info.DefectClassThresholds[1]);
+              tmpBox.Text = DoubleToExpString(info.DefectClassThresholds[1] / info.DefectClassUnitDivider);
 
               ValueChangedEvent?.Invoke(this, new EventArgs());
             }
@@ -352,6 +354,16 @@ namespace SyraTro.HMI.Utilities
       {
         double stepSize = 1e-6;
 
+        int sliderCount = SubGrid1.Children.OfType<RangeSlider>().Count();
+        if (sliderCount == 0)
+        {
+          return;
+        }
+        if (_selectedSliderIndex >= 2 * sliderCount)
+        {
+          _selectedSliderIndex = 0;
+        }
+
         if (e.Key == Key.Down)
         {
           RangeSlider slider = Enumerable.ElementAt(SubGrid1.Children.OfType<RangeSlider>(), _selectedSliderIndex / 2);
@@ -364,14 +376,14 @@ namespace SyraTro.HMI.Utilities
             if (_selectedSliderIndex < 0)
             {
               // Wraps to the upper handle of the last slider.
-              _selectedSliderIndex = 2 * DefectClassInfos.Count - 1;
+              _selectedSliderIndex = 2 * sliderCount - 1;
             }
           }
           else
           {
             _selectedSliderIndex += 1;
 
-            if (_selectedSliderIndex >= 2 * DefectClassInfos.Count)
+            if (_selectedSliderIndex >= 2 * sliderCount)
             {
               _selectedSliderIndex = 0;
             }
@@ -506,7 +518,7 @@ namespace SyraTro.HMI.Utilities
                             tb.Text = DoubleToExpString(number / info.DefectClassUnitDivider);
                           }
 
-                          if (info.DefectClassThresholds.Length >= 2)
+                          if (info.DefectClassThresholds != null && info.DefectClassThresholds.Length >= 2)
                           {
                             // The upper handle always writes the last threshold entry, and the
                             // lower handler always writes entry 0. Rounding to 10 decimals trims
@@ -575,7 +587,7 @@ namespace SyraTro.HMI.Utilities
                             tb.Text = DoubleToExpString(number / info.DefectClassUnitDivider);
                           }
 
-                          if (info.DefectClassThresholds.Length >= 2)
+                          if (info.DefectClassThresholds != null && info.DefectClassThresholds.Length >= 2)
                           {
                             info.DefectClassThresholds[0] = Math.Round(number, 10);
                           }
