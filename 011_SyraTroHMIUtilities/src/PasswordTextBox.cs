@@ -84,8 +84,8 @@ namespace SyraTro.HMI.Utilities
             base.OnPreviewKeyDown(e);
             if (e.Key == Key.Space)
             {
-                // Inserting an empty string leaves InternalText unchanged.
-                InternalText = InternalText.Insert(CaretIndex, String.Empty);
+                // Space does not raise text input, so it is recorded at the caret here.
+                InternalText = InternalText.Insert(CaretIndex, " ");
             }
         }
 
