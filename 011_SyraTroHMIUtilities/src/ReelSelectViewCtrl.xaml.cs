@@ -306,10 +306,13 @@ namespace SyraTro.HMI.Utilities
                     TextBoxDateEnd.Visibility = Visibility.Hidden;
                     LabelFilterText.Visibility = Visibility.Visible;
                     TextBoxFilterText.Visibility = Visibility.Visible;
+                    TextBoxFilterText.IsEnabled = true;
                     bool b = this.TextBoxFilterText.Focus();
                 }
                 else
                 {
+                    CurrentJobSummaryAccess.IsChoosen = false;
+
                     LabelStartDate.Visibility = Visibility.Visible;
                     LabelEndDate.Visibility = Visibility.Visible;
                     DatePickerStart.Visibility = Visibility.Visible;
@@ -348,7 +351,7 @@ namespace SyraTro.HMI.Utilities
         {
             // The handler can fire while InitializeComponent is still running. DatePickerStart is
             // declared before the text boxes and the scroll bar, which may not exist yet.
-            if (this.TextBoxDateStart != null)
+            if (this.TextBoxDateStart != null && this.DatePickerStart.SelectedDate.HasValue)
             {
                 string DateTimeString = DateTimeFormat.GetFormattedDateTimeString((DateTime)(this.DatePickerStart.SelectedDate));
                 // Only the part before the first space is kept, which is the date without the
@@ -356,7 +359,7 @@ namespace SyraTro.HMI.Utilities
                 this.TextBoxDateStart.Text = DateTimeString.Substring(0, DateTimeString.IndexOf(' '));
 
             }
-            if (this.TextBoxDateEnd != null)
+            if (this.TextBoxDateEnd != null && this.DatePickerEnd.SelectedDate.HasValue)
             {
                 string DateTimeString = DateTimeFormat.GetFormattedDateTimeString((DateTime)(this.DatePickerEnd.SelectedDate));
                 this.TextBoxDateEnd.Text = DateTimeString.Substring(0, DateTimeString.IndexOf(' '));
@@ -402,7 +405,7 @@ namespace SyraTro.HMI.Utilities
                 // An explicit entry in GridColumnsVisible decides visibility first. A height of 0
                 // hides the item in the open drop-down without removing it, so indexes stay
                 // aligned with the enum.
-                if (GridColumnsVisible.ContainsKey(category))
+                if (GridColumnsVisible != null && GridColumnsVisible.ContainsKey(category))
                 {
                     if (GridColumnsVisible[category] == false)
                     {
@@ -410,7 +413,7 @@ namespace SyraTro.HMI.Utilities
                         continue;
                     }
                 }
-                if (GridColumnsVisible.ContainsKey(category))
+                if (GridColumnsVisible != null && GridColumnsVisible.ContainsKey(category))
                 {
                     if (GridColumnsVisible[category] == true)
                     {
