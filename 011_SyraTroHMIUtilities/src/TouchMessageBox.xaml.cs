@@ -217,7 +217,7 @@ namespace SyraTro.HMI.Utilities
             Instance.Title = caption;
 
             // Blocks here until the window closes. Closing by the title bar or Escape sets no
-            // button flag directly; Window_Closing then counts it as Button1.
+            // button flag directly; Window_Closing then counts it as Button1 (Button2 for YesNo).
             bool? success = Instance.ShowDialog();
 
             // Wait for one of the buttons to be pressed
@@ -277,10 +277,15 @@ namespace SyraTro.HMI.Utilities
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            // A close without any button click is counted as Button1. Depending on the button set,
-            // that means OK, Cancel or Yes.
+            // A close without any button click is counted as Button1, or as Button2 for YesNo.
+            // Depending on the button set, that means OK, Cancel or No.
             if (!(_button1Clicked || _button2Clicked || _button3Clicked))
-                _button1Clicked = true;
+            {
+                if (_messageBoxButton == MessageBoxButton.YesNo)
+                    _button2Clicked = true;
+                else
+                    _button1Clicked = true;
+            }
         }
     }
 }
