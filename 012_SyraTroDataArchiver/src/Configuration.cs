@@ -331,7 +331,7 @@ namespace SyraTro.Data.Archiver
                         // example, C:\svc\cfg.xml with "logs" gives C:\svc\logs. ConfigFile must
                         // therefore be an absolute path, or the Uri constructor throws and the
                         // whole load returns false.
-                        Logging_Path = new Uri(new Uri(ConfigFile), Logging_Path).LocalPath;
+                        Logging_Path = new Uri(new Uri(ConfigFile), Logging_Path == "" ? "." : Logging_Path).LocalPath;
                     }
                     // The default logging time span is one hour.
                     Logging_TimeSpan = XMLElement(config, "Logging_TimeSpan", new TimeSpan(1, 0, 0));
@@ -339,12 +339,12 @@ namespace SyraTro.Data.Archiver
                     Src_Path = XMLElement(config, "Src_Path", "");
                     if (!Path.IsPathRooted(Src_Path))
                     {
-                        Src_Path = new Uri(new Uri(ConfigFile), Src_Path).LocalPath;
+                        Src_Path = new Uri(new Uri(ConfigFile), Src_Path == "" ? "." : Src_Path).LocalPath;
                     }
                     Dst_Path = XMLElement(config, "Dst_Path", "");
                     if (!Path.IsPathRooted(Dst_Path))
                     {
-                        Dst_Path = new Uri(new Uri(ConfigFile), Dst_Path).LocalPath;
+                        Dst_Path = new Uri(new Uri(ConfigFile), Dst_Path == "" ? "." : Dst_Path).LocalPath;
                     }
                     ArchivAfterDays = XMLElement(config, "ArchivAfterDays", 0);
                     ReloadedArchivAfterDays = XMLElement(config, "ReloadedArchivAfterDays", 0);
