@@ -288,16 +288,17 @@ namespace SyraTro.Data.Archiver
         private static void DataServer_ConnectStatusChangedEvent(bool connected)
         {
             bool open = connected;
+            int cnt;
             WriteMessage(Log.LogLevel.VERBOSE, "DataServer_ConnectStatusChangedEvent. connected=" + connected.ToString() + ". Call fsm.");
             if (connected)
             {
-                // The counter is changed without a lock although callbacks come from separate
+                // The counter is changed atomically since callbacks come from separate
                 // timers.
-                ++connectCnt;
+                cnt = Interlocked.Increment(ref connectCnt);
             }
             else
             {
-                --connectCnt;
+                cnt = Interlocked.Decrement(ref connectCnt);
             }
 
             if(!connected)
@@ -311,7 +312,7 @@ namespace SyraTro.Data.Archiver
             // else, the system has to stay in a paused state
             else
             {
-                if(connectCnt == maxConnection)
+                if(cnt == maxConnection)
                 {
                     fsm.ProcessEvent(FSM.Events.RscOpen);
                 }
