@@ -157,6 +157,11 @@ namespace SyraTro.Reel
             // The method returns false at the first duplicate key. Keys merged before that point
             // stay added, so a false result can still leave thresholds changed. Array lengths are
             // not checked against nbLevelClasses.
+            if (thresholds == null)
+            {
+                thresholds = new Dictionary<string, double[]>();
+                nbLevelClasses = addValues.nbLevelClasses;
+            }
             foreach (string key in addValues.thresholds.Keys)
             {
                 if (thresholds.TryGetValue(key, out val))
@@ -358,7 +363,7 @@ namespace SyraTro.Reel
                 // Descending thresholds (first above last) are read as "higher is worse": the
                 // level is the first index whose threshold val reaches or exceeds. Example with
                 // {9,5,2} and val 6: index 0 fails, index 1 matches, so the level is 1.
-                if (thresholds[0] > thresholds[thresholds.Count() - 1])
+                if (thresholds.Count() > 0 && thresholds[0] > thresholds[thresholds.Count() - 1])
                 {
                     for (; this.levelClass < thresholds.Count(); this.levelClass++)
                     {
