@@ -7,8 +7,8 @@ using System.Xml.Linq;
 namespace SyraTro.Reel
 {
 	/// <summary>
-	/// Time and date are kept as strings taken from the current culture's DateTimeOffset text, so
-	/// comparisons between them are plain string comparisons.
+	/// Time and date are kept as strings taken from the current culture's DateTimeOffset text, and
+	/// comparisons parse them back with the current culture.
 	/// </summary>
 	[System.Runtime.Serialization.DataContract(IsReference = true)]
 	public class DateTimeData
@@ -110,15 +110,15 @@ namespace SyraTro.Reel
 		}
 
 		/// <summary>
-		/// Ordinal string comparison: date first, then time on an equal date. The result is
-		/// chronological only if the stored text sorts that way; a null date or time throws.
+		/// Chronological comparison of the parsed values: date first, then time on an equal date.
+		/// The stored text must parse under the current culture; a null date or time throws.
 		/// </summary>
 		public bool NewerOrAtTimeThan(DateTimeData tpCompare)
 		{
 			bool bIsNewerOrAtTime;
 
-			int iDiffDate = this.date.CompareTo(tpCompare.Date);
-			int iDiffTime = this.time.CompareTo(tpCompare.Time);
+			int iDiffDate = DateTime.Parse(this.date).Date.CompareTo(DateTime.Parse(tpCompare.Date).Date);
+			int iDiffTime = DateTime.Parse(this.time).TimeOfDay.CompareTo(DateTime.Parse(tpCompare.Time).TimeOfDay);
 			bIsNewerOrAtTime = (iDiffDate > 0) || ((iDiffDate == 0) && (iDiffTime >= 0));
 
 			return bIsNewerOrAtTime;
