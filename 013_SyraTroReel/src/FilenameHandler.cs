@@ -68,8 +68,8 @@ namespace SyraTro.Reel
                             }
                         }
                     }
-                    // Without an archive list, loose files with the same extension in the folder,
-                    // except the target itself, serve as the blocked names.
+                    // Without an archive list, loose numbered copies of the target in the folder
+                    // (name.N.ext) serve as the blocked names.
                     if (archivedFiles == null)
                     {
                         String[] allFiles = System.IO.Directory.GetFiles(pathname, "*" + fileExtension);
@@ -82,9 +82,15 @@ namespace SyraTro.Reel
                                 {
                                     // Strips the directory and separator to compare bare file
                                     // names.
-                                    if (allFiles[cnt].Substring(pathname.Length + 1) != filename)
+                                    String bareName = allFiles[cnt].Substring(pathname.Length + 1);
+                                    String copyPrefix = fileNameWithoutExtension + ".";
+                                    if (bareName != filename
+                                        && bareName.Length > copyPrefix.Length + fileExtension.Length
+                                        && bareName.StartsWith(copyPrefix, StringComparison.OrdinalIgnoreCase)
+                                        && bareName.EndsWith(fileExtension, StringComparison.OrdinalIgnoreCase)
+                                        && bareName.Substring(copyPrefix.Length, bareName.Length - copyPrefix.Length - fileExtension.Length).All(Char.IsDigit))
                                     {
-                                        archivedFiles.Add(allFiles[cnt].Substring(pathname.Length + 1));
+                                        archivedFiles.Add(bareName);
                                     }
                                 }
                             }
