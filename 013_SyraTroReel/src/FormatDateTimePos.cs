@@ -764,7 +764,7 @@ namespace SyraTro.Reel
                     }
                 }
             }
-            return differences;
+            return differences || (diffRangeBefore != null) || (diffRangeAfter != null);
         }
 
 
