@@ -163,6 +163,20 @@ namespace SyraTro.Reel
             }
           }
         }
+        if (additionalData.fieldReferences != null)
+        {
+          if (fieldReferences == null)
+          {
+            fieldReferences = new Dictionary<string, IcmFieldReferenceData>();
+          }
+          foreach (KeyValuePair<string, IcmFieldReferenceData> item in additionalData.fieldReferences)
+          {
+            if (!fieldReferences.ContainsKey(item.Key))
+            {
+              fieldReferences.Add(item.Key, item.Value);
+            }
+          }
+        }
         // Duplicate measure ids are skipped, not thrown as in the RLM variant.
         if (additionalData.measures != null)
         {
