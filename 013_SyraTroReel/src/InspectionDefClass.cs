@@ -285,7 +285,7 @@ namespace SyraTro.Reel
 
             if (def != null)
             {
-                if (nbLevels > 1)
+                if ((nbLevels > 1) && (baseVals.Count > 0))
                 {
                     levels = new double[nbLevels - 1];
                     baseVals.Sort();
