@@ -397,7 +397,7 @@ namespace SyraTro.Reel
 
         /// <summary>
         /// Offsets passed on, with format 0..100, start 10, cut 40, end 80: startOffset 10,
-        /// cutOffsetToStart 30, cutOffsetToEnd -60, endOffsetToEnd -40. Uses entirely on one side
+        /// cutOffsetToStart 30, cutOffsetToEnd -40, endOffsetToEnd -20. Uses entirely on one side
         /// of the cut are not counted (countAll false).
         /// </summary>
         internal void NbUsesWithCut(double startPos , double endPos , double cutPos , double formatStartPos , double formatEndPos ,
@@ -413,7 +413,7 @@ namespace SyraTro.Reel
                 {
                     if (cutPos > startPos && endPos > cutPos)
                     {
-                        CountUsesRectsAroundCut(startPos - formatStartPos , cutPos - startPos , cutPos - formatEndPos , cutPos - endPos , false ,
+                        CountUsesRectsAroundCut(startPos - formatStartPos , cutPos - startPos , cutPos - endPos , endPos - formatEndPos , false ,
                                                 out nbComplete , out nbPrev , out nbFoll);
                     }
                     else
