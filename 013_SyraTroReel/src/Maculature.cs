@@ -228,12 +228,12 @@ namespace SyraTro.Reel
         public bool IsNewStatusCompatible(MaculatureAreaData.MacuStatus newStatus)
         {
             MaculatureAreaData.MacuStatus curStatus = this.Status();
-            // undef is never accepted, a nonValid area accepts nothing, and undef to defToCutLater
-            // and defToCutLater to cutDone are rejected; every other pair is allowed.
+            // undef is never accepted, a nonValid area accepts nothing, defToCutLater is only
+            // accepted from undef and cutDone only from defToCutLater; every other pair is allowed.
             if ((newStatus == MaculatureAreaData.MacuStatus.undef)
                 || (curStatus == MaculatureAreaData.MacuStatus.nonValid)
-                || ((newStatus == MaculatureAreaData.MacuStatus.defToCutLater) && (curStatus == MaculatureAreaData.MacuStatus.undef))
-                || ((newStatus == MaculatureAreaData.MacuStatus.cutDone) && (curStatus == MaculatureAreaData.MacuStatus.defToCutLater)))
+                || ((newStatus == MaculatureAreaData.MacuStatus.defToCutLater) && (curStatus != MaculatureAreaData.MacuStatus.undef))
+                || ((newStatus == MaculatureAreaData.MacuStatus.cutDone) && (curStatus != MaculatureAreaData.MacuStatus.defToCutLater)))
             {// invalid new status or wrong sequence
                 return false;
             }
@@ -500,12 +500,11 @@ namespace SyraTro.Reel
                                 // the macu is in the context of the requested sub-protocol (which might be the protocol)
                                 newAreas.Add(area.Key, area.Value);
                             }
-                            else if ((area.Value.SubProtId == protFileId) || ((subProtData != null) && subProtData.ContainsSubProt(reqSubProtId) && subProtData.ContainsSubProt(area.Value.SubProtId) && subProtData.GetSubProt(area.Value.SubProtId).ContainsSubProt(reqSubProtId)))
+                            else if ((subProtData != null) && subProtData.ContainsSubProt(reqSubProtId) && ((area.Value.SubProtId == protFileId) || (subProtData.ContainsSubProt(area.Value.SubProtId) && subProtData.GetSubProt(area.Value.SubProtId).ContainsSubProt(reqSubProtId))))
                             {// check possible intersection area of 'the area is in eventTracker context' and 'we ask for areas being in reqSubProtId context'
                                 // This branch is also entered when the area's sub protocol equals
-                                // protFileId without the checks on subProtData, so a null
-                                // subProtData or an unknown reqSubProtId throws here or on the
-                                // next line.
+                                // protFileId, but only when subProtData is present and
+                                // contains reqSubProtId.
                                 SubProtocolData reqSp = subProtData.GetSubProt(reqSubProtId);
                                 // Overlap must exceed LargeFailEpsVal at both ends, so areas that
                                 // only touch the requested range are left out.
