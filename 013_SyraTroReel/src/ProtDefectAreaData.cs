@@ -611,8 +611,8 @@ namespace SyraTro.Reel
 
         /// <summary>
         /// For each merged area, takes the class of the defect with the highest class level. A macu
-        /// in the area raises the level to nbLevels - 1. A defect after the macu can still change
-        /// the level, since the comparison uses currHighestLevel.
+        /// in the area raises the level to nbLevels - 1. A defect after the macu can still set
+        /// the class, but it never lowers the level.
         /// </summary>
         private List<DefectAreaData> ExtractDefDetailsFromMeasDetails(List<MeasAreaDetailsData> areaDetails, string[] laneInfo)
         {
@@ -635,7 +635,7 @@ namespace SyraTro.Reel
                             // level is 0.
                             if (defects[id].HighestClassLevel() > currHighestLevel || classRelevant == null)
                             {
-                                currHighestLevel = defects[id].HighestClassLevel();
+                                currHighestLevel = Math.Max(currHighestLevel, defects[id].HighestClassLevel());
                                 classRelevant = defects[id].MajorityClass();
                             }
                         }
