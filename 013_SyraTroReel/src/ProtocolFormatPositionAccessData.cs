@@ -29,9 +29,9 @@ namespace SyraTro.Reel
         internal ProtocolFormatPositionAccessData(bool turnMode, double fWidth, double fLength, double currFWidth, double currFOffset, double coordsOffset)
         {
             // Widths and length must be positive. The current format must fit within the full
-            // width, e.g. with fWidth 2.0 and currFOffset 0.3, currFWidth may be at most 1.7. The
-            // coordinate offset must not be negative.
-            if (fWidth <= 0.0 || fLength <= 0.0 || currFWidth <= 0.0 || Math.Abs(currFOffset) >= fWidth / 2.0 || (currFOffset + currFWidth) > fWidth || coordsOffset < 0.0)
+            // width within FailEpsVal, e.g. with fWidth 2.0 and currFOffset 0.3, currFWidth may be
+            // at most 1.4. The coordinate offset must not be negative.
+            if (fWidth <= 0.0 || fLength <= 0.0 || currFWidth <= 0.0 || Math.Abs(currFOffset) >= fWidth / 2.0 || (Math.Abs(currFOffset) + currFWidth / 2.0) > fWidth / 2.0 + ReadWriteCoords.FailEpsVal || coordsOffset < 0.0)
                 throw new ReelDataException("Illegal reel format access parameters.");
 
             formatWidth = fWidth;
@@ -332,6 +332,7 @@ namespace SyraTro.Reel
             else
             {
                 resRec = new Rect(section.Left, section.Top, section.Width, section.Height);
+                resRec.Offset(-finalCoordsOffset, 0.0);
                 resRec.Offset(CurrFormatLeft, -HalfFormatLength);   // from upper left to standard directed coords.
             }
             // Results outside the current format are clipped back to it, so the output always lies
