@@ -67,8 +67,8 @@ namespace SyraTro.Reel
                             // The trailing separator makes the base URI a directory, so
                             // MakeRelativeUri yields the subfolder name (for example "Prot1/")
                             // rather than a path relative to the parent.
-                            fileRelLocationDir = new Uri (absOrigProtLocationDir + Path.DirectorySeparatorChar). 
-                                MakeRelativeUri(new Uri(ldirs[0])).OriginalString;
+                            fileRelLocationDir = Uri.UnescapeDataString(new Uri (absOrigProtLocationDir + Path.DirectorySeparatorChar). 
+                                MakeRelativeUri(new Uri(ldirs[0])).OriginalString);
                             return;
                         }
                     }
@@ -90,8 +90,8 @@ namespace SyraTro.Reel
                         if (lfiles.Count == 1)
                         {
                             fileName = Path.GetFileName(lfiles[0]);
-                            fileRelLocationDir = new Uri (absWorkingProtLocationDir + Path.DirectorySeparatorChar). 
-                                MakeRelativeUri(new Uri(ldirs[0])).OriginalString;
+                            fileRelLocationDir = Uri.UnescapeDataString(new Uri (absWorkingProtLocationDir + Path.DirectorySeparatorChar). 
+                                MakeRelativeUri(new Uri(ldirs[0])).OriginalString);
                             return;
                         }
                     }
@@ -135,6 +135,10 @@ namespace SyraTro.Reel
             {
                 // The working copy wins over the original, so edits saved by Save are the ones
                 // read back.
+                if (fileRelLocationDir == null)
+                {
+                    return null;
+                }
                 string absWorkingProtFilePointer = Path.Combine(absWorkingProtLocationDir, fileRelLocationDir);
                 if (Directory.Exists(absWorkingProtFilePointer))
                 {
