@@ -217,6 +217,7 @@ namespace SyraTro.Reel
             // dictionary cannot be changed while it is being enumerated.
             if (laneUsesInfo != null)
             {
+                laneUsesInfo = new Dictionary<string, LaneDefData>(laneUsesInfo);
                 List<string> removalList = new List<string>();
                 foreach (string laneId in laneUsesInfo.Keys)
                 {
@@ -691,6 +692,7 @@ namespace SyraTro.Reel
                 }
 
                 double cutEnd = double.MaxValue;
+                double cutEndFormatEnd = double.MaxValue;
 
                 if (this.cutsIncluded != null)
                 {
@@ -708,6 +710,7 @@ namespace SyraTro.Reel
                             else
                             {
                                 cutEnd = keyVal.Value.StartAbsPosition;
+                                cutEndFormatEnd = keyVal.Value.StartFormatEnd;
                             }
                         }
                     }
@@ -716,8 +719,8 @@ namespace SyraTro.Reel
                 uint endNbCompleted, endNbPrev, endNbFoll;
                 if (cutEnd < double.MaxValue)
                 {
-                    laneDef.NbUsesWithCut(this.startPos, this.startFormatEndPos,
-                        cutEnd, this.endFormatStartPos, this.startFormatEndPos, out endNbCompleted, out endNbPrev, out endNbFoll);
+                    laneDef.NbUsesWithCut(this.endFormatStartPos, this.endPos,
+                        cutEnd, this.endFormatStartPos, cutEndFormatEnd, out endNbCompleted, out endNbPrev, out endNbFoll);
                 }
                 else
                 {
