@@ -58,12 +58,12 @@ namespace SyraTro.Reel
                     try
                     {
                         // ushort.Parse uses the current culture; a value above 65535 throws
-                        // OverflowException, which is not caught.
+                        // OverflowException, which is caught below.
                         result[0] = ushort.Parse(valArr[0]);
                         result[1] = ushort.Parse(valArr[1]);
                         result[2] = ushort.Parse(valArr[2]);
                     }
-                    catch (FormatException ex)
+                    catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                     {
                         result = null;
                         WriteProtocolLogs.WriteExceptionMessage("Color value: " + valStr + "", ex.Message);
