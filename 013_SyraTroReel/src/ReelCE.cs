@@ -500,12 +500,13 @@ namespace SyraTro.Reel {
         internal void ChangeUser(string newOpName)
         {
             // On a change of operator the running session is ended as BreakOnGoing and a new one
-            // started under the new name. The edit session is ended only when OnGoing, the winder
-            // session also when Break.
+            // started under the new name. Both the edit and the winder session are ended when
+            // OnGoing or Break.
             if ((appMode == ReelData.ApplicationMode.DefectEdit)
                 || (appMode == ReelData.ApplicationMode.EditOnWinder))
             {
-                if (status == ReelData.Status.OnGoing)
+                if ((status == ReelData.Status.OnGoing)
+                    || (status == ReelData.Status.Break))
                     EndEditSession(XReelProtocol.XReelProtocolData.ReelStatusInProtocol.BreakOnGoing, "Edition start");
                 StartEditSession(newOpName, "Edition continue");
             };
