@@ -148,7 +148,7 @@ namespace SyraTro.Reel
       if (this.section != Rect.Empty)
       {
         SectionXExtend extend = this.SectionX_UpperLeftOrigin();
-        return base.IsValid() && (extend.Right - extend.Left > ReadWriteCoords.epsVal);
+        return base.IsValid() && extend != null && (extend.Right - extend.Left > ReadWriteCoords.epsVal);
       }
 
       return false;
@@ -319,6 +319,10 @@ namespace SyraTro.Reel
         Rect ext = this.extend;
         return this.extend.Left;
       }
+
+      private set
+      {
+      }
     }
 
     /// <summary>
@@ -331,6 +335,10 @@ namespace SyraTro.Reel
       {
         Rect ext = this.extend;
         return this.extend.Right;
+      }
+
+      private set
+      {
       }
     }
   }
