@@ -422,8 +422,8 @@ namespace SyraTro.Reel
                 if (ellMajor != null)
                 {
                     // Eccentricity must lie in [0.5, 1.0]; outside that range Rect.Empty is
-                    // returned and no coords are derived. At 1.0 the short axis is zero and the
-                    // ellipse collapses to a line.
+                    // returned and no coords are derived. At 1.0 the short axis equals the long
+                    // axis and the ellipse is a circle.
                     if ((ellEccentric >= 0.5) && (ellEccentric <= 1.0))
                     {
                         // The half long axis is the vector from the center to the major vertex.
@@ -439,9 +439,9 @@ namespace SyraTro.Reel
                         // and the minor vertices then come out mirrored too.
                         ellAngle = Math.Acos(halfLongAxisX / halfLongAxis); // defines turn angle of '0' to ellMajor[0] (= angle of zero degree) into normalized position
 
-                        // Short half axis b = sqrt(1 - e^2) * a. For example, a = 10 and e = 0.8
+                        // Short half axis b = e * a. For example, a = 10 and e = 0.6
                         // give b = 0.6 * 10 = 6.
-                        double halfShortAxis = Math.Sqrt(1.0 - ellEccentric * ellEccentric) * halfLongAxis; // triangle side oposite to right angle
+                        double halfShortAxis = ellEccentric * halfLongAxis; // triangle side oposite to right angle
 
                         // rectangle containing the ellipse borderline:
                         ellNormRect = new ExtendSectionCoords(
@@ -466,20 +466,20 @@ namespace SyraTro.Reel
                         ellLsV[0] = ellMajor[0]; ellLsV[1] = ellMajor[1];
                         ellLsV[2] = ellCenter[0] - halfLongAxisX; ellLsV[3] = ellCenter[1] - halfLongAxisY;
 
-                        // without taking into account the ellipse's orientation in space, the enclosing rect size is determined through
-                        // the directly connected x- and y-extremities of the ellipse (i.e. over short and over long axis direction (vertices))
+                        // taking into account the ellipse's orientation in space, the enclosing rect size is determined through
+                        // the combined x- and y-extents of both half axes (i.e. over short and over long axis direction)
 
                         // NOTE: these vertices may not be precisely the real extremities if the ellipse's orientation differs
                         // from the x- and y-directions - in this case the coordinates will be enlarged 
                         // (see complete normalized rectangle in this case 'ellipseBorderledNormPlanned' 'ellNormRect')
 
-                        double maxx = Math.Max(Math.Max(ellMinorV[0], ellMinorV[2]), Math.Max(ellLsV[0], ellLsV[2]));
-                        // The box spans the four axis vertices only. For a rotated ellipse the
-                        // true curve reaches beyond them, so this rect can be smaller than the
-                        // real outline.
-                        double minx = Math.Min(Math.Min(ellMinorV[0], ellMinorV[2]), Math.Min(ellLsV[0], ellLsV[2]));
-                        double maxy = Math.Max(Math.Max(ellMinorV[1], ellMinorV[3]), Math.Max(ellLsV[1], ellLsV[3]));
-                        double miny = Math.Min(Math.Min(ellMinorV[1], ellMinorV[3]), Math.Min(ellLsV[1], ellLsV[3]));
+                        double extX = Math.Sqrt(halfLongAxisX * halfLongAxisX + shortMinorX * shortMinorX);
+                        double extY = Math.Sqrt(halfLongAxisY * halfLongAxisY + shortMinorY * shortMinorY);
+                        double maxx = ellCenter[0] + extX;
+                        // The box spans the true extents of the rotated ellipse outline.
+                        double minx = ellCenter[0] - extX;
+                        double maxy = ellCenter[1] + extY;
+                        double miny = ellCenter[1] - extY;
 
                         // outer enclosing rectangle to circle (in acual position):
                         ellIncRect = new Rect(minx, miny, maxx - minx, maxy - miny);
