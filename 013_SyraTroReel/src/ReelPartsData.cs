@@ -155,8 +155,8 @@ namespace SyraTro.Reel
     {
       get
       {
-        // Returns this same object viewed as its base type, so the clip data is serialized a
-        // second time under this member.
+        // Returns this same object viewed as its base type. The services serialize with object
+        // references kept (PreserveReferences), so this member is written as a reference to it.
         return (PartImageInfo)this;
       }
       private set
@@ -496,6 +496,15 @@ namespace SyraTro.Reel
           // Every splice intersection becomes its own entry flagged as splice, carrying the parent
           // status and reason.
           this.allStatusInfo.Add( new InspectionStatusInfo( this.status, this.reason, true, assignedIntersections[i] ) );
+
+          // the "after" piece ends where the next splice begins
+          if ( after != null && i + 1 < assignedIntersections.Count )
+          {
+            RangeFormatDateTimePos gap;
+            RangeFormatDateTimePos rest;
+            after.DifferenceTo( assignedIntersections[i + 1], out gap, out rest );
+            after = gap;
+          }
 
           if ( after != null )
           {
