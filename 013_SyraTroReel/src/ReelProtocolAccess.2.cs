@@ -207,8 +207,8 @@ namespace SyraTro.Reel
                     if(lenDataValid)
                     {
                         // add stats ...
+                        inactiveLength = InactiveLength + src.InactiveLength;
                         allLength += src.allLength;
-                        inactiveLength += src.inactiveLength;
                         activeLength += src.activeLength;
                         // Lane counts are only compared when both sides carry lane data; a
                         // mismatch between two valid counts aborts the whole sum with
