@@ -296,13 +296,12 @@ namespace SyraTro.Reel
                 if (protIdList.Count > 0)
                     if (null != openReelAccess)
                     {
-                        // The write flag passed here is the reverse of the status that is
-                        // returned. A false probe maps to WriteAccess, and a true probe maps to
-                        // ReadOnly.
-                        if (openReelAccess.ReelProtDataAccessOk(protIdList, false))
+                        // The write probe is tested first and maps to WriteAccess; the read
+                        // probe maps to ReadOnly.
+                        if (openReelAccess.ReelProtDataAccessOk(protIdList, true))
                             checkStatus = ReelLoadableStatus.WriteAccess;
                         else
-                            if (openReelAccess.ReelProtDataAccessOk(protIdList, true))
+                            if (openReelAccess.ReelProtDataAccessOk(protIdList, false))
                             checkStatus = ReelLoadableStatus.ReadOnly;
                         else
                             checkStatus = ReelLoadableStatus.PermissionDenied;
@@ -332,7 +331,7 @@ namespace SyraTro.Reel
             // Combining reels is only allowed when their lane counts agree. Only reels with more
             // than one section and valid lane statistics take part in the check. The first such
             // reel sets the reference count.
-            if (reels.Count() > 1)
+            if (reels.Count() > 0)
             {
                 Dictionary<string, ReelProtocolAccess> prdAcc = orderProtocol.ReelsProtocolAccess;
                 if (null != prdAcc)
@@ -442,8 +441,9 @@ namespace SyraTro.Reel
                 Log.Save(Log.LogType.SYSTEM_LOG_FILE, Log.LogLevel.INFO, this, "Openning handled reel in open protocol mode (id " +
                             openedReelId + ", write access requested \"" + openForWriteAccess + "\")");
                 // The handle is keyed by the concatenated id, so later Save and Close calls must
-                // pass that same string. The result of Add is not checked, so OK is returned even
-                // when registration fails.
+                // pass that same string. The result of Add is not checked: after the access check
+                // above it fails only when the same reels are already open for reading, and a
+                // further read-only open of them is allowed, so OK is returned then too.
                 bool okAdd = openReelAccess.Add(openedReelId, prodProtLoc, reels, processStepOp, openForWriteAccess);
 
                 return ReelData.ReturnMode.OK;
