@@ -639,7 +639,7 @@ namespace SyraTro.Reel
                 Maculature(MaculatureAreaData.MacuStatus.AVAILABLE),
                 Maculature(MaculatureAreaData.MacuStatus.UNAVAILABLE_AMOUNT),
                 GetSampleInspectionData(),
-                laneDefData, InspectionClassesDef.ClassNames,
+                laneDefData, null != InspectionClassesDef ? InspectionClassesDef.ClassNames : null,
                 ReelData.PosInFormatMode.relToFormat, true);
 
             Dictionary<string, List<DefectAreaData>> retDictOfDefectAreaDataPerLane = allDefectData.GetAllDefect100MacuAreaPerLane();
