@@ -387,7 +387,7 @@ namespace SyraTro.Reel
       /// </summary>
       internal bool AddIfFit(MarkerData curr)
       {
-         if (firstMarker != null)
+         if ((firstMarker != null) && (secondMarker == null))
          {
             if (firstMarker.FitsTo(curr))
             {
@@ -709,8 +709,7 @@ namespace SyraTro.Reel
                      {
                         // Only STATUS and SWITCH_COMPLEMENT markers are merged. A marker that
                         // finds no partner starts its own entry. An entry that already holds two
-                        // markers can still accept another through AddIfFit, which overwrites
-                        // secondMarker.
+                        // markers accepts no further marker through AddIfFit.
                         for (int i = 0; i < combinedMarkers.Count(); i++)
                         {
                            if (combinedMarkers[i].AddIfFit(mData))
