@@ -54,6 +54,7 @@ namespace SyraTro.Reel
             {
                 return id;
             }
+            private set { id = value; }
         }
 
         /// <summary>
@@ -66,6 +67,7 @@ namespace SyraTro.Reel
             {
                 return type;
             }
+            private set { type = value; }
         }
 
         /// <summary>
@@ -78,6 +80,7 @@ namespace SyraTro.Reel
             {
                 return imgSrc;
             }
+            private set { imgSrc = value; }
         }
     }
 
