@@ -251,7 +251,7 @@ namespace SyraTro.Reel
       if (cp != null) {
         // Entries are shared, not cloned: the copy refers to the same IndividualUseDescData
         // instances.
-        if (cp.usesSect.Count > 0) {
+        if (cp.usesSect != null && cp.usesSect.Count > 0) {
           foreach (System.Collections.Generic.KeyValuePair<string, IndividualUseDescData> use in cp.usesSect)
           {
             usesSect.Add( use.Key, use.Value);
@@ -281,6 +281,8 @@ namespace SyraTro.Reel
         if (orig != null
             && orig.usesSect != null)
         {
+          if (usesSect.Count != orig.usesSect.Count)
+            return false;
           foreach (System.Collections.Generic.KeyValuePair<string, IndividualUseDescData> use in usesSect)
           {
             if (orig.usesSect.ContainsKey( use.Key)) {
@@ -637,7 +639,7 @@ namespace SyraTro.Reel
               // is first time
               else {
                 // special case: store left row uses
-                if (i == 0) {
+                if (i == 0 && dx > 0) {
                   rect = new Rect(
                     l,
                     posT,
