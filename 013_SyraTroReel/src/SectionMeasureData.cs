@@ -1147,9 +1147,12 @@ namespace SyraTro.Reel
 						{
 							foreach (string refId in refImgIds)
 							{
-								// Dictionary.Add throws if two positions, or one position twice,
-								// name the same reference image id.
-								refSection.Add(refId, dPos);
+								// If two positions, or one position twice, name the same
+								// reference image id, the first position found is kept.
+								if (!refSection.ContainsKey(refId))
+								{
+									refSection.Add(refId, dPos);
+								}
 							}
 						}
 					}
