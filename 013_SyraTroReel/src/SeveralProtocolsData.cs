@@ -969,6 +969,7 @@ namespace SyraTro.Reel
 							}
 							allPos.Add(currPos);
 							allPosEnd.Add(currPosEnd);
+							firstFrame = false;
 							// Adds the length removed from section i, measured at its end.
 							// Example: with an end at 120 and a corrected end of 100, 20 is added.
 							retVal += currPosEnd - allSubProtDescriptions[i].CurrentPos(currPosEnd);
@@ -1023,7 +1024,7 @@ namespace SyraTro.Reel
 						// and pos 110, then correction is recomputed.
 						while (true)
 						{
-							double shift = pos - correction;
+							double shift = start + length - correction;
 							pos += shift;
 							correction = CutCorrectedPos(pos);
 							// Stops when no forward shift is left or the target is reached within
@@ -1171,7 +1172,7 @@ namespace SyraTro.Reel
 						// for them.
 						if (mStatus != MaculatureAreaData.MacuStatus.Executed)
 						{
-							bool res = DeleteMacuArea(localObjKey);
+							bool res = DeleteMacuArea(areaId);
 							return (InsertMacuArea(mStatus, pos1, pos2));
 						}
 					}
