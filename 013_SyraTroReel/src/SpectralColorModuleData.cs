@@ -216,6 +216,20 @@ namespace SyraTro.Reel
                         }
                     }
                 }
+                if (additionalData.fieldReferences != null)
+                {
+                    if (fieldReferences == null)
+                    {
+                        fieldReferences = new Dictionary<string, SpectralColorFieldReferenceData>();
+                    }
+                    foreach (KeyValuePair<string, SpectralColorFieldReferenceData> keyVal in additionalData.fieldReferences)
+                    {
+                        if (!fieldReferences.ContainsKey(keyVal.Key))
+                        {
+                            fieldReferences.Add(keyVal.Key, keyVal.Value);
+                        }
+                    }
+                }
                 if (additionalData.referenceImages != null)
                 {
                     if (referenceImages == null)
