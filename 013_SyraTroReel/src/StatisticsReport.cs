@@ -141,9 +141,9 @@ namespace SyraTro.Reel
                 {
                     Dictionary<string, StatisticsAllLenData> indApxByLane = statData.GetMacuLengthByLaneAndStatus(true, type);
                     Dictionary<string, StatisticsAllLenData> mu100ByLane = statData.GetMacuLengthByLaneAndStatus(false, type);
-                    // The argument order is the reverse of the constructor's: true-flag data goes
-                    // to the length side and false-flag data to the uses side.
-                    StatisticsReportModuleData modStatsReport = CalcAllStatsLens(indApxByLane, mu100ByLane);
+                    // The argument order matches the constructor's: false-flag data goes to the
+                    // length side and true-flag data to the uses side.
+                    StatisticsReportModuleData modStatsReport = CalcAllStatsLens(mu100ByLane, indApxByLane);
                     int sampleNbGood;
                     int sampleNbFail;
                     statData.GetSampleMeasStats(type, out sampleNbGood, out sampleNbFail);
