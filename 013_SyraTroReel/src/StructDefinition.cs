@@ -143,6 +143,7 @@ namespace SyraTro.Reel
             if (posDataList.Count < 2 || secList.posDataList.Count < 2)
             {
                 posDataList.AddRange(secList.posDataList);
+                posDataList.Sort(posEntryComparer);
                 return;
             }
 
@@ -154,11 +155,10 @@ namespace SyraTro.Reel
                 foreach(NormPosData existingRange in posDataList)
                 {
                     // Finds existing ranges that lie wholly inside an incoming range. Each
-                    // incoming range removes at most one of them, because of the break.
+                    // incoming range collects every existing range it covers.
                     if (secListTestRange.Contains(existingRange))
                     {
                         overlappingRanges.Add(existingRange);
-                        break; // goto next range
                     }
                 }
             }
@@ -172,6 +172,7 @@ namespace SyraTro.Reel
             if (posDataList.Count < 2)
             {
                 posDataList.AddRange(secList.posDataList);
+                posDataList.Sort(posEntryComparer);
                 return;
             }
 
@@ -188,11 +189,12 @@ namespace SyraTro.Reel
                 }
                 if (!alreadyContained)
                 {
-                    // The incoming objects are shared rather than copied, and the list is not
-                    // re-sorted here.
+                    // The incoming objects are shared rather than copied, and the list is
+                    // re-sorted afterwards.
                     posDataList.Add(posRange);
                 }
             }
+            posDataList.Sort(posEntryComparer);
         }
 
         public double GetCutLength()
@@ -212,8 +214,8 @@ namespace SyraTro.Reel
             double cutLen = 0;
 
             // Sums the full length of every range that ends at or before the position, within the
-            // FailEpsVal tolerance. This relies on the list being sorted by start, which Add keeps
-            // but Merge does not.
+            // FailEpsVal tolerance. This relies on the list being sorted by start, which Add and
+            // Merge keep.
             while (idx < posDataList.Count && (posDataList[idx].AbsEnd - ReadWriteCoords.FailEpsVal) <= pos)
             {
                 cutLen += posDataList[idx++].Length;
