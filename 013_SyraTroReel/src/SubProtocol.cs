@@ -509,6 +509,10 @@ namespace SyraTro.Reel
 										subProt.Add(subItem.Key, subItem.Value);
 									}
 								}
+								else
+								{
+									subProt.Add(item.Key, item.Value);
+								}
 							}
 							else
 							{
