@@ -262,7 +262,7 @@ namespace SyraTro.Reel
                             // needed for the first loop run
                             uint numNeighCollected = 1;
                             // do-while takes at least one ID per group; if the last IDs never
-                            // reach nbYUses, i runs past the end and ElementAt throws.
+                            // reach nbYUses, the group closes at the end of the list.
                             do
                             {// add entries step by step, identified by increasing integer number (the given order of the Ids for uses is the one as defined for drawing the uses)
 
@@ -274,7 +274,7 @@ namespace SyraTro.Reel
                                 // this dereference throws.
                                 numNeighCollected = this.winderUseAreas.UseAreaDef(nextUseAreaId).NbCollected;
                             }
-                            while (numNeighCollected < nbYUses);
+                            while ((numNeighCollected < nbYUses) && (i < sortedUses.Count));
 
                             // finally collect all the involved IDs that make up a surface part for the winder
                             usesOfAreaParts.Add(temporalIds);
@@ -348,6 +348,8 @@ namespace SyraTro.Reel
                     this.usesDesc = null;
                     this.editUseAreasDesc = null;
                     this.winderUseAreasDesc = null;
+                    this.editUseAreas = null;
+                    this.winderUseAreas = null;
                 }
 
                 return replaced;
