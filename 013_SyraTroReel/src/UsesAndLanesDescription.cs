@@ -174,16 +174,16 @@ namespace SyraTro.Reel
             if (orig != null)
             {
                 // When only one side is null, the right operand runs; if this side is the null
-                // one, it throws NullReferenceException instead of returning false.
-                if ((this.lanesDesc == null && orig.LanesDesc == null) || this.lanesDesc.IsEqual(orig.LanesDesc))
+                // one, the comparison yields false.
+                if ((this.lanesDesc == null && orig.LanesDesc == null) || (this.lanesDesc != null && this.lanesDesc.IsEqual(orig.LanesDesc)))
                 {
-                    if ((this.usesDesc == null && orig.UsesDesc == null) || this.usesDesc.IsEqual(orig.UsesDesc))
+                    if ((this.usesDesc == null && orig.UsesDesc == null) || (this.usesDesc != null && this.usesDesc.IsEqual(orig.UsesDesc)))
                     {
-                        if ((this.editUseAreasDesc == null && orig.EditAreasDesc == null) || this.editUseAreasDesc.IsEqual(orig.EditAreasDesc))
+                        if ((this.editUseAreasDesc == null && orig.EditAreasDesc == null) || (this.editUseAreasDesc != null && this.editUseAreasDesc.IsEqual(orig.EditAreasDesc)))
                         {
                             // All four descriptions must match in this order; the first mismatch
                             // falls through to false.
-                            if ((this.winderUseAreasDesc == null && orig.WinderAreasDesc == null) || this.winderUseAreasDesc.IsEqual(orig.WinderAreasDesc))
+                            if ((this.winderUseAreasDesc == null && orig.WinderAreasDesc == null) || (this.winderUseAreasDesc != null && this.winderUseAreasDesc.IsEqual(orig.WinderAreasDesc)))
                             {
                                 return true;
                             }
