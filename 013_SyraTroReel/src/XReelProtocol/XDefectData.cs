@@ -254,7 +254,7 @@ namespace SyraTro.Reel.XReelProtocol
 
         public XDefectWinderData() : base()
         {
-            elsName = null;
+            elsName = RPCons.graDefWinderInfo;
         }
 
         internal XDefectWinderData(string name, DefectWinderData data) : base(data)
