@@ -78,6 +78,7 @@ namespace SyraTro.Reel.XReelProtocol
         internal override List<ReportElement> GetReportElems()
         {
             List<ReportElement> list = new List<ReportElement>();
+            if (editInfo == null) return list;
 
             foreach (DefectEditEntry de in editInfo)
             {
@@ -118,14 +119,15 @@ namespace SyraTro.Reel.XReelProtocol
                     bool lastHasBeenSet = false;
                     DefectData.DefectStatusType editStatus;
                     bool sameEditStatus;
-                    // compareStatus is not reset for each area, so after the first area is set,
-                    // later areas are compared against that first status. "other" counts as unset
+                    // compareStatus is reset for each area, so each area is compared only against
+                    // its own lanes' status. "other" counts as unset
                     // and is replaced by the next lane's status.
                     DefectData.DefectStatusType compareStatus = DefectData.DefectStatusType.other;
                     foreach (string key in laneDevelop.Keys)
                     {
                         lastHasBeenSet = false;
                         sameEditStatus = true;
+                        compareStatus = DefectData.DefectStatusType.other;
                         foreach (string innnerKey in laneDevelop[key].Keys)
                         {
                             if (compareStatus == DefectData.DefectStatusType.other)
