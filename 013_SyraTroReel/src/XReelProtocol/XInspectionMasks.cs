@@ -73,8 +73,10 @@ namespace SyraTro.Reel.XReelProtocol
         {
             ReportElement masksElem = null;
 
-            // Needs masksElement set by the parsing constructor; a null source element throws
-            // here.
+            // Needs masksElement set by the parsing constructor; with a null source element the
+            // section is left out of the report.
+            if (masksElement == null)
+                return null;
             masksElem = new ReportElement(masksElement.Name.ToString());
 
             if (imageMasks != null)
