@@ -283,12 +283,13 @@ namespace SyraTro.Reel.XReelProtocol
             newReelIds[i] = generator.GetNextId();
             string ri = newReelIds[i];
             // A generated id can already exist in the history; underscores are appended until it
-            // is unique, e.g. "A1" becomes "A1_" or "A1__". newReelIds keeps the id before
-            // suffixing, so the returned array can differ from the ids stored.
+            // is unique, e.g. "A1" becomes "A1_" or "A1__". newReelIds receives the suffixed
+            // id, so the returned array matches the ids stored.
             while (this.IsAlreadyIn(ri))
             {
               ri += "_";
             }
+            newReelIds[i] = ri;
 
             string custReelId;
             // Customer id precedence: an id given with the protocol access wins, then the
