@@ -1203,10 +1203,10 @@ namespace SyraTro.Reel.XReelProtocol
                     {
                         protocolRootElement.Add(setDef.XSubProtSetElement());
                     }
-                    // Creating the first set must yield at least four sub-protocol locations,
-                    // otherwise it throws.
+                    // Creating the first set must yield at least one sub-protocol location more
+                    // than there are positions, otherwise it throws.
                     if (subProtocolInfo.AllSubProtLocs() == null || subProtocolInfo.AllSubProtLocs().Keys == null
-                        || subProtocolInfo.AllSubProtLocs().Keys.Count < 4)
+                        || subProtocolInfo.AllSubProtLocs().Keys.Count < pos.Length + 1)
                     {
                         throw new ReelDataException("Inconsistent creation of the first " + subProtocolId + " subprotocol data");
                     }
