@@ -124,14 +124,14 @@ namespace SyraTro.Reel.XReelProtocol
         internal void AddElement(XElement formatElement)
         {
             formatElement.SetAttributeValue(Reel.Validation.XProtocolElements.paramColFormatAtt, formatNb);
-            XDateTimeData timeData = new XDateTimeData();
+            XDateTimeData timeData = new XDateTimeData((DateTimeData)this);
             timeData.SetAttributes(formatElement);
         }
 
         internal void AddElement(XElement formatElement, double fracFormat)
         {
             formatElement.SetAttributeValue(Reel.Validation.XProtocolElements.paramColFormatAtt, ReadWriteVals.valStringFromVal(fracFormat));
-            XDateTimeData timeData = new XDateTimeData();
+            XDateTimeData timeData = new XDateTimeData((DateTimeData)this);
             timeData.SetAttributes(formatElement);
         }
 
