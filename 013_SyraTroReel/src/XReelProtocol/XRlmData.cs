@@ -161,10 +161,9 @@ namespace SyraTro.Reel.XReelProtocol
           bool canStore;
           this.webSpeed = ReadWriteVals.readDoubleValue(speedAttr.Value, out canStore);
         }
-        // The section starts as an inverted rectangle, with its origin at int.MaxValue and its
-        // size at int.MinValue.
-        this.section = new Rect(int.MaxValue, int.MaxValue,
-          int.MinValue, int.MinValue);
+        // The section starts as the empty rectangle, with its origin at positive infinity and its
+        // size at negative infinity.
+        this.section = Rect.Empty;
         this.measureElem = measElement;
       }
     }
