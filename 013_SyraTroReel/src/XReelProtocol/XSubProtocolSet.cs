@@ -57,7 +57,7 @@ namespace SyraTro.Reel.XReelProtocol
             ReelProtocolPositionAccessData posAccess, CutPositions allCutPosList) : base()
         {
             // With no cut positions nothing is built and subProtSetElement stays null, so
-            // XSubProtSetElement returns null and GetReportElem would fail reading its name.
+            // XSubProtSetElement returns null and GetReportElem returns no report.
             if (positions != null && positions.Length > 0)
             {
                 subProtSetElement = new XElement(rootElName);
@@ -220,7 +220,7 @@ namespace SyraTro.Reel.XReelProtocol
         internal override ReportElement GetReportElem()
         {
             ReportElement reportElem = null;
-            if (subProtLocs != null)
+            if (subProtLocs != null && subProtSetElement != null)
             {
                 reportElem = new ReportElement(subProtSetElement.Name.ToString());
                 foreach (var kvp in subProtLocs)
@@ -413,10 +413,12 @@ namespace SyraTro.Reel.XReelProtocol
                             {
                                 foreach (XElement subElem in subProtSetEls)
                                 {
-                                    // Only the first child element is tried: whatever its outcome,
-                                    // the loop returns on the first pass, and that element is
-                                    // paired with the entry for curKey whether or not their ids
-                                    // match.
+                                    // Only the child element whose id matches curKey is paired
+                                    // with the entry for curKey.
+                                    if (subElem.Attribute(XReelNames.protIdKey).Value != curKey)
+                                    {
+                                        continue;
+                                    }
                                     XSubProtocol tempSubProt = new XSubProtocol(subElem, subProtLocs[curKey]);
                                     XSubProtocolSet xReelTempSetData = tempSubProt.GetXSubProtSet();
                                     if (xReelTempSetData.DivideSubProtocolSetAtPos(protocolId, cutPos,
