@@ -195,11 +195,11 @@ namespace SyraTro.HMI.UserManager
         /// <param name="XProfile"></param>
         public void Load(XElement XProfile)
         {
-            // The profile is first filled with every known right, all granted, and then the stored
+            // The profile is first filled with every known right, none granted, and then the stored
             // rights overwrite them by Description. A right missing from the file therefore stays
-            // granted, and a stored right unknown to User is appended.
+            // not granted, and a stored right unknown to User is appended.
             this.Clear();
-            InitProfile("Administrator", (uint)User.eRights.RIGHT_ALL);
+            InitProfile("Administrator", 0);
 
             // Throws if the Name or UserRights element is missing; LoadFromFile catches this and
             // treats the whole file as unreadable.
