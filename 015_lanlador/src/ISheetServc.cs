@@ -158,9 +158,9 @@ namespace lanlador
 
 		public ISheetServcC createServcC()
 		{
-			// The getValuedef entry is not included in this table, so m_getValuedefC is never
-			// handed to native code from here.
+			// Every entry, getValuedef included, is handed to native code through this table.
 			return new ISheetServcC{
+				m_getValuedef = new Servc(m_getValuedefC),
 				m_attachreq = new Servc(m_attachreqC),
 				m_attachackn = new Servc(m_attachacknC),
 				m_detach = new Servc(m_detachC),
