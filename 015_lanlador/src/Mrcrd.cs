@@ -103,11 +103,7 @@ public class Mrcrd : MrcrdC {
 		return MrcrdC_setUint8(m_hndl, ind, s.m_hndl, val);
 	}
 	public byte getUint8 (uint ind, string name) { byte x = 0; get(ind, name, ref x); return x; }
-	/// <summary>
-	/// This takes sbyte, so overload resolution calls the sbyte set and writes through the Int8
-	/// entry point rather than the Uint8 one.
-	/// </summary>
-	public int setUint8 (uint ind, string name, sbyte val) { return set(ind, name, val); }
+	public int setUint8 (uint ind, string name, byte val) { return set(ind, name, val); }
 
 	public int get (uint ind, string name, ref short buf) {
 		var s = new Str(name);
