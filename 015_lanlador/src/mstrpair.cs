@@ -134,7 +134,9 @@ public class Mstrpair: MstrpairC {
      void * f = null; void * s = null; 
      if(fst != null) { first = new Str(fst); f = (void*)(IntPtr)first.m_hndl; } 
      if(sec != null) { second = new Str(sec); s = (void*)(IntPtr)second.m_hndl; } 
-     return MstrpairC_find(m_hndl, f, s, start);
+     UInt32 r = MstrpairC_find(m_hndl, f, s, start);
+     GC.KeepAlive(first); GC.KeepAlive(second);
+     return r;
   }
   
   ///Return non-zero if `elm` is inside the set
