@@ -223,7 +223,7 @@ namespace SyraTro.Data.Distributor
                 Configuration.Logging_Path = Configuration.XMLElement(xElement, "Logging_Path", "");
                 if (!System.IO.Path.IsPathRooted(Configuration.Logging_Path))
                 {
-                    Configuration.Logging_Path = new Uri(Configuration.ConfigFile, Configuration.Logging_Path).LocalPath;
+                    Configuration.Logging_Path = new Uri(Configuration.ConfigFile, string.IsNullOrEmpty(Configuration.Logging_Path) ? "./" : Configuration.Logging_Path).LocalPath;
                 }
                 Configuration.Logging_TimeSpan = Configuration.XMLElement(xElement, "Logging_TimeSpan", new TimeSpan(0, 0, 0, 10));
                 // Must follow the three Logging_* reads; messages logged before this point use
@@ -233,7 +233,7 @@ namespace SyraTro.Data.Distributor
                 Configuration.DataRootPath = Configuration.XMLElement(xElement, "DataRootPath", "");
                 if (!System.IO.Path.IsPathRooted(Configuration.DataRootPath))
                 {
-                    Configuration.DataRootPath = new Uri(Configuration.ConfigFile, Configuration.DataRootPath).LocalPath;
+                    Configuration.DataRootPath = new Uri(Configuration.ConfigFile, string.IsNullOrEmpty(Configuration.DataRootPath) ? "./" : Configuration.DataRootPath).LocalPath;
                 }
                 Configuration.WindowVisibleState = Configuration.XMLElement(xElement, "WindowVisibleState", 0);
                 Configuration.QUABERIAInternal = Configuration.XMLElement(xElement, "QUABERIAInternal", true);
