@@ -214,6 +214,8 @@ namespace SyraTro.Data.Distributor
                     dirNewPath = new List<string>();
                     foreach (string dataRootDir in dataRootDirList)
                     {
+                        if (!Directory.Exists(dataRootDir))
+                            continue;
                         foreach (string dir in Directory.GetDirectories(dataRootDir, ConstNewDirName, SearchOption.AllDirectories))
                         {
                             if (dir != null)
