@@ -59,8 +59,8 @@ namespace SyraTro.Data.Distributor
                 if (this.lockId == null && this.lockCnt == 0)
                 {
                     // Spins in 100 ms steps until the other holder releases the file; the sleep
-                    // happens inside the monitor, so other instances also wait meanwhile. There is
-                    // no timeout.
+                    // happens outside the monitor, so other instances can lock and unlock meanwhile.
+                    // There is no timeout.
                     do
                     {
                         lock (_lockAccessToOrderFile)
@@ -75,8 +75,12 @@ namespace SyraTro.Data.Distributor
                             else
                             {
                                 // andere Lock'ung wird noch ausgeführt
-                                System.Threading.Thread.Sleep(100);
                             }
+                        }
+
+                        if (this.lockId == null)
+                        {
+                            System.Threading.Thread.Sleep(100);
                         }
                     }
                     while (this.lockId == null);
