@@ -775,10 +775,9 @@ namespace SyraTro.Data.Distributor
                                         }
                                         else
                                         {
-                                            // Concat throws if ReelIdsInvolved returns null for a
-                                            // later report. The outer catch then logs it and
-                                            // returns false, and the client entry is not removed.
-                                            reelIds = reelIds.Concat(orderInfo.OrderProtHandle.ReelIdsInvolved(rDataId)).ToArray();
+                                            // A null result from ReelIdsInvolved for a later
+                                            // report adds no ids.
+                                            reelIds = reelIds.Concat(orderInfo.OrderProtHandle.ReelIdsInvolved(rDataId) ?? new string[0]).ToArray();
                                         }
 
                                         orderInfo.OrderProtHandle.CancelCloseReel(rDataId);
