@@ -208,7 +208,7 @@ namespace SyraTro.Data.Distributor
                 lock (_lockAccessToOrigReelData)
                 {
                     newLinkFilesList = DataDistributor.DataPathManager.GetNewLinkFiles();
-					DataDistributor.WriteMessage( Log.LogLevel.DEBUG, "Linkfilelist read from DataDistributor.DataPathManager.GetNewLinkFiles with count: <" + newLinkFilesList.Count + ">..." );
+					DataDistributor.WriteMessage( Log.LogLevel.DEBUG, "Linkfilelist read from DataDistributor.DataPathManager.GetNewLinkFiles with count: <" + (newLinkFilesList != null ? newLinkFilesList.Count : 0) + ">..." );
 					ret = true;
                     if(newLinkFilesList != null)
                     {
@@ -555,6 +555,8 @@ namespace SyraTro.Data.Distributor
                 // status is Error and the order is not touched.
                 if(ol.LockForFile(absOrderFile))
                 {
+                    try
+                    {
                     OrderProtocolHandle oph = 
 							OrderProtocolAccess.GetOrOpenOrder(absOrderFile, out fileInUse);
 
@@ -624,10 +626,14 @@ namespace SyraTro.Data.Distributor
                             }
                         }
                     }
+                    }
+                    finally
+                    {
                     // Unlock runs after the handle is closed, so another process cannot take the
-                    // order file while this one still has it open. If an exception escapes before
-                    // this line, the outer catch does not unlock.
+                    // order file while this one still has it open. It also runs when an exception
+                    // escapes from opening or closing the order.
                     bool res = ol.Unlock();
+                    }
                 }
                 else 
                 {
