@@ -48,8 +48,12 @@ namespace SyraTro.Data.Fetch
                 EndpointAddress serviceIOrigReelManagementAccess = new EndpointAddress(string.Format("net.tcp://{0}:{1}/OrigReelManagementAccess", _ip, _port));
                 NetTcpBinding connectionBindingReelManagement = Binds.GetStreamBinding();
 
-                // Each call builds a new factory and channel and replaces the old references
-                // without closing them.
+                // Each call builds a new factory and channel and aborts the old factory, which
+                // also aborts its channel, before replacing the references.
+                if (_factoryReelManagement != null)
+                {
+                    _factoryReelManagement.Abort();
+                }
                 _factoryReelManagement = new ChannelFactory<IOrigReelManagementAccess>(connectionBindingReelManagement, serviceIOrigReelManagementAccess);
                 _channelReelManagement = _factoryReelManagement.CreateChannel();
 
