@@ -34,17 +34,26 @@ namespace SyraTro.SrbDataAccess
                 // UNLOADED if it was modified, otherwise cancelled.
                 if (val == (""))
                 {
-                    if (reelDataManipulationDone)
+                    if (openReelThreadRunning)
                     {
-                        ReelData.ReturnMode ret = dataAccess.SaveAndClose(ReelData.Status.UNLOADED);
+                        // The close is applied by WorkerThread_ReelLoaded once the load is done.
+                        closeReelAfterLoad = true;
+                        Write2Console("RemoteAccess: Reel Open Thread is busy - close request applied after the load");
                     }
                     else
                     {
-                        if (dataAccess.Cancel())
-                        { }
-                    }
+                        if (reelDataManipulationDone)
+                        {
+                            ReelData.ReturnMode ret = dataAccess.SaveAndClose(ReelData.Status.UNLOADED);
+                        }
+                        else
+                        {
+                            if (dataAccess.Cancel())
+                            { }
+                        }
 
-                    reelDataManipulationDone = false;
+                        reelDataManipulationDone = false;
+                    }
                 }
                 else
                 {
@@ -66,7 +75,7 @@ namespace SyraTro.SrbDataAccess
                     // when the tag is found after position 0.
                     if (OrderIdx > 0)
                     {
-                        tmpOrderId = tmpOrderId.Substring(OrderIdx + JALNELIA_ORDER_ID_TAG.Length);
+                        tmpOrderId = OrderReelId[0].Substring(OrderIdx + JALNELIA_ORDER_ID_TAG.Length);
                     }
 
                     Log.Save(Log.LogType.DEBUG_, Log.LogLevel.INFO, this, QUERY_SOURCE_TAG, "Stripped order: " + tmpOrderId);
@@ -212,6 +221,28 @@ namespace SyraTro.SrbDataAccess
             if (e != null)
             {
                 res = (ReelData.ReturnMode)e.Result;
+            }
+
+            // A close delivered during the load is applied now, unless a reel was requested after
+            // it: that request closes the loaded reel itself.
+            if (closeReelAfterLoad)
+            {
+                closeReelAfterLoad = false;
+                if (currentOrderToOpen == "")
+                {
+                    openReelThreadRunning = false;
+                    if (reelDataManipulationDone)
+                    {
+                        ReelData.ReturnMode ret = dataAccess.SaveAndClose(ReelData.Status.UNLOADED);
+                    }
+                    else
+                    {
+                        if (dataAccess.Cancel())
+                        { }
+                    }
+                    reelDataManipulationDone = false;
+                    return;
+                }
             }
 
             if (res == ReelData.ReturnMode.OK)

@@ -41,6 +41,7 @@ namespace SyraTro.SrbDataAccess
         private List<RessourceQueryType> requestedQueriesQueue;
         private RessourceQueryType expectedResponse;
         private bool openReelThreadRunning;
+        private bool closeReelAfterLoad;
         private bool newReelDataFromSnapshot;
         private SynchronizationContext syncContext;
         private bool reelDataManipulationDone;
