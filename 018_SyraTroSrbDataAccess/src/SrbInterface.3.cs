@@ -24,7 +24,7 @@ namespace SyraTro.SrbDataAccess
         public void QATableDefectData_onQueryValue(lanlador.IfTable tablePort, lanlador.PfRep pfr, lanlador.Mstr itemList, lanlador.Rcrddscr fields)
         {
             Write2Console("QATableDefectData_onQueryValue");
-            Write2Console("-> Field Count: " + fields.size().ToString() + " Request # Items: " + itemList.size().ToString());
+            Write2Console("-> Field Count: " + (fields != null ? fields.size().ToString() : "0") + " Request # Items: " + (itemList != null ? itemList.size().ToString() : "0"));
 
             lanlador.Mrcrd rcrd = new lanlador.Mrcrd();
             bool faultFree = true;
