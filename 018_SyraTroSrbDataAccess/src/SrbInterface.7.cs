@@ -191,8 +191,8 @@ namespace SyraTro.SrbDataAccess
                             {
                                 // convolute relative group on relative defect position to start/end-postions
 
-                                startPos = (defPos - beginPosAbs) / (endPosAbs - beginPosAbs);
-                                defRel = (beginDistance - beginPosAbs) / (endPosAbs - beginPosAbs);
+                                startPos = (beginDistance - beginPosAbs) / (endPosAbs - beginPosAbs);
+                                defRel = (defPos - beginPosAbs) / (endPosAbs - beginPosAbs);
                                 endPos = (endDistance - beginPosAbs) / (endPosAbs - beginPosAbs);
 
                                 resDetail = initM100DetailMrcrd(detailQuery, detail.ToString(), defects[detail], defClassDefinition, format,
