@@ -61,8 +61,8 @@ using SyraTro.Logging;
             public bool ToSummarize(SrbDefectDetailArea secData)
             {
                 // Two areas merge only when the class names are equal (ordinal string comparison)
-                // and both x edges differ by less than xRelEps. The start or end positions are not
-                // compared, so two areas far apart along the reel still merge.
+                // and both x edges differ by less than xRelEps, and the defect ranges or the format
+                // ranges overlap.
                 if (this.className == secData.className)
                 {
                     // Example: this x 10.000..20.000 and secData x 10.005..20.004 merge, because
@@ -70,7 +70,9 @@ using SyraTro.Logging;
                     // 0.01 does not merge.
                     if (Abs(this.xRelStart - secData.xRelStart) < xRelEps)
                     {
-                        if (Abs(this.xRelEnd - secData.xRelEnd) < xRelEps)
+                        if (Abs(this.xRelEnd - secData.xRelEnd) < xRelEps
+                            && ((this.startPos <= secData.endPos && secData.startPos <= this.endPos)
+                                || (this.formatStartPos <= secData.formatEndPos && secData.formatStartPos <= this.formatEndPos)))
                         {
                                 // Only this instance is changed and secData stays as it was. The
                                 // merged range covers both inputs: starts take the minimum and
