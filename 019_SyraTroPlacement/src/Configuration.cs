@@ -220,11 +220,11 @@ namespace SyraTro.Placement
 				if (ConfigFilePath != @"")
 				{
 					// The current file is copied before it is overwritten, so the previous state
-					// survives a bad save. Each backup replaces the last "_bak" copy, so only one
+					// survives a bad save. Each backup replaces the last ".backup" copy, so only one
 					// generation is kept.
 					if (File.Exists(ConfigFilePath) && backUpConfig)
 					{
-						File.Copy(ConfigFilePath, $@"{ConfigFilePath}_bak", true);
+						File.Copy(ConfigFilePath, $@"{ConfigFilePath}.backup", true);
 					}
 					// The file is written only after the whole tree is built. An exception while
 					// building leaves the file on disk unchanged.
@@ -298,7 +298,7 @@ namespace SyraTro.Placement
 			}
 			catch (Exception e)
 			{
-				Log.Save(Log.LogType.LOGFILE, Log.LogLevel.ERROR, @"PLCParameters.XMLElement", @"Exception while parsing PLCParameters. " + aElement.Name, e.ToString());
+				Log.Save(Log.LogType.LOGFILE, Log.LogLevel.ERROR, @"PLCParameters.XMLElement", @"Exception while parsing PLCParameters. " + aElement?.Name, e.ToString());
 				bisValid = false;
 			}
 			finally
