@@ -387,8 +387,8 @@ namespace SyraTro.Placement
 	  formatLen = 0.0;
 	  reelCutActive = false;
 	  cutPosition = InvalidPosConst;
-	  // The MACU flags and the plain area flags exclude each other: any shown area mode sets the
-	  // MACU ones, so placeAreaStart and placeAreaEnd stay false.
+	  // The MACU flags and the plain area start flag exclude each other: any shown area mode sets the
+	  // MACU ones, so placeAreaStart stays false.
 	  placeAreaMacuStart = _configuration.PlacementHowToVisPlaceArea
 			       == AreaVisPlaceMode.Visalways
 			       || _configuration.PlacementHowToVisPlaceArea
@@ -402,8 +402,7 @@ namespace SyraTro.Placement
 			           == AreaVisPlaceMode.Visalways
 		                   || _configuration.PlacementHowToVisPlaceArea
 				       == AreaVisPlaceMode.VisOnlyInCase);
-	  placeAreaEnd = !placeAreaMacuEnd
-	                 && (_configuration.PlacementHowToVisPlaceArea
+	  placeAreaEnd = (_configuration.PlacementHowToVisPlaceArea
 			       == AreaVisPlaceMode.Visalways
 	                   || _configuration.PlacementHowToVisPlaceArea
 			       == AreaVisPlaceMode.VisOnlyInCase);
