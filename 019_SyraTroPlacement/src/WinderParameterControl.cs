@@ -157,7 +157,7 @@ namespace SyraTro.Placement
                 AdsBinaryWriter binMassWriter = new AdsBinaryWriter(massStream);
                 // A fresh handle is created and deleted for every element, so no handle outlives
                 // this call. If Write throws, the delete on the next line is skipped.
-                int intValue = adsClient.CreateVariableHandle(@"" + structKey + @"." + intDistElementKeys[i]);
+                int intValue = adsClient.CreateVariableHandle(intDistElementKeys[i]);
                 binMassWriter.Write(distValues[i]);
                 adsClient.Write(intValue, massStream);
                 adsClient.DeleteVariableHandle(intValue);
@@ -173,7 +173,7 @@ namespace SyraTro.Placement
             {
                 AdsStream massStream = new AdsStream(4);
                 AdsBinaryWriter binMassWriter = new AdsBinaryWriter(massStream);
-                int intValue = adsClient.CreateVariableHandle(@"" + structKey + @"." + uintVelElementKeys[i]);
+                int intValue = adsClient.CreateVariableHandle(uintVelElementKeys[i]);
                 binMassWriter.Write(velValues[i]);
                 adsClient.Write(intValue, massStream);
                 adsClient.DeleteVariableHandle(intValue);
@@ -188,7 +188,7 @@ namespace SyraTro.Placement
             {
                 AdsStream massStream = new AdsStream(4);
                 AdsBinaryWriter binMassWriter = new AdsBinaryWriter(massStream);
-                int intValue = adsClient.CreateVariableHandle(@"" + structKey + @"." + uintDelayElementKeys[i]);
+                int intValue = adsClient.CreateVariableHandle(uintDelayElementKeys[i]);
                 binMassWriter.Write(delayValues[i]);
                 adsClient.Write(intValue, massStream);
                 adsClient.DeleteVariableHandle(intValue);
@@ -205,7 +205,7 @@ namespace SyraTro.Placement
                 // floating-point type.
                 AdsStream massStream = new AdsStream(8);
                 AdsBinaryWriter binMassWriter = new AdsBinaryWriter(massStream);
-                int intValue = adsClient.CreateVariableHandle(@"" + structKey + @"." + doubleDeccElementKeys[i]);
+                int intValue = adsClient.CreateVariableHandle(doubleDeccElementKeys[i]);
                 binMassWriter.Write(deccValues[i]);
                 adsClient.Write(intValue, massStream);
                 adsClient.DeleteVariableHandle(intValue);

@@ -176,11 +176,11 @@ namespace SyraTro.Tests
 
                 Assert.Equal(500.0, run.ReadDouble("OPLACEMENTPARAMETERS.CLX_double_perimeter"));
                 Assert.Equal(4096, run.ReadInt("OPLACEMENTPARAMETERS.CLX_uint_Increments"));
-                Assert.Equal(50.0, run.ReadDouble("Winder.strWinderParamExternSet.Winder.strWinderParamExternSet.oExtrDeccFullToSlow"));
+                Assert.Equal(50.0, run.ReadDouble("Winder.strWinderParamExternSet.oExtrDeccFullToSlow"));
                 Assert.True(run.ReadBool("MAIN.SetWinderParam._bStrobe"), "strobe");
 
                 Assert.True(run.SetDeccFullToSlow(42.5), "decc");
-                Assert.Equal(42.5, run.ReadDouble("Winder.strWinderParamExternSet.Winder.strWinderParamExternSet.oExtrDeccFullToSlow"));
+                Assert.Equal(42.5, run.ReadDouble("Winder.strWinderParamExternSet.oExtrDeccFullToSlow"));
                 run.Teach(true);
                 Assert.True(run.ReadBool("GVL_HMI.bLiftTeach"), "teach");
             }
