@@ -459,11 +459,10 @@ namespace SyraTro.HMI.DefectSkipView
                                         canvasImg.Visibility = System.Windows.Visibility.Visible;
 
                                         Rect defectPosCenter = defectPositions[show[0]];
-                                        // With a single image, show[1] keeps its default 0, so
-                                        // this reads the first position. The bar is placed at the
+                                        // This is the centre image's position. The bar is placed at the
                                         // horizontal midpoint of this Rect, for example Left 10
                                         // and Right 30 give Pos 20.
-                                        Rect defectPos = defectPositions[show[1]];
+                                        Rect defectPos = defectPosCenter;
                                         // Resize to defect                      
                                         if (defectPos.Width > 0)
                                         {
