@@ -248,11 +248,11 @@ namespace SyraTro.HMI.DefectDetailView {
 					_zoomRect = null;
 					_zoomRectStartPosition = new Point();
 				}
-				// Removes every Rectangle child of the canvas, not only the drag box, so that no
-				// outline stays on the image after the mouse is released.
+				// Removes every Rectangle child of the canvas except the overlay marker, not only the
+				// drag box, so that no outline stays on the image after the mouse is released.
 				List<UIElement> matchingShapes = new List<UIElement>();
 				foreach(UIElement uiElement in CanvasMainImage.Children) {
-					if(uiElement.GetType().Name == nameof(Rectangle)) {
+					if(uiElement.GetType().Name == nameof(Rectangle) && uiElement != _overlayRectangle) {
 						matchingShapes.Add(uiElement);
 					}
 				}
@@ -317,7 +317,7 @@ namespace SyraTro.HMI.DefectDetailView {
 			}
 			List<UIElement> matchingShapes = new List<UIElement>();
 			foreach(UIElement uiElement in CanvasMainImage.Children) {
-				if(uiElement.GetType().Name == nameof(Rectangle)) {
+				if(uiElement.GetType().Name == nameof(Rectangle) && uiElement != _overlayRectangle) {
 					matchingShapes.Add(uiElement);
 				}
 			}
