@@ -237,12 +237,12 @@ namespace SyraTro.HMI.DefectDetailView {
 					} else {
 						_zoomRelTop = (zoomRectEndPosition.Y - ImageMain.TranslatePoint(new Point(0, 0), CanvasMainImage).Y) / ImageMain.ActualHeight;
 					}
-					// Only the lower edge is clamped. Width and height come from the drag
-					// rectangle as drawn.
+					// Left and top are clamped at 0. Width and height come from the drag rectangle as
+					// drawn, cut at the image's right and bottom edge.
 					_zoomRelLeft = Math.Max(_zoomRelLeft, 0.0);
 					_zoomRelTop = Math.Max(_zoomRelTop, 0.0);
-					_zoomRelWidth = _zoomRect.Width / ImageMain.ActualWidth;
-					_zoomRelHeight = _zoomRect.Height / ImageMain.ActualHeight;
+					_zoomRelWidth = Math.Min(_zoomRect.Width / ImageMain.ActualWidth, 1.0 - _zoomRelLeft);
+					_zoomRelHeight = Math.Min(_zoomRect.Height / ImageMain.ActualHeight, 1.0 - _zoomRelTop);
 					ButtonZoomAll.Visibility = Visibility.Visible;
 					ShowImages();
 					_zoomRect = null;
@@ -309,8 +309,8 @@ namespace SyraTro.HMI.DefectDetailView {
 					}
 					_zoomRelLeft = Math.Max(_zoomRelLeft, 0.0);
 					_zoomRelTop = Math.Max(_zoomRelTop, 0.0);
-					_zoomRelWidth = _zoomRect.Width / ImageMain.ActualWidth;
-					_zoomRelHeight = _zoomRect.Height / ImageMain.ActualHeight;
+					_zoomRelWidth = Math.Min(_zoomRect.Width / ImageMain.ActualWidth, 1.0 - _zoomRelLeft);
+					_zoomRelHeight = Math.Min(_zoomRect.Height / ImageMain.ActualHeight, 1.0 - _zoomRelTop);
 					ButtonZoomAll.Visibility = Visibility.Visible;
 					ShowImages();
 				}
