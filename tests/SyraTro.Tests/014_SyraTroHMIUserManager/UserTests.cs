@@ -53,6 +53,22 @@ namespace SyraTro.Tests
             Assert.False(anna.has_ALL_RIGHTS());
         }
 
+        // A profile stored before a right was added lacks that right; loading it must not grant it.
+        [Fact]
+        public void RightMissingFromTheStoredProfileIsNotGranted()
+        {
+            File.WriteAllText(F("Users.xml"), "<Users><User><Name>Ben</Name><PassWord>1</PassWord><Profile><Name>Operator</Name><UserRights>" +
+                "<UserRight><Name>CutReel</Name><Description>CutReel</Description><IsAssigned>true</IsAssigned></UserRight>" +
+                "</UserRights></Profile></User></Users>");
+            var users = new Users(F("Users.xml"), F("UsersArchiv.xml"), false);
+            Assert.True(users.LoadFromDisc());
+
+            User ben = users.Find("Ben");
+            Assert.True(ben.has_RIGHT_CUTREEL());
+            Assert.False(ben.has_RIGHT_ADMINREELS());
+            Assert.False(ben.has_RIGHT_SKIPDEFECTS());
+        }
+
         [Fact]
         public void MissingUserListGivesTheSupervisorWithTheDefaultPasswordAndAllRights()
         {
