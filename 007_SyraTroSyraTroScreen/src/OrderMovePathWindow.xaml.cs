@@ -42,6 +42,7 @@ namespace SyraTro.SyraTroScreen
 
         private void TextboxPath_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             if (((App) Application.Current).Configuration.UseTouchpad)
             {
                 // The keyboard starts from the current text, so an edit keeps what is already
