@@ -67,6 +67,7 @@ namespace SyraTro.SyraTroScreen
 
         private void TextboxBlockmarks_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             // The on-screen keyboard opens only when touch input is configured. Otherwise ordinary
             // typing fills the field.
             if (((App)Application.Current).Configuration.UseTouchpad)
