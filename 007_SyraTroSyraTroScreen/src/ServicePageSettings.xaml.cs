@@ -69,6 +69,7 @@ namespace SyraTro.SyraTroScreen
 
         private void Textbox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             if (_initCompleted)
             {
                 TextBox tbox = (TextBox)sender;
