@@ -85,6 +85,7 @@ namespace SyraTro.SyraTroScreen
         /// </summary>
         private void Textbox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
            
             if (_initCompleted)
             {
