@@ -41,6 +41,7 @@ namespace SyraTro.SyraTroScreen
 
         private void TextboxId_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             if (((App)Application.Current).Configuration.UseTouchpad)
             {
                 // The keyboard starts from the current text, so the operator edits the existing ID
