@@ -112,6 +112,7 @@ namespace SyraTro.SyraTroScreen
 
         private void TextboxOffset_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             if (((App)Application.Current).Configuration.UseTouchpad)
             {
                 // The numeric keyboard starts empty, so touch entry replaces the value instead of
@@ -139,6 +140,7 @@ namespace SyraTro.SyraTroScreen
 
         private void TextboxBlockmarks_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             if (((App)Application.Current).Configuration.UseTouchpad)
             {
                 var touchkeyboard = new TouchKeyboard(InputMode.Numeric, "");
