@@ -56,6 +56,7 @@ namespace SyraTro.SyraTroScreen
 
         private void Textbox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             TextBox textBox = (TextBox)sender;
 
             // Without the touchpad setting, the box keeps normal keyboard entry and nothing else
