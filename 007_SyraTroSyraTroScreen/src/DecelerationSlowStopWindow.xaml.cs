@@ -57,6 +57,7 @@ namespace SyraTro.SyraTroScreen
 
         private void Textbox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             TextBox textBox = (TextBox)sender;
 
             if (((App)Application.Current).Configuration.UseTouchpad)
