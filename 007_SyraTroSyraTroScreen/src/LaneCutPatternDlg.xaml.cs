@@ -152,6 +152,7 @@ namespace SyraTro.SyraTroScreen
 
         private void BetweenTextBox_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             if (((App)Application.Current).Configuration.UseTouchpad)
             {
                 TextBox tb = (TextBox)sender;
@@ -186,6 +187,7 @@ namespace SyraTro.SyraTroScreen
 
         private void LeftBorderTextBox_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             if (((App)Application.Current).Configuration.UseTouchpad)
             {
                 TextBox tb = (TextBox)sender;
@@ -219,6 +221,7 @@ namespace SyraTro.SyraTroScreen
 
         private void RightBorderTextBox_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             if (((App)Application.Current).Configuration.UseTouchpad)
             {
                 TextBox tb = (TextBox)sender;
