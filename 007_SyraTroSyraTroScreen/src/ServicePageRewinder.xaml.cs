@@ -114,6 +114,7 @@ namespace SyraTro.SyraTroScreen
 
         private void Textbox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             if (_initCompleted)
             {
                 TextBox _myTextBox = (TextBox)sender;
