@@ -151,6 +151,7 @@ namespace SyraTro.SyraTroScreen
         /// </summary>
         private void Textbox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             if (_initCompleted)
             {
                 TextBox textbox = (TextBox)sender;
