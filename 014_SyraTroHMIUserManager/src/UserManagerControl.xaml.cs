@@ -254,6 +254,7 @@ namespace SyraTro.HMI.UserManager
 
         private void TextBox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             if (_useTouch == true)
             {
                 if (sender != null)
@@ -288,6 +289,7 @@ namespace SyraTro.HMI.UserManager
 
         private void PasswordBox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             if (_useTouch == true)
             {
                 if (sender != null)
