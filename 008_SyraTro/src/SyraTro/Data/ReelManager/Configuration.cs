@@ -196,7 +196,7 @@ namespace SyraTro.Data.ReelManager
                 // false.
                 if (Path.IsPathRooted(Logging_Path) == false)
                 {
-                    Logging_Path = new Uri(ConfigFile, Logging_Path).LocalPath;  // wird die fehlende Info geliefert und damit der volle Pfad erstellt zusammengebaut
+                    Logging_Path = new Uri(ConfigFile, Logging_Path == "" ? "." : Logging_Path).LocalPath;  // wird die fehlende Info geliefert und damit der volle Pfad erstellt zusammengebaut
                 }
                 Logging_TimeSpan = XMLElement(aElement, "Logging_TimeSpan", new TimeSpan(1, 0, 0, 0));
 
