@@ -290,7 +290,7 @@ namespace SyraTro.Data
                 Logging_Path = XMLElement(settings, "Logging_Path", "Logging");
                 if (!Path.IsPathRooted(Logging_Path))
                 {
-                    Logging_Path = new Uri(ConfigFile, Logging_Path).LocalPath;
+                    Logging_Path = new Uri(ConfigFile, Logging_Path == "" ? "." : Logging_Path).LocalPath;
                 }
                 Logging_TimeSpan = XMLElement(settings, "Logging_TimeSpan", new TimeSpan(0, 10, 00, 00));
 
@@ -303,7 +303,7 @@ namespace SyraTro.Data
                 LocalRootPath = XMLElement(settings, "LocalRootPath", "reels");
                 if (!Path.IsPathRooted(LocalRootPath))
                 {
-                    LocalRootPath = new Uri(ConfigFile, LocalRootPath).LocalPath;
+                    LocalRootPath = new Uri(ConfigFile, LocalRootPath == "" ? "." : LocalRootPath).LocalPath;
                 }
 
                 WindowVisibleState = XMLElement(settings, "WindowVisibleState", 1);
