@@ -53,6 +53,8 @@ namespace SyraTro.Data.Archiver
                 _connectCount += 1;
                 EndpointAddress address = new EndpointAddress(string.Format("net.tcp://{0}:{1}/OrderPortAccess", _ip, _port));
                 System.ServiceModel.NetTcpBinding myBinding = Binds.GetStreamBinding();
+                if (this._factoryOrder != null)
+                    this._factoryOrder.Abort();
                 this._factoryOrder = new ChannelFactory<IOrderProtocolAccess>(myBinding, address);
                 _channelOrder = this._factoryOrder.CreateChannel();
                 // One call at a time on the channel: the alive timer and the state machine share it,
