@@ -53,6 +53,8 @@ namespace SyraTro.Data.Archiver
             {
                 EndpointAddress? epa = new EndpointAddress(String.Format(Binds.GetStreamBindingUri, _ip, _port));
                 NetTcpBinding binding = Binds.GetStreamBinding();
+                if (_factoryReelAdmin != null)
+                    _factoryReelAdmin.Abort();
                 _factoryReelAdmin = new ChannelFactory<IReelAdminAccess>(binding, epa);
                 _channelReelAdmin = _factoryReelAdmin.CreateChannel();
 
