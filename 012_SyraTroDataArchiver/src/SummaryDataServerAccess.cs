@@ -48,6 +48,8 @@ namespace SyraTro.Data.Archiver
                 EndpointAddress address = new EndpointAddress(string.Format("net.tcp://{0}:{1}/SummaryDataAccess", _ip, _port));
                 NetTcpBinding tcpbinding = Binds.GetStreamBinding();
 
+                if (_factorySummary != null)
+                    _factorySummary.Abort();
                 _factorySummary = new ChannelFactory<ISummaryAccess>(tcpbinding, address);
                 _channelSummary = _factorySummary.CreateChannel();
                 // One call at a time on the channel: the alive timer and the state machine share it,
