@@ -41,8 +41,10 @@ namespace SyraTro.Data.Fetch
 				var address = new EndpointAddress(string.Format("net.tcp://{0}:{1}/DiagnosticAccess", this._ip, this._port));
 				var binding = Binds.GetStreamBinding();
 
-				// Each call builds a new factory and channel and overwrites the previous ones
-				// without closing them.
+				// Each call builds a new factory and channel and aborts the previous factory,
+				// which also drops its channel's connection, before overwriting them.
+				if (this._factoryDiagnostic != null)
+					this._factoryDiagnostic.Abort();
 				this._factoryDiagnostic = new ChannelFactory<IDiagnosticAccess>(binding, address);
 				this._channelDiagnostic = this._factoryDiagnostic.CreateChannel();
 				var onConnect = this._channelDiagnostic.CheckConnection(this._client);
