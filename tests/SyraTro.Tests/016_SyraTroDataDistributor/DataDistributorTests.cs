@@ -195,5 +195,43 @@ namespace SyraTro.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ConfigWithoutDataRootServesTheOrdersBesideIt()
+        {
+            // No DataRootPath element: the data root is the config file's folder.
+            string folder = Path.Combine(Path.GetTempPath(), "DataServer_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            DataServerProcess.CopySample(folder);
+            System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string config = Path.Combine(folder, "DataDistributorConfig.xml");
+            File.WriteAllText(config, "<DataDistributorConfig><Config><Port>" + port + "</Port>"
+                + "<Logging_Level>5</Logging_Level><Logging_Path>logs/</Logging_Path></Config></DataDistributorConfig>");
+            try
+            {
+                using (ProgramProcess server = new ProgramProcess("DataDistributor.exe", config))
+                {
+                    Assert.True(server.WaitForOutput("ClientManagement up", 60), server.Output);
+                    ChannelFactory<ISummaryAccess> factory = new ChannelFactory<ISummaryAccess>(Binds.GetStreamBinding(),
+                        new EndpointAddress(string.Format("net.tcp://127.0.0.1:{0}/SummaryDataAccess", port)));
+                    try
+                    {
+                        AvailableData all = factory.CreateChannel().GetAdminSummary(ReeldataMode.Orig, "test");
+                        Assert.Equal(new[] { "ORDER-A", "ORDER-B" }, all.Values.Select(o => o.Ordernumber).OrderBy(n => n));
+                    }
+                    finally
+                    {
+                        factory.Abort();
+                    }
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }
