@@ -50,7 +50,7 @@ namespace SyraTro.Tests
             Directory.Delete(_dir, true);
         }
 
-        private static string SampleConfig([CallerFilePath] string thisFile = "")
+        internal static string SampleConfig([CallerFilePath] string thisFile = "")
         {
             return Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "019_SyraTroPlacement", "config", "Placement.xml");
         }
@@ -266,6 +266,32 @@ namespace SyraTro.Tests
 
                 Assert.False(host.Runner.SetDeccFullToSlow(42.5));
                 Assert.False(host.Runner.HasFullToSlowValues());
+            }
+        }
+
+        [Fact]
+        public void RestoredConfigIsTheOneBackedUpAtTheLastSave()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "syratro-placeconfig-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.Copy(PlacementHost.SampleConfig(), Path.Combine(dir, "Placement.xml"));
+                var config = new SyraTro.Placement.Configuration(dir);
+                Assert.True(config.LoadConfigFromFile());
+                config.TeachSignalDuration = 2000;
+                Assert.True(config.SaveConfigToFile(true));
+                config.TeachSignalDuration = 3000;
+                Assert.True(config.SaveConfigToFile(false));
+
+                // The screen's rewinder page restores the backup when the new settings fail.
+                Assert.True(config.BackupConfigFile());
+                Assert.True(config.LoadConfigFromFile());
+                Assert.Equal(1000, config.TeachSignalDuration);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
             }
         }
 
