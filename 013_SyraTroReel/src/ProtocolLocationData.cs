@@ -182,6 +182,10 @@ namespace SyraTro.Reel
             get
             {
                 // Unlike ProtocolFilePath this does not check that the folder exists.
+                if (fileRelLocationDir == null)
+                {
+                    return null;
+                }
                 return Path.Combine(absOrigProtLocationDir, fileRelLocationDir);
             }
             private set {}
