@@ -97,6 +97,46 @@ namespace SyraTro.Tests
         }
 
         [Fact]
+        public void ReelProtocol_NewestMacuStatusAcrossTheYear()
+        {
+            OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1"), null);
+            // An area put on hold just after New Year, with dates as the program writes them.
+            string protFile = Path.Combine(root, "4711", "R1", "prot", "R1.xml");
+            XElement prot = XElement.Load(protFile);
+            string oldDate = new DateTime(2026, 12, 31).ToShortDateString(), newDate = new DateTime(2027, 1, 1).ToShortDateString();
+            prot.Add(new XElement("defect-system-macu",
+                new XElement("MacuArea", new XAttribute("Id", "A1"), new XAttribute("Date", oldDate), new XAttribute("Time", "23:50"), new XAttribute("SubProt", "R1"),
+                    new XElement("Status", new XAttribute("Date", oldDate), new XAttribute("Time", "23:50"), "New"),
+                    new XElement("Status", new XAttribute("Date", newDate), new XAttribute("Time", "00:10"), "OnHold"),
+                    new XElement("StartPos", new XAttribute("format", "100"), new XAttribute("Date", oldDate), new XAttribute("Time", "23:50"), new XAttribute("pos", "0")),
+                    new XElement("EndPos", new XAttribute("format", "200"), new XAttribute("Date", oldDate), new XAttribute("Time", "23:50"), new XAttribute("pos", "0")))));
+            prot.Save(protFile);
+
+            ReelData reel = ReelSamples.LoadReel(order, "R1", false, out _);
+            Assert.Empty(reel.Maculature(MaculatureAreaData.MacuStatus.New));
+            Assert.Single(reel.Maculature(MaculatureAreaData.MacuStatus.OnHold));
+        }
+
+        [Fact]
+        public void ProtocolLocation_FolderWithSpaceOrNone()
+        {
+            // A package folder whose name has a space is found and read.
+            string package = Path.Combine(root, "pkg");
+            Directory.CreateDirectory(Path.Combine(package, "R1 prot"));
+            ReelSamples.ReelProtocol("R1", "4711").Save(Path.Combine(package, "R1 prot", "R1.xml"));
+            ProtocolLocationData loc = new ProtocolLocationData(null, package, package);
+            Assert.Equal(Path.Combine(package, "R1 prot", "R1.xml"), loc.ProtocolFileLocation);
+            Assert.NotNull(loc.GetProtData());
+
+            // A folder without a protocol gives no paths instead of throwing.
+            string empty = Path.Combine(root, "empty");
+            Directory.CreateDirectory(empty);
+            ProtocolLocationData none = new ProtocolLocationData(null, empty, empty);
+            Assert.Null(none.ProtocolFileLocation);
+            Assert.Null(none.ProtocolOrigPathLocation);
+        }
+
+        [Fact]
         public void Report_BuiltFromReel()
         {
             OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1"), null);
