@@ -137,6 +137,32 @@ namespace SyraTro.Tests
         }
 
         [Fact]
+        public void ReelAccess_ReadOnlyWhileOpenForReading()
+        {
+            OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1"), null);
+            Assert.NotNull(ReelSamples.LoadReel(order, "R1", false, out _));
+            // A reel open for reading is offered for reading only, and can be opened for reading again.
+            Assert.Equal(ReelLoadableStatus.ReadOnly, order.DetermineReelLoadableStatus("R1"));
+            Assert.NotNull(ReelSamples.LoadReel(order, "R1", false, out _));
+            // A single reel the order doesn't hold is refused, not thrown on.
+            Assert.Equal(ReelData.ReturnMode.Error, order.LoadReelData(false, new[] { "R9" }, false, false, "operator", "step", out _, out _));
+        }
+
+        [Fact]
+        public void JoinedReel_MaculatureMovedToTheOtherSection()
+        {
+            OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1", "R2"), null);
+            Assert.True(order.AppendReels("R1", "R2", null, "operator", "step", out string joinedId));
+            ReelData reel = ReelSamples.LoadReel(order, joinedId, true, out _);
+
+            Assert.True(reel.InsertMacuArea(MaculatureAreaData.MacuStatus.New, 100, 200));
+            Assert.True(reel.MoveMacuArea(reel.Maculature(MaculatureAreaData.MacuStatus.New).Keys.Single(), 1300, 1400));
+            MaculatureAreaData moved = reel.Maculature(MaculatureAreaData.MacuStatus.New).Values.Single();
+            Assert.Equal(100, moved.EndAbsPosition - moved.StartAbsPosition, 3);
+            Assert.True(moved.StartAbsPosition > 1200);
+        }
+
+        [Fact]
         public void Report_BuiltFromReel()
         {
             OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1"), null);
