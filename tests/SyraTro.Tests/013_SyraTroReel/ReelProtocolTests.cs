@@ -184,5 +184,28 @@ namespace SyraTro.Tests
             Assert.Equal("M1", (string)geometry.Attribute("id"));
             Assert.Equal("true", (string)geometry.Parent.Element("ParamValueSet").Attribute("noInspect"));
         }
+
+        [Fact]
+        public void CutPositions_MergedCutsCountOnceAndInOrder()
+        {
+            // An incoming cut that covers two held cuts replaces both.
+            CutPositions held = new CutPositions();
+            held.Add(10, 20);
+            held.Add(30, 40);
+            CutPositions incoming = new CutPositions();
+            incoming.Add(5, 45);
+            incoming.Add(100, 110);
+            held.Merge(incoming);
+            Assert.Equal(50, held.GetCutLength(), 3);
+            // A cut merged in before the held ones counts for the positions after it.
+            CutPositions later = new CutPositions();
+            later.Add(50, 60);
+            later.Add(70, 80);
+            CutPositions earlier = new CutPositions();
+            earlier.Add(10, 20);
+            later.Merge(earlier);
+            Assert.Equal(10, later.GetCutLengthBefore(30), 3);
+        }
+
     }
 }
