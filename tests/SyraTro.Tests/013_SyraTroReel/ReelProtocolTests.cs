@@ -207,5 +207,22 @@ namespace SyraTro.Tests
             Assert.Equal(10, later.GetCutLengthBefore(30), 3);
         }
 
+        [Fact]
+        public void Reel_PrintLengthMeasuresRead()
+        {
+            OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1"), null);
+            // The order keeps the reel protocol unpacked; a print length (rlm) measure is added to it.
+            string protFile = Path.Combine(root, "4711", "R1", "prot", "R1.xml");
+            XElement prot = XElement.Load(protFile);
+            prot.Add(new XElement("sporadic-defects-inspection", new XElement("rlm", new XElement("MEASURES",
+                new XElement("MEASURE", new XAttribute("ID", "P1"), new XAttribute("format", "5"), new XAttribute("Date", "2026-12-01"),
+                    new XAttribute("Time", "08:20:00"), new XAttribute("LENGTH", "1.002"), new XAttribute("SPEED", "100"))))));
+            prot.Save(protFile);
+
+            ReelData reel = ReelSamples.LoadReel(order, "R1", false, out _);
+            RlmMeasureData measure = reel.GetSampleInspectionInfo().GetRlmModuleData().GetMeasures().Values.Single();
+            Assert.Equal(1.002, measure.CurrLength(), 3);
+        }
+
     }
 }
