@@ -224,5 +224,15 @@ namespace SyraTro.Tests
             Assert.Equal(1.002, measure.CurrLength(), 3);
         }
 
+        [Fact]
+        public void OrderProtocol_SplitReelIdIsTheStoredOne()
+        {
+            // R1.1 is the first child id of R1, so the child is stored as R1.1_.
+            OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1", "R1.1"), null);
+            ReelProtocolAccessAndId part = new ReelProtocolAccessAndId(null, new List<ProtocolSectionDef> { new ProtocolSectionDef("R1", "R1", null) });
+            Assert.True(order.InsertNewReels("R1", new List<ReelProtocolAccessAndId> { part }, "operator", "step", out string childId));
+            Assert.Equal("R1.1_", childId);
+            Assert.True(order.ReelsProductionInfo.ContainsKey(childId));
+        }
     }
 }
