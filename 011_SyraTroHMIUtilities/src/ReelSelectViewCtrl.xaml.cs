@@ -374,6 +374,7 @@ namespace SyraTro.HMI.Utilities
 
         private void Textbox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             if (this.UseTouchpad)
             {
                 TextBox tb = (TextBox)sender;
@@ -527,6 +528,7 @@ namespace SyraTro.HMI.Utilities
 
         private void TextBoxDateStart_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             if (this.UseTouchpad)
             {
                 TextBox tb = (TextBox)sender;
@@ -573,6 +575,7 @@ namespace SyraTro.HMI.Utilities
 
         private void TextBoxDateEnd_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             if (this.UseTouchpad)
             {
                 TextBox tb = (TextBox)sender;

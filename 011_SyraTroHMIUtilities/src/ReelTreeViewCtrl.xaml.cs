@@ -240,6 +240,7 @@ namespace SyraTro.HMI.Utilities
         /// <param name="e">The <see cref="MouseButtonEventArgs"/> instance containing the event data.</param>
         private void Textbox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch) return;
             // The keyboard's text replaces the box text; this raises TextChanged and rebuilds the
             // tree.
             if (UseTouchpad)
