@@ -88,15 +88,15 @@ namespace SyraTro.HMI.Utilities
 
         public DateTime FilterStartDate
         {
-            // SelectedDate is a nullable date, so this cast throws when no start date is selected.
-            get { return (DateTime)this.DatePickerStart.SelectedDate; }
+            // A picker without a date, e.g. cleared by the user, leaves the range open at that end.
+            get { return this.DatePickerStart.SelectedDate ?? DateTime.MinValue; }
             set { this.DatePickerStart.SelectedDate = value; }
         }
         public DateTime FilterEndDate
         {
             // The end date is moved to 23:59:59 of the same day, so reels from the whole last day
             // fall inside the range. For example, 5 March becomes 5 March 23:59:59.
-            get { return ((DateTime)this.DatePickerEnd.SelectedDate).AddHours(23).AddMinutes(59).AddSeconds(59); }
+            get { return (this.DatePickerEnd.SelectedDate ?? DateTime.MaxValue.Date).AddHours(23).AddMinutes(59).AddSeconds(59); }
             set { this.DatePickerEnd.SelectedDate = value; }
         }
 
