@@ -430,7 +430,7 @@ namespace SyraTro.Reel
 			else
 			{
 				// When pos lies inside the format, locPosAccess is used without a null check.
-				if (!locPosAccess.CorrectionPos(AbsPosition, pos, out lengthPosOffset))
+				if (locPosAccess.CorrectionPos(AbsPosition, pos, out lengthPosOffset))
 				{
 					// Cette situation ne doit jamais arriver.
 					throw new ReelDataException("Position out of format error!");
