@@ -225,6 +225,16 @@ namespace SyraTro.Tests
         }
 
         [Fact]
+        public void Reel_SplitInsideTheReel()
+        {
+            // A cut in the middle of the reel gives two sub-protocols, as the screen's cut does.
+            OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1"), null);
+            ReelData reel = ReelSamples.LoadReel(order, "R1", true, out _, ReelData.ApplicationMode.EditOnWinder);
+            Assert.True(reel.CreateSubProtocolsAtPos(null, new List<string> { "R1A" }, 600, out List<ReelProtocolAccessAndId> prots));
+            Assert.Equal(2, prots.Count);
+        }
+
+        [Fact]
         public void OrderProtocol_SplitReelIdIsTheStoredOne()
         {
             // R1.1 is the first child id of R1, so the child is stored as R1.1_.
