@@ -143,7 +143,7 @@ namespace SyraTro.Data.Distributor
             {
                 Console.WriteLine(text);
 
-                string logFile = string.Format("{0}\\{1}.log", Configuration.Logging_Path, Configuration.AppName);
+                string logFile = Path.Combine(Configuration.Logging_Path, Configuration.AppName + ".log");
                 if (Directory.Exists(Configuration.Logging_Path))
                 {
                     if (File.Exists(logFile))

@@ -68,7 +68,7 @@ namespace SyraTro.Data.ReelManager
             try
             {
                 Console.WriteLine(text);
-                string logPath = $@"{Configuration.Logging_Path}\{Configuration.AppName}.log";
+                string logPath = Path.Combine(Configuration.Logging_Path, Configuration.AppName + ".log");
                 // If the log directory does not exist, nothing is written to the file and no
                 // directory is created.
                 if (Directory.Exists(Configuration.Logging_Path))
