@@ -1062,7 +1062,7 @@ namespace SyraTro.Reel
       {
         pos1 = this.coordAccess.TransXFromDirectedUpperLeftCoordsToStand(pos1);
         pos2 = this.coordAccess.TransXFromDirectedUpperLeftCoordsToStand(pos2);
-        // The converted positions are not ordered here, unlike in Move.
+        // Init orders the converted positions, as Move does.
         this.Init(pos1, pos2);
       }
       else
