@@ -188,7 +188,7 @@ namespace SyraTro.Reel
             double                      startPos            = 0.0;
             // Without IIM status data the whole range from zero to the largest uint value is used,
             // so no area is cut off by position.
-            double                      endPos              = (double)((uint)0xFFFFFFFF);
+            double                      endPos              = (double)0xFFFFFFFF;
             List<StatusAreaData>        statData            = null;
             
             statData        = GetStatusAreaData(InspectionModules.IIM);
@@ -348,11 +348,11 @@ namespace SyraTro.Reel
                                                 // as inactive.
                                                 if (statusAreaPart.IsActive && lastActiveStatus)
                                                 {
-                                                    totalActiveUses     += (uint)Math.Max(carryOverUses, lvPart2);
+                                                    totalActiveUses     += Math.Max(carryOverUses, lvPart2);
                                                 }
                                                 else
                                                 {
-                                                    totalInactiveUses   += (uint)Math.Max(carryOverUses, lvPart2);
+                                                    totalInactiveUses   += Math.Max(carryOverUses, lvPart2);
                                                 }
                                             }
                                         }
@@ -370,7 +370,7 @@ namespace SyraTro.Reel
                                     {
                                         if (defect.StartFormatNb == (lvEndFormatNb + 1))
                                         {
-                                            lvPart2     = (uint)Math.Max(lvPart2, carryOverUses);
+                                            lvPart2     = Math.Max(lvPart2, carryOverUses);
                                             carryOverUses = (uint)0;
                                         }
                                     }

@@ -688,7 +688,7 @@ namespace SyraTro.Reel
                 {
                     // With no cut inside, each middle format adds a full lane count. Example:
                     // formats 3 to 7 give (7 - 3 - 1) = 3 full formats times NbUses.
-                    nbCompleted += (uint)((this.endFormatNb - this.startFormatNb) - 1) * laneDef.NbUses;
+                    nbCompleted += ((this.endFormatNb - this.startFormatNb) - 1) * laneDef.NbUses;
                 }
 
                 double cutEnd = double.MaxValue;

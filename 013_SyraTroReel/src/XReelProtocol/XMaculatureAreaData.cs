@@ -62,7 +62,7 @@ namespace SyraTro.Reel.XReelProtocol
                 }
             }
             XMacuAreaStatusData item = new XMacuAreaStatusData(Constants.ElemStatus, mStatusI);
-            ((List<MacuAreaStatusData>) this.statusList).Add(item);
+            this.statusList.Add(item);
             this.macuAreaElement.Add(item.MacuStatusElem());
             XRangeFormatDateTimePos pos = new XRangeFormatDateTimePos(pos1I, pos2I, posAccess, macuCutPosList);
             // link is called before XRangeElem, so the base class holds the range by the time its
@@ -101,7 +101,7 @@ namespace SyraTro.Reel.XReelProtocol
                 }
             }
             XMacuAreaStatusData item = new XMacuAreaStatusData(Constants.ElemStatus, mStatusI);
-            ((List<MacuAreaStatusData>) this.statusList).Add(item);
+            this.statusList.Add(item);
             this.macuAreaElement.Add(item.MacuStatusElem());
             XRangeFormatDateTimePos pos = new XRangeFormatDateTimePos(range);
             link(pos);
@@ -152,7 +152,7 @@ namespace SyraTro.Reel.XReelProtocol
                     try
                     {
                         XMacuAreaStatusData data = new XMacuAreaStatusData(element);
-                        ((List<MacuAreaStatusData>) this.statusList).Add(data);
+                        this.statusList.Add(data);
                     }
                     catch (XReelProtocolException exception2)
                     {
@@ -168,7 +168,7 @@ namespace SyraTro.Reel.XReelProtocol
                         try
                         {
                             XImageFormatDateTime item = new XImageFormatDateTime(element2, protPath);
-                            ((List<ImageFormatDateTime>) this.images).Add(item);
+                            this.images.Add(item);
                         }
                         catch (XReelProtocolException exception3)
                         {
@@ -282,7 +282,7 @@ namespace SyraTro.Reel.XReelProtocol
                 return false;
             }
             XMacuAreaStatusData item = new XMacuAreaStatusData(Constants.ElemStatus, newStatus);
-            ((List<MacuAreaStatusData>) this.statusList).Add(item);
+            this.statusList.Add(item);
             // The new Status element goes straight after the last existing one, which keeps the
             // status elements together and in the order of the list.
             Enumerable.Last<XElement>((IEnumerable<XElement>) Enumerable.ToList<XElement>(this.macuAreaElement.Elements(Constants.ElemStatus))).AddAfterSelf(item.MacuStatusElem());
