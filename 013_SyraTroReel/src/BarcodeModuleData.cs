@@ -208,7 +208,7 @@ namespace SyraTro.Reel
 				    {
 					    foreach(string name in delNames)
 					    {
-						    bool re = measures.Remove(name);
+						    measures.Remove(name);
 					    }
 				    }
                 }

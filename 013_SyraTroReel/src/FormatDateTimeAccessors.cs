@@ -40,8 +40,8 @@ namespace SyraTro.Reel
 
         // This always uses EndInFormat with adaption on. It ignores startPosInFormat and
         // adaptToFormatLength, unlike the other position properties.
-        bool res = rangePos.GetPosInFormat(ReelData.PosInFormatMode.EndInFormat, true, 
-                                           out start, out end, out formStart, out formEnd);
+        rangePos.GetPosInFormat(ReelData.PosInFormatMode.EndInFormat, true, 
+                                out start, out end, out formStart, out formEnd);
         return start;
       }
       // The empty setter exists only so the data contract serialiser accepts the computed value as
@@ -59,8 +59,8 @@ namespace SyraTro.Reel
 
         // Each getter recomputes the full position and keeps only one output. The success flag is
         // not checked, so on failure the out value is returned as GetPosInFormat leaves it.
-        bool res = rangePos.GetPosInFormat(this.startPosInFormat, adaptToFormatLength, 
-                                           out start, out end, out formStart, out formEnd);
+        rangePos.GetPosInFormat(this.startPosInFormat, adaptToFormatLength, 
+                                out start, out end, out formStart, out formEnd);
         return start;
       }
       private set { }
@@ -74,8 +74,8 @@ namespace SyraTro.Reel
         double start, end;
         uint formStart, formEnd;
 
-        bool res = rangePos.GetPosInFormat(this.startPosInFormat, adaptToFormatLength, 
-                                           out start, out end, out formStart, out formEnd);
+        rangePos.GetPosInFormat(this.startPosInFormat, adaptToFormatLength, 
+                                out start, out end, out formStart, out formEnd);
         return end;
       }
       private set { }
@@ -89,8 +89,8 @@ namespace SyraTro.Reel
         double start, end;
         uint formStart, formEnd;
 
-        bool res = rangePos.GetPosInFormat(this.startPosInFormat, adaptToFormatLength,
-                                           out start, out end, out formStart, out formEnd);
+        rangePos.GetPosInFormat(this.startPosInFormat, adaptToFormatLength,
+                                out start, out end, out formStart, out formEnd);
         return formStart;
       }
       private set { }
@@ -103,8 +103,8 @@ namespace SyraTro.Reel
       {
         double start, end;
         uint formStart, formEnd;
-        bool res = rangePos.GetPosInFormat(this.startPosInFormat, adaptToFormatLength, 
-                                           out start, out end, out formStart, out formEnd);
+        rangePos.GetPosInFormat(this.startPosInFormat, adaptToFormatLength, 
+                                out start, out end, out formStart, out formEnd);
         return formEnd;
       }
       private set { }

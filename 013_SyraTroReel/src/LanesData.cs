@@ -71,7 +71,7 @@ namespace SyraTro.Reel
                 if (missingCoords)
                 {
                     Rect span = posAccess.CurrentUpperLeftFormatSection;
-                    bool res = calcEquiLaneCoordinates(span.Left, span.Right);
+                    calcEquiLaneCoordinates(span.Left, span.Right);
                 }
             }
         }

@@ -721,7 +721,7 @@ namespace SyraTro.Reel
 
             // The correction is measured from (formatNb - 1) * FormatLength, e.g. pos 2.4 with
             // formatNb 3 gives 2.4 - 2.0 = 0.4.
-            bool fail = CorrectionPos((formatNb - 1) * FormatLength, pos, out correction);
+            CorrectionPos((formatNb - 1) * FormatLength, pos, out correction);
         }
 
         // considering also reel start and end: only find the format number to which the given reel offset position belongs!

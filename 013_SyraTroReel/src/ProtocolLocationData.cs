@@ -42,14 +42,14 @@ namespace SyraTro.Reel
             absWorkingProtLocationDir = Path.GetFullPath(workingProtLoc);
             if (!Directory.Exists(absWorkingProtLocationDir))
             {
-                DirectoryInfo nwdir = Directory.CreateDirectory(absWorkingProtLocationDir);
+                Directory.CreateDirectory(absWorkingProtLocationDir);
             }
 
             packageFileName = protPackage;
 
             // The result is ignored; the folder scan below runs whether or not anything was
             // unpacked.
-            bool extractionDone = ExtractFiles();
+            ExtractFiles();
 
             // The original folder is searched first; the working folder is only tried when the
             // original does not hold exactly one subfolder.
@@ -290,7 +290,7 @@ namespace SyraTro.Reel
                 // original existed, so the original file is never overwritten here.
                 if (!Directory.Exists(Path.Combine(absWorkingProtLocationDir, fileRelLocationDir))) 
                 {
-                    DirectoryInfo nwdir = Directory.CreateDirectory(Path.Combine (absWorkingProtLocationDir, fileRelLocationDir));
+                    Directory.CreateDirectory(Path.Combine (absWorkingProtLocationDir, fileRelLocationDir));
                 }
                 string loc = Path.Combine(Path.Combine(absWorkingProtLocationDir, fileRelLocationDir), fileName);
                 FilenameHandler.PrepareFileForSave(loc,true);

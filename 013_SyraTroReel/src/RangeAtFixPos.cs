@@ -232,7 +232,7 @@ namespace SyraTro.Reel
 
                 foreach (string laneIdToRemove in removalList)
                 {
-                    bool success = laneUsesInfo.Remove(laneIdToRemove);
+                    laneUsesInfo.Remove(laneIdToRemove);
                 }
             }
         }

@@ -356,7 +356,7 @@ namespace SyraTro.Reel {
             protData = null;
             ProtocolDataElement protElem = Protocol();
             if (dataAccess != null) {
-                bool wasSaved = dataAccess.Save(protElem);
+                dataAccess.Save(protElem);
                 protData = dataAccess;
             }
             return ReelData.ReturnMode.Ok;
@@ -478,7 +478,7 @@ namespace SyraTro.Reel {
                 // Status and mode are reset before the access is cancelled, and the result is
                 // always true, even with no access to cancel.
                 status = ReelData.Status.undef; appMode = ReelData.ApplicationMode.undef;
-                bool savedRes = CancelDataAccess();
+                CancelDataAccess();
           return true;
         }
         //---------------

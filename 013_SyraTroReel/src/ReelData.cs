@@ -316,7 +316,6 @@ namespace SyraTro.Reel
     {
       get
       {
-        Rect ext = this.extend;
         return this.extend.Left;
       }
 
@@ -333,7 +332,6 @@ namespace SyraTro.Reel
     {
       get
       {
-        Rect ext = this.extend;
         return this.extend.Right;
       }
 

@@ -784,7 +784,7 @@ namespace SyraTro.Reel
                         InspectionMaskProperties assigSmaller = null;
                         foreach (InspectionMaskProperties singleMaskProperty in allProperties)
                         {
-                            InspectionParamGeometryChanges changesSingleProp = singleMaskProperty.InsertChangesInComparisonTo(assigSmaller);
+                            singleMaskProperty.InsertChangesInComparisonTo(assigSmaller);
 
                             assigSmaller = singleMaskProperty;
                         }
@@ -795,7 +795,7 @@ namespace SyraTro.Reel
 
                         for (int i = (this.allProperties.Count - 1); i >= 0; i += -1)
                         {
-                            InspectionParamGeometryChanges changesSingleProp = this.allProperties[i].InsertChangesInComparisonTo(assigSmaller);
+                            this.allProperties[i].InsertChangesInComparisonTo(assigSmaller);
 
                             assigSmaller = this.allProperties[i];
                         }

@@ -297,7 +297,7 @@ namespace SyraTro.Reel
       if ( src != null )
       {
         // The returned copy is discarded; the call is kept for its effect on this instance.
-        RangeFormatDateTimePos range = this.Copy( src );
+        this.Copy( src );
         this.status = src.status;
         this.isSplice = src.isSplice;
         this.reason = src.reason;
@@ -311,7 +311,7 @@ namespace SyraTro.Reel
       {
         // As in the copy constructor, the result is unused and only the call's effect on this
         // instance matters.
-        RangeFormatDateTimePos range = this.Copy( src );
+        this.Copy( src );
         this.status = newStatus;
         this.isSplice = newSplice;
         this.reason = remark;
@@ -487,7 +487,7 @@ namespace SyraTro.Reel
           // Each difference is taken against the whole range, not against the remainder left by
           // the previous splice, so "before" is used only for the first (lowest start)
           // intersection.
-          Boolean isDifference = this.range.DifferenceTo( assignedIntersections[i], out before, out after );
+          this.range.DifferenceTo( assignedIntersections[i], out before, out after );
           if ( before != null && i == 0 )
           {
             this.allStatusInfo.Add( new InspectionStatusInfo( this.status, this.reason, false, before ) );

@@ -444,7 +444,7 @@ namespace SyraTro.Reel
                 // pass that same string. The result of Add is not checked: after the access check
                 // above it fails only when the same reels are already open for reading, and a
                 // further read-only open of them is allowed, so OK is returned then too.
-                bool okAdd = openReelAccess.Add(openedReelId, prodProtLoc, reels, processStepOp, openForWriteAccess);
+                openReelAccess.Add(openedReelId, prodProtLoc, reels, processStepOp, openForWriteAccess);
 
                 return ReelData.ReturnMode.OK;
             }

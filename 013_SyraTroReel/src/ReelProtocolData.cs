@@ -1025,7 +1025,7 @@ namespace SyraTro.Reel
             {
                 if (null != inspectionInfo)
                 {
-                    bool backInspValid = defectsInfo.calcDefaultAssigns(idPrefix, inspectionInfo.SensitivitySets,
+                    defectsInfo.calcDefaultAssigns(idPrefix, inspectionInfo.SensitivitySets,
                         LaneData, inspectionInfo.StatusProtocol, posAccess, allCutPosList);
                 }
                 defectsInfo.CalcEditUseAreaAssigns(EditUseAreas);
@@ -1062,7 +1062,7 @@ namespace SyraTro.Reel
             }
             if (null != defectsInfo)
             {
-                bool backInspValid = defectsInfo.UpdateAbsPositions(allCutPosList);
+                defectsInfo.UpdateAbsPositions(allCutPosList);
             }
         }
 

@@ -1180,7 +1180,7 @@ namespace SyraTro.Reel
 					{
 						foreach (string key in removedList)
 						{
-							bool removedResult = measures.Remove(key);
+							measures.Remove(key);
 						}
 					}
 				}

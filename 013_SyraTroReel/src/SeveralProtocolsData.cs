@@ -1172,7 +1172,7 @@ namespace SyraTro.Reel
 						// for them.
 						if (mStatus != MaculatureAreaData.MacuStatus.Executed)
 						{
-							bool res = DeleteMacuArea(areaId);
+							DeleteMacuArea(areaId);
 							return (InsertMacuArea(mStatus, pos1, pos2));
 						}
 					}

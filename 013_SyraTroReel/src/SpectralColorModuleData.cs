@@ -324,7 +324,7 @@ namespace SyraTro.Reel
                     {
                         foreach (string errId in errMeasuresIds)
                         {
-                            bool rm = measures.Remove(errId);
+                            measures.Remove(errId);
                         }
                     }
                 }

@@ -28,12 +28,12 @@ namespace SyraTro.Reel
         { // Add the length values of other to this instance.
             if (toAdd != null)
             {
-                // The bool results of Add are kept in locals but never read, so a failed add is
-                // neither reported nor undone.
-                bool s0 = origUnitLen.Add(toAdd.origUnitLen);
-                bool s1 = mUnitLen.Add(toAdd.mUnitLen);
-                bool s2 = ftUnitLen.Add(toAdd.ftUnitLen);
-                bool s3 = usesData.Add(toAdd.usesData);
+                // The bool results of Add are not read, so a failed add is neither reported nor
+                // undone.
+                origUnitLen.Add(toAdd.origUnitLen);
+                mUnitLen.Add(toAdd.mUnitLen);
+                ftUnitLen.Add(toAdd.ftUnitLen);
+                usesData.Add(toAdd.usesData);
             }
         }
     }

@@ -165,7 +165,7 @@ namespace SyraTro.Reel
 
             foreach (NormPosData posRange in overlappingRanges)
             {
-                bool alreadyDeleted = posDataList.Remove(posRange);
+                posDataList.Remove(posRange);
             }
 
             // After those removals, a short list takes every incoming range as is.
@@ -577,7 +577,7 @@ namespace SyraTro.Reel
                     turns = new List<WinderTurnProtocol>();
                 if (turns.Count > 0)
                 {
-                    bool delStatus = turns.Remove(turns.Last());
+                    turns.Remove(turns.Last());
                 }
                 turns.Add(value);
             }

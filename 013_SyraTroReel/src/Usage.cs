@@ -599,7 +599,7 @@ namespace SyraTro.Reel
         public new void SetEquiPartOf(double start, double end, uint totalNb, uint index)
         {
             // The base result is dropped, so callers cannot tell whether the split was applied.
-            bool doAdd = base.SetEquiPartOf(start, end, totalNb, index);
+            base.SetEquiPartOf(start, end, totalNb, index);
         }
 
     }

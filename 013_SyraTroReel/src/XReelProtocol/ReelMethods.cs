@@ -248,7 +248,7 @@ namespace SyraTro.Reel.XReelProtocol
                 XDefectEditData d = new XDefectEditData();
                 editInfo = d;
             }
-            bool added = editInfo.Add(newEntry);
+            editInfo.Add(newEntry);
             // The in-memory edit list is updated even when there is no element to write to; then
             // false is returned.
             if (defectGroupElement != null)
@@ -273,7 +273,7 @@ namespace SyraTro.Reel.XReelProtocol
                 XDefectWinderData d = new XDefectWinderData();
                 winderInfo = d;
             }
-            bool added = winderInfo.Add(newEntry);
+            winderInfo.Add(newEntry);
             if (defectGroupElement != null)
             {
                 if (defectGroupElement.Element(ReelNames.winderInfoElName) != null)

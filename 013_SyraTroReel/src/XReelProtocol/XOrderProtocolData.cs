@@ -107,7 +107,7 @@ namespace SyraTro.Reel.XReelProtocol
           // that Save writes.
           descSets = new XUseDescriptionSets(orderProtocolRootElement.Element("useDescriptionSetProtocol"), useDescriptionSets);
         }
-        bool hasChanged = descSets.Extend(origin, isStandard, newUsesAndLanes);
+        descSets.Extend(origin, isStandard, newUsesAndLanes);
         useDescriptionSets = descSets;
         return true;
       }

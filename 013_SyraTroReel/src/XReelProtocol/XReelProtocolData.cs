@@ -309,7 +309,7 @@ namespace SyraTro.Reel.XReelProtocol
             {
                 this.editInfo = new XDefectEditData();
             }
-            bool added = this.editInfo.Add(editEntry);
+            this.editInfo.Add(editEntry);
             // The status change is written both to editInfo and into the stored XML element, so
             // the report built from measureElem later shows the operator edits. A measure built
             // from a null element has no element, and then only editInfo is updated.

@@ -656,7 +656,7 @@ namespace SyraTro.Reel.XReelProtocol
             if (defectsEditInfo != null)
             {
                 XDefectsEditProtocol editData = new XDefectsEditProtocol(protocolRootElement.Element("defects-edit"), defectsEditInfo);
-                bool success = editData.SetLaneStatus(CurrentUseDescriptionId, laneId, newStatus);
+                editData.SetLaneStatus(CurrentUseDescriptionId, laneId, newStatus);
                 defectsEditInfo = editData;
                 // The lane status is also set on the in-memory lane data, even when the protocol
                 // entry reports no success.
@@ -713,7 +713,7 @@ namespace SyraTro.Reel.XReelProtocol
             MaculatureAreaData newArea;
             // The area is given in sub-protocol coordinates. The method always returns true,
             // whatever InsertArea reports.
-            bool success = macuData.InsertArea(mStatus, SubProtId, subProtocolInfo, range, out newId, out newArea);
+            macuData.InsertArea(mStatus, SubProtId, subProtocolInfo, range, out newId, out newArea);
             maculatureInfo = macuData;
             HandleNewMacuArea(newId, newArea);
             return true;
@@ -798,8 +798,8 @@ namespace SyraTro.Reel.XReelProtocol
             }
             string newId;
             MaculatureAreaData newArea;
-            bool success = macuData.InsertArea(mStatus, SubProtId, subProtocolInfo, newPos1, newPos2, 
-                                                PositionAccessData, AllCutPosList, out newId, out newArea);
+            macuData.InsertArea(mStatus, SubProtId, subProtocolInfo, newPos1, newPos2, 
+                                 PositionAccessData, AllCutPosList, out newId, out newArea);
             maculatureInfo = macuData;
             HandleNewMacuArea(newId, newArea);
             // Returns true even when InsertArea failed.
@@ -822,7 +822,7 @@ namespace SyraTro.Reel.XReelProtocol
                     if (keyValue.Key != newId &&
                         newArea.StartAbsPosition <= keyValue.Value.StartAbsPosition && newArea.EndAbsPosition >= keyValue.Value.EndAbsPosition)
                     {
-                        bool opRes = ChangeMacuStatus(keyValue.Key, MaculatureAreaData.MacuStatus.problemsPreviouslyAdded);
+                        ChangeMacuStatus(keyValue.Key, MaculatureAreaData.MacuStatus.problemsPreviouslyAdded);
                     }
                 }
             }
@@ -844,7 +844,7 @@ namespace SyraTro.Reel.XReelProtocol
                             keyValue.Value.StartAbsPosition > newMacuStart + ReadWriteCoords.LargeFailEpsVal  &&
                             keyValue.Value.EndAbsPosition < newMacuEnd - ReadWriteCoords.LargeFailEpsVal )
                         {
-                            bool opRes = ChangeMacuStatus(keyValue.Key, MaculatureAreaData.MacuStatus.problems);
+                            ChangeMacuStatus(keyValue.Key, MaculatureAreaData.MacuStatus.problems);
                         }
                     }
                 }
@@ -860,8 +860,8 @@ namespace SyraTro.Reel.XReelProtocol
                             defectsObstructed[previousDefectGroupId].AbsEnd() <= newArea.EndAbsPosition)
                         {
                             // diagnose and correct overlapp of defect with maculature area only if the former is inside the later
-                            bool opRes = SetDefectWinderStatus(previousDefectGroupId, null,
-                                                               DefectData.DefectWinderStatusType.fakelyMaculated, null, null);
+                            SetDefectWinderStatus(previousDefectGroupId, null,
+                                                  DefectData.DefectWinderStatusType.fakelyMaculated, null, null);
                         }
                     }
                 }
@@ -1077,7 +1077,7 @@ namespace SyraTro.Reel.XReelProtocol
                     changeableLaneDefs[i] = new ChangeableLaneDefData(theLanes.getLaneData(cutElemDefs[i][0]));
                     for (int j = 1; j < cutElemDefs[i].Length; j++)
                     {
-                        bool comp = changeableLaneDefs[i].Unify(theLanes.getLaneData(cutElemDefs[i][j]));
+                        changeableLaneDefs[i].Unify(theLanes.getLaneData(cutElemDefs[i][j]));
                     }
                     laneAssigns[i] = new LaneAssignData(cutElemDefs[i].ToList<string>());
                 }

@@ -200,7 +200,7 @@ namespace SyraTro.Reel.XReelProtocol
             useAreaSetsStatusElement = new XElement(xElName);
             // The result is always true here, since the element was just created and the list is
             // expected to exist.
-            bool noUse = Add(setId, areaId, newStatus);
+            Add(setId, areaId, newStatus);
         }
 
         internal XElement UseAreaStatusSetsXElem()
