@@ -359,15 +359,15 @@ namespace SyraTro.Reel
             {
                 Double absPos1, absPos2;
 
-                Boolean result = start.GetRawAbsPosition(true, posAccess, out absPos1);
-                Boolean result2 = end.GetRawAbsPosition(false, posAccess, out absPos2);
+                Boolean startOk = start.GetRawAbsPosition(true, posAccess, out absPos1);
+                Boolean endOk = end.GetRawAbsPosition(false, posAccess, out absPos2);
 
                 // Min and max are used because in turn-direction mode the start field may hold the
                 // larger position. The non-short-circuit & evaluates both sides, but both have
                 // already run.
                 startRange = Math.Min(absPos1, absPos2);
                 endRange = Math.Max(absPos1, absPos2);
-                return result & result2;
+                return startOk & endOk;
             }
 
             return false;

@@ -542,10 +542,10 @@ namespace SyraTro.Reel.XReelProtocol
                                 // field. The element name it includes shows which one failed.
                                 throw new XReelProtocolException("Invalid version element in " + field.Name.ToString() + " element");
                             }
-                            XIcmFieldData temp2 = new XIcmFieldData(field);
+                            XIcmFieldData fieldData = new XIcmFieldData(field);
                             // Field ids must be unique. A duplicate makes Dictionary.Add throw
                             // ArgumentException.
-                            fieldDataDict.Add(id, temp2);
+                            fieldDataDict.Add(id, fieldData);
                         }
                     }
                     else

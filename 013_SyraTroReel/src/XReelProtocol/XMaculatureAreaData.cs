@@ -154,50 +154,50 @@ namespace SyraTro.Reel.XReelProtocol
                         XMacuAreaStatusData data = new XMacuAreaStatusData(element);
                         this.statusList.Add(data);
                     }
-                    catch (XReelProtocolException exception2)
+                    catch (XReelProtocolException exception)
                     {
-                        exception2.Data.Add("Error reading Member data in Element: <" + macuAreaElem.Name.ToString() + ">", DataKeys.XmlElement);
-                        throw exception2;
+                        exception.Data.Add("Error reading Member data in Element: <" + macuAreaElem.Name.ToString() + ">", DataKeys.XmlElement);
+                        throw exception;
                     }
                 }
-                IEnumerable<XElement> enumerable2 = macuAreaElem.Elements(Constants.ElemImage);
-                if (Enumerable.Any<XElement>(enumerable2))
+                IEnumerable<XElement> imageElems = macuAreaElem.Elements(Constants.ElemImage);
+                if (Enumerable.Any<XElement>(imageElems))
                 {
-                    foreach (XElement element2 in enumerable2)
+                    foreach (XElement imageElem in imageElems)
                     {
                         try
                         {
-                            XImageFormatDateTime item = new XImageFormatDateTime(element2, protPath);
+                            XImageFormatDateTime item = new XImageFormatDateTime(imageElem, protPath);
                             this.images.Add(item);
                         }
-                        catch (XReelProtocolException exception3)
+                        catch (XReelProtocolException exception)
                         {
-                            exception3.Data.Add("Error reading Member data in Element: <" + macuAreaElem.Name.ToString() + ">", DataKeys.XmlElement);
-                            throw exception3;
+                            exception.Data.Add("Error reading Member data in Element: <" + macuAreaElem.Name.ToString() + ">", DataKeys.XmlElement);
+                            throw exception;
                         }
                     }
                 }
-                XElement element3 = macuAreaElem.Element(Constants.ElemStartPos);
-                XElement element4 = macuAreaElem.Element(Constants.ElemEndPos);
-                XElement element5 = macuAreaElem.Element(Constants.ElemComment);
+                XElement startPosElem = macuAreaElem.Element(Constants.ElemStartPos);
+                XElement endPosElem = macuAreaElem.Element(Constants.ElemEndPos);
+                XElement commentElem = macuAreaElem.Element(Constants.ElemComment);
                 // A range is linked only when both StartPos and EndPos exist; if either is
                 // missing, no position is set and no error is raised.
-                if ((element3 != null) && (element4 != null))
+                if ((startPosElem != null) && (endPosElem != null))
                 {
                     try
                     {
-                        XRangeFormatDateTimePos pos = new XRangeFormatDateTimePos(element3, element4, Constants.ExpectPos == true);
+                        XRangeFormatDateTimePos pos = new XRangeFormatDateTimePos(startPosElem, endPosElem, Constants.ExpectPos == true);
                         this.link(pos);
                     }
-                    catch (XReelProtocolException exception4)
+                    catch (XReelProtocolException exception)
                     {
-                        exception4.Data.Add("Error reading Member data in Element: <" + macuAreaElem.Name.ToString() + ">", DataKeys.XmlElement);
-                        throw exception4;
+                        exception.Data.Add("Error reading Member data in Element: <" + macuAreaElem.Name.ToString() + ">", DataKeys.XmlElement);
+                        throw exception;
                     }
                 }
-                if (element5 != null)
+                if (commentElem != null)
                 {
-                    this.comment = element5.Value;
+                    this.comment = commentElem.Value;
                 }
                 // The element is stored last, so if any step throws, the element is never
                 // assigned.

@@ -104,9 +104,9 @@ namespace SyraTro.Reel.XReelProtocol
                 if (Enumerable.Any<ReportElement>(list))
                 {
                     element = new ReportElement(this.macuElement.Name.ToString());
-                    foreach (ReportElement element3 in list)
+                    foreach (ReportElement areaReportElem in list)
                     {
-                        element.Add(element3);
+                        element.Add(areaReportElem);
                     }
                 }
             }
