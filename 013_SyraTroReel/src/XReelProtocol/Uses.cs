@@ -275,7 +275,7 @@ namespace SyraTro.Reel.XReelProtocol
                         if (gridHeader.Attribute(CommonXReelStructure.gridLeftHeaderAtt) != null)
                         {
                             // Bounds are stored as magnitudes, so "-12.5" reads as 12.5. The
-                            // signed offsets below are not made absolute. The success flag from
+                            // signed offsets below are not made absolute. The infinity flag from
                             // readDoubleValue is ignored here.
                             boundLeft = Math.Abs(ReadWriteVals.readDoubleValue(gridHeader.Attribute(CommonXReelStructure.gridLeftHeaderAtt).Value, out headerRead));
                         }

@@ -23,7 +23,7 @@ namespace SyraTro.Reel.XReelProtocol
                     try
                     {
                         bool resultRead;
-                        // Only a FormatException is turned into a protocol error; the read success
+                        // Only a FormatException is turned into a protocol error; the infinity
                         // flag is not checked.
                         pos = ReadWriteVals.readDoubleValue(defPosAtt.Value, out resultRead);
                     }

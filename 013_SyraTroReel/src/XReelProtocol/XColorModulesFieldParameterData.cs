@@ -25,7 +25,7 @@ namespace SyraTro.Reel.XReelProtocol
                 if (toleranceAttr != null)
                 {
                     bool t;
-                    // The success flag from the parse is ignored, so an unparsable tolerance keeps
+                    // The infinity flag is ignored, and an unparsable tolerance keeps
                     // whatever value readDoubleValue returns.
                     tolerance = ReadWriteVals.readDoubleValue(toleranceAttr.Value, out t);
                 }

@@ -47,7 +47,7 @@ namespace SyraTro.Reel.XReelProtocol
                 if (deAttr != null)
                 {
                     bool t;
-                    // The parse status is ignored, as for the other doubles.
+                    // The infinity flag is ignored, as for the other doubles.
                     de = ReadWriteVals.readDoubleValue(deAttr.Value, out t);
                 }
                 else

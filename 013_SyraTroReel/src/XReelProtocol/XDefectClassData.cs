@@ -34,7 +34,7 @@ namespace SyraTro.Reel.XReelProtocol
                 if (attElem1 != null)
                 {
                     bool resultRead;
-                    // The read success flag is ignored, so an unparsable "m" value still sets
+                    // The infinity flag is ignored, and an unparsable "m" value still sets
                     // magnitude to whatever the reader returns.
                     magnitude = ReadWriteVals.readDoubleValue(attElem1.Value, out resultRead);
                 }

@@ -45,7 +45,7 @@ namespace SyraTro.Reel.XReelProtocol
           formatElements.Add( lengthUnit );
 
           bool succeeded;
-          // The success flag is not looked at; a value that does not parse is only caught by the
+          // The infinity flag is not looked at; a value that does not parse is only caught by the
           // positive check below.
           this.length = ReadWriteVals.readDoubleValue( length.Value, out succeeded );
           formatElements.Add( length );

@@ -474,7 +474,7 @@ namespace SyraTro.Reel.XReelProtocol
                     try
                     {
                         Boolean convResult;
-                        // The conversion flag is not checked here; only a FormatException turns
+                        // The infinity flag is not checked here; only a FormatException turns
                         // into an XReelProtocolException.
                         reelLength = ReadWriteVals.readDoubleValue(refReelLength.Value, out convResult);
                     }

@@ -23,7 +23,7 @@ namespace SyraTro.Reel.XReelProtocol
                 if (ratingAttr != null)
                 {
                     bool t2;
-                    // The parse status is ignored; a missing rating leaves the inherited default.
+                    // The infinity flag is ignored; a missing rating leaves the inherited default.
                     rating = ReadWriteVals.readDoubleValue(ratingAttr.Value, out t2);
                 }
 

@@ -29,7 +29,7 @@ namespace SyraTro.Reel.XReelProtocol
         if (lighttype_att != null) lighttyp = lighttype_att.Value;
         if (dtolerance_att != null) {
           bool isSuc;
-          // The success flag is ignored; whatever readDoubleValue returns on a bad string is
+          // The infinity flag is ignored; whatever readDoubleValue returns on a bad string is
           // stored as the tolerance.
           dtolerance = ReadWriteVals.readDoubleValue(dtolerance_att.Value, out isSuc);
         } else dtolerance = Double.NaN;
