@@ -222,7 +222,7 @@ namespace SyraTro.Reel
         /// </summary>
         internal string GetNextId()
         {
-            string go = null;
+            string nextId = null;
 
             // Continues numbering only when the previous id contains the parent id and differs
             // from it; otherwise the first child id is produced. Example: parent "R7" with
@@ -242,7 +242,7 @@ namespace SyraTro.Reel
                     if (uint.TryParse(lastId.Substring(rId), out nb))
                     {
                         // The new number is the previous number plus childStartId, which is 1.
-                        go = parentId + childIdConnectString + (nb + childStartId).ToString();
+                        nextId = parentId + childIdConnectString + (nb + childStartId).ToString();
                         
                     }
                     // else : nicht Nummern ID -> macht keine Childerzeugung
@@ -250,16 +250,16 @@ namespace SyraTro.Reel
             }
             else
             {
-                go = parentId + childIdConnectString + childStartId;
+                nextId = parentId + childIdConnectString + childStartId;
 
             }
             // When the suffix is not a number, null is returned and lastId stays unchanged, so
             // later calls return null again.
-            if (go != null)
+            if (nextId != null)
             {
-                lastId = go;
+                lastId = nextId;
             }
-            return go;
+            return nextId;
         }
     }
 

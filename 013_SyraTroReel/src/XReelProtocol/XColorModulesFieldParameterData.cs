@@ -24,10 +24,10 @@ namespace SyraTro.Reel.XReelProtocol
 
                 if (toleranceAttr != null)
                 {
-                    bool t;
+                    bool isInf;
                     // The infinity flag is ignored, and an unparsable tolerance keeps
                     // whatever value readDoubleValue returns.
-                    tolerance = ReadWriteVals.readDoubleValue(toleranceAttr.Value, out t);
+                    tolerance = ReadWriteVals.readDoubleValue(toleranceAttr.Value, out isInf);
                 }
                 else
                 {

@@ -46,9 +46,9 @@ namespace SyraTro.Reel.XReelProtocol
                 XAttribute deAttr = measElement.Attribute("de");
                 if (deAttr != null)
                 {
-                    bool t;
+                    bool isInf;
                     // The infinity flag is ignored, as for the other doubles.
-                    de = ReadWriteVals.readDoubleValue(deAttr.Value, out t);
+                    de = ReadWriteVals.readDoubleValue(deAttr.Value, out isInf);
                 }
                 else
                 {

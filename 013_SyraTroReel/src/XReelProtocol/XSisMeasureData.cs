@@ -22,9 +22,9 @@ namespace SyraTro.Reel.XReelProtocol
                 XAttribute ratingAttr = measElement.Attribute("rating");
                 if (ratingAttr != null)
                 {
-                    bool t2;
+                    bool isInf;
                     // The infinity flag is ignored; a missing rating leaves the inherited default.
-                    rating = ReadWriteVals.readDoubleValue(ratingAttr.Value, out t2);
+                    rating = ReadWriteVals.readDoubleValue(ratingAttr.Value, out isInf);
                 }
 
                 // classification is not in

@@ -29,9 +29,9 @@ namespace SyraTro.Reel.XReelProtocol
                     // inner exception.
                     try
                     {
-                        bool t2;
-                        errLevel = ReadWriteVals.readDoubleValue(errThrAttr.Value, out t2);
-                        warnLevel = ReadWriteVals.readDoubleValue(warnThrAttr.Value, out t2);
+                        bool isInf;
+                        errLevel = ReadWriteVals.readDoubleValue(errThrAttr.Value, out isInf);
+                        warnLevel = ReadWriteVals.readDoubleValue(warnThrAttr.Value, out isInf);
                         sensVal = ReadWriteVals.readInt32Value(sensValAttr.Value);
                         comment = commentAttr.Value;
                     }
