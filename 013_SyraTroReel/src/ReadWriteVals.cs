@@ -91,10 +91,10 @@ namespace SyraTro.Reel
             if (doubleVal == null)
             {
                 bool isInf;
-                double isValid;
-                isValid = readDoubleValue(doubleVal[0], out isInf, out bool isValidd);
-                if (isValidd)
-                    result = new double[1] { isValid };
+                double value;
+                value = readDoubleValue(doubleVal[0], out isInf, out bool isValid);
+                if (isValid)
+                    result = new double[1] { value };
                 else
                     WriteProtocolLogs.WriteMessage(Log.LogLevel.Error, "Invalid number : " + valueString + "");
             }
