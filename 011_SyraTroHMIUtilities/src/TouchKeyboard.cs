@@ -46,22 +46,22 @@ namespace SyraTro.HMI.Utilities
             {
                 case InputMode.Numeric:
                     NumericKeyboard numericKeyboard = new NumericKeyboard(false, _text);
-                    bool? result = numericKeyboard.ShowDialog();
+                    numericKeyboard.ShowDialog();
                     _text = numericKeyboard.Text;
                     break;
                 case InputMode.NumericPassword:
                     NumericKeyboard numericPasswordKeyboard = new NumericKeyboard(true, _text);
-                    bool? result2 = numericPasswordKeyboard.ShowDialog();
+                    numericPasswordKeyboard.ShowDialog();
                     _text = numericPasswordKeyboard.Text;
                     break;
                 case InputMode.Alphanumeric:
                     AlphanumericKeyboard aplhanumericKeyboard = new AlphanumericKeyboard(false, _text);
-                    bool? result3 = aplhanumericKeyboard.ShowDialog();
+                    aplhanumericKeyboard.ShowDialog();
                     _text = aplhanumericKeyboard.Text;
                     break;
                 case InputMode.AlphanumericPassword:
                     AlphanumericKeyboard alphanumericPasswordKeyboard = new AlphanumericKeyboard(true, _text);
-                    bool? result4 = alphanumericPasswordKeyboard.ShowDialog();
+                    alphanumericPasswordKeyboard.ShowDialog();
                     _text = alphanumericPasswordKeyboard.Text;
                     break;
                 // An InputMode value not listed above shows no keyboard and leaves Text unchanged.
