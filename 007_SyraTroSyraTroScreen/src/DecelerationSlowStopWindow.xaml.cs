@@ -64,8 +64,8 @@ namespace SyraTro.SyraTroScreen
             {
                 // create and open touch keyboard
                 TouchKeyboard keyboard = new TouchKeyboard(InputMode.Numerical, "");
-                // Show does not wait for the keypad, so the text copied below is whatever the
-                // keypad holds right after it opens.
+                // Show waits until the keypad is closed, so the text copied below is what the
+                // keypad held when it closed.
                 keyboard.Show();
 
                 // set textbox text to keyboard string
