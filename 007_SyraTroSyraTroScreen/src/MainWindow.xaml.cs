@@ -19,7 +19,7 @@ namespace SyraTro.SyraTroScreen
 	/// </summary>
 	public partial class MainWindow : Window
 	{
-		// The window's elements, built in code by InitializeComponent (MainWindow.9); there is no MainWindow.xaml.
+		// The window's elements, built in code by InitializeComponent (MainWindow.ProtocolAndLayout); there is no MainWindow.xaml.
 		private MainWindow mainWindow;
 		private bool _contentLoaded;
 		private System.Windows.Controls.Grid RootGrid;
