@@ -155,7 +155,7 @@ namespace SyraTro.HMI.Utilities
             // the last character.
             this.PasswordTextBox.InternalText = string.Empty;
             this.PasswordTextBox.InsertText(this._text, 0);
-            bool indexChanged = this.PasswordTextBox.Focus();
+            this.PasswordTextBox.Focus();
             this.PasswordTextBox.Select(this.PasswordTextBox.Text.Length, 0);
         }
 
@@ -215,7 +215,7 @@ namespace SyraTro.HMI.Utilities
 
                         // The keys are not focusable, so the box keeps its caret. Focus is still
                         // reasserted after every key so the caret stays visible.
-                        bool indexChanged = this.PasswordTextBox.Focus();
+                        this.PasswordTextBox.Focus();
                     }
                 }
             }
@@ -245,7 +245,7 @@ namespace SyraTro.HMI.Utilities
                     this.Button4_1.IsChecked = this.Button4_14.IsChecked;
                 }
 
-                bool indexChanged = this.PasswordTextBox.Focus();
+                this.PasswordTextBox.Focus();
             }
             catch
             {
@@ -265,7 +265,7 @@ namespace SyraTro.HMI.Utilities
 
                 this.PasswordTextBox.InsertText("\t", selectionStart);
 
-                bool indexChanged = this.PasswordTextBox.Focus();
+                this.PasswordTextBox.Focus();
             }
             catch
             {
@@ -291,7 +291,7 @@ namespace SyraTro.HMI.Utilities
                     this.PasswordTextBox.RemoveText(selectionStart, 1);
                 }
 
-                bool indexChanged = this.PasswordTextBox.Focus();
+                this.PasswordTextBox.Focus();
             }
             catch
             {
@@ -309,7 +309,7 @@ namespace SyraTro.HMI.Utilities
             {
                 this.PasswordTextBox.RemoveText(0, this.PasswordTextBox.InternalText.Length);
 
-                bool indexChanged = this.PasswordTextBox.Focus();
+                this.PasswordTextBox.Focus();
             }
             catch
             {
@@ -334,7 +334,7 @@ namespace SyraTro.HMI.Utilities
                     this.PasswordTextBox.RemoveText(selectionStart - 1, 1);
                 }
 
-                bool indexChanged = this.PasswordTextBox.Focus();
+                this.PasswordTextBox.Focus();
             }
             catch
             {
@@ -358,7 +358,7 @@ namespace SyraTro.HMI.Utilities
                     this.PasswordTextBox.Select(selectionStart - 1, 0);
                 }
 
-                bool indexChanged = this.PasswordTextBox.Focus();
+                this.PasswordTextBox.Focus();
             }
             catch
             {
@@ -382,7 +382,7 @@ namespace SyraTro.HMI.Utilities
                     this.PasswordTextBox.Select(selectionStart + 1, 0);
                 }
 
-                bool indexChanged = this.PasswordTextBox.Focus();
+                this.PasswordTextBox.Focus();
             }
             catch
             {
@@ -404,7 +404,7 @@ namespace SyraTro.HMI.Utilities
 
             this.PasswordTextBox.InsertText(" ", selectionStart);
 
-            bool indexChanged = this.PasswordTextBox.Focus();
+            this.PasswordTextBox.Focus();
         }
     }
 }

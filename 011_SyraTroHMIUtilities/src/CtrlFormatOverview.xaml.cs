@@ -191,7 +191,7 @@ namespace SyraTro.HMI.Utilities
                   var tr = new TranslateTransform(rectMainInPxs.X, rectMainInPxs.Y);
                   rectMain.RenderTransform = tr;
 
-                  int i = CanvasMainImage.Children.Add(rectMain);
+                  CanvasMainImage.Children.Add(rectMain);
                }
       }
       #endregion

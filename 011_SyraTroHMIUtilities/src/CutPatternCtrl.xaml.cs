@@ -281,7 +281,7 @@ namespace SyraTro.HMI.Utilities
                   Canvas.SetTop(tb, toLineCoordinate(i) + tb.ActualHeight / 2);
 
                   // Add TextBlock to the Canvas
-                  int myLines = ScaleCanvas.Children.Add(tb);
+                  ScaleCanvas.Children.Add(tb);
                }
                else
                {
@@ -290,7 +290,7 @@ namespace SyraTro.HMI.Utilities
 
                myLine.Y1 = toLineCoordinate(i) + RefImage.Margin.Top;
                myLine.Y2 = myLine.Y1;
-               int myLineIndex = ScaleCanvas.Children.Add(myLine);
+               ScaleCanvas.Children.Add(myLine);
 
             }
          }
@@ -331,7 +331,7 @@ namespace SyraTro.HMI.Utilities
             // for moving this thing
             myLine.MouseLeftButtonDown += MouseButtonDownLaneLine;
          }
-         int myLineIndex = CutCanvas.Children.Add(myLine); // No visibility of 'waste' area, only lines!
+         CutCanvas.Children.Add(myLine); // No visibility of 'waste' area, only lines!
          aLane.theLine = myLine;
          // required later
       }
@@ -351,7 +351,7 @@ namespace SyraTro.HMI.Utilities
                Canvas.SetLeft(tb, 5);
                Canvas.SetTop(tb, toLineCoordinate((aLane.X2 + aLane.X1) / 2) - tb.ActualHeight / 2);
                // Add TextBlock to the Canvas
-               int myLines = CutCanvas.Children.Add(tb);
+               CutCanvas.Children.Add(tb);
             }
          }
       }
@@ -379,7 +379,7 @@ namespace SyraTro.HMI.Utilities
             // just how it is in XAML
             Canvas.SetTop(img, Y - touchbuttonsize/2);
             Canvas.SetLeft(img, 0);
-            int cIndex = CutCanvas.Children.Add(img);
+            CutCanvas.Children.Add(img);
             aLane.theImage = img;
          }          
       }
@@ -394,7 +394,7 @@ namespace SyraTro.HMI.Utilities
          aW.Fill = new SolidColorBrush(Color.FromArgb(200, 255, 0, 0));
          Canvas.SetTop(aW, toLineCoordinate(aLane.X2));
          Canvas.SetLeft(aW, 0);
-         int cIndex = CutCanvas.Children.Add(aW);
+         CutCanvas.Children.Add(aW);
       }
       private void SetCutInfo(double Y, ref Lanedef aLane)
       {         
@@ -420,7 +420,7 @@ namespace SyraTro.HMI.Utilities
          // just how it is in XAML
          Canvas.SetTop(img, Y - touchbuttonsize / 2);
          Canvas.SetLeft(img, 0);
-         int cIndex = CutCanvas.Children.Add(img);
+         CutCanvas.Children.Add(img);
          aLane.theImage = img;
       }
       private void SetReelIdInput(double posY, int count)
@@ -438,7 +438,7 @@ namespace SyraTro.HMI.Utilities
          {
             textReelId.Text = _seperateReelsIds[count];
          }
-         int count1 = ReelIdCanvas.Children.Add(textReelId);
+         ReelIdCanvas.Children.Add(textReelId);
       }
       void textReelId_TextChanged(object sender, TextChangedEventArgs e)
       {

@@ -132,7 +132,7 @@ namespace SyraTro.HMI.Utilities
           Grid.SetColumn(label, 0);
           Grid.SetRow(label, SubGrid1.RowDefinitions.Count - 1);
 
-          int index0 = SubGrid1.Children.Add(label);
+          SubGrid1.Children.Add(label);
 
           RangeSlider slider = new RangeSlider();
           // Child elements are not focusable, so key presses reach DefectFilter_KeyDown on this
@@ -179,7 +179,7 @@ namespace SyraTro.HMI.Utilities
           Grid.SetColumn(slider, 1);
           Grid.SetRow(slider, SubGrid1.RowDefinitions.Count - 1);
 
-          int index1 = SubGrid1.Children.Add(slider);
+          SubGrid1.Children.Add(slider);
 
           TextBox textBoxLowerValue = new TextBox();
           textBoxLowerValue.Tag = slider;
@@ -210,7 +210,7 @@ namespace SyraTro.HMI.Utilities
           Grid.SetColumn(textBoxLowerValue, 2);
           Grid.SetRow(textBoxLowerValue, SubGrid1.RowDefinitions.Count - 1);
 
-          int index2 = SubGrid1.Children.Add(textBoxLowerValue);
+          SubGrid1.Children.Add(textBoxLowerValue);
 
           TextBox textBoxUpperValue = new TextBox();
           textBoxUpperValue.Tag = slider;
@@ -240,7 +240,7 @@ namespace SyraTro.HMI.Utilities
           Grid.SetColumn(textBoxUpperValue, 3);
           Grid.SetRow(textBoxUpperValue, SubGrid1.RowDefinitions.Count - 1);
 
-          int index3 = SubGrid1.Children.Add(textBoxUpperValue);
+          SubGrid1.Children.Add(textBoxUpperValue);
         }
       }
     }

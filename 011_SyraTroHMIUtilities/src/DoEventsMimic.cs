@@ -14,7 +14,7 @@ namespace SyraTro.HMI.Utilities
             // Background callback ends the nested frame.
             DispatcherFrame frame = new DispatcherFrame(true);
 
-            DispatcherOperation op = Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background,
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background,
                 new System.Threading.SendOrPostCallback(delegate (object arg)
                 {
                     DispatcherFrame f = arg as DispatcherFrame;

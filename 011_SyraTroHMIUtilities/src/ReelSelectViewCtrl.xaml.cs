@@ -307,7 +307,7 @@ namespace SyraTro.HMI.Utilities
                     LabelFilterText.Visibility = Visibility.Visible;
                     TextBoxFilterText.Visibility = Visibility.Visible;
                     TextBoxFilterText.IsEnabled = true;
-                    bool b = this.TextBoxFilterText.Focus();
+                    this.TextBoxFilterText.Focus();
                 }
                 else
                 {
@@ -323,7 +323,7 @@ namespace SyraTro.HMI.Utilities
                     TextBoxFilterText.Visibility = Visibility.Hidden;
                     TextBoxFilterText.IsEnabled = false;
                     TextBoxFilterText.Text = "";
-                    bool b = this.TextBoxFilterText.Focus();
+                    this.TextBoxFilterText.Focus();
                 }
             }
 
@@ -442,7 +442,7 @@ namespace SyraTro.HMI.Utilities
         private void TextBlock_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             TextBlock tb = ((TextBlock)sender);
-            bool b = this.DataGridReels.Focus();
+            this.DataGridReels.Focus();
 
             ObservableReels ors = (ObservableReels)this.Resources["AvailableReelsResource"];
             if (ors != null)
@@ -456,7 +456,7 @@ namespace SyraTro.HMI.Utilities
                     {
                         if (ar.OrderHeaderInfo == tb.Text)
                         {
-                            int i = this.DataGridReels.SelectedItems.Add(ar);
+                            this.DataGridReels.SelectedItems.Add(ar);
                         }
                     }
                 }
@@ -646,7 +646,7 @@ namespace SyraTro.HMI.Utilities
                 ComboBoxItem item = new ComboBoxItem();
                 item.Tag = i;
                 item.Content = FilterCategoryToString(i);
-                int index = this.ComboBoxFilterCategory.Items.Add(item);
+                this.ComboBoxFilterCategory.Items.Add(item);
             }
         }
         private void CollectionViewSource_Filter(object sender, FilterEventArgs e)
@@ -749,7 +749,7 @@ namespace SyraTro.HMI.Utilities
                                         this.DataGridReels.ScrollIntoView(availableReel);
                                         if (this.DataGridReels.SelectionMode == DataGridSelectionMode.Extended)
                                         {
-                                            int i = this.DataGridReels.SelectedItems.Add(availableReel);
+                                            this.DataGridReels.SelectedItems.Add(availableReel);
                                         }
                                         else
                                         {

@@ -84,7 +84,7 @@ namespace SyraTro.HMI.Utilities
                     else
                     {
                         treeViewItem.IsSelected = false;
-                        bool result = selectedItems.Remove((TreeViewItem)treeViewItem);
+                        selectedItems.Remove((TreeViewItem)treeViewItem);
                     }
                 }
                 else

@@ -218,7 +218,7 @@ namespace SyraTro.HMI.Utilities
 
             // Blocks here until the window closes. Closing by the title bar or Escape sets no
             // button flag directly; Window_Closing then counts it as Button1 (Button2 for YesNo).
-            bool? success = Instance.ShowDialog();
+            Instance.ShowDialog();
 
             // Wait for one of the buttons to be pressed
             while (!_button1Clicked)
