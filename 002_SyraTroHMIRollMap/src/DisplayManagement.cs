@@ -2515,11 +2515,11 @@ namespace SyraTro.HMI.RollMap
                             DefectItem item;
                             if (sisMeasures[key].IsError())
                             {
-                                item = new DefectItem( this, key, sis, sisMeasures[key], (ushort)DefectItem.DefectItemDataType.ModuleErrorOrExceededM );
+                                item = new DefectItem( this, key, sis, sisMeasures[key], DefectItem.DefectItemDataType.ModuleErrorOrExceededM );
                             }
                             else
                             {
-                                item = new DefectItem(this, key, sis, sisMeasures[key], (ushort)DefectItem.DefectItemDataType.SisSpecification);
+                                item = new DefectItem(this, key, sis, sisMeasures[key], DefectItem.DefectItemDataType.SisSpecification);
                             }
 
                             // Sporadic items are keyed by their bare measure key. A key that
@@ -2545,11 +2545,11 @@ namespace SyraTro.HMI.RollMap
                             DefectItem item;
                             if (icmMeasures[key].IsError())
                             {
-                                item = new DefectItem(this, key, ICM, icmMeasures[key], (ushort)DefectItem.DefectItemDataType.ModuleErrorOrExceededM );
+                                item = new DefectItem(this, key, ICM, icmMeasures[key], DefectItem.DefectItemDataType.ModuleErrorOrExceededM );
                             }
                             else
                             {
-                                item = new DefectItem(this, key, ICM, icmMeasures[key], (ushort)DefectItem.DefectItemDataType.IcmSpecification);
+                                item = new DefectItem(this, key, ICM, icmMeasures[key], DefectItem.DefectItemDataType.IcmSpecification);
                             }
                             if (!_defectItemList.ContainsKey(key))
                             {
@@ -2571,11 +2571,11 @@ namespace SyraTro.HMI.RollMap
                             DefectItem item;
                             if (barcodingMeasures[key].IsError())
                             {
-                                item = new DefectItem(this, key, BarCode, barcodingMeasures[key], (ushort)DefectItem.DefectItemDataType.ModuleErrorOrExceededM );
+                                item = new DefectItem(this, key, BarCode, barcodingMeasures[key], DefectItem.DefectItemDataType.ModuleErrorOrExceededM );
                             }
                             else
                             {
-                                item = new DefectItem(this, key, BarCode, barcodingMeasures[key], (ushort)DefectItem.DefectItemDataType.BarcodeSpecification);
+                                item = new DefectItem(this, key, BarCode, barcodingMeasures[key], DefectItem.DefectItemDataType.BarcodeSpecification);
                             }
                             if (!_defectItemList.ContainsKey(key))
                             {
@@ -2597,13 +2597,13 @@ namespace SyraTro.HMI.RollMap
                             DefectItem item;
                             if (spectralMeasures[key].IsError())
                             {
-                                item = new DefectItem(this, key, spectral, spectralMeasures[key], (ushort)DefectItem.DefectItemDataType.ModuleErrorOrExceededM );
+                                item = new DefectItem(this, key, spectral, spectralMeasures[key], DefectItem.DefectItemDataType.ModuleErrorOrExceededM );
                             }
                             else
                             {
                                 // Spectral color measures are filed as IncoCheck items.
                                 // ReadSporadicStatusFromDB likewise tags their status as TEC.
-                                item = new DefectItem(this, key, spectral, spectralMeasures[key], (ushort)DefectItem.DefectItemDataType.IncoCheckSpecification);
+                                item = new DefectItem(this, key, spectral, spectralMeasures[key], DefectItem.DefectItemDataType.IncoCheckSpecification);
                             }
                             if (!_defectItemList.ContainsKey(key))
                             {
@@ -2630,11 +2630,11 @@ namespace SyraTro.HMI.RollMap
                             DefectItem item;
                             if (rlmMeasures[key].IsError())
                             {
-                                item = new DefectItem(this, key, rlm, rlmMeasures[key], (ushort)DefectItem.DefectItemDataType.ModuleErrorOrExceededM );
+                                item = new DefectItem(this, key, rlm, rlmMeasures[key], DefectItem.DefectItemDataType.ModuleErrorOrExceededM );
                             }
                             else
                             {
-                                item = new DefectItem(this, key, rlm, rlmMeasures[key], (ushort)DefectItem.DefectItemDataType.RlmSpecification);
+                                item = new DefectItem(this, key, rlm, rlmMeasures[key], DefectItem.DefectItemDataType.RlmSpecification);
                             }
                             if (!_defectItemList.ContainsKey(key))
                             {
@@ -2938,7 +2938,7 @@ namespace SyraTro.HMI.RollMap
                                     {
                                         if (inspectionsClass.AllDefClasses[mark.Type()] != null)
                                         {
-                                            switch ((SyraTro.Reel.MarkerType)inspectionsClass.AllDefClasses[mark.Type()].MType)
+                                            switch (inspectionsClass.AllDefClasses[mark.Type()].MType)
                                             {
                                                 case SyraTro.Reel.MarkerType.withoutClass:
                                                     showMarker = true;

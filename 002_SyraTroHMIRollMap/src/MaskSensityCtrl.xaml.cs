@@ -183,7 +183,7 @@ namespace SyraTro.HMI.RollMap
             double style;
             SetStrokeAndFill(isNoinspect, _item.IsStandartMask(Parameter), isSelected, _item.IsMaskChanged(Parameter), IsDefaultMaskSelected,
                                 out filling, out contour, out style);
-            Rect rect = ((ExtendSectionCoords)Parameter.ParamGeometry.Geometry).OrigSection_LeftUpperOrigin();
+            Rect rect = Parameter.ParamGeometry.Geometry.OrigSection_LeftUpperOrigin();
             List<Rect> rects = new List<Rect>();
             List<double> pos = new List<double>();
             // Hintere Kante:

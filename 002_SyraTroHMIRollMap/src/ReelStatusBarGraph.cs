@@ -167,7 +167,7 @@ namespace SyraTro.HMI.RollMap
 
             // Inacitve Graph
             _InactiveGraph = new Rectangle();
-            _InactiveGraph.Fill = _InActiveBrush as Brush;
+            _InactiveGraph.Fill = _InActiveBrush;
             _InactiveGraph.Width = graph_horizontal;
             // Heights are rounded to whole pixels. Each segment starts where the one above it
             // ended, so rounding never leaves gaps.
@@ -194,7 +194,7 @@ namespace SyraTro.HMI.RollMap
 
             // Inacitve Macu Graph
             _InactiveMacuGraph = new Rectangle();
-            _InactiveMacuGraph.Fill = _InActiveMacuBrush as Brush;
+            _InactiveMacuGraph.Fill = _InActiveMacuBrush;
             _InactiveMacuGraph.Width = graph_horizontal;
             _InactiveMacuGraph.Height = Math.Round(_DefectLengthInActive * linesFactor);
             if (_InactiveMacuGraph.Height == 0.0) {
@@ -213,7 +213,7 @@ namespace SyraTro.HMI.RollMap
 
             // Defect graph
             _DefectBarGraph = new Rectangle();
-            _DefectBarGraph.Fill = _DefectBrush as Brush;
+            _DefectBarGraph.Fill = _DefectBrush;
             _DefectBarGraph.Width = graph_horizontal;
             _DefectBarGraph.Height = Math.Round(_DefectLengthActive * linesFactor);
             if (_DefectBarGraph.Height == 0.0) {
@@ -232,7 +232,7 @@ namespace SyraTro.HMI.RollMap
 
             // Good graph
             _GoodBarGraph = new Rectangle();
-            _GoodBarGraph.Fill = _GootBrush as Brush;
+            _GoodBarGraph.Fill = _GootBrush;
             _GoodBarGraph.Width = graph_horizontal;
             // The good segment is last and gets no 1 px minimum.
             _GoodBarGraph.Height = Math.Round(_GoodLength * linesFactor);

@@ -107,7 +107,7 @@ namespace SyraTro.HMI.RollMap
                 // server is a ReelDataQuery.
                 if (_reelStatistics == null)
                 {
-                    _reelStatistics = ((ReelDataQuery)_dataServer).GetReelStatistics();
+                    _reelStatistics = _dataServer.GetReelStatistics();
                 }
                 
                 Dictionary<string, StatisticsAllLenData> lengths = _reelStatistics.GetAllDef100MacuLengthsByLane(isUseStatistics);

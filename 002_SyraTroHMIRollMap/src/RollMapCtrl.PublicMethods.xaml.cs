@@ -62,7 +62,7 @@ namespace SyraTro.HMI.RollMap
 
                         // The absolute position is divided by the base unit divider and printed
                         // with the base unit name.
-                        var pos = string.Format("{0} {1}", ((FormatDateTimeData)marker.SyncMarkerData).AbsPosition/UnitDividers.GetFormatBaseUnitDivider(), UnitDividers.GetFormatBaseUnit());
+                        var pos = string.Format("{0} {1}", marker.SyncMarkerData.AbsPosition/UnitDividers.GetFormatBaseUnitDivider(), UnitDividers.GetFormatBaseUnit());
                         CreateMarkerInfoGridRow(GridSyncInfo, new[] {FindResource(Localization.Strings.STR_MARKER_POS_IN_CMD).ToString(), pos}, 20,
                             HorizontalAlignment.Center, blackbrush, 16.0);
 
@@ -70,7 +70,7 @@ namespace SyraTro.HMI.RollMap
                         // caught here, so it reaches the caller.
                         CreateMarkerInfoGridRow(GridSyncInfo,
                             new[]
-                            {FindResource(Localization.Strings.STR_MARKER_TIME).ToString(), DateTimeFormat.GetFormattedTimeString(System.DateTime.Parse(((DateTimeData)marker.SyncMarkerData).Time))},
+                            {FindResource(Localization.Strings.STR_MARKER_TIME).ToString(), DateTimeFormat.GetFormattedTimeString(System.DateTime.Parse(marker.SyncMarkerData.Time))},
                             20,
                             HorizontalAlignment.Center, blackbrush, 16.0);
 
@@ -342,7 +342,7 @@ namespace SyraTro.HMI.RollMap
         {
             if (_dataserver != null)
             {
-                ((ReelDataQuery)_dataserver).CalcDefectLevelClassAssigns(levelClasses);
+                _dataserver.CalcDefectLevelClassAssigns(levelClasses);
                 ReadAndUpdateDefects();
             }
         }
@@ -511,7 +511,7 @@ namespace SyraTro.HMI.RollMap
                         // are still notified and the view is still redrawn.
                         if (area != null)
                         {
-                            bool tempres = ((ReelDataQuery)_dataserver).DeleteMacuArea(area.MacuId);
+                            bool tempres = _dataserver.DeleteMacuArea(area.MacuId);
                             _displayManagement.ReadMaculatureFromDB();
                         }
 

@@ -391,8 +391,8 @@ namespace SyraTro.HMI.RollMap
                         if (marker.SyncMarkerData.ImageInfo != null)
                         {
                             // ImageInfo must be a FullSectionCoords here or the cast throws.
-                            Rect tmpRect = ((FullSectionCoords)marker.SyncMarkerData.ImageInfo).Section_LeftUpperOrigin();
-                            CreateMarkerInfoGridRow(grid, new string[] { "SecLef_UppOri", ((FullSectionCoords)marker.SyncMarkerData.ImageInfo).Section_LeftUpperOrigin().ToString() }, 8, HorizontalAlignment.Center, colorBlack, 0.8);
+                            Rect tmpRect = marker.SyncMarkerData.ImageInfo.Section_LeftUpperOrigin();
+                            CreateMarkerInfoGridRow(grid, new string[] { "SecLef_UppOri", marker.SyncMarkerData.ImageInfo.Section_LeftUpperOrigin().ToString() }, 8, HorizontalAlignment.Center, colorBlack, 0.8);
                         }
                     }
                 }

@@ -48,7 +48,7 @@ namespace SyraTro.HMI.RollMap
                 {
                     if (this._displayManagement.LaneItemList[cb.Name].LaneDefData.Status == SyraTro.Reel.UseAreaStatusData.LStatus.Deactiv)
                     {
-                        ((ReelDataQuery)this._dataserver).SetLaneStatus(cb.Name, SyraTro.Reel.UseAreaStatusData.LStatus.Active);
+                        this._dataserver.SetLaneStatus(cb.Name, SyraTro.Reel.UseAreaStatusData.LStatus.Active);
                         // The local status is changed only after the server call returns. If the
                         // call throws, the local status stays as it was and the error box is
                         // shown.
@@ -78,7 +78,7 @@ namespace SyraTro.HMI.RollMap
                 {
                     if (this._displayManagement.LaneItemList[cb.Name].LaneDefData.Status == SyraTro.Reel.UseAreaStatusData.LStatus.Active)
                     {
-                        ((ReelDataQuery)this._dataserver).SetLaneStatus(cb.Name, SyraTro.Reel.UseAreaStatusData.LStatus.Deactiv);
+                        this._dataserver.SetLaneStatus(cb.Name, SyraTro.Reel.UseAreaStatusData.LStatus.Deactiv);
                         this._displayManagement.LaneItemList[cb.Name].LaneDefData.Status = SyraTro.Reel.UseAreaStatusData.LStatus.Deactiv;
                         bool resultA = this._displayManagement.UnselectAllDefectsAndMacu();
                         bool resultB = this._displayManagement.UnselectAllSyncMarkers();
@@ -244,7 +244,7 @@ namespace SyraTro.HMI.RollMap
                     {
                         foreach (string macuID in _displayManagement.SelectedMacuList)
                         {
-                            bool result = ((ReelDataQuery)_dataserver).DeleteMacuArea(macuID);
+                            bool result = _dataserver.DeleteMacuArea(macuID);
                         }
                         _displayManagement.DeleteSelectedMacu();
                         _displayManagement.ReadMaculatureFromDB();

@@ -70,7 +70,7 @@ namespace SyraTro.HMI.DefectDetailView
             _toggleTimer.Tick += new EventHandler(_dispatcherTimer_Tick);
             // Default toggle period is 2 seconds. ToggleInterval is not applied here.
             _toggleTimer.Interval = new TimeSpan(0, 0, 0, 2, 0);
-            this.CheckBoxToggle.IsChecked = (bool)true;
+            this.CheckBoxToggle.IsChecked = true;
             if (CheckBoxToggle.IsChecked == true)
             {
                 _toggleTimer.Start();

@@ -114,7 +114,7 @@ namespace SyraTro.SyraTroScreen
 
                                             // Fehlklassenbasierte Thresholding-Parameter in ALLGEMEINES PRÜFCHARAKTERISTIKOBJEKT (Fehlerklassen-Alarmdefinition) kopieren
                                             #region Fehlerklassen-Alarmdefinition
-                                            InspectionDefectClassDefinition inspDefClassDef = ((ReelDataQuery)((App)Application.Current).DataServer).GetInspectionClassesDef();
+                                            InspectionDefectClassDefinition inspDefClassDef = ((App)Application.Current).DataServer.GetInspectionClassesDef();
                                             // When the class definitions cannot be read, the
                                             // threshold assignment is skipped. The load still
                                             // continues with whatever class assignment the data
@@ -181,7 +181,7 @@ namespace SyraTro.SyraTroScreen
                                                         // entry, or where the two thresholds derived from
                                                         // min/max come back null, ends up with {0.0, 0.0}.
                                                         // That way every class still gets an entry.
-                                                        Dictionary<string, double[]> actMinMaxValues = ((ReelDataQuery)((App)Application.Current).DataServer).GetDefectMinMaxValues();
+                                                        Dictionary<string, double[]> actMinMaxValues = ((App)Application.Current).DataServer.GetDefectMinMaxValues();
                                                         foreach(string defClassName in classDefs.Keys)
                                                         {
                                                             if(!values.ContainsKey(defClassName))
@@ -195,7 +195,7 @@ namespace SyraTro.SyraTroScreen
                                                                     // tells the helper whether the value orientation is
                                                                     // positive.
                                                                     double[] thresholds = FilterUtilities.GetTwoThresholdsFromDefectMinMaxValue(actMinMaxValues[defClassName],
-                                                                        ((InspectionValueDefClass)classDefs[defClassName]).ValOrientation == InspectionValueDefClass.ValueOrientation.positive);
+                                                                        classDefs[defClassName].ValOrientation == InspectionValueDefClass.ValueOrientation.positive);
                                                                     if(thresholds != null)
                                                                         values.Add(defClassName, thresholds);
                                                                 }
@@ -208,7 +208,7 @@ namespace SyraTro.SyraTroScreen
                                                     // FIXED branch above passes the enum instead.
                                                     defClassData = new DefectLevelClassData(values, ((App)Application.Current).Configuration.DefectLevelThresholdMode);
                                                 }
-                                                ((ReelDataQuery)((App)Application.Current).DataServer).CalcDefectLevelClassAssigns(defClassData);
+                                                ((App)Application.Current).DataServer.CalcDefectLevelClassAssigns(defClassData);
                                             }
                                             #endregion // Fehlerklassen-Alarmdefinition
 

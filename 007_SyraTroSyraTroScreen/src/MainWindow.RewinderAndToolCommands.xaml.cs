@@ -37,7 +37,7 @@ namespace SyraTro.SyraTroScreen
                 ((App)Application.Current).Configuration.InterruptedOrderNumber = String.Empty;
                 ((App)Application.Current).Configuration.InterruptedOrderFilePath = String.Empty;
                 ((App)Application.Current).Configuration.InterruptedSubreelId = String.Empty;
-                InspectionDefectClassDefinition inspDefDef = ((ReelDataQuery)((App)Application.Current).DataServer).GetInspectionClassesDef();
+                InspectionDefectClassDefinition inspDefDef = ((App)Application.Current).DataServer.GetInspectionClassesDef();
                 // With no class definition, level assignment is skipped entirely, but the view
                 // switch below still happens.
                 if (inspDefDef != null)
@@ -88,7 +88,7 @@ namespace SyraTro.SyraTroScreen
                         }
                         if (useDefaults == true)
                         {
-                            Dictionary<string, double[]> minMaxDefValues = ((ReelDataQuery)((App)Application.Current).DataServer).GetDefectMinMaxValues();
+                            Dictionary<string, double[]> minMaxDefValues = ((App)Application.Current).DataServer.GetDefectMinMaxValues();
                             foreach (string key in inspClasses.Keys)
                             {
                                 if (!thresholds.ContainsKey(key))
@@ -101,7 +101,7 @@ namespace SyraTro.SyraTroScreen
                                         // severe. The cast assumes every class here is an
                                         // InspectionValueDefClass, and any other class type throws
                                         // an InvalidCastException.
-                                        double[] actDefect = FilterUtilities.GetTwoThresholdsFromDefectMinMaxValue(minMaxDefValues[key], (((InspectionValueDefClass)inspClasses[key]).ValOrientation == InspectionValueDefClass.ValueOrientation.positive ? true : false));
+                                        double[] actDefect = FilterUtilities.GetTwoThresholdsFromDefectMinMaxValue(minMaxDefValues[key], (inspClasses[key].ValOrientation == InspectionValueDefClass.ValueOrientation.positive ? true : false));
                                         if (actDefect != null)
                                         {
                                             thresholds.Add(key, actDefect);
@@ -122,7 +122,7 @@ namespace SyraTro.SyraTroScreen
                         // path.
                         defectLevelClassData = new DefectLevelClassData(thresholds, ((App)Application.Current).Configuration.DefectLevelThresholdMode);
                     }
-                    ((ReelDataQuery)((App)Application.Current).DataServer).CalcDefectLevelClassAssigns(defectLevelClassData);
+                    ((App)Application.Current).DataServer.CalcDefectLevelClassAssigns(defectLevelClassData);
                 }
                 ((App)Application.Current).Configuration.StateReelInEdit      = (((App)Application.Current).Configuration.ActualSubapp == Subapp.Edit)      ? true : false;
                 ((App)Application.Current).Configuration.StateReelInProtocolView = (((App)Application.Current).Configuration.ActualSubapp == Subapp.ProtocolViewer)   ? true : false;

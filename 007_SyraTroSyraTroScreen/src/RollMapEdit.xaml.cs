@@ -158,7 +158,7 @@ namespace SyraTro.SyraTroScreen
                         // For SIS the returned bitmap is shown as the defect image and the out
                         // bitmap as the reference, the reverse of how the spectral colour call
                         // below assigns them.
-                        BitmapSource reference = ((ReelDataQuery)((App)Application.Current).DataServer).GetSISDefectBitmapAreaWithRef(measureData, out defectBitmap);
+                        BitmapSource reference = ((App)Application.Current).DataServer.GetSISDefectBitmapAreaWithRef(measureData, out defectBitmap);
                         if (reference != null)
                         {
                            detailInfo.DefectImage = reference; 
@@ -218,19 +218,19 @@ namespace SyraTro.SyraTroScreen
                      {
                         if (measureData.ReferenceData() != null)
                         {
-                           detailInfo.Method = ((ColorModulesReferenceData)measureData.ReferenceData()).Method();
-                           detailInfo.NominalLab = ((ColorModulesReferenceData)measureData.ReferenceData()).NomLab();
+                           detailInfo.Method = measureData.ReferenceData().Method();
+                           detailInfo.NominalLab = measureData.ReferenceData().NomLab();
                         }
-                        detailInfo.DeltaE = ((ColorModulesMeasureData)measureData).De();
+                        detailInfo.DeltaE = measureData.De();
                         detailInfo.Time = DateTimeFormat.GetFormattedTimeString(DateTime.Parse(measureData.Time));
                         if (measureData.FieldParameterData() != null)
                         {
-                           detailInfo.Tolerance = ((ColorModulesFieldParameterData)measureData.FieldParameterData()).Tolerance();
+                           detailInfo.Tolerance = measureData.FieldParameterData().Tolerance();
                         }
                         // This line runs even when FieldParameterData() is null. A null there
                         // throws, and the outer catch clears the detail view.
-                        detailInfo.GroupPosition = ((ColorModulesFieldParameterData)measureData.FieldParameterData()).GroupName() + " / " + ((ColorModulesMeasureData)measureData).Name() + " / ";
-                        detailInfo.ActualLab = ((ColorModulesMeasureData)measureData).ActLab();
+                        detailInfo.GroupPosition = measureData.FieldParameterData().GroupName() + " / " + measureData.Name() + " / ";
+                        detailInfo.ActualLab = measureData.ActLab();
                      }
                      else
                      {
@@ -291,7 +291,7 @@ namespace SyraTro.SyraTroScreen
                      if (moduleData != null && measureData != null)
                      {
                         BitmapSource referenceBitmap;
-                        BitmapSource defectBitmap = ((ReelDataQuery)((App)Application.Current).DataServer).GetSpectralColorDefectBitmapAreaWithRef(measureData, out referenceBitmap);
+                        BitmapSource defectBitmap = ((App)Application.Current).DataServer.GetSpectralColorDefectBitmapAreaWithRef(measureData, out referenceBitmap);
                         if (defectBitmap != null)
                         {
                            detailInfo.DefectImage = defectBitmap;
@@ -309,24 +309,24 @@ namespace SyraTro.SyraTroScreen
                            detailInfo.RefImage = null;
                         }
 
-                        detailInfo.GroupPosition = ((ColorModulesFieldParameterData)measureData.FieldParameterData).GroupName() + " / " + ((ColorModulesMeasureData)measureData).Name() + " / ";
+                        detailInfo.GroupPosition = measureData.FieldParameterData.GroupName() + " / " + measureData.Name() + " / ";
                         detailInfo.PlausiCheck = measureData.PlausiCheck;
-                        detailInfo.DeltaE = ((ColorModulesMeasureData)measureData).De();
+                        detailInfo.DeltaE = measureData.De();
                         detailInfo.Method = measureData.Method;
                         detailInfo.DeltaD = measureData.DeltaDensity;
 
                         detailInfo.Time = DateTimeFormat.GetFormattedTimeString(DateTime.Parse(measureData.Time));
                         if (measureData.ReferenceData != null)
                         {
-                           detailInfo.NominalLab = ((ColorModulesReferenceData)measureData.ReferenceData).NomLab();
+                           detailInfo.NominalLab = measureData.ReferenceData.NomLab();
                            detailInfo.NominalD = measureData.ReferenceData.NominalDensity;
                         }
                         if (measureData.FieldParameterData != null)
                         {
-                           detailInfo.Tolerance = ((ColorModulesFieldParameterData)measureData.FieldParameterData).Tolerance();
+                           detailInfo.Tolerance = measureData.FieldParameterData.Tolerance();
                            detailInfo.DTolerance = measureData.FieldParameterData.DensityTolerance;
                         }
-                        detailInfo.ActualLab = ((ColorModulesMeasureData)measureData).ActLab();
+                        detailInfo.ActualLab = measureData.ActLab();
                         detailInfo.ActualD = measureData.ActualDensity;
                         // The dot gain stays 0 unless both the actual and the nominal tone value
                         // are numbers. For example, actual 52.0 and nominal 50.0 give a dot gain
@@ -958,7 +958,7 @@ namespace SyraTro.SyraTroScreen
                      PartVisInfo visualization = defectInfo.Visual(_selectedDefectGroup.VisRect);
                      if (visualization != null)
                      {
-                        BitmapSource defectImage = ((ReelDataQuery)((App)Application.Current).DataServer).GetDefectBitmapArea(defectInfo, _selectedDefectGroup.VisRect);
+                        BitmapSource defectImage = ((App)Application.Current).DataServer.GetDefectBitmapArea(defectInfo, _selectedDefectGroup.VisRect);
                         if (defectImage != null)
                         {
                            info.DefectImage = defectImage;
@@ -986,9 +986,9 @@ namespace SyraTro.SyraTroScreen
                   Dictionary<string,LaneDefData> partLanes = ((App)Application.Current).DataServer.GetLanes();
                   // Only the first lane's coordinates are read, and the lanes dictionary must not
                   // be empty. The values are not used further in this method.
-                  Rect reelPartRect = ((FullXCoords)partLanes.Values.ElementAt(0)).FullRect_LeftUpperOrigin;
-                  Double partPartSean = ((FullXCoords)partLanes.Values.ElementAt(0)).Start_LeftUpperOrigin;
-                  Double partReelEndX = ((FullXCoords)partLanes.Values.ElementAt(0)).End_LeftUpperOrigin;
+                  Rect reelPartRect = partLanes.Values.ElementAt(0).FullRect_LeftUpperOrigin;
+                  Double partPartSean = partLanes.Values.ElementAt(0).Start_LeftUpperOrigin;
+                  Double partReelEndX = partLanes.Values.ElementAt(0).End_LeftUpperOrigin;
 
                   
                   // This is always false, so the branches below that test directionTurned only
@@ -1001,7 +1001,7 @@ namespace SyraTro.SyraTroScreen
                      if (visualization != null)
                      {
                         BitmapSource referenceBitmapSource;
-                        BitmapSource defectImage = ((ReelDataQuery)((App)Application.Current).DataServer).GetDefectBitmapAreaWithRef(defectInfo, _selectedDefectGroup.VisRect,out referenceBitmapSource);
+                        BitmapSource defectImage = ((App)Application.Current).DataServer.GetDefectBitmapAreaWithRef(defectInfo, _selectedDefectGroup.VisRect,out referenceBitmapSource);
                         if (defectImage != null)
                         {
                            info.DefectImage = defectImage;
@@ -1014,7 +1014,7 @@ namespace SyraTro.SyraTroScreen
 
                         // read views reference bitmap and defect coordinates
                         string refImageKey = defectInfo.ImageInfo.RefImgId;
-                        BitmapSource reference = ((ReelDataQuery)((App)Application.Current).DataServer)
+                        BitmapSource reference = ((App)Application.Current).DataServer
                                                         .GetScaledReferenceBitmap(refImageKey,
                                                                                   directionTurned,
                                                                                   FormatOverviewCtrl.ImageCtrlWidth,
@@ -1038,7 +1038,7 @@ namespace SyraTro.SyraTroScreen
                            // The clip is first rotated within the group's visual rectangle, then
                            // offset by the rectangle's origin. This gives format coordinates
                            // before the final scaling to the overlay.
-                           Rect rotatedVisSectionOverlay = ((ImageDataQuery) ((App) Application.Current).DataServer).RotateClip(visualization.ImgClipCoords,
+                           Rect rotatedVisSectionOverlay = ((App) Application.Current).DataServer.RotateClip(visualization.ImgClipCoords,
                                                                                                                                 visualization.DirectionTurned
                                                                                                                                    ? ImageDataQuery.RotateClipDirection.left
                                                                                                                                    : ImageDataQuery.RotateClipDirection.no,
@@ -1047,7 +1047,7 @@ namespace SyraTro.SyraTroScreen
 
                            rotatedVisSectionOverlay.Offset(_selectedDefectGroup.VisRect.X, _selectedDefectGroup.VisRect.Y);
 
-                           Int32Rect overlayImageCoords = ((ImageDataQuery)((App)Application.Current).DataServer).IntRotateClip(rotatedVisSectionOverlay,
+                           Int32Rect overlayImageCoords = ((App)Application.Current).DataServer.IntRotateClip(rotatedVisSectionOverlay,
                                                                                                                                  directionTurned
                                                                                                                                      ? ImageDataQuery.RotateClipDirection.left
                                                                                                                                      : ImageDataQuery.RotateClipDirection.no,
@@ -1085,10 +1085,10 @@ namespace SyraTro.SyraTroScreen
                      info.LengthUnit = UnitDividers.GetFormatBaseUnit();
                      if (defectInfo.ClassInfo != null)
                      {
-                        info.DefectLevel = (int)defectInfo.ClassInfo.LevelClass;
+                        info.DefectLevel = defectInfo.ClassInfo.LevelClass;
                         info.DefectMagnitude = defectInfo.ClassInfo.Magnitude;
 
-                        InspectionDefectClassDefinition definitions = ((ReelDataQuery)((App) Application.Current).DataServer).GetInspectionClassesDef();
+                        InspectionDefectClassDefinition definitions = ((App) Application.Current).DataServer.GetInspectionClassesDef();
                         InspectionValueDefClass.ValueType valueType = InspectionValueDefClass.ValueType.QUANTITATIVE;
                         ushort[] colorArray = null;
                         if (definitions != null)
@@ -1176,10 +1176,10 @@ namespace SyraTro.SyraTroScreen
 
                      if (defectInfo.ClassInfo != null)
                      {
-                        info.DefectLevel = (int) defectInfo.ClassInfo.LevelClass;
+                        info.DefectLevel = defectInfo.ClassInfo.LevelClass;
                         info.DefectMagnitude = defectInfo.ClassInfo.Magnitude;
 
-                        InspectionDefectClassDefinition definitions = ((ReelDataQuery) ((App) Application.Current).DataServer).GetInspectionClassesDef();
+                        InspectionDefectClassDefinition definitions = ((App) Application.Current).DataServer.GetInspectionClassesDef();
                         InspectionValueDefClass.ValueType valueType = InspectionValueDefClass.ValueType.QUANTITATIVE;
                         ushort[] colorArray = null;
                         if (definitions != null)
@@ -1244,7 +1244,7 @@ namespace SyraTro.SyraTroScreen
                      // (We take the reference image)
 
                      string refImageKey = defectInfo.RefImgId;
-                     BitmapSource reference = ((ReelDataQuery)((App)Application.Current).DataServer)
+                     BitmapSource reference = ((App)Application.Current).DataServer
                                                     .GetScaledReferenceBitmap(refImageKey,
                                                                               directionTurned,
                                                                               FormatOverviewCtrl.ImageCtrlWidth,
@@ -1265,13 +1265,13 @@ namespace SyraTro.SyraTroScreen
                            FormatOverviewCtrl.CoordsHeight = ((App)Application.Current).DataServer.GetFormatInfo().Length;
                         }
 
-                        Rect rotatedFirstDefectRect = ((ImageDataQuery)((App)Application.Current).DataServer).RotateClip(defectInfo.Section_UpperLeftOrigin(_selectedDefectGroup.VisRect),
+                        Rect rotatedFirstDefectRect = ((App)Application.Current).DataServer.RotateClip(defectInfo.Section_UpperLeftOrigin(_selectedDefectGroup.VisRect),
                                                                                                                          ImageDataQuery.RotateClipDirection.no,
                                                                                                                          _selectedDefectGroup.VisRect.Width,
                                                                                                                          _selectedDefectGroup.VisRect.Height);
 
 
-                        Int32Rect overlayDefectCoords = ((ImageDataQuery)((App)Application.Current).DataServer).IntRotateClip(rotatedFirstDefectRect,
+                        Int32Rect overlayDefectCoords = ((App)Application.Current).DataServer.IntRotateClip(rotatedFirstDefectRect,
                                                                                                                               directionTurned
                                                                                                                                   ? ImageDataQuery.RotateClipDirection.left
                                                                                                                                   : ImageDataQuery.RotateClipDirection.no,
@@ -1305,7 +1305,7 @@ namespace SyraTro.SyraTroScreen
                      PartVisInfo visualization = defectInfo.Visual(_selectedDefectGroup.VisRect);
                      if (visualization != null)
                      {
-                        BitmapSource defectImage = ((ReelDataQuery)((App)Application.Current).DataServer).GetDefectBitmapArea(defectInfo, _selectedDefectGroup.VisRect);
+                        BitmapSource defectImage = ((App)Application.Current).DataServer.GetDefectBitmapArea(defectInfo, _selectedDefectGroup.VisRect);
                         if (defectImage != null)
                         {
                            info.DefectImage = defectImage;
@@ -1462,12 +1462,12 @@ namespace SyraTro.SyraTroScreen
       private void UpdateDefectFilterCtrl()
       {
          Dictionary<string, DefectClassInfo> infos = new Dictionary<string, DefectClassInfo>();
-         InspectionDefectClassDefinition definitions = ((ReelDataQuery)((App)Application.Current).DataServer).GetInspectionClassesDef();
+         InspectionDefectClassDefinition definitions = ((App)Application.Current).DataServer.GetInspectionClassesDef();
          if (definitions != null)
          {
             bool magnitude = ((App)Application.Current).Configuration.DefectLevelThresholdMode == DefectLevelClassData.ThresholdMode.Magnitude;
             Dictionary<string, double[]> saved = magnitude ? ((App)Application.Current).Configuration.DefectClassMagnitudeThresholds : ((App)Application.Current).Configuration.DefectClassValueThresholds;
-            Dictionary<string, double[]> minMax = magnitude ? null : ((ReelDataQuery)((App)Application.Current).DataServer).GetDefectMinMaxValues();
+            Dictionary<string, double[]> minMax = magnitude ? null : ((App)Application.Current).DataServer.GetDefectMinMaxValues();
             foreach (KeyValuePair<string, InspectionDefClass> defClass in definitions.AllDefClasses)
             {
                double min = 0.0, max = 100.0, divider = 1.0;
@@ -1653,7 +1653,7 @@ namespace SyraTro.SyraTroScreen
                                            (((App)Application.Current).Configuration.SporadicRLMDataToShow == MeasDataToShow.GOODONLY);
             CheckBoxRLMDefectsShowGood.IsChecked = (((App)Application.Current).Configuration.SporadicRLMDataToShow == MeasDataToShow.GOODONLY);
 
-            if (((ReelDataQuery) ((App) Application.Current).DataServer).IsSISDataAvailable())
+            if (((App) Application.Current).DataServer.IsSISDataAvailable())
             {
                CheckBoxSISDefects.Visibility = Visibility.Visible; 
             }
@@ -1661,7 +1661,7 @@ namespace SyraTro.SyraTroScreen
             {
                CheckBoxSISDefects.Visibility = Visibility.Collapsed; 
             }
-            if (((ReelDataQuery) ((App) Application.Current).DataServer).IsICMDataAvailable())
+            if (((App) Application.Current).DataServer.IsICMDataAvailable())
             {
                CheckBoxICMDefects.Visibility = Visibility.Visible; 
             }
@@ -1669,7 +1669,7 @@ namespace SyraTro.SyraTroScreen
             {
                CheckBoxICMDefects.Visibility = Visibility.Collapsed; 
             }
-            if (((ReelDataQuery)((App)Application.Current).DataServer).IsBarcodeDataAvailable())
+            if (((App)Application.Current).DataServer.IsBarcodeDataAvailable())
             {
                CheckBoxBarcodeDefects.Visibility = Visibility.Visible; 
             }
@@ -1677,7 +1677,7 @@ namespace SyraTro.SyraTroScreen
             {
                CheckBoxBarcodeDefects.Visibility = Visibility.Collapsed; 
             }
-            if (((ReelDataQuery)((App)Application.Current).DataServer).IsSpectralColorDataAvailable())
+            if (((App)Application.Current).DataServer.IsSpectralColorDataAvailable())
             {
                CheckBoxSpectralColorDefects.Visibility = Visibility.Visible; 
             }
@@ -1685,7 +1685,7 @@ namespace SyraTro.SyraTroScreen
             {
                CheckBoxSpectralColorDefects.Visibility = Visibility.Collapsed; 
             }
-            if (((ReelDataQuery)((App)Application.Current).DataServer).IsRLMDataAvailable())
+            if (((App)Application.Current).DataServer.IsRLMDataAvailable())
             {
                CheckBoxRLMDefects.Visibility = Visibility.Visible; 
             }
@@ -1695,13 +1695,13 @@ namespace SyraTro.SyraTroScreen
             }
             // The status controls and the format overview belong to TC data only. The overview
             // column also needs a reel reference image, otherwise its width is 0.
-            if (((ReelDataQuery) ((App) Application.Current).DataServer).IsTCDataAvailable())
+            if (((App) Application.Current).DataServer.IsTCDataAvailable())
             {
                ReelStatusCtrlTotal.Visibility = Visibility.Visible;
                LaneStatusCtrl.Visibility = Visibility.Visible;
                CheckBoxTCDefects.Visibility = Visibility.Visible;
 
-               if (((ReelDataQuery)((App)Application.Current).DataServer).IsReelReferenceImageAvailable())
+               if (((App)Application.Current).DataServer.IsReelReferenceImageAvailable())
                {
                   ColumnFormatOverview.Width = new GridLength(_columnFormatOverviewWidth);
                }

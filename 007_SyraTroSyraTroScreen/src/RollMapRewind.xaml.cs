@@ -561,7 +561,7 @@ namespace SyraTro.SyraTroScreen
                                 // The starting cut is inserted only in the reel offset branch. If
                                 // the insert fails, the exception below reports it as a placement
                                 // load failure and Init returns false.
-                                if (!((ReelDataQuery)((App)Application.Current).DataServer).InsertStartingCut(((App)Application.Current).PlaceControl.Configuration.ReelOffset))
+                                if (!((App)Application.Current).DataServer.InsertStartingCut(((App)Application.Current).PlaceControl.Configuration.ReelOffset))
                                     throw new Exception(DataQuery.Str_ErrorWhileInsertingStartingCut);
 
                                 this.RollMapCtrl.UpdateMacuFromProtocol();
@@ -1013,7 +1013,7 @@ namespace SyraTro.SyraTroScreen
                         {
                             foreach (DefectVisInfo d in defectInfos)
                             {
-                                BitmapImage bmp = ((ReelDataQuery)((App)Application.Current).DataServer).GetDefectBitmapPartVis(d.ImgSrc, d.PartDef);
+                                BitmapImage bmp = ((App)Application.Current).DataServer.GetDefectBitmapPartVis(d.ImgSrc, d.PartDef);
 
                                 // Each defect gets a 25 high rectangle. Its width uses Abs, so an
                                 // end that lies before the start still gives a positive width.

@@ -104,7 +104,7 @@ namespace SyraTro.HMI.UserManager
 
         private void ButtonDeleteUser_Click(object sender, RoutedEventArgs e)
         {
-            if (TouchMessageBox.Show((string)FindResource("UserDelete").ToString() + " " + MyUsers.ModifiedUser.Name, (string)FindResource("UserManagement").ToString(), System.Windows.MessageBoxButton.OKCancel, System.Windows.MessageBoxImage.Question, false, false, "").MessageBoxResult == System.Windows.MessageBoxResult.OK)
+            if (TouchMessageBox.Show(FindResource("UserDelete").ToString() + " " + MyUsers.ModifiedUser.Name, FindResource("UserManagement").ToString(), System.Windows.MessageBoxButton.OKCancel, System.Windows.MessageBoxImage.Question, false, false, "").MessageBoxResult == System.Windows.MessageBoxResult.OK)
             {
                 MyUsers.ModifiedUser.isModified = false;
                 MyUsers.ModifiedUser.SaveToArchiv("UserDeleted", MyUsers.ArchivName, _coding_on);
@@ -125,7 +125,7 @@ namespace SyraTro.HMI.UserManager
             {
                 if (!MyUsers.CheckNewUserOK())
                 {
-                    if (TouchMessageBox.Show((string)FindResource("UserNewUserDublicateConfirm").ToString(), (string)FindResource("UserManagement").ToString(), MessageBoxButton.OKCancel, MessageBoxImage.Question, false, false, "").MessageBoxResult == MessageBoxResult.OK)
+                    if (TouchMessageBox.Show(FindResource("UserNewUserDublicateConfirm").ToString(), FindResource("UserManagement").ToString(), MessageBoxButton.OKCancel, MessageBoxImage.Question, false, false, "").MessageBoxResult == MessageBoxResult.OK)
                         { MyUsers.DeleteUser(MyUsers.ModifiedUser); }
                     else
                         { return; }
@@ -157,13 +157,13 @@ namespace SyraTro.HMI.UserManager
                     #endif
                     break;
                 case 1:
-                    SyraTro.HMI.Utilities.TouchMessageBoxResult TMB01 = TouchMessageBox.Show((string)FindResource("UserIDMissing").ToString(), (string)FindResource("UserInvalidInput").ToString(), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, false, false, "");
+                    SyraTro.HMI.Utilities.TouchMessageBoxResult TMB01 = TouchMessageBox.Show(FindResource("UserIDMissing").ToString(), FindResource("UserInvalidInput").ToString(), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, false, false, "");
                     break;
                 case 2:
-                    SyraTro.HMI.Utilities.TouchMessageBoxResult TMB02 = TouchMessageBox.Show((string)FindResource("UserIDTaken").ToString(), (string)FindResource("UserInvalidInput").ToString(), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, false, false, "");
+                    SyraTro.HMI.Utilities.TouchMessageBoxResult TMB02 = TouchMessageBox.Show(FindResource("UserIDTaken").ToString(), FindResource("UserInvalidInput").ToString(), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, false, false, "");
                     break;
                 case 3:
-                    SyraTro.HMI.Utilities.TouchMessageBoxResult TMB03 = TouchMessageBox.Show((string)FindResource("UserPasswordMismatch").ToString(), (string)FindResource("UserInvalidInput").ToString(), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, false, false, "");
+                    SyraTro.HMI.Utilities.TouchMessageBoxResult TMB03 = TouchMessageBox.Show(FindResource("UserPasswordMismatch").ToString(), FindResource("UserInvalidInput").ToString(), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, false, false, "");
                     break;
                 default:
                     break;
