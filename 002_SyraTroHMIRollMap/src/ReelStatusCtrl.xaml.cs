@@ -103,8 +103,7 @@ namespace SyraTro.HMI.RollMap
                 
                 BarGraphCanvas.Children.Clear();
 
-                // Statistics are fetched once and cached until Clear; the cast assumes the data
-                // server is a ReelDataQuery.
+                // Statistics are fetched once and cached until Clear.
                 if (_reelStatistics == null)
                 {
                     _reelStatistics = _dataServer.GetReelStatistics();

@@ -188,12 +188,8 @@ namespace SyraTro.SyraTroScreen
                                                             {
                                                                 if(actMinMaxValues.ContainsKey(defClassName))
                                                                 {
-                                                                    // The cast expects every class in this dictionary to
-                                                                    // be an InspectionValueDefClass while in value mode.
-                                                                    // Any other type throws InvalidCastException, which
-                                                                    // the outer catch reports as a load error. The bool
-                                                                    // tells the helper whether the value orientation is
-                                                                    // positive.
+                                                                    // The bool tells the helper whether the value
+                                                                    // orientation is positive.
                                                                     double[] thresholds = FilterUtilities.GetTwoThresholdsFromDefectMinMaxValue(actMinMaxValues[defClassName],
                                                                         classDefs[defClassName].ValOrientation == InspectionValueDefClass.ValueOrientation.positive);
                                                                     if(thresholds != null)

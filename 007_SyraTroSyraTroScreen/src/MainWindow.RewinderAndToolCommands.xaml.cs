@@ -96,11 +96,9 @@ namespace SyraTro.SyraTroScreen
                                     if (minMaxDefValues.ContainsKey(key))
                                     {
                                         // Thresholds come from the defect min/max values. The flag
-                                        // is true only when the class orientation is VALMAX, so it
+                                        // is true only when the class orientation is positive, so it
                                         // tells the helper which end of the range counts as more
-                                        // severe. The cast assumes every class here is an
-                                        // InspectionValueDefClass, and any other class type throws
-                                        // an InvalidCastException.
+                                        // severe.
                                         double[] actDefect = FilterUtilities.GetTwoThresholdsFromDefectMinMaxValue(minMaxDefValues[key], (inspClasses[key].ValOrientation == InspectionValueDefClass.ValueOrientation.positive ? true : false));
                                         if (actDefect != null)
                                         {
