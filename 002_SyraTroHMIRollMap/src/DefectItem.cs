@@ -352,7 +352,6 @@ namespace SyraTro.HMI.RollMap
                                 (_displayManagment.TCDataToShow == DisplayManagement.TCDataIsShownStatus.OnlyDefectDataIsShown))) ? true : false;
 
                 int distFromLeftBorderToFirstScale = _displayManagment.DistLeftFirstScale;
-                int distFromRightBorderToLastScale = _displayManagment.RollmapWidth - _displayManagment.DistRightLastScale;
                 // Any operation mode other than OverView and ZoomIn leaves both X values at 0, and
                 // the rectangle then has zero width unless the minimum width below widens it.
                 if (_displayManagment.OperationMode == OperationModeStatus.OverView)
@@ -480,7 +479,6 @@ namespace SyraTro.HMI.RollMap
                 }
 
                 int distFromLeftBorderToFirstScale = _displayManagment.DistLeftFirstScale;
-                int distFromRightBorderToLastScale = _displayManagment.RollmapWidth - _displayManagment.DistRightLastScale;
                 if (_displayManagment.OperationMode == OperationModeStatus.OverView)
                 {
                     iPosRectX = (int)(System.Math.Min(SisMeasureData.AbsStartPosition, SisMeasureData.AbsEndPosition) / _displayManagment.ImageScaleX) + distFromLeftBorderToFirstScale;
@@ -584,7 +582,6 @@ namespace SyraTro.HMI.RollMap
                 }
 
                 int distFromLeftBorderToFirstScale = _displayManagment.DistLeftFirstScale;
-                int distFromRightBorderToLastScale = _displayManagment.RollmapWidth - _displayManagment.DistRightLastScale;
                 if (_displayManagment.OperationMode == OperationModeStatus.OverView)
                 {
                     iPosRectX = (int)(System.Math.Min(IcmMeasureData.AbsStartPosition, IcmMeasureData.AbsEndPosition) / _displayManagment.ImageScaleX) + distFromLeftBorderToFirstScale;
@@ -681,7 +678,6 @@ namespace SyraTro.HMI.RollMap
                 }
 
                 int distFromLeftBorderToFirstScale = _displayManagment.DistLeftFirstScale;
-                int distFromRightBorderToLastScale = _displayManagment.RollmapWidth - _displayManagment.DistRightLastScale;
                 if (_displayManagment.OperationMode == OperationModeStatus.OverView)
                 {
                     iPosRectX = (int)(System.Math.Min(BarcodeMeasureData.AbsStartPosition, BarcodeMeasureData.AbsEndPosition) / _displayManagment.ImageScaleX) + distFromLeftBorderToFirstScale;
@@ -778,7 +774,6 @@ namespace SyraTro.HMI.RollMap
                 }
 
                 int distFromLeftBorderToFirstScale = _displayManagment.DistLeftFirstScale;
-                int distFromRightBorderToLastScale = _displayManagment.RollmapWidth - _displayManagment.DistRightLastScale;
                 if (_displayManagment.OperationMode == OperationModeStatus.OverView)
                 {
                     iPosRectX = (int)(System.Math.Min(SpectralColorMeasureData.AbsStartPosition, SpectralColorMeasureData.AbsEndPosition) / _displayManagment.ImageScaleX) + distFromLeftBorderToFirstScale;
@@ -875,7 +870,6 @@ namespace SyraTro.HMI.RollMap
                 }
 
                 int distFromLeftBorderToFirstScale = _displayManagment.DistLeftFirstScale;
-                int distFromRightBorderToLastScale = _displayManagment.RollmapWidth - _displayManagment.DistRightLastScale;
                 if (_displayManagment.OperationMode == OperationModeStatus.OverView)
                 {
                     iPosRectX = (int)(System.Math.Min(RlmMeasureData.AbsStartPosition, RlmMeasureData.AbsEndPosition) / _displayManagment.ImageScaleX) + distFromLeftBorderToFirstScale;

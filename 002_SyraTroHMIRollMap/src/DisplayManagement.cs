@@ -979,7 +979,7 @@ namespace SyraTro.HMI.RollMap
                     }
                 }
 
-                bool bla = SelectNextDefect();
+                SelectNextDefect();
 
                 return result;
             }
@@ -2920,8 +2920,6 @@ namespace SyraTro.HMI.RollMap
                         // each syncMarker has a unique position (MetricPos)
                         for (int i = 0; i < AllMarkers.Count; i++)
                         {
-                            // get a Syncmarker from Hashtable 'AllMarkers'
-                            SyncMarkerData item = AllMarkers[i];
 
 
                             // get the marker from 'item'

@@ -245,7 +245,7 @@ namespace SyraTro.HMI.RollMap
                     rect2.Height = rect.Height * _resY;
                     rect2.Clip = new RectangleGeometry(rect1);
                     rect2.MouseLeftButtonDown += MaskRect_MouseLeftButtonDown;
-                    int childNumber = MaskCanvas.Children.Add(rect2);
+                    MaskCanvas.Children.Add(rect2);
                     Canvas.SetTop(rect2, rectX + _top);
                     Canvas.SetLeft(rect2, rect.Left * _resX + _left);
                 }
@@ -260,7 +260,7 @@ namespace SyraTro.HMI.RollMap
                     rect2.Height = rect.Height * _resY;
                     rect2.Clip = new RectangleGeometry(rect1);
                     rect2.MouseLeftButtonDown += MaskRect_MouseLeftButtonDown;
-                    int childNumber = MaskCanvas.Children.Add(rect2);
+                    MaskCanvas.Children.Add(rect2);
                     Canvas.SetTop(rect2, rectX + _top);
                     Canvas.SetLeft(rect2, rect.Left * _resX + _left);
                 }
@@ -278,7 +278,7 @@ namespace SyraTro.HMI.RollMap
             // rotation it covers the button area.
             label.Width = buttonRect.Height;
             label.Height = buttonRect.Width;
-            int childNumber = MaskCanvas.Children.Add(label);
+            MaskCanvas.Children.Add(label);
             Canvas.SetTop(label, buttonRect.Top);
             Canvas.SetLeft(label, (buttonRect.Width));
             // Rotation is about the label's top-left corner; the label swings left of its anchor,
@@ -295,7 +295,7 @@ namespace SyraTro.HMI.RollMap
             rect2.Width = buttonRect.Width;
             rect2.Height = buttonRect.Height;
             rect2.MouseLeftButtonDown += MaskRect_MouseLeftButtonDown;
-            int childNumber2 = MaskCanvas.Children.Add(rect2);
+            MaskCanvas.Children.Add(rect2);
             Canvas.SetTop(rect2, buttonRect.Top);
             Canvas.SetLeft(rect2, buttonRect.Left);
         }

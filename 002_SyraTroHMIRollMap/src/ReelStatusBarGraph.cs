@@ -121,7 +121,7 @@ namespace SyraTro.HMI.RollMap
                             splittedLenData = item.GetDividerLengthData(UnitDividers.GetDefaultUnitDivider());
                         }
 
-                        bool added = data.Add(splittedLenData);
+                        data.Add(splittedLenData);
                     }
                     // Scale the total into the height left below the CompleteLabel. With height
                     // 400, label 20 and offset 2, a total of 1890 gives 378 / 1890 = 0.2 px per
@@ -182,7 +182,7 @@ namespace SyraTro.HMI.RollMap
                     }
                 }
             }
-            int index = _BarGraphCanvas.Children.Add(_InactiveGraph);
+            _BarGraphCanvas.Children.Add(_InactiveGraph);
             // Segment tops are kept so UpdateLabels can place labels next to them.
             _InactiveGraphTop = current_vertical;
             Canvas.SetTop(_InactiveGraph, current_vertical);
@@ -204,7 +204,7 @@ namespace SyraTro.HMI.RollMap
                     }
                 }
             }
-            index = _BarGraphCanvas.Children.Add(_InactiveMacuGraph);
+            _BarGraphCanvas.Children.Add(_InactiveMacuGraph);
             _InactiveMacuGraphTop = current_vertical;
             Canvas.SetTop(_InactiveMacuGraph, _InactiveMacuGraphTop);
             Canvas.SetLeft(_InactiveMacuGraph, current_horizontal);
@@ -223,7 +223,7 @@ namespace SyraTro.HMI.RollMap
                     }
                 }
             }
-            index = _BarGraphCanvas.Children.Add(_DefectBarGraph);
+            _BarGraphCanvas.Children.Add(_DefectBarGraph);
             _DefectBarGraphTop = current_vertical;
             Canvas.SetTop(_DefectBarGraph, current_vertical);
             Canvas.SetLeft(_DefectBarGraph, current_horizontal);
@@ -236,7 +236,7 @@ namespace SyraTro.HMI.RollMap
             _GoodBarGraph.Width = graph_horizontal;
             // The good segment is last and gets no 1 px minimum.
             _GoodBarGraph.Height = Math.Round(_GoodLength * linesFactor);
-            index = _BarGraphCanvas.Children.Add(_GoodBarGraph);
+            _BarGraphCanvas.Children.Add(_GoodBarGraph);
             _GoodBarGraphTop = current_vertical;
             Canvas.SetTop(_GoodBarGraph, current_vertical);
             Canvas.SetLeft(_GoodBarGraph, current_horizontal);

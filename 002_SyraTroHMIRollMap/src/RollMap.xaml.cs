@@ -78,8 +78,8 @@ public partial class RollMapCtrl : UserControl, IComponentConnector
                             _displayManagement.CurrentSyncPos;
                 }
 
-                var defectUnselected = _displayManagement.UnselectAllDefectsAndMacu();
-                var syncMarkerUnselected = _displayManagement.UnselectAllSyncMarkers();
+                _displayManagement.UnselectAllDefectsAndMacu();
+                _displayManagement.UnselectAllSyncMarkers();
                 ClearRollmap();
                 UpdateRollmap(UpdateElementSelect.All);
             }

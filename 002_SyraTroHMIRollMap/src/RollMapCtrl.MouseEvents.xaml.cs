@@ -256,8 +256,8 @@ namespace SyraTro.HMI.RollMap
 
             // All selections are cleared and redrawn first, so only the new red highlight remains
             // afterwards.
-            bool resUnselect = _displayManagement.UnselectAllDefectsAndMacu();
-            bool resUnselectItem = _displayManagement.UnselectAllSyncMarkers();
+            _displayManagement.UnselectAllDefectsAndMacu();
+            _displayManagement.UnselectAllSyncMarkers();
             UpdateView(true, true);
 
             //create the red rectangle
@@ -291,8 +291,8 @@ namespace SyraTro.HMI.RollMap
                 // check below is then false, the same click can start a new area.
                 if (_displayManagement.GetMacuSelected())
                 {
-                    bool resUnselect = _displayManagement.UnselectAllDefectsAndMacu();
-                    bool resUnselectItem = _displayManagement.UnselectAllSyncMarkers();
+                    _displayManagement.UnselectAllDefectsAndMacu();
+                    _displayManagement.UnselectAllSyncMarkers();
                     UpdateView(true, true);
                 }
 

@@ -140,7 +140,6 @@ namespace SyraTro.HMI.RollMap
                         // Only the image section's rectangle text is shown.
                         if (marker.SyncMarkerData.ImageInfo != null)
                         {
-                            System.Windows.Rect temprect = marker.SyncMarkerData.ImageInfo.Section_LeftUpperOrigin();
                             
                             CreateMarkerInfoGridRow(GridSyncInfo,
                                 new[] {FindResource(Localization.Strings.STR_MARKER_IMAGEINFO).ToString(), marker.SyncMarkerData.ImageInfo.Section_LeftUpperOrigin().ToString()}, 20,
@@ -178,7 +177,7 @@ namespace SyraTro.HMI.RollMap
                 Grid.SetRow(tempArea, grid.RowDefinitions.Count - 1);
                 Grid.SetColumn(tempArea, 0);
                 Grid.SetColumnSpan(tempArea, 2);
-                int res = grid.Children.Add(tempArea);
+                grid.Children.Add(tempArea);
             }
             else if (textArray.Length == 2)
             {
@@ -193,7 +192,7 @@ namespace SyraTro.HMI.RollMap
 
                 Grid.SetRow(tempArea, grid.RowDefinitions.Count - 1);
                 Grid.SetColumn(tempArea, 0);
-                int res = grid.Children.Add(tempArea);
+                grid.Children.Add(tempArea);
 
 
                 var tempArea2 = new Label();
@@ -207,7 +206,7 @@ namespace SyraTro.HMI.RollMap
 
                 Grid.SetRow(tempArea2, grid.RowDefinitions.Count - 1);
                 Grid.SetColumn(tempArea2, 1);
-                int res2 = grid.Children.Add(tempArea2);
+                grid.Children.Add(tempArea2);
             }
         }
         #endregion
@@ -301,7 +300,7 @@ namespace SyraTro.HMI.RollMap
                     // removed first.
                     if (_displayManagement.MaculatureItemList.ContainsKey(SpecialAreaTabColumns.VSTR_MACUTMP))
                     {
-                        var bo = _displayManagement.MaculatureItemList.Remove(SpecialAreaTabColumns.VSTR_MACUTMP);
+                        _displayManagement.MaculatureItemList.Remove(SpecialAreaTabColumns.VSTR_MACUTMP);
                     }
                     // Any earlier temporary section was removed just above, so this Add cannot
                     // throw on a duplicate key. The section starts at the current sync position
@@ -322,7 +321,7 @@ namespace SyraTro.HMI.RollMap
                         // Dropping the temporary entry and then rereading from the database leaves
                         // the list holding only stored sections; a section kept by the cut comes
                         // back from the database, not from this entry.
-                        var bo = _displayManagement.MaculatureItemList.Remove(SpecialAreaTabColumns.VSTR_MACUTMP);
+                        _displayManagement.MaculatureItemList.Remove(SpecialAreaTabColumns.VSTR_MACUTMP);
                         _displayManagement.ReadMaculatureFromDB();
                     }
                     
@@ -355,8 +354,8 @@ namespace SyraTro.HMI.RollMap
         {
             if (_displayManagement != null)
             {
-                bool res = _displayManagement.SelectDefectByLevel(level);
-                bool statusres = _displayManagement.SetSelectedDefectsStatus(status);
+                _displayManagement.SelectDefectByLevel(level);
+                _displayManagement.SetSelectedDefectsStatus(status);
                 UpdateView(true, false);
             }
         }
@@ -432,7 +431,7 @@ namespace SyraTro.HMI.RollMap
         {
             if (_displayManagement != null)
             {
-                var tempSucc = _displayManagement.SelectNextDefect();
+                _displayManagement.SelectNextDefect();
                 _displayManagement.ScrollDefectToCenter();
 
                 // ScrollDefectToCenter has to run first because it sets ZoomXStartPos, which is
@@ -451,7 +450,7 @@ namespace SyraTro.HMI.RollMap
         {
             if (_displayManagement != null)
             {
-                var tempSucc = _displayManagement.SelectPreviousDefect();
+                _displayManagement.SelectPreviousDefect();
                 _displayManagement.ScrollDefectToCenter();
 
                 ScrollViewRollmap.ScrollToHorizontalOffset(_displayManagement.ZoomXStartPos / _displayManagement.ImageScaleX);
@@ -487,7 +486,7 @@ namespace SyraTro.HMI.RollMap
         {
             if (_displayManagement != null)
             {
-                var statusres = _displayManagement.SwitchSelectedDefectsStatus();
+                _displayManagement.SwitchSelectedDefectsStatus();
                 UpdateView(true, false);
             }
         }
@@ -511,7 +510,7 @@ namespace SyraTro.HMI.RollMap
                         // are still notified and the view is still redrawn.
                         if (area != null)
                         {
-                            bool tempres = _dataserver.DeleteMacuArea(area.MacuId);
+                            _dataserver.DeleteMacuArea(area.MacuId);
                             _displayManagement.ReadMaculatureFromDB();
                         }
 

@@ -38,10 +38,10 @@ namespace SyraTro.HMI.RollMap
                 _isNewMacuOp = true;
                 // The earlier selection of defects, maculature and sync markers is cleared first,
                 // so that only this maculature item is selected afterwards.
-                var result = _displayManagement.UnselectAllDefectsAndMacu();
-                var resultSync = _displayManagement.UnselectAllSyncMarkers();
+                _displayManagement.UnselectAllDefectsAndMacu();
+                _displayManagement.UnselectAllSyncMarkers();
 
-                var macuSelectSuccess = _displayManagement.SelectMacuByItemId(item.MacuId);
+                _displayManagement.SelectMacuByItemId(item.MacuId);
 
                 // The view is redrawn before the selection event is raised, so listeners see the
                 // new selection already drawn.
@@ -141,10 +141,10 @@ namespace SyraTro.HMI.RollMap
                     ShowSyncMarkerPopup(syncItem);
 
                     // Deselect all defects
-                    var resultDefects = _displayManagement.UnselectAllDefectsAndMacu();
+                    _displayManagement.UnselectAllDefectsAndMacu();
 
                     // Deselect all Syncmarkers
-                    var resultSync = _displayManagement.UnselectAllSyncMarkers();
+                    _displayManagement.UnselectAllSyncMarkers();
                     
                     // Save the sync marker Id into list
                     if (this.OperationMode == OperationMode.EvaluationReel)
@@ -169,8 +169,8 @@ namespace SyraTro.HMI.RollMap
 
         private void ButtonSyncMarkLeft_Click(object sender, RoutedEventArgs e)
         {
-            var resultDefects = _displayManagement.UnselectAllDefectsAndMacu();
-            var resultSync = _displayManagement.UnselectAllSyncMarkers();
+            _displayManagement.UnselectAllDefectsAndMacu();
+            _displayManagement.UnselectAllSyncMarkers();
 
             // After stepping to the previous marker, the first visible marker is taken as the
             // selected one.
@@ -199,8 +199,8 @@ namespace SyraTro.HMI.RollMap
 
         private void ButtonSyncMarkRight_Click(object sender, RoutedEventArgs e)
         {
-            var resultDefects = _displayManagement.UnselectAllDefectsAndMacu();
-            var resultSync = _displayManagement.UnselectAllSyncMarkers();
+            _displayManagement.UnselectAllDefectsAndMacu();
+            _displayManagement.UnselectAllSyncMarkers();
 
             _displayManagement.ShowSyncMarkerByNext();
 
@@ -253,7 +253,7 @@ namespace SyraTro.HMI.RollMap
                 _lanesVisual.CreateLanesDrawingVisual();
                 
                 // Add the new Lane visual
-                var result = CanvasRollmapDraw.Children.Add(_lanesVisual);
+                CanvasRollmapDraw.Children.Add(_lanesVisual);
 
                 UpdateLanesCheckbox();
 
@@ -281,7 +281,7 @@ namespace SyraTro.HMI.RollMap
                     _placeAreasVisual.CreatePlaceAreaDrawingVisual();
                     // Place areas are added before the defect visual, so defects are drawn on top
                     // of them.
-                    var resultPlacearea = CanvasRollmapDraw.Children.Add(_placeAreasVisual);
+                    CanvasRollmapDraw.Children.Add(_placeAreasVisual);
                 }
 
                 // Remove defect visual from canvas and create an new one
@@ -290,7 +290,7 @@ namespace SyraTro.HMI.RollMap
                     CanvasRollmapDraw.Children.Remove(_defectsVisual);
                 }
                 _defectsVisual.CreateDefectsDrawingVisual();
-                var resultDefect = CanvasRollmapDraw.Children.Add(_defectsVisual);
+                CanvasRollmapDraw.Children.Add(_defectsVisual);
             }
 
             if (elementsToUpdate.HasFlag(UpdateElementSelect.All) || elementsToUpdate.HasFlag(UpdateElementSelect.Status))
@@ -310,7 +310,7 @@ namespace SyraTro.HMI.RollMap
                     CanvasRollmapDraw.Children.Remove(_selectedVisual);
                 }
                 _selectedVisual.CreateSelectedDrawingVisual();
-                var result = CanvasRollmapDraw.Children.Add(_selectedVisual);
+                CanvasRollmapDraw.Children.Add(_selectedVisual);
 
                 // CanvasStatus is cleared here before UpdateStatusInfo. The Status branch above
                 // calls UpdateStatusInfo without clearing it.
@@ -328,13 +328,13 @@ namespace SyraTro.HMI.RollMap
                     CanvasRollmapDraw.Children.Remove(_macuVisual);
                 }
                 _macuVisual.CreateMacuDrawingVisual();
-                var resultMacu = CanvasRollmapDraw.Children.Add(_macuVisual);
+                CanvasRollmapDraw.Children.Add(_macuVisual);
 
                 // The maculature canvas is cleared before the slider visual is added, so only one
                 // slider visual is ever present there.
                 CanvasMaculature.Children.Clear();
                 _macuSliderVisual.CreateMacuSliderDrawingVisual();
-                var resultMacuSlider = CanvasMaculature.Children.Add(_macuSliderVisual);
+                CanvasMaculature.Children.Add(_macuSliderVisual);
             }
 
             if (elementsToUpdate.HasFlag(UpdateElementSelect.All) || elementsToUpdate.HasFlag(UpdateElementSelect.RewinderLine))
@@ -350,7 +350,7 @@ namespace SyraTro.HMI.RollMap
                         CanvasRollmapDraw.Children.Remove(_rewinderLinesVisual);
                     }
                     _rewinderLinesVisual.CreateRewinderLineDrawingVisual();
-                    var result = CanvasRollmapDraw.Children.Add(_rewinderLinesVisual);
+                    CanvasRollmapDraw.Children.Add(_rewinderLinesVisual);
                 }
             }
 
@@ -369,7 +369,7 @@ namespace SyraTro.HMI.RollMap
 
             // Marker selection is cleared and all markers are made visible again before the view
             // is redrawn.
-            var result = _displayManagement.UnselectAllSyncMarkers();
+            _displayManagement.UnselectAllSyncMarkers();
 
             _displayManagement.SetSyncMarkerVisibility(true);
 
@@ -435,7 +435,7 @@ namespace SyraTro.HMI.RollMap
                             line.X2 = _displayManagement.DistLeftFirstScale + (int)(i * scaleDistLines);
                             line.Y1 = MainParameterNr.Default.Scale.Y1ScaleLines;
                             line.Y2 = CanvasScale.ActualHeight * MainParameterNr.Default.Scale.Y2ScaleLines;
-                            var resultAdd = CanvasScale.Children.Add(line);
+                            CanvasScale.Children.Add(line);
                         }
                         catch
                         {
@@ -535,7 +535,7 @@ namespace SyraTro.HMI.RollMap
                                                 checkLane.Unchecked += checkLane_Unchecked;
                                                 checkLane.Content = "";
 
-                                                var indexCheckbox = CanvasLaneCheck.Children.Add(checkLane);
+                                                CanvasLaneCheck.Children.Add(checkLane);
                                                 // The checkbox is placed at (Top + Bottom) /
                                                 // DistanceLane minus height / HeightCalcValue.
                                                 // Example: with both divisors 2, a lane from 100 to
@@ -577,7 +577,7 @@ namespace SyraTro.HMI.RollMap
                                         VerticalContentAlignment = System.Windows.VerticalAlignment.Top
                                     };
 
-                                    var indexLabel = CanvasLaneCheck.Children.Add(label);
+                                    CanvasLaneCheck.Children.Add(label);
                                     Canvas.SetTop(label, (item.DisplayCoords.Top + item.DisplayCoords.Bottom) / MainParameterNr.Default.LanesUi.DistanceLane - label.Height / MainParameterNr.Default.LanesUi.HeightCalcValue);
                                     Canvas.SetLeft(label, MainParameterNr.Default.LanesUi.SetLeft);
                                 }

@@ -390,7 +390,6 @@ namespace SyraTro.HMI.RollMap
                         // Image data if available
                         if (marker.SyncMarkerData.ImageInfo != null)
                         {
-                            Rect tmpRect = marker.SyncMarkerData.ImageInfo.Section_LeftUpperOrigin();
                             CreateMarkerInfoGridRow(grid, new string[] { "SecLef_UppOri", marker.SyncMarkerData.ImageInfo.Section_LeftUpperOrigin().ToString() }, 8, HorizontalAlignment.Center, colorBlack, 0.8);
                         }
                     }

@@ -58,7 +58,7 @@ namespace SyraTro.HMI.RollMap
                               InspectionRectangle.Width = _displayManagement.ReelLengthStatusItem.DisplayCoords.Width;
                               InspectionRectangle.Height = _displayManagement.ReelLengthStatusItem.DisplayCoords.Height;
                               InspectionRectangle.Tag = _displayManagement.ReelLengthStatusItem;
-                              int indexAdded = CanvasStatus.Children.Add(InspectionRectangle);
+                              CanvasStatus.Children.Add(InspectionRectangle);
                               Canvas.SetTop(InspectionRectangle, _displayManagement.ReelLengthStatusItem.DisplayCoords.Top);
                               Canvas.SetLeft(InspectionRectangle, _displayManagement.ReelLengthStatusItem.DisplayCoords.Left);
                        }
@@ -113,7 +113,7 @@ namespace SyraTro.HMI.RollMap
                                             // Tag holds the StatusItem so handlers can get back to
                                             // the data behind the clicked shape.
                                             AreaOfInspectionRectangle.Tag = tmpStatusItem;
-                                            int indexAdded = CanvasStatus.Children.Add(AreaOfInspectionRectangle);
+                                            CanvasStatus.Children.Add(AreaOfInspectionRectangle);
                                             Canvas.SetTop(AreaOfInspectionRectangle, tmpStatusItem.DisplayCoords.Top);
                                             Canvas.SetLeft(AreaOfInspectionRectangle, tmpStatusItem.DisplayCoords.Left);
                                             // Skips the ellipse check below, so a drawn mainView
@@ -179,7 +179,7 @@ namespace SyraTro.HMI.RollMap
                                     InspectionEllipse.Width = tmpStatusItem.DisplayCoords.Width;
                                     InspectionEllipse.Height = tmpStatusItem.DisplayCoords.Height;
                                     InspectionEllipse.Tag = tmpStatusItem;
-                                    int indexAdded = CanvasStatus.Children.Add(InspectionEllipse);
+                                    CanvasStatus.Children.Add(InspectionEllipse);
                                     Canvas.SetTop(InspectionEllipse, tmpStatusItem.DisplayCoords.Top);
                                     Canvas.SetLeft(InspectionEllipse, tmpStatusItem.DisplayCoords.Left);
                                 }
@@ -230,7 +230,7 @@ namespace SyraTro.HMI.RollMap
 
                                                 // Mask flags get no mouse handlers and cannot be
                                                 // selected.
-                                                int indexFlagAdded = CanvasStatus.Children.Add(Flag);
+                                                CanvasStatus.Children.Add(Flag);
                                              }
                                     }
                                  }
@@ -259,7 +259,7 @@ namespace SyraTro.HMI.RollMap
                                         square1.Height = 10;
                                         square1.Fill = Brushes.Black;
 
-                                        int indexSquareAdded = CanvasStatus.Children.Add(square1);
+                                        CanvasStatus.Children.Add(square1);
                                         Canvas.SetTop(square1, tmpSyncMarkerItem.DisplayCoords.Top);
                                         Canvas.SetLeft(square1, tmpSyncMarkerItem.DisplayCoords.Left - 10);
 
@@ -271,7 +271,7 @@ namespace SyraTro.HMI.RollMap
                                         square2.Height = 10;
                                         square2.Fill = Brushes.Black;
 
-                                        int indexSquareAdded2 = CanvasStatus.Children.Add(square2);
+                                        CanvasStatus.Children.Add(square2);
                                         Canvas.SetTop(square2, tmpSyncMarkerItem.DisplayCoords.Bottom);
                                         Canvas.SetLeft(square2, tmpSyncMarkerItem.DisplayCoords.Left - 10);
 
@@ -287,7 +287,7 @@ namespace SyraTro.HMI.RollMap
                                         myLine.X2 = tmpSyncMarkerItem.DisplayCoords.Left;
                                         myLine.Y2 = tmpSyncMarkerItem.DisplayCoords.Bottom;
 
-                                        int indexLineAdded = CanvasStatus.Children.Add(myLine);
+                                        CanvasStatus.Children.Add(myLine);
 
                                         // Triangle/Flag
                                         Polygon Flag = new Polygon();
@@ -321,7 +321,7 @@ namespace SyraTro.HMI.RollMap
 
                                         Flag.Margin = new Thickness(10, 10, 10, 10);
 
-                                        int indexFlagAdded = CanvasStatus.Children.Add(Flag);
+                                        CanvasStatus.Children.Add(Flag);
 
                                         // SelectedSyncMarkerList holds marker IDs. A selected
                                         // marker gets a blue outline that is added after its flag,
@@ -357,7 +357,7 @@ namespace SyraTro.HMI.RollMap
 
                                             SelectedSyncMarkerBorderLine.Margin = new Thickness(0, 0, 0, 0);
 
-                                            int indexBorderRectangleAdded = CanvasStatus.Children.Add(SelectedSyncMarkerBorderLine);
+                                            CanvasStatus.Children.Add(SelectedSyncMarkerBorderLine);
                                         }
                                     }
                                 }
@@ -407,7 +407,7 @@ namespace SyraTro.HMI.RollMap
             Canvas.SetLeft(myTextBlock, x);
             Canvas.SetTop(myTextBlock, y);
 
-            int indexAdded = canvasObj.Children.Add(myTextBlock);
+            canvasObj.Children.Add(myTextBlock);
 
         }
 

@@ -313,7 +313,7 @@ public partial class RollMapCtrl : UserControl
         // UnselectNonDisplayedDefects is not used here.
         _displayManagement.UpdateDefectsDisplayCoords();
 
-        bool isSelectedAfterFilter = _displayManagement.UnselectNonDisplayedDefects();
+        _displayManagement.UnselectNonDisplayedDefects();
         CreateSelectedEvent();
       }
     }
@@ -329,7 +329,7 @@ public partial class RollMapCtrl : UserControl
         _displayManagement.SporadicSISDataToShow = value;
         _displayManagement.UpdateDefectsDisplayCoords();
 
-        bool isSelectedAfterFilter = _displayManagement.UnselectNonDisplayedDefects();
+        _displayManagement.UnselectNonDisplayedDefects();
         CreateSelectedEvent();
       }
     }
@@ -345,7 +345,7 @@ public partial class RollMapCtrl : UserControl
         _displayManagement.SporadicICMDataToShow = value;
         _displayManagement.UpdateDefectsDisplayCoords();
 
-        bool isSelectedAfterFilter = _displayManagement.UnselectNonDisplayedDefects();
+        _displayManagement.UnselectNonDisplayedDefects();
         CreateSelectedEvent();
       }
     }
@@ -361,7 +361,7 @@ public partial class RollMapCtrl : UserControl
         _displayManagement.SporadicBarcodeDataToShow = value;
         _displayManagement.UpdateDefectsDisplayCoords();
 
-        bool isSelectedAfterFilter = _displayManagement.UnselectNonDisplayedDefects();
+        _displayManagement.UnselectNonDisplayedDefects();
         CreateSelectedEvent();
       }
     }
@@ -394,7 +394,7 @@ public partial class RollMapCtrl : UserControl
         _displayManagement.SporadicRLMDataToShow = value;
         _displayManagement.UpdateDefectsDisplayCoords();
 
-        bool isSelectedAfterFilter = _displayManagement.UnselectNonDisplayedDefects();
+        _displayManagement.UnselectNonDisplayedDefects();
         CreateSelectedEvent();
       }
     }

@@ -55,8 +55,8 @@ namespace SyraTro.HMI.RollMap
                         this._displayManagement.LaneItemList[cb.Name].LaneDefData.Status = SyraTro.Reel.UseAreaStatusData.LStatus.Active;
                         // Selections and sync markers are cleared because switching a lane on or
                         // off changes which defects are shown.
-                        bool resultA = this._displayManagement.UnselectAllDefectsAndMacu();
-                        bool resultB = this._displayManagement.UnselectAllSyncMarkers();
+                        this._displayManagement.UnselectAllDefectsAndMacu();
+                        this._displayManagement.UnselectAllSyncMarkers();
                         UpdateView(true, true);
                     }
                 }
@@ -80,8 +80,8 @@ namespace SyraTro.HMI.RollMap
                     {
                         this._dataserver.SetLaneStatus(cb.Name, SyraTro.Reel.UseAreaStatusData.LStatus.Deactiv);
                         this._displayManagement.LaneItemList[cb.Name].LaneDefData.Status = SyraTro.Reel.UseAreaStatusData.LStatus.Deactiv;
-                        bool resultA = this._displayManagement.UnselectAllDefectsAndMacu();
-                        bool resultB = this._displayManagement.UnselectAllSyncMarkers();
+                        this._displayManagement.UnselectAllDefectsAndMacu();
+                        this._displayManagement.UnselectAllSyncMarkers();
                         UpdateView(true, true);
                     }
                 }
@@ -164,14 +164,14 @@ namespace SyraTro.HMI.RollMap
                     }
                     else if (e.Key == Key.Delete && _isEditAllowed && _displayManagement.GetSelectedMacuCount() == 0)
                     {
-                       bool result = this._displayManagement.SwitchSelectedDefectsStatus();
+                       this._displayManagement.SwitchSelectedDefectsStatus();
                         // Passing false here makes the finally block call UpdateView(false, true),
                         // so the full redraw is skipped after a status switch.
                         viewUpdate = false;
                     }
                     else if (e.Key == Key.Right)
                     {
-                        bool result = this._displayManagement.SelectNextDefect();
+                        this._displayManagement.SelectNextDefect();
                      
                             // The step to the next defect is taken first, because
                             // ScrollDefectToCenter computes ZoomXStartPos from the new selection.
@@ -183,7 +183,7 @@ namespace SyraTro.HMI.RollMap
                     }
                     else if (e.Key == Key.Left)
                     {
-                        bool result = this._displayManagement.SelectPreviousDefect();
+                        this._displayManagement.SelectPreviousDefect();
                         this._displayManagement.ScrollDefectToCenter();
                         this.ScrollViewRollmap.ScrollToHorizontalOffset(this._displayManagement.ZoomXStartPos / this._displayManagement.ImageScaleX);
                     }
@@ -197,14 +197,14 @@ namespace SyraTro.HMI.RollMap
                     }
                     else if ((e.Key == Key.NumPad1 || e.Key == Key.NumPad3 || e.Key == Key.NumPad7) && _isEditAllowed)
                     {
-                        bool result = this._displayManagement.SwitchStatusAndSelectNextDefect(DefectStatusType.OpeDeleted);
+                        this._displayManagement.SwitchStatusAndSelectNextDefect(DefectStatusType.OpeDeleted);
                         this._displayManagement.ScrollDefectToCenter();
                         this.ScrollViewRollmap.ScrollToHorizontalOffset(this._displayManagement.ZoomXStartPos / this._displayManagement.ImageScaleX);
                         viewUpdate = false;
                     }
                     else if ((e.Key == Key.NumPad2 || e.Key == Key.NumPad4 || e.Key == Key.NumPad8) && _isEditAllowed)
                     {
-                        bool result = this._displayManagement.SwitchStatusAndSelectNextDefect(DefectStatusType.OpeReinsp);
+                        this._displayManagement.SwitchStatusAndSelectNextDefect(DefectStatusType.OpeReinsp);
                         this._displayManagement.ScrollDefectToCenter();
                         this.ScrollViewRollmap.ScrollToHorizontalOffset(this._displayManagement.ZoomXStartPos / this._displayManagement.ImageScaleX);
                         viewUpdate = false;
@@ -215,13 +215,13 @@ namespace SyraTro.HMI.RollMap
                         // case it unselects everything.
                         if (this._displayManagement.CheckAllSelected() == false)
                         {
-                            bool resultA = this._displayManagement.SelectAllDefects();
+                            this._displayManagement.SelectAllDefects();
                         }
                         else
                         {
-                            bool resultA = this._displayManagement.UnselectAllDefectsAndMacu();
+                            this._displayManagement.UnselectAllDefectsAndMacu();
                         }
-                        bool resultB = this._displayManagement.UnselectAllSyncMarkers();
+                        this._displayManagement.UnselectAllSyncMarkers();
                     }
                     else if (e.Key == Key.NumPad5)
                     {
@@ -244,7 +244,7 @@ namespace SyraTro.HMI.RollMap
                     {
                         foreach (string macuID in _displayManagement.SelectedMacuList)
                         {
-                            bool result = _dataserver.DeleteMacuArea(macuID);
+                            _dataserver.DeleteMacuArea(macuID);
                         }
                         _displayManagement.DeleteSelectedMacu();
                         _displayManagement.ReadMaculatureFromDB();
@@ -302,15 +302,15 @@ namespace SyraTro.HMI.RollMap
                 // any click in another mode, replaces the selection.
                 if (_keyStrgIsPressed == false || this._displayManagement.OperationMode != OperationMode.InspectionMode)
                 {
-                    bool resultA = this._displayManagement.UnselectAllDefectsAndMacu();
+                    this._displayManagement.UnselectAllDefectsAndMacu();
                 }
                 // Sync markers are cleared on every defect click, even when adding to the
                 // selection.
-                bool resultB = this._displayManagement.UnselectAllSyncMarkers();
+                this._displayManagement.UnselectAllSyncMarkers();
 
                 // The rectangle's Name is used as the defect item id, so each defect rectangle
                 // needs a Name that is unique among them.
-                bool result = this._displayManagement.SelectDefectByItemId(rectSender.Name);
+                this._displayManagement.SelectDefectByItemId(rectSender.Name);
                 UpdateView(true, true);
                 CreateSelectedEvent();
             }
@@ -480,7 +480,7 @@ namespace SyraTro.HMI.RollMap
                                     this._regionSelectRect.Height = 50;
                                     this._regionSelectRect.Visibility = Visibility.Visible;
 
-                                    int idx = this.CanvasRollmapDraw.Children.Add(this._regionSelectRect);
+                                    this.CanvasRollmapDraw.Children.Add(this._regionSelectRect);
                                     Canvas.SetTop(this._regionSelectRect, this._regionSelectStartPoint.Y);
                                     Canvas.SetLeft(this._regionSelectRect, this._regionSelectStartPoint.X);
                                 }

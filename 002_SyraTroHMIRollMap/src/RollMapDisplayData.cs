@@ -86,7 +86,6 @@ namespace SyraTro.HMI.RollMap
                 // whose start is after its end still places correctly.
                 int posX = (int)Math.Min(InspectionParamGeometries.StartAbsPosition, InspectionParamGeometries.EndAbsPosition);
                 int minX = _displayManagment.DistLeftFirstScale;
-                int maxX = _displayManagment.RollmapWidth - _displayManagment.DistRightLastScale;
 
                 // In normal mode the whole roll is shown from zero, so no zoom offset is
                 // subtracted and no range check is made.

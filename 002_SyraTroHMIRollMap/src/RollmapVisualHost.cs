@@ -96,7 +96,7 @@ namespace SyraTro.HMI.RollMap
                         drawingContext.Close();
 
                         // After the Clear above this is always index 0.
-                        int i = _children.Add(drawingVisual);
+                        _children.Add(drawingVisual);
                     }
                 }
             }
@@ -157,7 +157,7 @@ namespace SyraTro.HMI.RollMap
 
                     drawingContext.Close();
 
-                    int i = _children.Add(drawingVisual);
+                    _children.Add(drawingVisual);
                 }
             }
             catch {}
@@ -317,7 +317,7 @@ namespace SyraTro.HMI.RollMap
                                     
                         drawingContext.Close();
 
-                        int i = _children.Add(drawingVisual);
+                        _children.Add(drawingVisual);
                     }
                 }
             }
@@ -326,7 +326,6 @@ namespace SyraTro.HMI.RollMap
 
         public void CreateSelectedDrawingVisual()
         {
-            DateTime t4 = DateTime.Now;
             try
             {
                 if (_displayManagement != null)
@@ -358,12 +357,11 @@ namespace SyraTro.HMI.RollMap
                         }
                         drawingContext.Close();
 
-                        int i = _children.Add(drawingVisual);
+                        _children.Add(drawingVisual);
                     }
                 }
             }
             catch {}
-            TimeSpan duration = DateTime.Now - t4;
         }
         
         public void CreateRewinderLineDrawingVisual()
@@ -397,7 +395,7 @@ namespace SyraTro.HMI.RollMap
 
                     drawingContext.Close();
 
-                    int i = _children.Add(drawingVisual);
+                    _children.Add(drawingVisual);
                 }
             }
             catch {}
@@ -440,7 +438,7 @@ namespace SyraTro.HMI.RollMap
                         
                         drawingContext.Close();
 
-                        int i = _children.Add(drawingVisual);
+                        _children.Add(drawingVisual);
                     }
                 }
             }
@@ -485,7 +483,7 @@ namespace SyraTro.HMI.RollMap
 
                         drawingContext.Close();
                                                                                 
-                        int i = _children.Add(drawingVisual);
+                        _children.Add(drawingVisual);
                     }
                 }
             }
