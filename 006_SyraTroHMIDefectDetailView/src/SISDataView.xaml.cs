@@ -196,7 +196,6 @@ namespace SyraTro.HMI.DefectDetailView
             {
                 if (_zoomRect != null)
                 {
-                    Point p = _zoomRectStartPosition;
                     if ((_zoomRectStartPosition.X != 0 ||
                         _zoomRectStartPosition.Y != 0) &&
                         !double.IsNaN(_zoomRect.Width))
@@ -275,7 +274,6 @@ namespace SyraTro.HMI.DefectDetailView
             int PositionX = (int)Math.Abs(currentPosition.X - _zoomRectStartPosition.X);
             int PositionY = (int)Math.Abs(currentPosition.Y - _zoomRectStartPosition.Y);
 
-            Point p = _zoomRectStartPosition;
             if (_zoomRect != null)
             {
                 // Movements of 4 px or less do not resize the rectangle, so a plain click does not
@@ -324,7 +322,6 @@ namespace SyraTro.HMI.DefectDetailView
             // MouseLeftButtonUp.
             if (_zoomRect != null)
             {
-                Point p = _zoomRectStartPosition;
                 if ((_zoomRectStartPosition.X != 0 || _zoomRectStartPosition.Y != 0) && !double.IsNaN(_zoomRect.Width))
                 {
                     if (_zoomRelLeft == 0 &&
@@ -617,7 +614,6 @@ namespace SyraTro.HMI.DefectDetailView
                         this.CheckBoxToggle.Visibility = Visibility.Hidden;
                     }
 
-                    SISDetailInfo DInfo = this.DetailInfo;
 
                     this.ShowImages();
                 }

@@ -128,7 +128,7 @@ namespace SyraTro.HMI.DefectDetailView {
 				Width = 200,
 				Height = 100,
 			};
-			var addResult = CanvasMainImage.Children.Add(_overlayRectangle);
+			CanvasMainImage.Children.Add(_overlayRectangle);
 			_overlayRectangle.Visibility = System.Windows.Visibility.Hidden;
 
 			// Hide defect position information
@@ -205,7 +205,7 @@ namespace SyraTro.HMI.DefectDetailView {
 						StrokeThickness = 1,
 						Fill = new SolidColorBrush(Color.FromArgb(50, 255, 0, 0))
 					};
-					var addResult = CanvasMainImage.Children.Add(_zoomRect);
+					CanvasMainImage.Children.Add(_zoomRect);
 				} else {
 					_zoomRect = null;
 					_zoomRectStartPosition = new Point(0, 0);
@@ -600,7 +600,7 @@ namespace SyraTro.HMI.DefectDetailView {
 				Grid.SetRow(label, GridClassInfo.RowDefinitions.Count - 1);
 				Grid.SetColumn(label, 0);
 				Grid.SetColumnSpan(label, 2);
-				var addResult = GridClassInfo.Children.Add(label);
+				GridClassInfo.Children.Add(label);
 			} else if(textArray.Length == 2) {
 				Label leftLabel = new Label {
 					Content = textArray[0],
@@ -612,7 +612,7 @@ namespace SyraTro.HMI.DefectDetailView {
 				};
 				Grid.SetRow(leftLabel, GridClassInfo.RowDefinitions.Count - 1);
 				Grid.SetColumn(leftLabel, 0);
-				var addLeftResult = GridClassInfo.Children.Add(leftLabel);
+				GridClassInfo.Children.Add(leftLabel);
 				Label rightLabel = new Label {
 					Content = textArray[1],
 					Foreground = brush,
@@ -623,7 +623,7 @@ namespace SyraTro.HMI.DefectDetailView {
 				};
 				Grid.SetRow(rightLabel, GridClassInfo.RowDefinitions.Count - 1);
 				Grid.SetColumn(rightLabel, 1);
-				var addRightResult = GridClassInfo.Children.Add(rightLabel);
+				GridClassInfo.Children.Add(rightLabel);
 			}
 		}
 
