@@ -68,14 +68,14 @@ namespace SyraTro.SyraTroScreen
 
           if (((App)Application.Current).BarcodeReader.Open() == false)
           {
-            TouchMessageBoxResult mboxres = TouchMessageBox.Show(String.Format("Barcodeleser '{0}' kann nicht geöffnet werden", ((App)Application.Current).Configuration.BarcodePortName), "Warnung", MessageBoxButton.OK, MessageBoxImage.Warning, false, false, "");
+            TouchMessageBox.Show(String.Format("Barcodeleser '{0}' kann nicht geöffnet werden", ((App)Application.Current).Configuration.BarcodePortName), "Warnung", MessageBoxButton.OK, MessageBoxImage.Warning, false, false, "");
             Log.Save(Log.LogType.SyraTro_Screen, Log.LogLevel.Monitoring, this, String.Format("Barcodeleser '{0}' kann nicht geöffnet werden", ((App)Application.Current).Configuration.BarcodePortName), "");
             ((App)Application.Current).BarcodeReader = null;
           }
         }
         catch (Exception ex)
         {
-          TouchMessageBoxResult mboxres = TouchMessageBox.Show(String.Format("Barcodeleserfehler '{0}' {1}", ((App)Application.Current).Configuration.BarcodePortName, ex), "Warnung", MessageBoxButton.OK, MessageBoxImage.Warning, false, false, "");
+          TouchMessageBox.Show(String.Format("Barcodeleserfehler '{0}' {1}", ((App)Application.Current).Configuration.BarcodePortName, ex), "Warnung", MessageBoxButton.OK, MessageBoxImage.Warning, false, false, "");
           Log.Save(Log.LogType.SyraTro_Screen, Log.LogLevel.Monitoring, this, String.Format("Barcodeleser '{0}' kann nicht geöffnet werden", ((App)Application.Current).Configuration.BarcodePortName), ex.ToString());
           ((App)Application.Current).BarcodeReader = null;
         }
@@ -410,7 +410,7 @@ namespace SyraTro.SyraTroScreen
 
             foreach (string machinename in ((App)Application.Current).DataServer.Configuration.DataServerLocationInfoList.Keys)
             {
-               int index = this.ComboBoxMachine.Items.Add(machinename);
+               this.ComboBoxMachine.Items.Add(machinename);
             }
 
             if (ComboBoxMachine.Items.Contains(((App)Application.Current).DataServer.Name))
@@ -626,7 +626,7 @@ namespace SyraTro.SyraTroScreen
       Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new Action(
           delegate
           {
-            TouchMessageBoxResult mboxres = TouchMessageBox.Show(FindResource("P06IP025_txt_ReelNotExist").ToString().Replace("#0#", tmpText), FindResource("P06IP025_txt_Title").ToString(), MessageBoxButton.OK, MessageBoxImage.Warning, false, false, "");
+            TouchMessageBox.Show(FindResource("P06IP025_txt_ReelNotExist").ToString().Replace("#0#", tmpText), FindResource("P06IP025_txt_Title").ToString(), MessageBoxButton.OK, MessageBoxImage.Warning, false, false, "");
           }));
     }
 

@@ -63,7 +63,7 @@ namespace SyraTro.SyraTroScreen
             // on.
             for (int i = 1; i < MaxLanes; i += 1)
             {
-                int item = ComboBoxNumberLanes.Items.Add(i.ToString());
+                ComboBoxNumberLanes.Items.Add(i.ToString());
             }
 
             CoordinateDataGrid.ItemsSource = CorrdinateSoure;
@@ -329,7 +329,7 @@ namespace SyraTro.SyraTroScreen
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             // The cancel result is not checked; the dialog closes either way.
-            bool fSucessCancel = _dataServer.Cancel();
+            _dataServer.Cancel();
             Close();
         }
 
@@ -591,7 +591,7 @@ namespace SyraTro.SyraTroScreen
                 SetDialogIsEditable();
 
                 FillInLaneParameters();
-                bool? res = ShowDialog();
+                ShowDialog();
             }
             else
             {

@@ -94,7 +94,7 @@ namespace SyraTro.SyraTroScreen
                     _myUsers.CurrendUser = e.AddedItems[0] as SyraTro.HMI.UserManager.User;
                     TextboxPwd.IsEnabled = true;
                     ButtonOK.IsEnabled = true;
-                    bool Focus = TextboxPwd.Focus();
+                    TextboxPwd.Focus();
                     return;
                 }
             }

@@ -161,7 +161,7 @@ namespace SyraTro.SyraTroScreen
             try
             {
                 LoginWindow window = new LoginWindow(((App)Application.Current).Configuration.LoggedUser);
-                bool? bOK = window.ShowDialog();
+                window.ShowDialog();
                 // Cancelling the dialog or picking an operator with an empty name keeps the
                 // current user; the service view is still refreshed and the sub-app check below
                 // still runs.
@@ -290,7 +290,6 @@ namespace SyraTro.SyraTroScreen
                 // browser error is shown.
                 if (!File.Exists(browserURI.LocalPath))
                 {
-                    TouchMessageBoxResult result =
                         TouchMessageBox.Show(
                             this.FindResource("InfoHelpAppNotFound").ToString(),
                             this.FindResource("Error").ToString(),
@@ -307,7 +306,6 @@ namespace SyraTro.SyraTroScreen
                 }
                 if (!File.Exists(helpURI.LocalPath))
                 {
-                    TouchMessageBoxResult result =
                         TouchMessageBox.Show(
                             this.FindResource("InfoHelpHtmlNotFound").ToString(),
                             this.FindResource("Error").ToString(),
@@ -330,7 +328,7 @@ namespace SyraTro.SyraTroScreen
                 proc.StartInfo.FileName = browserURI.LocalPath;
                 proc.StartInfo.Arguments = String.Format("\"{0}\"", helpURI.LocalPath);
 
-                bool ret = proc.Start();
+                proc.Start();
             }
             catch (Exception ex)
             {
@@ -369,7 +367,7 @@ namespace SyraTro.SyraTroScreen
                                     {
                                         // CloseMainWindow only asks the viewer to close; the
                                         // process may ignore it and keep running.
-                                        bool ret = pr.CloseMainWindow();
+                                        pr.CloseMainWindow();
 
                                         return;
                                     }
@@ -454,7 +452,6 @@ namespace SyraTro.SyraTroScreen
                 {
                     Log.Save(Log.LogType.DEBUG, Log.LogLevel.ERROR, this, "CmdHandleSwitchTCExecuted", "");
 
-                    TouchMessageBoxResult result =
                         TouchMessageBox.Show(
                             String.Format(this.FindResource("InfoSwitchTcAppNotFound").ToString(), this.FindResource("SoftwareName").ToString(), ((App)(Application.Current)).Configuration.SwitchAppProcName, ((App)(Application.Current)).Configuration.SwitchProcArguments),
                             this.FindResource("Error").ToString()
@@ -466,7 +463,6 @@ namespace SyraTro.SyraTroScreen
             catch (Exception ex)
             {
                 Log.Save(Log.LogType.DEBUG, Log.LogLevel.ERROR, this, "CmdHandleSwitchTCExecuted", ex.ToString());
-                TouchMessageBoxResult result =
                     TouchMessageBox.Show(String.Format(this.FindResource("InfoSwitchTcAppNotFound").ToString(), this.FindResource("SoftwareName").ToString(), ((App)(Application.Current)).Configuration.SwitchAppProcName, ((App)(Application.Current)).Configuration.SwitchProcArguments),
                     this.FindResource("Error").ToString()
                     );            

@@ -212,20 +212,20 @@ namespace SyraTro.SyraTroScreen
                         if (result.MessageBoxResult != System.Windows.MessageBoxResult.Cancel)
                         {
                             ReelReportWindow wndReelReport = new ReelReportWindow();
-                            bool? wndReelReportResult = wndReelReport.ShowDialog();
+                            wndReelReport.ShowDialog();
                         }
                     }
                     if (result.MessageBoxResult == System.Windows.MessageBoxResult.Yes)
                     {
                         // data will only be for QM to be available
-                        bool bRes = SaveReelProtocol(ReelData.Status.UnknownQuality);
+                        SaveReelProtocol(ReelData.Status.UnknownQuality);
                     }
                         
                     else if (result.MessageBoxResult == System.Windows.MessageBoxResult.No)
                     {
                         // No discards the protocol; Cancel neither saves nor discards but still
                         // leaves edit mode below.
-                        bool bRes = CancelReelProtocol();
+                        CancelReelProtocol();
                     }
 
                     ((App)Application.Current).Configuration.StateReelInEdit = false;
@@ -292,7 +292,7 @@ namespace SyraTro.SyraTroScreen
                     // answer.
                     if (((App)Application.Current).PlaceControl.Configuration.RewinderReelStatus == SyraTro.Placement.ReelWinderStatus.STOP)
                     {
-                        bool bRes = SaveReelProtocol(ReelData.Status.Incomplete);
+                        SaveReelProtocol(ReelData.Status.Incomplete);
 
                         ((App)Application.Current).Configuration.IsReelInterrupted = false;
                         ((App)Application.Current).Configuration.InterruptedOrderFilePath = "";
@@ -314,11 +314,11 @@ namespace SyraTro.SyraTroScreen
                         MessageBoxResult rwResult = HMI.Utilities.TouchMessageBox.Show(FindResource("ReelComplete_Text").ToString(), FindResource("ReelComplete_Caption").ToString(), MessageBoxButton.YesNo, MessageBoxImage.Question, false, false, "").MessageBoxResult;
                         if (rwResult == System.Windows.MessageBoxResult.Yes)
                         {
-                            bool bRes = SaveReelProtocol(ReelData.Status.Incomplete);
+                            SaveReelProtocol(ReelData.Status.Incomplete);
                         }
                         else if (rwResult == System.Windows.MessageBoxResult.No)
                         {
-                            bool bRes = CancelReelProtocol();
+                            CancelReelProtocol();
                         }
                         else
                             return;
@@ -331,13 +331,13 @@ namespace SyraTro.SyraTroScreen
                         MessageBoxResult mbResult = HMI.Utilities.TouchMessageBox.Show(FindResource("RWAfterCut_Text").ToString(), FindResource("RWAfterCut_Caption").ToString(), MessageBoxButton.OKCancel, MessageBoxImage.Question, false, false, "").MessageBoxResult;
                         if (mbResult == System.Windows.MessageBoxResult.OK)
                         {
-                            bool bRes = SaveReelProtocol(ReelData.Status.Incomplete);
+                            SaveReelProtocol(ReelData.Status.Incomplete);
 
                             ((App)Application.Current).Configuration.IsReelInterrupted = true;
                         }
                         else
                         {
-                            bool bRes = SaveReelProtocol(ReelData.Status.Incomplete);
+                            SaveReelProtocol(ReelData.Status.Incomplete);
                             ((App)Application.Current).Configuration.IsReelInterrupted = false;
                         }
                     }
@@ -346,7 +346,7 @@ namespace SyraTro.SyraTroScreen
                 {
                     // No discards the protocol. A winder status other than STOP, NA or RUNNING
                     // under Yes saves nothing and still leaves rewind mode.
-                    bool bRes = CancelReelProtocol();
+                    CancelReelProtocol();
                 }
 
                 ((App)Application.Current).Configuration.StateReelInRewind = false;
@@ -381,7 +381,7 @@ namespace SyraTro.SyraTroScreen
 
             try
             {
-                bool bRes = CancelReelProtocol();
+                CancelReelProtocol();
 
                 ((App)Application.Current).Configuration.StateReelInProtocolView = false;
 
@@ -413,7 +413,7 @@ namespace SyraTro.SyraTroScreen
         {
             try
             {
-                bool bRes = CancelReelProtocol();
+                CancelReelProtocol();
 
                 ((App)Application.Current).Configuration.StateReelInRewind = false;
                 _wndTitleBar.ShowRewinderStatus(false);

@@ -188,7 +188,7 @@ namespace SyraTro.SyraTroScreen
                         wnd.ReelId = customerReelIdOrig;
                         // The dialog result is not checked. Whatever ReelId holds after the dialog
                         // closes is written, including the unchanged original value.
-                        bool? res = wnd.ShowDialog();
+                        wnd.ShowDialog();
 
                         // A null or empty ID is never written, so the customer ID cannot be
                         // cleared from here.
@@ -249,7 +249,6 @@ namespace SyraTro.SyraTroScreen
             // The reload flag travels as the worker argument and comes back in the result, so the
             // completed handler knows which kind of load finished.
             worker.RunWorkerAsync(isReload);
-            var id = Thread.CurrentThread.ManagedThreadId;
         }
 
         private void LoadReelForPrintingAsync(string contentConfigId)

@@ -47,7 +47,6 @@ namespace SyraTro.SyraTroScreen
         {
             try
             {
-                int iThreadID = Thread.CurrentThread.ManagedThreadId;
                 ReelData.ReturnMode returnMode;
                 bool bMayLoadRollList = false;
                 // If the worker threw, reading e.Result throws a TargetInvocationException. The
@@ -228,7 +227,7 @@ namespace SyraTro.SyraTroScreen
                                                     if (((App)Application.Current).Configuration.LoggedUser != null
                                                         && ((App)Application.Current).Configuration.LoggedUser.has_RIGHT_REWINDNONEDITEDREELS())
                                                     {
-                                                        TouchMessageBoxResult result = TouchMessageBox.Show(
+                                                        TouchMessageBox.Show(
                                                             (string)this.FindResource("REWIND_IS_NOT_BLOCKED"),
                                                             (string)this.FindResource("TW_WARN"),
                                                             MessageBoxButton.YesNo,
@@ -237,7 +236,7 @@ namespace SyraTro.SyraTroScreen
                                                     }
                                                     else
                                                     {
-                                                        TouchMessageBoxResult result = TouchMessageBox.Show(
+                                                        TouchMessageBox.Show(
                                                             (string)this.FindResource("YOU_HAVE_NO_RIGHT_TO_EDIT"),
                                                             (string)this.FindResource("TW_WARN"),
                                                             MessageBoxButton.OK,
@@ -399,7 +398,7 @@ namespace SyraTro.SyraTroScreen
 
                                                 // The result of the message box is not used. The box
                                                 // is shown only for the user.
-                                                TouchMessageBoxResult result = TouchMessageBox.Show(
+                                                TouchMessageBox.Show(
                                                     (string)this.FindResource("DB_ERROR"),
                                                     (string)this.FindResource("ERROR"),
                                                     MessageBoxButton.OK,
@@ -428,7 +427,7 @@ namespace SyraTro.SyraTroScreen
                                 }
                                 else
                                     Log.Save(Log.LogType.Runtime, Log.LogLevel.Error, this, Properties.Resources.NEW_REEL_LOADING, "");
-                                TouchMessageBoxResult result1 = TouchMessageBox.Show(
+                                TouchMessageBox.Show(
                                     (string)this.FindResource("DB_ERROR"),
                                     (string)this.FindResource("ERROR"),
                                     MessageBoxButton.OK,
@@ -454,7 +453,7 @@ namespace SyraTro.SyraTroScreen
                     else
                         Log.Save(Log.LogType.Runtime, Log.LogLevel.Error, this, Properties.Resources.NEW_REEL_LOADING, "");
 
-                    TouchMessageBoxResult result2 = TouchMessageBox.Show(
+                    TouchMessageBox.Show(
                         (string)this.FindResource("DB_ERROR"),
                         (string)this.FindResource("ERROR"),
                         MessageBoxButton.OK,
@@ -477,7 +476,7 @@ namespace SyraTro.SyraTroScreen
                     }
                     else
                         Log.Save(Log.LogType.Runtime, Log.LogLevel.Error, this, Properties.Resources.NEW_REEL_LOADING, "");
-                    TouchMessageBoxResult result3 = TouchMessageBox.Show(
+                    TouchMessageBox.Show(
                         (string)this.FindResource("DB_ERROR"),
                         (string)this.FindResource("ERROR"),
                         MessageBoxButton.OK,
@@ -503,7 +502,7 @@ namespace SyraTro.SyraTroScreen
                 else
                     Log.Save(Log.LogType.Exception, Log.LogLevel.Error, this, Properties.Resources.NEW_REEL_LOADING, "");
                 
-                TouchMessageBoxResult result4 = TouchMessageBox.Show(
+                TouchMessageBox.Show(
                     ((string)this.FindResource("DB_ERROR")) + Environment.NewLine + ex.Message,
                     (string)this.FindResource("ERROR"),
                     MessageBoxButton.OK,

@@ -250,9 +250,9 @@ namespace SyraTro.SyraTroScreen
                     // Unlike the slow-to-stop handler, the boolean result is ignored here, so the
                     // dialog opens even when reading the current values fails, using the zero
                     // defaults.
-                    bool result = ((App)Application.Current).PlaceControl.GetValuesToControlFullToSlow(out actSep, out resultDistSensor, out actDecc, out reserve1, out reserve2);
+                    ((App)Application.Current).PlaceControl.GetValuesToControlFullToSlow(out actSep, out resultDistSensor, out actDecc, out reserve1, out reserve2);
                     DeccFullToSlowWindow deccFullToSlowWindow = new DeccFullToSlowWindow(actDecc, actSep);
-                    bool? dlgResult = deccFullToSlowWindow.ShowDialog();
+                    deccFullToSlowWindow.ShowDialog();
                     // Only a positive value is written. A zero value, for example after a
                     // cancelled dialog, leaves the PLC untouched, whatever the dialog result.
                     if (deccFullToSlowWindow.DeccFullToSlow > 0)
@@ -300,7 +300,7 @@ namespace SyraTro.SyraTroScreen
                     if (result == true)
                     {
                         DeccSlowToStopWindow deccSlowToStopWindow = new DeccSlowToStopWindow(actDecc, actSep);
-                        bool? dlgResult = deccSlowToStopWindow.ShowDialog();
+                        deccSlowToStopWindow.ShowDialog();
                         if (deccSlowToStopWindow.DeccSlowToStop > 0)
                         {
                             try
@@ -340,7 +340,7 @@ namespace SyraTro.SyraTroScreen
                 {
                     nr = ((App)Application.Current).PlaceControl.NbMarkersPerFormatLen();
                     UsesInLengthWindow usesInLengthWindow = new UsesInLengthWindow(nr);
-                    bool? dlgResult = usesInLengthWindow.ShowDialog();
+                    usesInLengthWindow.ShowDialog();
                     // A count of zero is never written. The cast to UInt32 assumes a non-negative
                     // count.
                     if (usesInLengthWindow.NrBlockmarks > 0)
@@ -394,7 +394,7 @@ namespace SyraTro.SyraTroScreen
                                 // restore handler clears again with false.
                                 if (((App)Application.Current).DataServer.SetReelDeleted(availReel.UniqueReelId, true) == false)
                                 {
-                                    TouchMessageBoxResult result2 = TouchMessageBox.Show(this.FindResource("SetReelDeletedError").ToString(),
+                                    TouchMessageBox.Show(this.FindResource("SetReelDeletedError").ToString(),
                                                                                          this.FindResource("Attention").ToString(),
                                                                                          MessageBoxButton.OK, MessageBoxImage.Error, true, true, "");
                                 }
@@ -427,7 +427,7 @@ namespace SyraTro.SyraTroScreen
                             // Restoring asks for no confirmation, unlike deleting.
                             if (((App)Application.Current).DataServer.SetReelDeleted(availReel.UniqueReelId, false) == false)
                             {
-                                TouchMessageBoxResult result2 = TouchMessageBox.Show(this.FindResource("SetReelRestoreError").ToString(),
+                                TouchMessageBox.Show(this.FindResource("SetReelRestoreError").ToString(),
                                                                                      this.FindResource("Attention").ToString(),
                                                                                      MessageBoxButton.OK, MessageBoxImage.Error, true, true, "");
                             }
@@ -470,7 +470,7 @@ namespace SyraTro.SyraTroScreen
                 {
                     System.Diagnostics.Process process = new System.Diagnostics.Process();
                     process.StartInfo.FileName = Path.GetFullPath(fullFileName);
-                    bool success = process.Start();
+                    process.Start();
                     Log.Save(Log.LogType.FILE, Log.LogLevel.INFO, this, "CmdHandleCalibrateMonitorExecuted start process :", "");
                 }
                 else
@@ -497,7 +497,7 @@ namespace SyraTro.SyraTroScreen
                 {
                     System.Diagnostics.Process process = new System.Diagnostics.Process();
                     process.StartInfo.FileName = Path.GetFullPath(fullFileName);
-                    bool success = process.Start();
+                    process.Start();
                     Log.Save(Log.LogType.FILE, Log.LogLevel.INFO, this, "CmdHandleShowTeamViewerExecuted start process :", fullFileName);
                 }
                 else

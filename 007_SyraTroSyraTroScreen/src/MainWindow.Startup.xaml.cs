@@ -38,7 +38,6 @@ namespace SyraTro.SyraTroScreen
                 try
                 {
                     // init the window
-                    string languageKey = ((App)Application.Current).Configuration.LanguageKey;
                     Title = ((App)Application.Current).Configuration.ProductName;
                     switch (((App)Application.Current).Configuration.WindowMode)
                     {
@@ -86,7 +85,6 @@ namespace SyraTro.SyraTroScreen
                             TitleBarRow.Height = new GridLength(0.0);
                             NavigationBarRow.Height = new GridLength(0.0);
 
-                            var winRect = ((App)Application.Current).Configuration.WindowRect;
                             // Position and size come straight from the configured window
                             // rectangle, in WPF device-independent units.
                             Left = ((App)Application.Current).Configuration.WindowRect.X;
@@ -226,8 +224,8 @@ namespace SyraTro.SyraTroScreen
                 try
                 {
                     ((App)Application.Current).DataServer = new DataQuery();
-                    bool connectStatusSetup = ((App)Application.Current).DataServer.AddConnectStatusChangeEvent(DataServer_ConnectStatusChangedEvent);
-                    bool connectSummarySetup = ((App)Application.Current).DataServer.AddSummaryDataChangeEvent(DataServer_SummaryDataChangedEvent);
+                    ((App)Application.Current).DataServer.AddConnectStatusChangeEvent(DataServer_ConnectStatusChangedEvent);
+                    ((App)Application.Current).DataServer.AddSummaryDataChangeEvent(DataServer_SummaryDataChangedEvent);
                     // Without a configuration or at least one location entry, no connection is
                     // tried and IsDataserverConnected keeps its previous value.
                     if (((App)Application.Current).DataServer.Configuration != null)
@@ -256,7 +254,7 @@ namespace SyraTro.SyraTroScreen
                                 if (((App)Application.Current).IsDataserverConnected == false)
                                 {
                                     SyraTro.Logging.Log.Save(Log.LogType.Error, Log.LogLevel.HighImportance, this, String.Format(Properties.Resources.LogTextDSConnectNotAvailable, ((App)Application.Current).DataServer.Configuration.DataServerLocationInfoList.Values.ElementAt(0).IP, ((App)Application.Current).DataServer.Configuration.DataServerLocationInfoList.Values.ElementAt(0).Port), "");
-                                    TouchMessageBoxResult msgResult = TouchMessageBox.Show(FindResource(Properties.Resources.ResourceTranslateStartupSyraTroScreen78Key).ToString(), FindResource(Properties.Resources.ResourceTranslateStartupSyraTroScreen79Key).ToString(), MessageBoxButton.OK, MessageBoxImage.Warning, true, true, "");
+                                    TouchMessageBox.Show(FindResource(Properties.Resources.ResourceTranslateStartupSyraTroScreen78Key).ToString(), FindResource(Properties.Resources.ResourceTranslateStartupSyraTroScreen79Key).ToString(), MessageBoxButton.OK, MessageBoxImage.Warning, true, true, "");
                                 }
                                 else
                                 {
@@ -299,14 +297,14 @@ namespace SyraTro.SyraTroScreen
                     ((App)Application.Current).PlaceControl = null;
                     // A failed PLC handler only shows a warning with the exception text. Startup
                     // continues without it.
-                    TouchMessageBoxResult msgResult = TouchMessageBox.Show(FindResource(Properties.Resources.ResourceTranslateStartupSyraTroScreen82Key).ToString() + System.Environment.NewLine + System.Environment.NewLine + exception.Message, FindResource(Properties.Resources.ResourceTranslateStartupSyraTroScreen83Key).ToString(), MessageBoxButton.OK, MessageBoxImage.Warning, true, true, "");
+                    TouchMessageBox.Show(FindResource(Properties.Resources.ResourceTranslateStartupSyraTroScreen82Key).ToString() + System.Environment.NewLine + System.Environment.NewLine + exception.Message, FindResource(Properties.Resources.ResourceTranslateStartupSyraTroScreen83Key).ToString(), MessageBoxButton.OK, MessageBoxImage.Warning, true, true, "");
                 }
 
                 // logged user
                 SyraTro.HMI.Utilities.SplashScreen.Loading(FindResource(Properties.Resources.ResourceTranslateStartupSyraTroScreen84Key).ToString());
                 // The login dialog is modal, so the rest of startup waits until it is closed.
                 LoginWindow loginWindow = new LoginWindow();
-                var result = loginWindow.ShowDialog();
+                loginWindow.ShowDialog();
                 // A missing operator and an operator with an empty name both count as not logged
                 // in, and both are logged as a logout.
                 if (loginWindow.SelectedOperator != null)
@@ -424,7 +422,7 @@ namespace SyraTro.SyraTroScreen
                 // Any startup failure is logged as fatal and reported to the operator. The window
                 // is still shown afterwards by the finally block.
                 SyraTro.Logging.Log.Save(Log.LogType.Fatal, Log.LogLevel.HighImportance, this, Properties.Resources.LogTextStartupFailed, exception.ToString());
-                TouchMessageBoxResult startupMsgResult = TouchMessageBox.Show(FindResource(Properties.Resources.ResourceTranslateStartupSyraTroScreen92Key).ToString(), FindResource(Properties.Resources.ResourceTranslateStartupSyraTroScreen93Key).ToString(), MessageBoxButton.OK, MessageBoxImage.Error, true, true, "");
+                TouchMessageBox.Show(FindResource(Properties.Resources.ResourceTranslateStartupSyraTroScreen92Key).ToString(), FindResource(Properties.Resources.ResourceTranslateStartupSyraTroScreen93Key).ToString(), MessageBoxButton.OK, MessageBoxImage.Error, true, true, "");
             }
             finally
             {

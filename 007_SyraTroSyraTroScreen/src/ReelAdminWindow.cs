@@ -179,7 +179,7 @@ namespace SyraTro.SyraTroScreen
         if (_selectedReelList != null)
         {
           OrderMovePathWindow orderMoveWin = new OrderMovePathWindow();
-          var result = orderMoveWin.ShowDialog();
+          orderMoveWin.ShowDialog();
           // An empty Path means the dialog was cancelled or left without a target, so nothing is moved.
           if (!string.IsNullOrEmpty(orderMoveWin.Path))
           {
@@ -262,25 +262,25 @@ namespace SyraTro.SyraTroScreen
                 ((App) Application.Current).DataServer.DeleteOrder(selectedItem.OrderId);
               if (opResult == OrderFileOpResult.OfoDBerror)
               {
-                TouchMessageBoxResult result = TouchMessageBox.Show(this.FindResource("AdminDeleteDbError").ToString(),
+                TouchMessageBox.Show(this.FindResource("AdminDeleteDbError").ToString(),
                   this.FindResource("AdminDeleteMessageTitle").ToString(), MessageBoxButton.OK,
                   MessageBoxImage.Error, 0 != 0, 0 != 0, "");
               }
               else if(opResult == OrderFileOpResult.OfoHelperFileError)
               {
-                TouchMessageBoxResult result = TouchMessageBox.Show(this.FindResource("AdminDeleteHelperError").ToString(),
+                TouchMessageBox.Show(this.FindResource("AdminDeleteHelperError").ToString(),
                   this.FindResource("AdminDeleteMessageTitle").ToString(), MessageBoxButton.OK,
                   MessageBoxImage.Error, 0 != 0, 0 != 0, "");
               }
               else if (opResult == OrderFileOpResult.OfoOrderIsDeleted)
               {
-                TouchMessageBoxResult result = TouchMessageBox.Show(this.FindResource("AdminDeleteIsDeleted").ToString(),
+                TouchMessageBox.Show(this.FindResource("AdminDeleteIsDeleted").ToString(),
                   this.FindResource("AdminDeleteMessageTitle").ToString(), MessageBoxButton.OK,
                   MessageBoxImage.Error, 0 != 0, 0 != 0, "");
               }
               else if (opResult == OrderFileOpResult.OfoUnknown)
               {
-                TouchMessageBoxResult result = TouchMessageBox.Show(this.FindResource("AdminDeleteUnknown").ToString(),
+                TouchMessageBox.Show(this.FindResource("AdminDeleteUnknown").ToString(),
                   this.FindResource("AdminDeleteMessageTitle").ToString(), MessageBoxButton.OK,
                   MessageBoxImage.Error, 0 != 0, 0 != 0, "");
               }
@@ -311,25 +311,25 @@ namespace SyraTro.SyraTroScreen
                 ((App) Application.Current).DataServer.MoveOrder(selectedItem.OrderId, e.Argument.ToString());
               if (opResult == OrderFileOpResult.OfoDBerror)
               {
-                TouchMessageBoxResult result = TouchMessageBox.Show(this.FindResource("AdminDeleteDbError").ToString(),
+                TouchMessageBox.Show(this.FindResource("AdminDeleteDbError").ToString(),
                   this.FindResource("AdminMoveMessageTitle").ToString(), MessageBoxButton.OK,
                   MessageBoxImage.Error, 0 != 0, 0 != 0, "");
               }
               else if (opResult == OrderFileOpResult.OfoOrderIsDeleted)
               {
-                TouchMessageBoxResult result = TouchMessageBox.Show(this.FindResource("AdminDeleteIsDeleted").ToString(),
+                TouchMessageBox.Show(this.FindResource("AdminDeleteIsDeleted").ToString(),
                   this.FindResource("AdminMoveMessageTitle").ToString(), MessageBoxButton.OK,
                   MessageBoxImage.Error, 0 != 0, 0 != 0, "");
               }
               else if ((opResult == OrderFileOpResult.OfoTargetPathNotExist))
               {
-                TouchMessageBoxResult result = TouchMessageBox.Show(this.FindResource("AdminMovePathNoExist").ToString(),
+                TouchMessageBox.Show(this.FindResource("AdminMovePathNoExist").ToString(),
                   this.FindResource("AdminMoveMessageTitle").ToString(), MessageBoxButton.OK,
                   MessageBoxImage.Error, 0 != 0, 0 != 0, "");
               }
               else if (opResult == OrderFileOpResult.OfoUnknown)
               {
-                TouchMessageBoxResult result = TouchMessageBox.Show(this.FindResource("AdminDeleteUnknown").ToString(),
+                TouchMessageBox.Show(this.FindResource("AdminDeleteUnknown").ToString(),
                   this.FindResource("AdminMoveMessageTitle").ToString(), MessageBoxButton.OK,
                   MessageBoxImage.Error, 0 != 0, 0 != 0, "");
               }

@@ -427,11 +427,11 @@ namespace SyraTro.SyraTroScreen
 
          if ((e.Key == Key.N) || (e.Key == Key.H) || (e.Key == Key.Z))
          {
-            IInputElement defectFilter = Keyboard.Focus(DefectFilterCtrl);
+            Keyboard.Focus(DefectFilterCtrl);
          }
          else
          {
-            IInputElement rollMap = Keyboard.Focus(RollMapCtrl);
+            Keyboard.Focus(RollMapCtrl);
          }
       }
 
@@ -597,7 +597,7 @@ namespace SyraTro.SyraTroScreen
       /// </summary>
       private void ButtonDefectFilter_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
       {
-         IInputElement root = Keyboard.Focus(RootGrid);
+         Keyboard.Focus(RootGrid);
       }
 
       private void ButtonComplete_Click(object sender, RoutedEventArgs e)
@@ -1394,7 +1394,7 @@ namespace SyraTro.SyraTroScreen
          // not leave focus on it. Focus stays away from the combo box, and the next key still goes
          // through RootGrid_PreviewKeyDown.
          RootGrid.Focusable = false;
-         IInputElement root = Keyboard.Focus(RootGrid);
+         Keyboard.Focus(RootGrid);
       }
       #endregion
 
@@ -1784,7 +1784,7 @@ namespace SyraTro.SyraTroScreen
          {
             // Any failure during setup is shown to the operator in a message box and is not
             // rethrown. The screen is left partly configured.
-            TouchMessageBoxResult result = TouchMessageBox.Show(this.FindResource("UnableFormatImage").ToString() + ": \r\n\r\n" + e2.ToString(), this.FindResource("SyraTroScreen").ToString(), MessageBoxButton.OK, MessageBoxImage.Warning, false, true, "");
+            TouchMessageBox.Show(this.FindResource("UnableFormatImage").ToString() + ": \r\n\r\n" + e2.ToString(), this.FindResource("SyraTroScreen").ToString(), MessageBoxButton.OK, MessageBoxImage.Warning, false, true, "");
          }
       }
       #endregion

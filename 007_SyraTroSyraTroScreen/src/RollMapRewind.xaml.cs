@@ -193,7 +193,7 @@ namespace SyraTro.SyraTroScreen
                     {
                         BlinkingRectangleCut.Visibility = Visibility.Hidden;
                         LabelCut.Content = this.FindResource(TextId.TXT_ID__NoCut).ToString();                        
-                        bool result = RollMapCtrl.CompeleteMacuCut();                      
+                        RollMapCtrl.CompeleteMacuCut();                      
                     }
 
                 }
@@ -228,11 +228,11 @@ namespace SyraTro.SyraTroScreen
                         {
                             if (((App)Application.Current).PlaceControl.CutActive())
                             {
-                                bool result = ((App)Application.Current).PlaceControl.ActivateCut(false);
+                                ((App)Application.Current).PlaceControl.ActivateCut(false);
                             }
                         }
 
-                        bool result2 = RollMapCtrl.CompeleteMacuCut();
+                        RollMapCtrl.CompeleteMacuCut();
                     }
                 }
                 catch { }
@@ -260,7 +260,7 @@ namespace SyraTro.SyraTroScreen
                         // The cut is placed at _currentPos. LaneIdsToCut is cleared whatever the
                         // result is. Only a non empty new reel id updates the first selected reel
                         // and triggers a reload.
-                        bool result = ((App)Application.Current).DataServer.CloseReelWithInsertReelsAlongLaneCutPatternAtPos(_currentPos, dlg.LanesToCut, dlg.SeperateReelsIds, "", out uniqueReelId);
+                        ((App)Application.Current).DataServer.CloseReelWithInsertReelsAlongLaneCutPatternAtPos(_currentPos, dlg.LanesToCut, dlg.SeperateReelsIds, "", out uniqueReelId);
                         ((App)Application.Current).Configuration.LaneIdsToCut = null;
 
                         if (uniqueReelId != string.Empty)
@@ -444,7 +444,7 @@ namespace SyraTro.SyraTroScreen
             {
                 // update current configuration and push values to database
                 ((App)Application.Current).PlaceControl.Configuration.TurnRewindDirection = !((App)Application.Current).PlaceControl.Configuration.TurnRewindDirection;
-                bool result = ((App)Application.Current).DataServer.InsertTurnToReel(((App)Application.Current).PlaceControl.Configuration.TurnRewindDirection);
+                ((App)Application.Current).DataServer.InsertTurnToReel(((App)Application.Current).PlaceControl.Configuration.TurnRewindDirection);
 
                 // fire event to update interface
                 SyraTro.Commands.NavigationCommands.ReelReloadAfterDirectionTurn.Execute(null, null);
@@ -579,7 +579,7 @@ namespace SyraTro.SyraTroScreen
 
                             if (((App)Application.Current).PlaceControl != null)
                             {
-                                bool result = ((App)Application.Current).PlaceControl.SetNbMarkersPerFormatLen((uint)((App)Application.Current).PlaceControl.Configuration.BlockmarkCount);
+                                ((App)Application.Current).PlaceControl.SetNbMarkersPerFormatLen((uint)((App)Application.Current).PlaceControl.Configuration.BlockmarkCount);
                             }
                             
                         }

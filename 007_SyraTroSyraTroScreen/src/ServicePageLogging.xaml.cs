@@ -237,9 +237,9 @@ namespace SyraTro.SyraTroScreen
                 string[] levels = Log.LevelNames;
                 foreach (string s in levels)
                 {
-                    int addItem = ComboBoxLevel.Items.Add(s);
-                    int ahistoryItem = ComboBoxHistoryLevel.Items.Add(s);
-                    int aServItem = ComboBoxLevelServ.Items.Add(s);
+                    ComboBoxLevel.Items.Add(s);
+                    ComboBoxHistoryLevel.Items.Add(s);
+                    ComboBoxLevelServ.Items.Add(s);
                 }
 
                 // The stored level is used as an index, so it must lie within the LogLevel range;
@@ -282,7 +282,7 @@ namespace SyraTro.SyraTroScreen
                 SyraTro.Logging.Log.Save(SyraTro.Logging.Log.LogType.Exception, SyraTro.Logging.Log.LogLevel.HIGH, this, "Init", ex.ToString());
                 // Init failures are logged and then reported with the save error resources; the
                 // controls set before the exception keep their values.
-                TouchMessageBoxResult result = TouchMessageBox.Show(this.FindResource("log_errorSaveMessage").ToString(), this.FindResource("log_errorSave").ToString(),
+                TouchMessageBox.Show(this.FindResource("log_errorSaveMessage").ToString(), this.FindResource("log_errorSave").ToString(),
                                                                        MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
@@ -388,7 +388,7 @@ namespace SyraTro.SyraTroScreen
             }
             catch (Exception ex)
             {
-                TouchMessageBoxResult result = TouchMessageBox.Show(this.FindResource("log_errorSaveMessage").ToString(), this.FindResource("log_errorSave").ToString(),
+                TouchMessageBox.Show(this.FindResource("log_errorSaveMessage").ToString(), this.FindResource("log_errorSave").ToString(),
                                                                         MessageBoxButton.OK, MessageBoxImage.Error);
                 SyraTro.Logging.Log.Save(SyraTro.Logging.Log.LogType.Exception, SyraTro.Logging.Log.LogLevel.HIGH, this, "SaveSettings", ex.ToString());
                 return false;

@@ -518,7 +518,7 @@ namespace SyraTro.SyraTroScreen
                     {
                         if (_autoGenerateList.Contains(rule))
                         {
-                            bool removed = _autoGenerateList.Remove(rule);
+                            _autoGenerateList.Remove(rule);
 
                             InitAutoGenerate();
 
@@ -760,7 +760,7 @@ namespace SyraTro.SyraTroScreen
                 labelContentIdCaption.VerticalAlignment = VerticalAlignment.Center;
                 labelContentIdCaption.VerticalContentAlignment = VerticalAlignment.Center;
 
-                int index = containerContentId.Children.Add(labelContentIdCaption);
+                containerContentId.Children.Add(labelContentIdCaption);
 
                 ComboBox comboboxContentId = new ComboBox();
                 // The handler is attached before SelectedItem is set. Setting the selection
@@ -770,7 +770,7 @@ namespace SyraTro.SyraTroScreen
 
                 foreach (string item in ((App)Application.Current).DataServer.ReportConfiguration.IndivContentConfigIds)
                 {
-                    int index1 = comboboxContentId.Items.Add(item);
+                    comboboxContentId.Items.Add(item);
                 }
 
                 // If the rule's id is no longer among the available ids, nothing is selected and
@@ -780,7 +780,7 @@ namespace SyraTro.SyraTroScreen
                 comboboxContentId.Height = 35;
                 comboboxContentId.Margin = new Thickness(3, 3, 3, 3);
 
-                int index2 = containerContentId.Children.Add(comboboxContentId);
+                containerContentId.Children.Add(comboboxContentId);
 
 
 
@@ -790,7 +790,7 @@ namespace SyraTro.SyraTroScreen
                 Grid.SetRow(containerContentId, (GridAutoGenerateRule.RowDefinitions.Count - 1));
                 Grid.SetColumn(containerContentId, 0);
 
-                int index3 = GridAutoGenerateRule.Children.Add(containerContentId);
+                GridAutoGenerateRule.Children.Add(containerContentId);
 
 
                 StackPanel containerOriginStation = new StackPanel();
@@ -803,7 +803,7 @@ namespace SyraTro.SyraTroScreen
                 labelOriginStationCaption.VerticalAlignment = VerticalAlignment.Center;
                 labelOriginStationCaption.VerticalContentAlignment = VerticalAlignment.Center;
 
-                int index4 = containerOriginStation.Children.Add(labelOriginStationCaption);
+                containerOriginStation.Children.Add(labelOriginStationCaption);
 
                 TextBox textboxOriginStation = new TextBox();
                 // Setting Text below fires this handler during the build. With _initCompleted
@@ -820,13 +820,13 @@ namespace SyraTro.SyraTroScreen
                 textboxOriginStation.VerticalAlignment = VerticalAlignment.Center;
                 textboxOriginStation.VerticalContentAlignment = VerticalAlignment.Center;
 
-                int index5 = containerOriginStation.Children.Add(textboxOriginStation);
+                containerOriginStation.Children.Add(textboxOriginStation);
 
 
                 Grid.SetRow(containerOriginStation, (GridAutoGenerateRule.RowDefinitions.Count - 1));
                 Grid.SetColumn(containerOriginStation, 1);
 
-                int index6 = GridAutoGenerateRule.Children.Add(containerOriginStation);
+                GridAutoGenerateRule.Children.Add(containerOriginStation);
 
                 StackPanel containerAction = new StackPanel();
 
@@ -845,7 +845,7 @@ namespace SyraTro.SyraTroScreen
                 checkboxJustGeneration.VerticalAlignment = VerticalAlignment.Center;
                 checkboxJustGeneration.VerticalContentAlignment = VerticalAlignment.Center;
 
-                int index7 = containerAction.Children.Add(checkboxJustGeneration);
+                containerAction.Children.Add(checkboxJustGeneration);
 
 
 
@@ -859,7 +859,7 @@ namespace SyraTro.SyraTroScreen
                 checkboxOpenViewer.VerticalAlignment = VerticalAlignment.Center;
                 checkboxOpenViewer.VerticalContentAlignment = VerticalAlignment.Center;
 
-                int index8 = containerAction.Children.Add(checkboxOpenViewer);
+                containerAction.Children.Add(checkboxOpenViewer);
 
 
                 CheckBox checkboxEnableFileCopy = new CheckBox();
@@ -874,12 +874,12 @@ namespace SyraTro.SyraTroScreen
                 checkboxEnableFileCopy.VerticalAlignment = VerticalAlignment.Center;
                 checkboxEnableFileCopy.VerticalContentAlignment = VerticalAlignment.Center;
 
-                int index9 = containerAction.Children.Add(checkboxEnableFileCopy);
+                containerAction.Children.Add(checkboxEnableFileCopy);
 
                 Grid.SetRow(containerAction, (GridAutoGenerateRule.RowDefinitions.Count - 1));
                 Grid.SetColumn(containerAction, 2);
 
-                int index10 = GridAutoGenerateRule.Children.Add(containerAction);
+                GridAutoGenerateRule.Children.Add(containerAction);
 
 
 
@@ -893,7 +893,7 @@ namespace SyraTro.SyraTroScreen
                 labelFileCopyCaption.VerticalAlignment = VerticalAlignment.Center;
                 labelFileCopyCaption.VerticalContentAlignment = VerticalAlignment.Center;
 
-                int index11 = containerCopyPath.Children.Add(labelFileCopyCaption);
+                containerCopyPath.Children.Add(labelFileCopyCaption);
 
                 TextBox textboxCopyPath = new TextBox();
                 // The copy path box has no touch keyboard handlers, unlike the origin station box.
@@ -906,13 +906,13 @@ namespace SyraTro.SyraTroScreen
                 textboxCopyPath.VerticalAlignment = VerticalAlignment.Center;
                 textboxCopyPath.VerticalContentAlignment = VerticalAlignment.Center;
 
-                int index12 = containerCopyPath.Children.Add(textboxCopyPath);
+                containerCopyPath.Children.Add(textboxCopyPath);
 
 
                 Grid.SetRow(containerCopyPath, (GridAutoGenerateRule.RowDefinitions.Count - 1));
                 Grid.SetColumn(containerCopyPath, 3);
 
-                int index13 = GridAutoGenerateRule.Children.Add(containerCopyPath);
+                GridAutoGenerateRule.Children.Add(containerCopyPath);
 
                 Button buttonRemove = new Button();
                 // This is the same object as rule, so removal finds it by the identity the other
@@ -945,8 +945,8 @@ namespace SyraTro.SyraTroScreen
                 label.Content = this.FindResource("LID_HMI_REC_Remove").ToString();
                 label.VerticalContentAlignment = VerticalAlignment.Center;
 
-                int index14 = stackpanel.Children.Add(image);
-                int index15 = stackpanel.Children.Add(label);
+                stackpanel.Children.Add(image);
+                stackpanel.Children.Add(label);
 
                 buttonRemove.Content = stackpanel;
 
@@ -955,7 +955,7 @@ namespace SyraTro.SyraTroScreen
                 Grid.SetRow(buttonRemove, (GridAutoGenerateRule.RowDefinitions.Count - 1));
                 Grid.SetColumn(buttonRemove, 4);
 
-                int index16 = GridAutoGenerateRule.Children.Add(buttonRemove);
+                GridAutoGenerateRule.Children.Add(buttonRemove);
             }
         }
 
@@ -1499,7 +1499,7 @@ namespace SyraTro.SyraTroScreen
             {
                 // The operator gets a localized warning. The full exception goes to the log under
                 // REPORT_SETTING_ERROR.
-                TouchMessageBoxResult result = TouchMessageBox.Show(this.FindResource("LID5_ReportSettingsError").ToString(), this.FindResource("LID_HMI_GEN_Warning").ToString(), MessageBoxButton.OK, MessageBoxImage.Warning, false, true, "");
+                TouchMessageBox.Show(this.FindResource("LID5_ReportSettingsError").ToString(), this.FindResource("LID_HMI_GEN_Warning").ToString(), MessageBoxButton.OK, MessageBoxImage.Warning, false, true, "");
 
                 Log.Save(Log.LogType.HMI, Log.LogLevel.ERROR, this, "REPORT_SETTING_ERROR", ex.ToString());
 

@@ -175,7 +175,7 @@ namespace SyraTro.SyraTroScreen
                 // The path is made absolute before the process is started, so a relative value
                 // resolves against the current working directory.
                 proc.StartInfo.FileName = Path.GetFullPath(value);
-                bool success =  proc.Start();
+                proc.Start();
 
 
             }
@@ -626,7 +626,7 @@ namespace SyraTro.SyraTroScreen
             {
                 // Any exception from parsing or from writing the configuration is shown to the
                 // user and logged in full, and the method then returns false.
-                TouchMessageBoxResult resultvalue = TouchMessageBox.Show(this.FindResource("txErrRegistryWrite").ToString(), this.FindResource("txNonfunctional").ToString(), MessageBoxButton.OK, MessageBoxImage.Stop);
+                TouchMessageBox.Show(this.FindResource("txErrRegistryWrite").ToString(), this.FindResource("txNonfunctional").ToString(), MessageBoxButton.OK, MessageBoxImage.Stop);
                 Log.Save(Log.LogType.Setting, Log.LogLevel.Error, this, "SaveSettings", ex.ToString());
                 return false;
             }

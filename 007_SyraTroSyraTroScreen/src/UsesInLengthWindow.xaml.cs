@@ -39,7 +39,7 @@ namespace SyraTro.SyraTroScreen
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            bool returnValue = this.TextboxBlockmarks.Focus();
+            this.TextboxBlockmarks.Focus();
         }
 
         private void TextboxBlockmarks_TextChanged(object sender, TextChangedEventArgs e)
