@@ -113,7 +113,7 @@ namespace SyraTro.HMI.UserManager
 
                 MyUsers.DeleteUser(MyUsers.ModifiedUser);
 
-                bool bOK = MyUsers.SaveToDisc(_coding_on);
+                MyUsers.SaveToDisc(_coding_on);
             }
             InitHMI(false);
         }
@@ -147,7 +147,7 @@ namespace SyraTro.HMI.UserManager
                     }
                     
 
-                    bool bOK = MyUsers.SaveToDisc(_coding_on);
+                    MyUsers.SaveToDisc(_coding_on);
 
                     _isNewUser = false;
                     #if U_ADMIN
@@ -157,13 +157,13 @@ namespace SyraTro.HMI.UserManager
                     #endif
                     break;
                 case 1:
-                    SyraTro.HMI.Utilities.TouchMessageBoxResult TMB01 = TouchMessageBox.Show(FindResource("UserIDMissing").ToString(), FindResource("UserInvalidInput").ToString(), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, false, false, "");
+                    TouchMessageBox.Show(FindResource("UserIDMissing").ToString(), FindResource("UserInvalidInput").ToString(), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, false, false, "");
                     break;
                 case 2:
-                    SyraTro.HMI.Utilities.TouchMessageBoxResult TMB02 = TouchMessageBox.Show(FindResource("UserIDTaken").ToString(), FindResource("UserInvalidInput").ToString(), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, false, false, "");
+                    TouchMessageBox.Show(FindResource("UserIDTaken").ToString(), FindResource("UserInvalidInput").ToString(), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, false, false, "");
                     break;
                 case 3:
-                    SyraTro.HMI.Utilities.TouchMessageBoxResult TMB03 = TouchMessageBox.Show(FindResource("UserPasswordMismatch").ToString(), FindResource("UserInvalidInput").ToString(), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, false, false, "");
+                    TouchMessageBox.Show(FindResource("UserPasswordMismatch").ToString(), FindResource("UserInvalidInput").ToString(), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error, false, false, "");
                     break;
                 default:
                     break;
@@ -230,7 +230,7 @@ namespace SyraTro.HMI.UserManager
                 UserProfilesWindow pw = new UserProfilesWindow();
 
                 pw.SetProfile(MyUserProfiles, MyUsers.ModifiedUser.Profile);
-                bool? dialogred = pw.ShowDialog();
+                pw.ShowDialog();
 
                 string s = pw.SelectedProfile();
 

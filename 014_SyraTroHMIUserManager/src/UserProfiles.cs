@@ -109,7 +109,7 @@ namespace SyraTro.HMI.UserManager
                 User aUser = new User();
                 // Any read or parse error falls back to a single supervisor profile with all
                 // rights, and IsLoaded stays false.
-                UserProfile aNewProfile = InitNewProfile(aUser.sSupervisor, (uint)User.eRights.RIGHT_ALL);
+                InitNewProfile(aUser.sSupervisor, (uint)User.eRights.RIGHT_ALL);
                 IsLoaded = false;
                 return;
             }

@@ -193,7 +193,7 @@ namespace SyraTro.HMI.UserManager
                 {
                     myUserprofiles = new UserProfiles();
                 }
-                UserProfile newprofile = myUserprofiles.InitNewProfile(u.sSupervisor, (uint)User.eRights.RIGHT_ALL);
+                myUserprofiles.InitNewProfile(u.sSupervisor, (uint)User.eRights.RIGHT_ALL);
 
                 this.InitNewUser(u.sSupervisor, "1234", u.sSupervisor);
             }
@@ -286,7 +286,7 @@ namespace SyraTro.HMI.UserManager
             {
                 ModifiedUser = CurrendUser;
             }
-            bool r = this.Remove(aUser);
+            this.Remove(aUser);
         }
 
         public XElement OpenFromDisc()
