@@ -131,7 +131,7 @@ namespace SyraTro.HMI.Utilities
                if (string.Empty == _currentRefId || RefImageId != _currentRefId)
                {
                   _currentRefId = RefImageId;
-                  ImageMain.Source = (BitmapSource)RefImage;
+                  ImageMain.Source = RefImage;
                }
 
          ClearOverlay();

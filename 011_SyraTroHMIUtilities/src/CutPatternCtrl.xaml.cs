@@ -534,7 +534,7 @@ namespace SyraTro.HMI.Utilities
          ReelIdCanvas.Children.Clear();
          for (int i = 0; i < _lanesToCut.Count; i++)
          {
-            string[] experimentalLane = (string[])_lanesToCut[i];
+            string[] experimentalLane = _lanesToCut[i];
             // The start value 10000 assumes lane coordinates stay below it; minY and maxY span the
             // lanes of a reel and their middle places the ID box.
             double minY = 10000;

@@ -77,14 +77,14 @@ namespace SyraTro.HMI.Utilities
                 {
                     // Clicking an already picked item with Shift down takes it out of the set, so
                     // Shift-click toggles.
-                    if (!selectedItems.Contains((TreeViewItem)treeViewItem))
+                    if (!selectedItems.Contains(treeViewItem))
                     {
-                        selectedItems.Add((TreeViewItem)treeViewItem);
+                        selectedItems.Add(treeViewItem);
                     }
                     else
                     {
                         treeViewItem.IsSelected = false;
-                        selectedItems.Remove((TreeViewItem)treeViewItem);
+                        selectedItems.Remove(treeViewItem);
                     }
                 }
                 else
