@@ -175,25 +175,25 @@ namespace SyraTro.SyraTroScreen
                 // is not a string is left unchanged. A null entry, a short array or a wrong
                 // parameter type blanks all five fields.
                 object[] args = (object[])e.Parameter;
-                if (Object.ReferenceEquals(args[0].GetType(), typeof(string)))
+                if (Object.ReferenceEquals(args[PlacementConst.RESULT_CONTEXT_FULLTOSLOW__POS].GetType(), typeof(string)))
                 {
-                    _wndTitleBar.PLCParam_DeccFullToSlow = (string)args[0];
+                    _wndTitleBar.PLCParam_DeccFullToSlow = (string)args[PlacementConst.RESULT_CONTEXT_FULLTOSLOW__POS];
                 }
-                if (Object.ReferenceEquals(args[1].GetType(), typeof(string)))
+                if (Object.ReferenceEquals(args[PlacementConst.RESULT_CONTEXT_FULLTOSLOW__UNIT].GetType(), typeof(string)))
                 {
-                    _wndTitleBar.PLCParamUnit_DeccFullToSlow = (string)args[1];
+                    _wndTitleBar.PLCParamUnit_DeccFullToSlow = (string)args[PlacementConst.RESULT_CONTEXT_FULLTOSLOW__UNIT];
                 }
-                if (Object.ReferenceEquals(args[2].GetType(), typeof(string)))
+                if (Object.ReferenceEquals(args[PlacementConst.RESULT_CONTEXT_SLOWTOSTOP__POS].GetType(), typeof(string)))
                 {
-                    _wndTitleBar.PLCParam_DeccSlowToStop = (string)args[2];
+                    _wndTitleBar.PLCParam_DeccSlowToStop = (string)args[PlacementConst.RESULT_CONTEXT_SLOWTOSTOP__POS];
                 }
-                if (Object.ReferenceEquals(args[3].GetType(), typeof(string)))
+                if (Object.ReferenceEquals(args[PlacementConst.RESULT_CONTEXT_SLOWTOSTOP__UNIT].GetType(), typeof(string)))
                 {
-                    _wndTitleBar.PLCParamUnit_DeccSlowToStop = (string)args[3];
+                    _wndTitleBar.PLCParamUnit_DeccSlowToStop = (string)args[PlacementConst.RESULT_CONTEXT_SLOWTOSTOP__UNIT];
                 }
-                if (Object.ReferenceEquals(args[4].GetType(), typeof(string)))
+                if (Object.ReferenceEquals(args[PlacementConst.RESULT_CONTEXT_BLOCKMARK_COUNT].GetType(), typeof(string)))
                 {
-                    _wndTitleBar.PLCParam_BlockmarkCount = (string)args[4];
+                    _wndTitleBar.PLCParam_BlockmarkCount = (string)args[PlacementConst.RESULT_CONTEXT_BLOCKMARK_COUNT];
                 }
             }
             catch
