@@ -127,7 +127,7 @@ namespace SyraTro.SrbDataAccess
         public const double DBL_DEFAULT = double.MinValue;
     }
 
-    /// <summary>Success result of a record set (SrbInterface.6.cs).</summary>
+    /// <summary>Success result of a record set (SrbInterface.ModuleDetails.cs).</summary>
     static class SyraTroCommon
     {
         public const int defaultSuccess = 0;
