@@ -54,9 +54,7 @@ namespace SyraTro.SrbDataAccess
                             SampleInspectionData sampleData = this.dataAccess.GetSampleInspectionInfo();
                             if (sampleData != null)
                             {
-                                // This cast throws when the sample data is not sporadic inspection
-                                // data.
-                                List<SampleMeasureData> allSpDefects = ((SporadicInspectionData)sampleData).GetMeasures();
+                                List<SampleMeasureData> allSpDefects = sampleData.GetMeasures();
                                 if (allSpDefects != null)
                                 {
                                     foreach (SampleMeasureData measure in allSpDefects)

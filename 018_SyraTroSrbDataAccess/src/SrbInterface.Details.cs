@@ -8,7 +8,7 @@ namespace SyraTro.SrbDataAccess
     /// </summary>
     partial class SrbInterface
     {
-        /// <summary>The framework's false value, read as <c>(int)esmcfalse != 0</c>.</summary>
+        /// <summary>The framework's false value, read as <c>esmcfalse != 0</c>.</summary>
         private const int esmcfalse = 0;
 
         private const string QUERY_SOURCE_TAG = "QuerySource";

@@ -29,7 +29,7 @@ namespace SyraTro.SrbDataAccess
             // skipped. The first failed set stops the loop, and every later field stays unwritten.
             while (fIndex < fields.size())
             {
-                switch ((string)fields.name(fIndex))
+                switch (fields.name(fIndex))
                 {
                     case "gkey":
                         bRet = bRet && resData.set(resDataIndex, "gkey", key) == (lanlador.TOOL)LANLADOR_Error.SUCCESS;
@@ -255,9 +255,7 @@ namespace SyraTro.SrbDataAccess
 
                 bRet = bRet && detailRed.set(0, "startEnd", new lanlador.Dpair(currMeas.AbsStartPosition, currMeas.AbsEndPosition)) == (lanlador.TOOL)LANLADOR_Error.SUCCESS;
 
-                // The cast assumes the measurement derives from SectionFormatDateTime. Otherwise
-                // the 'as' yields null and the call throws.
-                var xRange = (currMeas as SectionFormatDateTime).SectionX_UpperLeftOrigin();
+                var xRange = currMeas.SectionX_UpperLeftOrigin();
                 bRet = bRet && detailRed.set(0, "xRange", new lanlador.Dpair(xRange.Left, xRange.Right)) == (lanlador.TOOL)LANLADOR_Error.SUCCESS;
 
                 if (bRet)
@@ -287,7 +285,7 @@ namespace SyraTro.SrbDataAccess
             uint fIndex = 0;
             while (fIndex < fields.size())
             {
-                switch ((string)fields.name(fIndex))
+                switch (fields.name(fIndex))
                 {
                     case "gkey":
                         bRet = bRet && resData.set(resDataIndex, "gkey", key) == (lanlador.TOOL)LANLADOR_Error.SUCCESS;

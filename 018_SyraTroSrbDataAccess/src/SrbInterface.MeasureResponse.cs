@@ -146,9 +146,9 @@ using SyraTro.Logging;
                         }
                     case ReelSrb.module_str:
                         {
-                            // The module number is cast to InspectionModules and written as its
-                            // name. A value with no matching member is written as its number.
-                            res = res && resData.set(resDataIndex, ReelSrb.module_str, ((InspectionModules)currColMeas.Module()).ToString()) == (uint)SyraTroErrorCode.Success;
+                            // The module is written as its InspectionModules name. A value with no
+                            // matching member is written as its number.
+                            res = res && resData.set(resDataIndex, ReelSrb.module_str, currColMeas.Module().ToString()) == (uint)SyraTroErrorCode.Success;
                             break;
                         }
                     case ReelSrb.positionDetailRange_str:
@@ -166,7 +166,7 @@ using SyraTro.Logging;
                             // A null sample-area record marks the whole row as failed, but later
                             // fields are still processed. Because of the short-circuit, their set
                             // calls are skipped.
-                            Mrcrd targetMrcrd = initSampleAreaRcd(currColMeas, ((InspectionModules)currColMeas.Module()).ToString(), format);
+                            Mrcrd targetMrcrd = initSampleAreaRcd(currColMeas, currColMeas.Module().ToString(), format);
                             if (targetMrcrd != null)
                             {
                                 res = res && resData.set(resDataIndex, ReelSrb.sampleArea_str, targetMrcrd) == (uint)SyraTroErrorCode.Success;
@@ -225,7 +225,7 @@ using SyraTro.Logging;
                         }
                     case ReelSrb.module_str:
                         {
-                            res = res && resData.set(resDataIndex, ReelSrb.module_str, ((InspectionModules)currColMeas.Module()).ToString()) == (uint)SyraTroErrorCode.Success;
+                            res = res && resData.set(resDataIndex, ReelSrb.module_str, currColMeas.Module().ToString()) == (uint)SyraTroErrorCode.Success;
                             break;
                         }
                     case ReelSrb.positionDetailRange_str:
@@ -240,7 +240,7 @@ using SyraTro.Logging;
                         }
                     case ReelSrb.sampleArea_str:
                         {
-                            Mrcrd targetMrcrd = initSampleAreaRcd(currColMeas, ((InspectionModules)currColMeas.Module()).ToString(), format);
+                            Mrcrd targetMrcrd = initSampleAreaRcd(currColMeas, currColMeas.Module().ToString(), format);
                             if (targetMrcrd != null)
                             {
                                 res = res && resData.set(resDataIndex, ReelSrb.sampleArea_str, targetMrcrd) == (uint)SyraTroErrorCode.Success;
@@ -299,7 +299,7 @@ using SyraTro.Logging;
                         }
                     case ReelSrb.module_str:
                         {
-                            res = res && resData.set(resDataIndex, ReelSrb.module_str, ((InspectionModules)currMeas.Module()).ToString()) == (uint)SyraTroErrorCode.Success;
+                            res = res && resData.set(resDataIndex, ReelSrb.module_str, currMeas.Module().ToString()) == (uint)SyraTroErrorCode.Success;
                             break;
                         }
                     case ReelSrb.positionDetailRange_str:
@@ -314,7 +314,7 @@ using SyraTro.Logging;
                         }
                     case ReelSrb.sampleArea_str:
                         {
-                            Mrcrd targetMrcrd = initSampleAreaRcd(currMeas, ((InspectionModules)currMeas.Module()).ToString(), format);
+                            Mrcrd targetMrcrd = initSampleAreaRcd(currMeas, currMeas.Module().ToString(), format);
                             if (targetMrcrd != null)
                             {
                                 res = res && resData.set(resDataIndex, ReelSrb.sampleArea_str, targetMrcrd) == (uint)SyraTroErrorCode.Success;
@@ -373,7 +373,7 @@ using SyraTro.Logging;
                         }
                     case ReelSrb.module_str:
                         {
-                            res = res && resData.set(resDataIndex, ReelSrb.module_str, ((InspectionModules)currMeas.Module()).ToString()) == (uint)SyraTroErrorCode.Success;
+                            res = res && resData.set(resDataIndex, ReelSrb.module_str, currMeas.Module().ToString()) == (uint)SyraTroErrorCode.Success;
                             break;
                         }
                     case ReelSrb.positionDetailRange_str:
@@ -388,7 +388,7 @@ using SyraTro.Logging;
                         }
                     case ReelSrb.sampleArea_str:
                         {
-                            Mrcrd targetMrcrd = initSampleAreaRcd(currMeas, ((InspectionModules)currMeas.Module()).ToString(), format);
+                            Mrcrd targetMrcrd = initSampleAreaRcd(currMeas, currMeas.Module().ToString(), format);
                             if (targetMrcrd != null)
                             {
                                 res = res && resData.set(resDataIndex, ReelSrb.sampleArea_str, targetMrcrd) == (uint)SyraTroErrorCode.Success;

@@ -86,16 +86,14 @@ namespace SyraTro.SrbDataAccess
                         detailData.set((UInt32)SrbRegistryFileData.columns.Name, Globals.valueKeyColDB,
                         className)) ? true : false;
 
-                    // currMeasure is cast to FormatDateTimeData here and to DateTimeData below.
-                    // The cast throws InvalidCastException if the instance is not of those types.
                     everythingWorks = (SyraTroCommon.defaultSuccess ==
                         detailData.set((UInt32)SrbRegistryFileData.columns.Pos, Globals.valueKeyColDB,
-                        ((FormatDateTimeData)currMeasure).AbsPosition))
+                        currMeasure.AbsPosition))
                                     ? true : false;
 
                     everythingWorks = (SyraTroCommon.defaultSuccess ==
                         detailData.set((UInt32)SrbRegistryFileData.columns.DateRel,
-                            Globals.valueKeyColDB, ((DateTimeData)currMeasure).Time))
+                            Globals.valueKeyColDB, currMeasure.Time))
                             ? true : false;
                 }
             }

@@ -148,7 +148,7 @@ namespace SyraTro.SrbDataAccess
                 Write2Console("RemoteAccess: Gonna call data query layer for order " + orderId);
                 // The worker starts only if the order could be opened. If not, the busy flag stays
                 // false, so a later request can try again.
-                if (((DataQuery)dataAccess).OpenOrderProtocolAccess(orderId))
+                if (dataAccess.OpenOrderProtocolAccess(orderId))
                 {
                     // The flag is set before RunWorkerAsync, so any request that arrives while
                     // loading sees the worker as busy.
@@ -247,8 +247,8 @@ namespace SyraTro.SrbDataAccess
 
             if (res == ReelData.ReturnMode.OK)
             {
-                string openedReelId = ((DataQuery)dataAccess).ReelId;
-                string openedOrderId = ((DataQuery)dataAccess).OrderId;
+                string openedReelId = dataAccess.ReelId;
+                string openedOrderId = dataAccess.OrderId;
 
                 Write2Console("RemoteAccess: Reel Open FINISHED SUCCESSFULLY [" + openedReelId + "]");
 
@@ -328,9 +328,9 @@ namespace SyraTro.SrbDataAccess
 
             if (dataAccess != null)
             {
-                if (((ReelDataQuery)dataAccess).IsReelAccessValid())
+                if (dataAccess.IsReelAccessValid())
                 {
-                    InspectionDefectClassDefinition inspectClassesDef = ((ReelDataQuery)dataAccess).GetInspectionClassesDef();
+                    InspectionDefectClassDefinition inspectClassesDef = dataAccess.GetInspectionClassesDef();
 
                     if (inspectClassesDef != null)
                     {
@@ -371,12 +371,10 @@ namespace SyraTro.SrbDataAccess
                             }
 
                             resMrcrd = mrcrd.set(contador, COLOR_FIELD_NAME, VisColor);
-                            // Every class is cast to InspectionValueDefClass, so a class of any
-                            // other type throws InvalidCastException here.
-                            resMrcrd = mrcrd.set(contador, VAL_TYPE_NAME, ((InspectionValueDefClass)defClass).ValType.ToString());
+                            resMrcrd = mrcrd.set(contador, VAL_TYPE_NAME, defClass.ValType.ToString());
                             // The column holds true for HORIZONTAL and false for any other
                             // orientation.
-                            resMrcrd = mrcrd.set(contador, VAL_DIRECTION_NAME, (((InspectionValueDefClass)defClass).ValOrientation == DefClassValOrientation.HORIZONTAL));
+                            resMrcrd = mrcrd.set(contador, VAL_DIRECTION_NAME, (defClass.ValOrientation == DefClassValOrientation.HORIZONTAL));
 
                             contador++;
                         }
@@ -410,17 +408,17 @@ namespace SyraTro.SrbDataAccess
 
             if (dataAccess != null)
             {
-                if (((ReelDataQuery)dataAccess).IsReelAccessValid())
+                if (dataAccess.IsReelAccessValid())
                 {
                     //Get Defects
-                    Dictionary<string, DefectGroupData> allDefects = ((ReelDataQuery)dataAccess).GetAllDefects();
+                    Dictionary<string, DefectGroupData> allDefects = dataAccess.GetAllDefects();
 
-                    SampleInspectionData sampleInspectionData = ((ReelDataQuery)dataAccess).GetSampleInspectionInfo();
+                    SampleInspectionData sampleInspectionData = dataAccess.GetSampleInspectionInfo();
                     List<SampleMeasureData> errorSampleData = null;
 
                     if (sampleInspectionData != null)
                     {
-                        errorSampleData = ((SporadicInspectionData)sampleInspectionData).GetMeasures();
+                        errorSampleData = sampleInspectionData.GetMeasures();
                         if (errorSampleData != null)
                         {
                             // An empty list is turned into null, so the merge loops below skip it

@@ -82,17 +82,16 @@ namespace SyraTro.SrbDataAccess
             // This is the framework's false value turned into a bool; the same form is used for
             // every flag reset in this class, and false means no order, reel thread or edit is
             // pending yet.
-            currOrderIn = ((int)esmcfalse != 0);
+            currOrderIn = (esmcfalse != 0);
             currentOrderReelStatus = new Dictionary<string, ushort>();
             currentOrderToOpen = currentReelToOpen = "";
-            openReelThreadRunning = ((int)esmcfalse != 0);
-            newReelDataFromSnapshot = ((int)esmcfalse != 0);
+            openReelThreadRunning = (esmcfalse != 0);
+            newReelDataFromSnapshot = (esmcfalse != 0);
 
             dataAccess = access;
-            // The results of registering the handlers are not checked. The cast means the injected
-            // QUABERIADataQuery must be a DataQuery, or the constructor throws InvalidCastException.
-            bool ret = ((DataQuery)dataAccess).AddConnectStatusChangeEvent(DataServer_ConnectStatusChangedEvent);
-            ret = ((DataQuery)dataAccess).AddSummaryDataChangeEvent(DataServer_SummaryDataChangedEvent);
+            // The results of registering the handlers are not checked.
+            bool ret = dataAccess.AddConnectStatusChangeEvent(DataServer_ConnectStatusChangedEvent);
+            ret = dataAccess.AddSummaryDataChangeEvent(DataServer_SummaryDataChangedEvent);
 
             this.srbPorts = ports;
 
@@ -118,7 +117,7 @@ namespace SyraTro.SrbDataAccess
                 syncContext = SynchronizationContext.Current;
             }
 
-            reelDataManipulationDone = ((int)esmcfalse != 0);
+            reelDataManipulationDone = (esmcfalse != 0);
 
         }
         #endregion
@@ -203,7 +202,7 @@ namespace SyraTro.SrbDataAccess
                     dataAccess.SaveAndClose(SyraTro.Reel.ReelData.Status.Ok);
                 else
                     dataAccess.Cancel();
-                reelDataManipulationDone = ((int)esmcfalse != 0);
+                reelDataManipulationDone = (esmcfalse != 0);
             }
         }
         #endregion
@@ -409,7 +408,7 @@ namespace SyraTro.SrbDataAccess
                     dataAccess.SaveAndClose(SyraTro.Reel.ReelData.Status.Ok);
                 else
                     dataAccess.Cancel();
-                reelDataManipulationDone = ((int)esmcfalse != 0);
+                reelDataManipulationDone = (esmcfalse != 0);
             }
         }
 
