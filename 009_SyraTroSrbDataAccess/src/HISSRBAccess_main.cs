@@ -107,7 +107,7 @@ namespace SyraTro.SrbDataAccess
                         IntPtr hWndConsole = GetConsoleWindow();
                         // WindowVisibleState is applied only after a successful load; on failure
                         // the window stays as started so the error text can be seen.
-                        bool bShowWindow = ShowWindow(hWndConsole, Configuration.WindowVisibleState);
+                        ShowWindow(hWndConsole, Configuration.WindowVisibleState);
 
                         if (args.Length >= 2)
                         {
@@ -131,7 +131,7 @@ namespace SyraTro.SrbDataAccess
                         LanladorInterface lanladorInterface = new LanladorInterface(Configuration.AppName);
                         // Blocks so the interface object stays in use until a key is pressed; this
                         // works as long as the window is visible to take input.
-                        int rvalx = Console.Read();
+                        Console.Read();
 
 
 
@@ -141,19 +141,19 @@ namespace SyraTro.SrbDataAccess
                         ConsoleWriteLine("Error on loading Config from File");
                         ConsoleWriteLine(string.Format("File: {0}", Configuration.ConfigFile));
 
-                        int rval = Console.Read();
+                        Console.Read();
                     }
                 }
                 else
                 {
                     ConsoleWriteLine("Error: No config file given as command line parameter!");
-                    int rval = Console.Read();
+                    Console.Read();
                 }
             }
             catch (Exception e)
             {
                 WriteExceptionMessage("Error: ", e.Message);
-                int rval = Console.Read();
+                Console.Read();
             }
         }
     }

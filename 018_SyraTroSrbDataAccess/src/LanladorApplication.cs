@@ -89,11 +89,10 @@ namespace SyraTro.SrbDataAccess
             //Now initialize the LANLADOR and after that the server component can be started
             if (connected)
             {
-                int resProg = base.setprogname(appName); //sets the name of the application to appName
+                base.setprogname(appName); //sets the name of the application to appName
                 // The lanlador instance name is the prefix joined with appName, e.g. "srbConnection" +
                 // "X" gives "srbConnectionX".
-                int resInit = base.init("srbConnection" + appName, "", "", null, null, null); //LANLADOR initialization
-                int thisThreadId = Thread.CurrentThread.ManagedThreadId;
+                base.init("srbConnection" + appName, "", "", null, null, null); //LANLADOR initialization
                 // OnStartup is launched from run(), so dataAccess and appName must be set before
                 // this call.
                 base.run(); //the run() function runs the LANLADOR listener thread that launches the OnStartup() function.
@@ -105,7 +104,6 @@ namespace SyraTro.SrbDataAccess
         /// </summary>
         protected override void OnStartup()
         {
-            int thisThreadId = Thread.CurrentThread.ManagedThreadId;
             Write2Console("srbConnection" + appName + " started on startup function");
             //Load the config file
             string fname = new System.Uri(new System.Uri(Assembly.GetEntryAssembly().Location), @"SrbDataAccessConfig.xml").LocalPath;
@@ -131,7 +129,6 @@ namespace SyraTro.SrbDataAccess
         /// </summary>
         protected override void OnShutdown()
         {
-            int thisThreadId = Thread.CurrentThread.ManagedThreadId;
             Write2Console("srbConnection" + appName + " started to shut down");
             // The server is stopped before the data access it was given is terminated, so it never
             // works on a terminated connection.

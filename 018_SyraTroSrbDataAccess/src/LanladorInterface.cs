@@ -28,7 +28,6 @@ namespace SyraTro.SrbDataAccess
             // The static field carries the name to the thread; a later instance overwrites it for
             // any thread not yet read.
             appName = currAppName;
-            int thisThreadId = Thread.CurrentThread.ManagedThreadId;
             Thread lanladorListenerThread = new Thread(SrbInterfaceThread);
             lanladorListenerThread.Start();
         }
@@ -38,10 +37,9 @@ namespace SyraTro.SrbDataAccess
         private static void SrbInterfaceThread()
         {
             //Main LANLADOR application
-            LanladorApplication lanladorApp = null;
             if (appName != null)
             {
-                lanladorApp = new LanladorApplication(appName);
+                new LanladorApplication(appName);
             }
         }
 
@@ -59,8 +57,7 @@ namespace SyraTro.SrbDataAccess
             // If PATH is unset this is null and the following Split throws inside the resolve
             // handler.
             string amassAdditionalLoadPath = System.Environment.GetEnvironmentVariable("PATH"); //The option for LANLADOR to use. Alternative to writing a [appName].dll.config
-            string amassApps = amassAdditionalLoadPath;
-            string[] amassPaths = amassApps.Split(new char[] { ';' });
+            string[] amassPaths = amassAdditionalLoadPath.Split(new char[] { ';' });
 
             if (searchedAssemblyParts != null && searchedAssemblyParts.Length != 0)
             {

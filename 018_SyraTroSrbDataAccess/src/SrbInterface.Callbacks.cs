@@ -39,11 +39,11 @@ namespace SyraTro.SrbDataAccess
                             // toggle
                             if (currentStatus == SyraTro.Reel.DefectData.DefectStatusType.USER_DETECTED)
                             {
-                                bool status = this.dataAccess.DefectSetStatus(SyraTro.Reel.InspectionModules.OPERATOR, val, SyraTro.Reel.DefectData.DefectStatusType.ACQUIRED);
+                                this.dataAccess.DefectSetStatus(SyraTro.Reel.InspectionModules.OPERATOR, val, SyraTro.Reel.DefectData.DefectStatusType.ACQUIRED);
                             }
                             else if (currentStatus == SyraTro.Reel.DefectData.DefectStatusType.ACQUIRED)
                             {
-                                bool status = this.dataAccess.DefectSetStatus(SyraTro.Reel.InspectionModules.OPERATOR, val, SyraTro.Reel.DefectData.DefectStatusType.USER_DETECTED);
+                                this.dataAccess.DefectSetStatus(SyraTro.Reel.InspectionModules.OPERATOR, val, SyraTro.Reel.DefectData.DefectStatusType.USER_DETECTED);
                             }
                             Write2Console("| new status: " + allDefects[val].Status().ToString());
                             transactionNeeded = true;
@@ -66,11 +66,11 @@ namespace SyraTro.SrbDataAccess
                                             // toggle
                                             if (currentStatus == SyraTro.Reel.DefectData.DefectStatusType.USER_DETECTED)
                                             {
-                                                bool status = this.dataAccess.DefectSetStatus(measure.Type, val, SyraTro.Reel.DefectData.DefectStatusType.ACQUIRED);
+                                                this.dataAccess.DefectSetStatus(measure.Type, val, SyraTro.Reel.DefectData.DefectStatusType.ACQUIRED);
                                             }
                                             else if (currentStatus == SyraTro.Reel.DefectData.DefectStatusType.ACQUIRED)
                                             {
-                                                bool status = this.dataAccess.DefectSetStatus(measure.Type, val, SyraTro.Reel.DefectData.DefectStatusType.USER_DETECTED);
+                                                this.dataAccess.DefectSetStatus(measure.Type, val, SyraTro.Reel.DefectData.DefectStatusType.USER_DETECTED);
                                             }
                                             transactionNeeded = true;
                                             break;

@@ -310,7 +310,7 @@ namespace SyraTro.SrbDataAccess
                     // is set, so this getter has a side effect and is not a pure read.
                     if (!newReelDataFromSnapshot)
                     {
-                        bool isValid = DoSnapshotQuery();
+                        DoSnapshotQuery();
                         Log.Save(Log.LogType.DETAILSONLY, Log.LogLevel.DEBUG, this, "QADisplayReelData_getValue", "Execute DoSnapshotQuery");
                     }
                 }
@@ -357,7 +357,7 @@ namespace SyraTro.SrbDataAccess
                         // data server offers it, the open process starts.
                         if (dataAccess.IsOpenReelInProduction())
                         {
-                            bool isValid = DoSnapshotQuery();
+                            DoSnapshotQuery();
                         }
                         else if (this.dataAccess.IsOpenReelAvailableViaDataserver())
                         { 

@@ -44,7 +44,7 @@ namespace SyraTro.SrbDataAccess
                     {
                         if (reelDataManipulationDone)
                         {
-                            ReelData.ReturnMode ret = dataAccess.SaveAndClose(ReelData.Status.UNLOADED);
+                            dataAccess.SaveAndClose(ReelData.Status.UNLOADED);
                         }
                         else
                         {
@@ -134,7 +134,7 @@ namespace SyraTro.SrbDataAccess
                 // if it was modified, otherwise cancelled.
                 if (reelDataManipulationDone)
                 {
-                    ReelData.ReturnMode ret = dataAccess.SaveAndClose(ReelData.Status.UNLOADED);
+                    dataAccess.SaveAndClose(ReelData.Status.UNLOADED);
                 }
                 else
                 {
@@ -233,7 +233,7 @@ namespace SyraTro.SrbDataAccess
                     openReelThreadRunning = false;
                     if (reelDataManipulationDone)
                     {
-                        ReelData.ReturnMode ret = dataAccess.SaveAndClose(ReelData.Status.UNLOADED);
+                        dataAccess.SaveAndClose(ReelData.Status.UNLOADED);
                     }
                     else
                     {
@@ -337,7 +337,7 @@ namespace SyraTro.SrbDataAccess
 
                         Dictionary<string, InspectionDefClass> dictDefClass = inspectClassesDef.AllDefClasses;
 
-                        Mrcrd returnMrcrd = mrcrd.resize((uint)dictDefClass.Count);
+                        mrcrd.resize((uint)dictDefClass.Count);
 
                         uint contador = 0;
 
@@ -346,9 +346,7 @@ namespace SyraTro.SrbDataAccess
 
                             InspectionDefClass defClass = dictDefClass[key];
 
-                            int resMrcrd;
-
-                            resMrcrd = mrcrd.set(contador, DEF_CLASSES_NAME_COLUMN, key);
+                            mrcrd.set(contador, DEF_CLASSES_NAME_COLUMN, key);
 
                             ushort[] visColor = defClass.VisColor;
 
@@ -370,11 +368,11 @@ namespace SyraTro.SrbDataAccess
                                     (byte)34);
                             }
 
-                            resMrcrd = mrcrd.set(contador, COLOR_FIELD_NAME, VisColor);
-                            resMrcrd = mrcrd.set(contador, VAL_TYPE_NAME, defClass.ValType.ToString());
+                            mrcrd.set(contador, COLOR_FIELD_NAME, VisColor);
+                            mrcrd.set(contador, VAL_TYPE_NAME, defClass.ValType.ToString());
                             // The column holds true for HORIZONTAL and false for any other
                             // orientation.
-                            resMrcrd = mrcrd.set(contador, VAL_DIRECTION_NAME, (defClass.ValOrientation == DefClassValOrientation.HORIZONTAL));
+                            mrcrd.set(contador, VAL_DIRECTION_NAME, (defClass.ValOrientation == DefClassValOrientation.HORIZONTAL));
 
                             contador++;
                         }

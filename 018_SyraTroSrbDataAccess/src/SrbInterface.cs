@@ -90,8 +90,8 @@ namespace SyraTro.SrbDataAccess
 
             dataAccess = access;
             // The results of registering the handlers are not checked.
-            bool ret = dataAccess.AddConnectStatusChangeEvent(DataServer_ConnectStatusChangedEvent);
-            ret = dataAccess.AddSummaryDataChangeEvent(DataServer_SummaryDataChangedEvent);
+            dataAccess.AddConnectStatusChangeEvent(DataServer_ConnectStatusChangedEvent);
+            dataAccess.AddSummaryDataChangeEvent(DataServer_SummaryDataChangedEvent);
 
             this.srbPorts = ports;
 
@@ -345,12 +345,10 @@ namespace SyraTro.SrbDataAccess
         /// <summary>
         /// Any change to the summary data makes the order/reel table list itself again, so the
         /// available-order view is refreshed. This handler runs on the data server's event thread.
-        /// threadId is read but not used further.
         /// </summary>
         private void DataServer_SummaryDataChangedEvent()
         {
             Write2Console("---DataServer_SummaryDataChangedEvent");
-            int threadId = Thread.CurrentThread.ManagedThreadId;
 
             m_tableAvailableOrderReelData.cbList();
         }
@@ -374,8 +372,7 @@ namespace SyraTro.SrbDataAccess
         public Mstr QATableAvailableOrderReelData_getItemlist(IfTable tablePort)
         {
             Write2Console("----- QATableAvailableOrderReelData_getItemlist");
-            Mstr mstr = null;
-            mstr = new Mstr();
+            Mstr mstr = new Mstr();
             if (latestReelOrderId != null)
             {
                 if (latestReelOrderId != "")
