@@ -71,24 +71,24 @@ namespace SyraTro.SrbDataAccess
                                                                xExtends.Left / format.Width, xExtends.Right / format.Width,
                                                                currDefect.ClassInfo.ClassName);
 
-                            foreach (DefectData currDefect2 in defects)
+                            foreach (DefectData defect in defects)
                             {
-                                xExtends = currDefect2.SectionX_UpperLeftOrigin();
-                                var area2 = new SrbDefectDetailArea(currDefect2.AbsStartPosition, currDefect2.AbsFormatStartPosition,
-                                                               currDefect2.AbsEndPosition, currDefect2.AbsFormatEndPosition,
+                                xExtends = defect.SectionX_UpperLeftOrigin();
+                                var defectArea = new SrbDefectDetailArea(defect.AbsStartPosition, defect.AbsFormatStartPosition,
+                                                               defect.AbsEndPosition, defect.AbsFormatEndPosition,
                                                                xExtends.Left / format.Width, xExtends.Right / format.Width,
-                                                               currDefect2.ClassInfo.ClassName);
+                                                               defect.ClassInfo.ClassName);
 
                                 // Defects that cannot be summarized with the current area close it
                                 // off: it is stretched to its format end and stored, and the new
                                 // defect starts the next area. The first defect is compared with
                                 // itself first, so it is expected to summarize into its own area.
-                                if (!area.ToSummarize(area2))
+                                if (!area.ToSummarize(defectArea))
                                 {
                                     area.ExtendToFormatEnd();
 
                                     areas.Add(area);
-                                    area = area2;
+                                    area = defectArea;
                                 }
                             }
 

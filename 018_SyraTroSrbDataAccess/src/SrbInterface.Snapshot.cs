@@ -328,9 +328,9 @@ namespace SyraTro.SrbDataAccess
                         }
                     }
                     DefectData defectData = null;
-                    // bestbScript holds the index of the previous entry visited that has an image.
+                    // prevCandidate holds the index of the previous entry visited that has an image.
                     // It stays -1 until the first such entry has passed.
-                    int bestbScript = -1;
+                    int prevCandidate = -1;
                     for (int curr = 0; curr < defectDetailsCount; ++curr)
                     {
                         defectData = defectDetails[curr];
@@ -342,9 +342,9 @@ namespace SyraTro.SrbDataAccess
                             {
                                 bestSampleNumber = curr;
                             }
-                            else if (GroupDetailQueryType == "R" && bestbScript >= 0 && curr >= idxQuery)
+                            else if (GroupDetailQueryType == "R" && prevCandidate >= 0 && curr >= idxQuery)
                             {
-                                bestSampleNumber = bestbScript;
+                                bestSampleNumber = prevCandidate;
                             }
                             else if (GroupDetailQueryType == "P" && defectData.AbsPosition > posQuery)
                             {
@@ -352,29 +352,29 @@ namespace SyraTro.SrbDataAccess
                                 // the previous imaged entry. The nearer one wins, and a tie goes
                                 // to the previous entry. For example, with a target of 125 and
                                 // neighbours at 120 and 130, both are 5 away, so 120 is chosen.
-                                if (bestbScript < 0 || defectData.AbsPosition - posQuery < posQuery - defectDetails[bestbScript].AbsPosition)
+                                if (prevCandidate < 0 || defectData.AbsPosition - posQuery < posQuery - defectDetails[prevCandidate].AbsPosition)
                                 {
                                     bestSampleNumber = curr;
                                 }
                                 else
                                 {
-                                    bestSampleNumber = bestbScript;
+                                    bestSampleNumber = prevCandidate;
                                 }
                             }
                             if (bestSampleNumber >= 0)
                             {
                                 break;
                             }
-                            bestbScript = curr;
+                            prevCandidate = curr;
                         }
                     }
                     if (bestSampleNumber < 0)
                     {
                         // For P, if every imaged entry lies at or before the target, the last
                         // imaged entry is used.
-                        if (GroupDetailQueryType == "P" && bestbScript >= 0)
+                        if (GroupDetailQueryType == "P" && prevCandidate >= 0)
                         {
-                            bestSampleNumber = bestbScript;
+                            bestSampleNumber = prevCandidate;
                         }
                     }
                     // This second pass runs only when no entry has an image. It applies the same
@@ -388,32 +388,32 @@ namespace SyraTro.SrbDataAccess
                             {
                                 bestSampleNumber = curr;
                             }
-                            else if (GroupDetailQueryType == "R" && bestbScript >= 0 && curr >= idxQuery)
+                            else if (GroupDetailQueryType == "R" && prevCandidate >= 0 && curr >= idxQuery)
                             {
-                                bestSampleNumber = bestbScript;
+                                bestSampleNumber = prevCandidate;
                             }
                             else if (GroupDetailQueryType == "P" && defectData.AbsPosition > posQuery)
                             {
-                                if (bestbScript < 0 || defectData.AbsPosition - posQuery < posQuery - defectDetails[bestbScript].AbsPosition)
+                                if (prevCandidate < 0 || defectData.AbsPosition - posQuery < posQuery - defectDetails[prevCandidate].AbsPosition)
                                 {
                                     bestSampleNumber = curr;
                                 }
                                 else
                                 {
-                                    bestSampleNumber = bestbScript;
+                                    bestSampleNumber = prevCandidate;
                                 }
                             }
                             if (bestSampleNumber >= 0)
                             {
                                 break;
                             }
-                            bestbScript = curr;
+                            prevCandidate = curr;
                         }
                         if (bestSampleNumber < 0)
                         {
-                            if (GroupDetailQueryType == "P" && bestbScript >= 0)
+                            if (GroupDetailQueryType == "P" && prevCandidate >= 0)
                             {
-                                bestSampleNumber = bestbScript;
+                                bestSampleNumber = prevCandidate;
                             }
                         }
                     }
