@@ -20,7 +20,7 @@ namespace lanlador
 		public unsafe IAnaoutCallb(cbDouble_f<IAnaoutCnct> value, cbVoid_f<IAnaoutCnct> connect, cbVoid_f<IAnaoutCnct> disconn, cbVoid_f<IAnaoutCnct> abort, cbVoid_f<IAnaoutCnct> open, cbVoid_f<IAnaoutCnct> close, cbInt16_f<IAnaoutCnct> respond)
 		{
 			m_cbValueC = delegate(void* ctxt)
-			{ m_cbValueCs((IAnaoutCnct)(m_cnct), ((IAnaoutCnct)(m_cnct)).getValue()); 	};
+			{ m_cbValueCs(m_cnct, m_cnct.getValue()); 	};
 			// A no-op default means the dispatch never calls a null delegate when the caller
 			// passed no value handler.
 			m_cbValueCs = delegate { };

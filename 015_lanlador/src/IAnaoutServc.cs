@@ -22,14 +22,14 @@ namespace lanlador
 		private unsafe void getValueC(void* ctxt, void* args)
 		{
 			getDoubleArgs *_args = (getDoubleArgs*)(args);
-			double _ret = m_getValueCs((IAnaoutAcpt)(m_acpt), new Cltpctxt((*_args).cctxt));
+			double _ret = m_getValueCs(m_acpt, new Cltpctxt((*_args).cctxt));
 			*(*_args).ret = _ret;
 		}
 
 		private unsafe void setValueC(void* ctxt, void* args)
 		{
 			setDoubleArgs* _args = (setDoubleArgs*)(args);
-			m_setValueCs((IAnaoutAcpt)(m_acpt), new Cltpctxt((*_args).cctxt), (*_args).value);
+			m_setValueCs(m_acpt, new Cltpctxt((*_args).cctxt), (*_args).value);
 		}
 
 		public unsafe IAnaoutServc(getDouble_f<IAnaoutAcpt> getValue, setDouble_f<IAnaoutAcpt> setValue, getBool_f<IAnaoutAcpt> attachreq, callVoid_f<IAnaoutAcpt> attachackn, callVoid_f<IAnaoutAcpt> detach, callVoid_f<IAnaoutAcpt> abort)

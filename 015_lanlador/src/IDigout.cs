@@ -92,7 +92,7 @@ namespace lanlador
          // The user result is narrowed to 1 or 0 before being written through the return pointer
          // supplied in the native argument block.
          uint c = (uint)(m_getStateCs(m_acpt,new Cltpctxt((*b).cctxt))?1:0);
-         *(*b).ret = (uint)c;
+         *(*b).ret = c;
       }
       unsafe private void setStateC(void* ctxt, void* args)
       {

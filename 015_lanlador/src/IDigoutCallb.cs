@@ -17,7 +17,7 @@ internal class IDigoutCallb : CommCallb<IDigoutCnct>
         // Native state callback: reads the current state from the connection and passes it to the
         // managed handler.
         m_cbStateC = (ctxt) => {
-            m_cbStateCs((IDigoutCnct)m_cnct, m_cnct.getState());
+            m_cbStateCs(m_cnct, m_cnct.getState());
         };
 
         // A no-op default keeps the handler non-null when no state callback is given.

@@ -545,8 +545,8 @@ public class IfDisplay: IfBase<IDisplayAcpt, IfDisplay>
         // current value.
         foreach ( PfRep pfrep in m_released )
         {
-            ((IDisplayAcpt)m_acpt).setInfo(pvl, pfrep);
-            ((IDisplayAcpt)m_acpt).cbInfo(pfrep);
+            m_acpt.setInfo(pvl, pfrep);
+            m_acpt.cbInfo(pfrep);
         }
     }
 
@@ -565,8 +565,8 @@ public class IfDisplay: IfBase<IDisplayAcpt, IfDisplay>
 
         foreach ( PfRep pfrep in m_released )
         {
-            ((IDisplayAcpt)m_acpt).setValue(pvl, pfrep);
-            ((IDisplayAcpt)m_acpt).cbValue(pfrep);
+            m_acpt.setValue(pvl, pfrep);
+            m_acpt.cbValue(pfrep);
         }
     }
 
@@ -577,7 +577,7 @@ public class IfDisplay: IfBase<IDisplayAcpt, IfDisplay>
 
     protected override void join_setres(Cltpctxt cctxt)
     {
-        ((IDisplayAcpt)m_acpt).join_setres(cctxt, m_locked);
+        m_acpt.join_setres(cctxt, m_locked);
     }
 
     /// <summary>
@@ -589,7 +589,7 @@ public class IfDisplay: IfBase<IDisplayAcpt, IfDisplay>
         String info = (String)m_getInfo.Invoke(m_comp, new Object[] {this});
         Mrcrd value = (Mrcrd)m_getValue.Invoke(m_comp, new Object[] {this});
 
-        ((IDisplayAcpt)m_acpt).release_setres(cctxt, info, value);
+        m_acpt.release_setres(cctxt, info, value);
     }
 
     /// <summary>
@@ -602,8 +602,8 @@ public class IfDisplay: IfBase<IDisplayAcpt, IfDisplay>
 
         foreach ( KeyValuePair<long,PfRep> pfrep in m_pfreps )
         {
-            ((IDisplayAcpt)m_acpt).setLock(pvl, pfrep.Value);
-            ((IDisplayAcpt)m_acpt).cbLock(pfrep.Value);
+            m_acpt.setLock(pvl, pfrep.Value);
+            m_acpt.cbLock(pfrep.Value);
         }
     }
 }

@@ -55,7 +55,7 @@ namespace lanlador
 		private unsafe void getValuedefC(void* ctxt, void* args)
 		{
 			getMstrpairArgs *_args = (getMstrpairArgs*)(args);
-			Mstrpair _ret = m_getValuedefCs((ISheetAcpt)(m_acpt), new Cltpctxt((*_args).cctxt));
+			Mstrpair _ret = m_getValuedefCs(m_acpt, new Cltpctxt((*_args).cctxt));
 			// The result is copied into the native-owned return slot rather than returned, so the
 			// Mstrpair the user returns only needs to live until this call ends.
 			_ret.save((*_args).ret);
@@ -64,25 +64,25 @@ namespace lanlador
 		private unsafe void joinC(void* ctxt, void* args)
 		{
 			setUint64Args* _args = (setUint64Args*)(args);
-			m_joinCs((ISheetAcpt)(m_acpt), new Cltpctxt((*_args).cctxt), (*_args).value);
+			m_joinCs(m_acpt, new Cltpctxt((*_args).cctxt), (*_args).value);
 		}
 
 		private unsafe void leaveC(void* ctxt, void* args)
 		{
 			callVoidArgs* _args = (callVoidArgs*)(args);
-			m_leaveCs((ISheetAcpt)(m_acpt), new Cltpctxt((*_args).cctxt));
+			m_leaveCs(m_acpt, new Cltpctxt((*_args).cctxt));
 		}
 
 		private unsafe void releaseC(void* ctxt, void* args)
 		{
 			callVoidArgs* _args = (callVoidArgs*)(args);
-			m_releaseCs((ISheetAcpt)(m_acpt), new Cltpctxt((*_args).cctxt));
+			m_releaseCs(m_acpt, new Cltpctxt((*_args).cctxt));
 		}
 
 		private unsafe void suppressC(void* ctxt, void* args)
 		{
 			callVoidArgs* _args = (callVoidArgs*)(args);
-			m_suppressCs((ISheetAcpt)(m_acpt), new Cltpctxt((*_args).cctxt));
+			m_suppressCs(m_acpt, new Cltpctxt((*_args).cctxt));
 		}
 
 		private unsafe void selectC(void* ctxt, void* args)
@@ -90,21 +90,21 @@ namespace lanlador
 			setStringArgs* _args = (setStringArgs*)(args);
 			// The native string is converted to a managed string before the user delegate sees it,
 			// so the delegate never holds the native buffer.
-			Str _value = new Str((*_args).value); m_selectCs((ISheetAcpt)(m_acpt), new Cltpctxt((*_args).cctxt), _value.ToString());
+			Str _value = new Str((*_args).value); m_selectCs(m_acpt, new Cltpctxt((*_args).cctxt), _value.ToString());
 		}
 
 		private unsafe void selectallC(void* ctxt, void* args)
 		{
 			setBoolArgs* _args = (setBoolArgs*)(args);
 			// Any nonzero native flag is treated as true.
-			m_selectallCs((ISheetAcpt)(m_acpt), new Cltpctxt((*_args).cctxt), ((*_args).value!=0));
+			m_selectallCs(m_acpt, new Cltpctxt((*_args).cctxt), ((*_args).value!=0));
 		}
 
 		private unsafe void update_valueC(void* ctxt, void* args)
 		{
 			setMrcrdArgs* _args = (setMrcrdArgs*)(args);
 			Mrcrd _value = new Mrcrd((*_args).value);
-			m_update_valueCs((ISheetAcpt)(m_acpt), new Cltpctxt((*_args).cctxt), _value);
+			m_update_valueCs(m_acpt, new Cltpctxt((*_args).cctxt), _value);
 		}
 
 		private unsafe void query_stateC(void* ctxt, void* args)
@@ -112,7 +112,7 @@ namespace lanlador
 			query_state_Args* _args = (query_state_Args*)(args);
 			Mstr items = new Mstr((*_args).items);
 			Rcrddscr fields = new Rcrddscr((*_args).fields);
-			m_query_stateCs((ISheetAcpt)(m_acpt), new Cltpctxt((*_args).cctxt), items, fields);
+			m_query_stateCs(m_acpt, new Cltpctxt((*_args).cctxt), items, fields);
 		}
 
 		private unsafe void query_valueC(void* ctxt, void* args)
@@ -120,7 +120,7 @@ namespace lanlador
 			query_value_Args* _args = (query_value_Args*)(args);
 			Mstr items = new Mstr((*_args).items);
 			Rcrddscr fields = new Rcrddscr((*_args).fields);
-			m_query_valueCs((ISheetAcpt)(m_acpt), new Cltpctxt((*_args).cctxt), items, fields);
+			m_query_valueCs(m_acpt, new Cltpctxt((*_args).cctxt), items, fields);
 		}
 
 		public unsafe ISheetServc(getMstrpair_f<ISheetAcpt> getValuedef, setUint64_f<ISheetAcpt> join, callVoid_f<ISheetAcpt> leave, callVoid_f<ISheetAcpt> release, callVoid_f<ISheetAcpt> suppress, setString_f<ISheetAcpt> select, setBool_f<ISheetAcpt> selectall, setMrcrd_f<ISheetAcpt> update_value, ISheetAcpt.query_state_f query_state, ISheetAcpt.query_value_f query_value, getBool_f<ISheetAcpt> attachreq, callVoid_f<ISheetAcpt> attachackn, callVoid_f<ISheetAcpt> detach, callVoid_f<ISheetAcpt> abort)

@@ -467,7 +467,7 @@ namespace lanlador
 
         protected override void join_setres(Cltpctxt cctxt)
         {
-            ((IActivatorAcpt)m_acpt).join_setres(cctxt, m_locked);
+            m_acpt.join_setres(cctxt, m_locked);
         }
 
         protected override void cbLock(bool val)
@@ -478,8 +478,8 @@ namespace lanlador
             lock_1.setState(val);
             foreach (var kvp in m_pfreps)
             {
-                ((IActivatorAcpt)m_acpt).setLock(lock_1, kvp.Value);
-                ((IActivatorAcpt)m_acpt).cbLock(kvp.Value);
+                m_acpt.setLock(lock_1, kvp.Value);
+                m_acpt.cbLock(kvp.Value);
             }
         }
 
@@ -551,8 +551,8 @@ namespace lanlador
             info.setData(str);
             foreach (var pfrep in m_released)
             {
-                ((IImgdisplayAcpt)m_acpt).setInfo(info, pfrep);
-                ((IImgdisplayAcpt)m_acpt).cbInfo(pfrep);
+                m_acpt.setInfo(info, pfrep);
+                m_acpt.cbInfo(pfrep);
             }
         }
         public void cbValue()
@@ -568,8 +568,8 @@ namespace lanlador
             value.setData(image);
             foreach (var pfrep in m_released)
             {
-                ((IImgdisplayAcpt)m_acpt).setValue(value, pfrep);
-                ((IImgdisplayAcpt)m_acpt).cbValue(pfrep);
+                m_acpt.setValue(value, pfrep);
+                m_acpt.cbValue(pfrep);
             }
         }
         protected override IfImage ToIact()
@@ -579,7 +579,7 @@ namespace lanlador
 
         protected override void join_setres(Cltpctxt cctxt)
         {
-            ((IImgdisplayAcpt)m_acpt).join_setres(cctxt, m_locked);
+            m_acpt.join_setres(cctxt, m_locked);
         }
         protected override void release_setres(Cltpctxt cctxt)
         {
@@ -587,7 +587,7 @@ namespace lanlador
             // image in its reply.
             var str = (string)m_getInfo.Invoke(m_comp, new object[] { this });
             Image image = (Image)m_getValue.Invoke(m_comp, new object[] { this });
-            ((IImgdisplayAcpt)m_acpt).release_setres(cctxt, str, image);
+            m_acpt.release_setres(cctxt, str, image);
         }
 
         protected override void cbLock(bool val)
@@ -596,8 +596,8 @@ namespace lanlador
             lock_1.setState(val);
             foreach (var kvp in m_pfreps)
             {
-                ((IImgdisplayAcpt)m_acpt).setLock(lock_1, kvp.Value);
-                ((IImgdisplayAcpt)m_acpt).cbLock(kvp.Value);
+                m_acpt.setLock(lock_1, kvp.Value);
+                m_acpt.cbLock(kvp.Value);
             }
         }
     }

@@ -151,7 +151,7 @@ public class IfSheet : IfBase<ISheetAcpt,IfSheet>
     /// </summary>
     public void QueryStateResult(PfRep pfr, Mrcrd res)
     {
-        if( pfr != null && pfr.m_iact == (IfSheet)this)
+        if( pfr != null && pfr.m_iact == this)
             m_acpt.query_state_setres( pfr, res);
     }
 
@@ -160,7 +160,7 @@ public class IfSheet : IfBase<ISheetAcpt,IfSheet>
     /// </summary>
     public void QueryValueResult(PfRep pfr, Mrcrd res)
     {
-        if( pfr != null && pfr.m_iact == (IfSheet)this)
+        if( pfr != null && pfr.m_iact == this)
             m_acpt.query_value_setres( pfr, res);
     }
 
