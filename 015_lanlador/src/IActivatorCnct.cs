@@ -52,9 +52,9 @@ return IActivatorCnctC_activate(m_hndl) ;
 /// The native side writes a uint flag; any nonzero value is reported as locked.
 /// </summary>
 public void join_readres (ref bool lck) {
-uint tmp12 = 0 ;
-IActivatorCnctC_join_readres(m_hndl,ref tmp12) ;
-lck = !(tmp12==0) ;
+uint locked = 0 ;
+IActivatorCnctC_join_readres(m_hndl,ref locked) ;
+lck = !(locked==0) ;
 }
 public IActivatorLock getLock () {
 // Each call builds a new managed lock from the shared native lock handle.

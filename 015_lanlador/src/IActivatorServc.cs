@@ -20,31 +20,31 @@ set(attachreq,attachackn,detach,abort) ;
 /// delegate held in a field.
 /// </summary>
 public IActivatorServcC createServcC () {
-IActivatorServcC tmp0 = new IActivatorServcC() ;
-tmp0.m_attachreq = new Servc(m_attachreqC) ;
-tmp0.m_attachackn = new Servc(m_attachacknC) ;
-tmp0.m_detach = new Servc(m_detachC) ;
-tmp0.m_abort = new Servc(m_abortC) ;
-tmp0.m_join = new Servc(m_joinC) ;
-tmp0.m_leave = new Servc(m_leaveC) ;
-tmp0.m_activate = new Servc(m_activateC) ;
-return tmp0 ;
+IActivatorServcC sv = new IActivatorServcC() ;
+sv.m_attachreq = new Servc(m_attachreqC) ;
+sv.m_attachackn = new Servc(m_attachacknC) ;
+sv.m_detach = new Servc(m_detachC) ;
+sv.m_abort = new Servc(m_abortC) ;
+sv.m_join = new Servc(m_joinC) ;
+sv.m_leave = new Servc(m_leaveC) ;
+sv.m_activate = new Servc(m_activateC) ;
+return sv ;
 }
 /// <summary>
 /// The args pointer is read as a setUint64Args block; the native side must pass that layout, or the
 /// fields read are garbage.
 /// </summary>
 private unsafe void joinC (void* ctxt, void* args) {
-setUint64Args* tmp13 = (setUint64Args*)(args) ;
-m_joinCs.Invoke(m_acpt,new Cltpctxt((*tmp13).cctxt),(*tmp13).value) ;
+setUint64Args* cargs = (setUint64Args*)(args) ;
+m_joinCs.Invoke(m_acpt,new Cltpctxt((*cargs).cctxt),(*cargs).value) ;
 }
 private unsafe void leaveC (void* ctxt, void* args) {
-callVoidArgs* tmp14 = (callVoidArgs*)(args) ;
-m_leaveCs.Invoke(m_acpt,new Cltpctxt((*tmp14).cctxt)) ;
+callVoidArgs* cargs = (callVoidArgs*)(args) ;
+m_leaveCs.Invoke(m_acpt,new Cltpctxt((*cargs).cctxt)) ;
 }
 private unsafe void activateC (void* ctxt, void* args) {
-callVoidArgs* tmp15 = (callVoidArgs*)(args) ;
-m_activateCs.Invoke(m_acpt,new Cltpctxt((*tmp15).cctxt)) ;
+callVoidArgs* cargs = (callVoidArgs*)(args) ;
+m_activateCs.Invoke(m_acpt,new Cltpctxt((*cargs).cctxt)) ;
 }
 private servc_f m_joinC ;
 private servc_f m_leaveC ;

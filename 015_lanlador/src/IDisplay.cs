@@ -205,11 +205,11 @@ public class IDisplayCnct: IDisplayCnctC
     /// </summary>
     public void join_readres(ref bool lck)
     {
-        uint b0 = 0;
+        uint locked = 0;
 
-        IDisplayCnctC_join_readres(m_hndl, ref b0);
+        IDisplayCnctC_join_readres(m_hndl, ref locked);
 
-        lck = b0 != 0;
+        lck = locked != 0;
     }
 
     /// <summary>

@@ -23,9 +23,9 @@ protected static extern void IListbrowserLockC_setState (HandleRef self,uint val
 /// Copies only the state flag from p into a newly allocated lock; it never takes ownership of p.
 /// </summary>
 protected IListbrowserLockC (HandleRef p) : this() {
-uint tmp10 = 0 ;
-IListbrowserLockC_getState(p,ref tmp10) ;
-IListbrowserLockC_setState(m_hndl,tmp10) ;
+uint state = 0 ;
+IListbrowserLockC_getState(p,ref state) ;
+IListbrowserLockC_setState(m_hndl,state) ;
 }
 protected IListbrowserLockC () {
 m_hndl = new HandleRef(this,IListbrowserLockC_new()) ;
@@ -59,9 +59,9 @@ IListbrowserLockC_copy(m_hndl,o.m_hndl) ;
 /// Nonzero native state reads as true.
 /// </summary>
 public bool getState () {
-uint tmp11 = 0 ;
-IListbrowserLockC_getState(m_hndl,ref tmp11) ;
-return !(tmp11==0) ;
+uint state = 0 ;
+IListbrowserLockC_getState(m_hndl,ref state) ;
+return !(state==0) ;
 }
 /// <summary>
 /// Sent to native code as 1 or 0.

@@ -39,11 +39,11 @@ public class ISheetLockC
     protected ISheetLockC(HandleRef p): this()
     {
         // The state crosses the boundary as a uint, with nonzero meaning locked.
-        uint b0 = 0;
+        uint state = 0;
 
-        ISheetLockC_getState(p, ref b0);
+        ISheetLockC_getState(p, ref state);
 
-        ISheetLockC_setState(m_hndl, b0);
+        ISheetLockC_setState(m_hndl, state);
     }
 
     protected ISheetLockC()
@@ -96,11 +96,11 @@ public class ISheetLock: ISheetLockC
 
     public bool getState()
     {
-        uint b0 = 0;
+        uint state = 0;
 
-        ISheetLockC_getState(m_hndl, ref b0);
+        ISheetLockC_getState(m_hndl, ref state);
 
-        return b0 != 0;
+        return state != 0;
     }
 
     public void setState(bool val)

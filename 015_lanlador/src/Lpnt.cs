@@ -145,9 +145,9 @@ return obj is Lpnt ? equal((Lpnt)obj) : false ;
 /// XOR of the coordinates, so mirrored points collide: 2:5 and 5:2 both hash to 7.
 /// </summary>
 public override int GetHashCode () {
-int tmp1 = LpntC_x(m_hndl) ;
-int tmp2 = LpntC_y(m_hndl) ;
-return tmp1^tmp2 ;
+int xCoord = LpntC_x(m_hndl) ;
+int yCoord = LpntC_y(m_hndl) ;
+return xCoord^yCoord ;
 }
 public static bool operator == (Lpnt p1,Lpnt p2) {
 // Checking references first lets two null operands compare equal without touching a handle.

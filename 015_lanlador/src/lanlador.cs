@@ -384,15 +384,15 @@ namespace lanlador {
     }
 
     /// <summary>
-    /// The native side reports the lock result as a UInt32. Nonzero becomes true. t1 starts at 0,
+    /// The native side reports the lock result as a UInt32. Nonzero becomes true. locked starts at 0,
     /// so lck is false if nothing is written.
     /// </summary>
     public void join_readres(ref bool lck) {
-      UInt32 t1 = 0;
+      UInt32 locked = 0;
 
-      IStrfillinCnctC.IStrfillinCnctC_join_readres(m_hndl, ref t1);
+      IStrfillinCnctC.IStrfillinCnctC_join_readres(m_hndl, ref locked);
 
-      lck = t1 != 0;
+      lck = locked != 0;
     }
     /// <summary>
     /// Temporary buffers receive the native strings and are converted to managed strings before
