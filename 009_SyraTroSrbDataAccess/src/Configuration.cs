@@ -239,7 +239,7 @@ namespace SyraTro.SrbDataAccess
                 {
                     Logging_Path = (new Uri(ConfigFile, Logging_Path)).LocalPath;
                 }
-                // The default is ten days, since the four-argument constructor takes days first.
+                // The default is ten hours: the four-argument constructor takes days first.
                 Logging_TimeSpan = XMLElement(LoggingConfig, "Time", new TimeSpan(0, 10, 0, 0));
                 // Logging starts only here, after level, name, path and span are known; earlier
                 // read errors go through Log.Save before Init.

@@ -45,8 +45,8 @@ namespace SyraTro.SrbDataAccess
             dataAccess = new QUABERIADataQuery();
             bool connected = false;
             // Each failed attempt sleeps 15 seconds before the elapsed check, so with a 30 second
-            // limit up to three attempts are made (at about 0, 15 and 30 seconds) and the loop can
-            // run somewhat past the limit.
+            // limit two attempts are made (at about 0 and 15 seconds) and the loop can run
+            // somewhat past the limit.
             double secIntervalAttempted = 30; //time that the component spends trying to create QUABERIADataQuery object
             DateTime dtStarted = DateTime.Now;
             //attempt to create an Amass connection and stay in the loop until get one or timeout has passed.

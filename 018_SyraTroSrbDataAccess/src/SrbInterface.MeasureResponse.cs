@@ -36,7 +36,7 @@ using SyraTro.Logging;
             /// This is the tolerance for treating two relative x edges as the same. It is compared
             /// with a strict less-than.
             /// </summary>
-            const double xRelEps = 0.01; // mm
+            const double xRelEps = 0.01; // fraction of the format width
 
             public SrbDefectDetailArea( double start
                                       , double formatStart
