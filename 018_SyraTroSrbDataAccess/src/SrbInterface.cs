@@ -360,7 +360,7 @@ namespace SyraTro.SrbDataAccess
             Write2Console("----- QATableAvailableOrderReelData_getValuedef");
             // The single value column is named with the same text as latestReelOrderMarker, and
             // item keys built in getItemlist carry that text as a prefix.
-            Mstrpair mstrpair = new Mstrpair("containsLatestReel");
+            Mstrpair mstrpair = new Mstrpair(latestReelOrderMarker);
             return mstrpair;
         }
 
@@ -377,7 +377,7 @@ namespace SyraTro.SrbDataAccess
             {
                 if (latestReelOrderId != "")
                 {
-                    mstr.append("containsLatestReel" + latestReelOrderId);
+                    mstr.append(latestReelOrderMarker + latestReelOrderId);
                 }
             }
             return mstr;
