@@ -17,7 +17,7 @@ namespace SyraTro.Data.Distributor
         /// </summary>
         public OrderInfo(OrderProtocolHandle orderProtHandle)
         {
-            // P0044275 - Fix memory leak by always creating a new Dictionary
+            // Always creates a new Dictionary, so no reel list is shared between instances
             _reelInfoList = new Dictionary<string, ReelInfo>();
             _orderProtHandle = orderProtHandle;
         }
@@ -95,7 +95,7 @@ namespace SyraTro.Data.Distributor
                             DateTime initStepDateTime = new DateTime(initStepDate.Year, initStepDate.Month, initStepDate.Day,
                                                                      initStepTime.Hour, initStepTime.Minute, initStepTime.Second);
 
-                            //Added for 15 ML Support....To Fix BUG5233...
+                            // The reel's loadable status (added for 15 ML support).
                             ReelLoadableStatus reelStatus = (ReelLoadableStatus)BuildMetadata.ResourceIntReader.ReadInt32At(1508);
                             // orderAccess was already checked for null above, so the per-reel
                             // status from the protocol always replaces the default read from the
@@ -104,11 +104,11 @@ namespace SyraTro.Data.Distributor
                                 reelStatus = orderAccess.DetermineReelLoadableStatus(reelBarcode);
 
           
-                            // P0063184 - Add the verificaion to know if reel is base reel (Detects defects property of the base reel).
-                            // P0130062: Loader ID = Equipment ID for juliet, 78/81 don't load them into independent eqpt. 
+                            // Checks whether the reel is the base reel (Detects defects property of the base reel).
+                            // Loader ID = Equipment ID for juliet, 78/81 don't load them into independent eqpt. 
                             //           job report get cpcid when we put equipment ID of loader. 
                             //           machine ID came from loader ini file is equipment ID of Tester/inspector.
-                            // For P0130062, it doesn't make sense for reel to know who're the loaders.
+                            // It doesn't make sense for reel to know who're the loaders.
                             //               (PVCS Viewer is crashed since it assumes loader name is equal to CPC_ID.)
                             AvailableReelData availableReelData = new AvailableReelData(reelInfo.CustomerReelId == "" ?
                                          reelBarcode : reelInfo.CustomerReelId, initStepDateTime,
