@@ -469,9 +469,9 @@ namespace SyraTro.Data.Distributor
                 string[] strArrays = uri.Segments;
                 if (strArrays != null)
                 {
-                    if ((int)strArrays.Length > 0)
+                    if (strArrays.Length > 0)
                     {
-                        workingDir = System.IO.Path.Combine(this.workingMachineRootPath, strArrays[(int)strArrays.Length - 2], strArrays[(int)strArrays.Length - 1]);
+                        workingDir = System.IO.Path.Combine(this.workingMachineRootPath, strArrays[strArrays.Length - 2], strArrays[strArrays.Length - 1]);
                     }
                 }
             }
