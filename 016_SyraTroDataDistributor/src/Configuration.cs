@@ -138,8 +138,7 @@ namespace SyraTro.Data.Distributor
             {
                 Logging.Log.Save(Logging.Log.LogType.SYSTEM, Logging.Log.LogLevel.ERROR, ResourceStringReader.ReadInternedString(698), "Failed to read '" + XMLNode + "' Value: " + num.ToString() + " from config file. Setting value to default '" + Default.ToString(), ex.ToString());
                 Configuration.isLoaded = EConfigLoaded.noSuccsess;
-                ushort num1 = 6999;
-                return num1;
+                return 6999;
             }
         }
 
@@ -453,9 +452,8 @@ namespace SyraTro.Data.Distributor
         /// </summary>
         internal bool GetReelProtDirs(out string origDir, out string workingDir)
         {
-            string str = null;
             workingDir = null;
-            origDir = str;
+            origDir = null;
             if (!this.IsContentRooted)
             {
                 origDir = workingDir = System.IO.Path.GetDirectoryName(this.AbsContentFile);
