@@ -89,16 +89,16 @@ namespace SyraTro.Data.Distributor
         /// </summary>
         private static object XMLElement(Type enumType, System.Xml.Linq.XElement aElement, string XMLNode, object Default)
         {
-            string empty = string.Empty;
+            string aString = string.Empty;
 
             try
             {
-                empty = Configuration.XMLElement(aElement, XMLNode, Default.ToString());
-                return Enum.Parse(enumType, empty);
+                aString = Configuration.XMLElement(aElement, XMLNode, Default.ToString());
+                return Enum.Parse(enumType, aString);
             }
             catch (Exception ex)
             {
-                Logging.Log.Save(Logging.Log.LogType.SYSTEM, Logging.Log.LogLevel.ERROR, ResourceStringReader.ReadInternedString(398), "Failed to read '" + XMLNode + "' Value: " + empty + " from config file. Setting value to default '" + Default.ToString(), ex.ToString());
+                Logging.Log.Save(Logging.Log.LogType.SYSTEM, Logging.Log.LogLevel.ERROR, ResourceStringReader.ReadInternedString(398), "Failed to read '" + XMLNode + "' Value: " + aString + " from config file. Setting value to default '" + Default.ToString(), ex.ToString());
                 Configuration.isLoaded = EConfigLoaded.noSuccsess;
                 return Default;
             }
@@ -106,16 +106,16 @@ namespace SyraTro.Data.Distributor
 
         private static int XMLElement(System.Xml.Linq.XElement aElement, string XMLNode, int Default)
         {
-            string empty = string.Empty;
+            string aString = string.Empty;
 
             try
             {
-                empty = Configuration.XMLElement(aElement, XMLNode, Default.ToString());
-                return int.Parse(empty);
+                aString = Configuration.XMLElement(aElement, XMLNode, Default.ToString());
+                return int.Parse(aString);
             }
             catch (Exception ex)
             {
-                Logging.Log.Save(Logging.Log.LogType.SYSTEM, Logging.Log.LogLevel.ERROR, ResourceStringReader.ReadInternedString(398), "Failed to read '" + XMLNode + "' Value: " + empty + " from config file. Setting value to default '" + Default.ToString(), ex.ToString());
+                Logging.Log.Save(Logging.Log.LogType.SYSTEM, Logging.Log.LogLevel.ERROR, ResourceStringReader.ReadInternedString(398), "Failed to read '" + XMLNode + "' Value: " + aString + " from config file. Setting value to default '" + Default.ToString(), ex.ToString());
                 Configuration.isLoaded = EConfigLoaded.noSuccsess;
                 return Default;
             }
@@ -127,16 +127,16 @@ namespace SyraTro.Data.Distributor
         /// </summary>
         private static ushort UInt16XMLElement(System.Xml.Linq.XElement aElement, string XMLNode, int Default)
         {
-            int num = 0;
+            int aValue = 0;
 
             try
             {
-                num = Configuration.XMLElement(aElement, XMLNode, Default);
-                return Convert.ToUInt16(num);
+                aValue = Configuration.XMLElement(aElement, XMLNode, Default);
+                return Convert.ToUInt16(aValue);
             }
             catch (Exception ex)
             {
-                Logging.Log.Save(Logging.Log.LogType.SYSTEM, Logging.Log.LogLevel.ERROR, ResourceStringReader.ReadInternedString(698), "Failed to read '" + XMLNode + "' Value: " + num.ToString() + " from config file. Setting value to default '" + Default.ToString(), ex.ToString());
+                Logging.Log.Save(Logging.Log.LogType.SYSTEM, Logging.Log.LogLevel.ERROR, ResourceStringReader.ReadInternedString(698), "Failed to read '" + XMLNode + "' Value: " + aValue.ToString() + " from config file. Setting value to default '" + Default.ToString(), ex.ToString());
                 Configuration.isLoaded = EConfigLoaded.noSuccsess;
                 return 6999;
             }
@@ -147,16 +147,16 @@ namespace SyraTro.Data.Distributor
         /// </summary>
         private static TimeSpan XMLElement(System.Xml.Linq.XElement aElement, string XMLNode, TimeSpan Default)
         {
-            string empty = string.Empty;
+            string aString = string.Empty;
 
             try
             {
-                empty = Configuration.XMLElement(aElement, XMLNode, Default.ToString());
-                return TimeSpan.Parse(empty);
+                aString = Configuration.XMLElement(aElement, XMLNode, Default.ToString());
+                return TimeSpan.Parse(aString);
             }
             catch (Exception ex)
             {
-                Logging.Log.Save(Logging.Log.LogType.SYSTEM, Logging.Log.LogLevel.ERROR, ResourceStringReader.ReadInternedString(398), "Failed to read '" + XMLNode + "' Value: " + empty + " from config file. Setting value to default '" + Default.ToString(), ex.ToString());
+                Logging.Log.Save(Logging.Log.LogType.SYSTEM, Logging.Log.LogLevel.ERROR, ResourceStringReader.ReadInternedString(398), "Failed to read '" + XMLNode + "' Value: " + aString + " from config file. Setting value to default '" + Default.ToString(), ex.ToString());
                 Configuration.isLoaded = EConfigLoaded.noSuccsess;
                 return Default;
             }
@@ -168,16 +168,16 @@ namespace SyraTro.Data.Distributor
         /// </summary>
         private static double XMLElement(System.Xml.Linq.XElement aElement, string XMLNode, double Default)
         {
-            string empty = string.Empty;
+            string aString = string.Empty;
 
             try
             {
-                empty = Configuration.XMLElement(aElement, XMLNode, Default.ToString());
-                return double.Parse(empty);
+                aString = Configuration.XMLElement(aElement, XMLNode, Default.ToString());
+                return double.Parse(aString);
             }
             catch (Exception ex)
             {
-                Logging.Log.Save(Logging.Log.LogType.SYSTEM, Logging.Log.LogLevel.ERROR, ResourceStringReader.ReadInternedString(398), "Failed to read '" + XMLNode + "' Value: " + empty + " from config file. Setting value to default '" + Default.ToString(), ex.ToString());
+                Logging.Log.Save(Logging.Log.LogType.SYSTEM, Logging.Log.LogLevel.ERROR, ResourceStringReader.ReadInternedString(398), "Failed to read '" + XMLNode + "' Value: " + aString + " from config file. Setting value to default '" + Default.ToString(), ex.ToString());
                 Configuration.isLoaded = EConfigLoaded.noSuccsess;
                 return Default;
             }
@@ -268,7 +268,7 @@ namespace SyraTro.Data.Distributor
         /// </summary>
         public static bool LoadConfigFromFile()
         {
-            bool flag = false;
+            bool loaded = false;
 
             try
             {
@@ -279,14 +279,14 @@ namespace SyraTro.Data.Distributor
                 }
                 else
                 {
-                    flag = Configuration.LoadConfigFromFile(xElement);
+                    loaded = Configuration.LoadConfigFromFile(xElement);
                 }
             }
             catch
             {
-                flag = false;
+                loaded = false;
             }
-            return flag;
+            return loaded;
         }
 
         public enum EConfigLoaded
@@ -464,12 +464,12 @@ namespace SyraTro.Data.Distributor
                 // Segments include the leading "/", so a rooted path has at least two segments
                 // here; for a drive root such as C:\ they are "/" and "C:/".
                 Uri uri = new Uri(origDir);
-                string[] strArrays = uri.Segments;
-                if (strArrays != null)
+                string[] segments = uri.Segments;
+                if (segments != null)
                 {
-                    if (strArrays.Length > 0)
+                    if (segments.Length > 0)
                     {
-                        workingDir = System.IO.Path.Combine(this.workingMachineRootPath, strArrays[strArrays.Length - 2], strArrays[strArrays.Length - 1]);
+                        workingDir = System.IO.Path.Combine(this.workingMachineRootPath, segments[segments.Length - 2], segments[segments.Length - 1]);
                     }
                 }
             }
