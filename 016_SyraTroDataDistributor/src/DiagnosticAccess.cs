@@ -186,19 +186,19 @@ namespace SyraTro.Data.Distributor
                     foreach (string uri in DataDistributor.ReelFetchInfoList.Keys)
                     {
                         List<TimeSpan> ts = new List<TimeSpan>();
-                        TimeSpan ts1 = TimeSpan.MaxValue;
-                        TimeSpan ts2 = TimeSpan.MaxValue;
-                        TimeSpan ts3 = TimeSpan.MaxValue;
+                        TimeSpan sinceLastTry = TimeSpan.MaxValue;
+                        TimeSpan sinceLastUpdate = TimeSpan.MaxValue;
+                        TimeSpan sinceLastDownload = TimeSpan.MaxValue;
 
                         if (DataDistributor.ReelFetchInfoList[uri].LastTryTime != DateTime.MinValue)
-                            ts1 = now - DataDistributor.ReelFetchInfoList[uri].LastTryTime;
-                        ts.Add(ts1);
+                            sinceLastTry = now - DataDistributor.ReelFetchInfoList[uri].LastTryTime;
+                        ts.Add(sinceLastTry);
                         if (DataDistributor.ReelFetchInfoList[uri].LastUpdateTime != DateTime.MinValue)
-                            ts2 = now - DataDistributor.ReelFetchInfoList[uri].LastUpdateTime;
-                        ts.Add(ts2);
+                            sinceLastUpdate = now - DataDistributor.ReelFetchInfoList[uri].LastUpdateTime;
+                        ts.Add(sinceLastUpdate);
                         if (DataDistributor.ReelFetchInfoList[uri].LastDownloadTime != DateTime.MinValue)
-                            ts3 = now - DataDistributor.ReelFetchInfoList[uri].LastDownloadTime;
-                        ts.Add(ts3);
+                            sinceLastDownload = now - DataDistributor.ReelFetchInfoList[uri].LastDownloadTime;
+                        ts.Add(sinceLastDownload);
                         infos.Add(uri, ts);
                     }
                 }

@@ -408,16 +408,16 @@ namespace SyraTro.Data.Distributor
                                 if (Zip != null)
                                 {
                                   string searchStr = "-ProtectivePackage";
-                                  List<ZipStorer.ZipFileEntry> temp = Zip.ReadCentralDir();
+                                  List<ZipStorer.ZipFileEntry> entries = Zip.ReadCentralDir();
                                   // A package with zero or one entries is treated as unreadable,
                                   // and the throw below sends it to the restore path.
-                                  if (temp != null && temp.Count > 1)
+                                  if (entries != null && entries.Count > 1)
                                   {
                                     var entriesToDelete = new List<ZipStorer.ZipFileEntry>();
                                     // Collects every entry whose name contains the marker, so any
                                     // number of earlier protective packages is replaced by exactly
                                     // one.
-                                    foreach (var entry in temp)
+                                    foreach (var entry in entries)
                                     {
                                       if (entry.FilenameInZip.Contains(searchStr))
                                       {
