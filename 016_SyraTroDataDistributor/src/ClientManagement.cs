@@ -214,8 +214,8 @@ namespace SyraTro.Data.Distributor
                 {
                     // Client data is dropped before the callback entry, and the results of both
                     // calls are not checked.
-                    bool success = DataDistributor.RemoveClientData(entry);
-                    success = clients.Remove(entry);
+                    DataDistributor.RemoveClientData(entry);
+                    clients.Remove(entry);
                 }
             }
         }

@@ -319,7 +319,7 @@ namespace SyraTro.Data.Distributor
         {
             if (!Directory.Exists(destFolder))
             {
-                DirectoryInfo info = Directory.CreateDirectory(destFolder);
+                Directory.CreateDirectory(destFolder);
             }
 
             string[] files = Directory.GetFiles(sourceFolder);
