@@ -75,7 +75,7 @@ namespace SyraTro.Data.Distributor
         /// returns all order files in work directory
         /// </summary>
         /// <returns></returns>
-        internal Dictionary<string, string> GetAllOrderFiles2()
+        internal Dictionary<string, string> GetAllOrderFilesWithRootDir()
         {
             Dictionary<string, string> orderProtFiles = null;
             if (dataRootDirList != null)

@@ -778,7 +778,7 @@ namespace SyraTro.Data.Distributor
         {
             // Full rescan. Incoming orders are never locked here (false), unlike single-file
             // updates.
-            Dictionary<string, string> orderFiles = DataPathManager.GetAllOrderFiles2();
+            Dictionary<string, string> orderFiles = DataPathManager.GetAllOrderFilesWithRootDir();
             List<string> idsSomethingChanged = null;
             string idOrder; 
             
