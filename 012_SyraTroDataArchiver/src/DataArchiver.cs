@@ -160,7 +160,7 @@ namespace SyraTro.Data.Archiver
                         IntPtr IpHwnd = GetConsoleWindow();
                         // The window state number comes straight from configuration and is passed
                         // to ShowWindow unchecked.
-                        int iResult = ShowWindow(IpHwnd, Configuration.WindowVisibleState);
+                        ShowWindow(IpHwnd, Configuration.WindowVisibleState);
 
                         ConsoleWriteLine(String.Format("{0} is IDLE VIEW", Configuration.AppName));
                         ConsoleWriteLine(String.Format("   Source location        = '{0}'", Configuration.Src_Path));
@@ -287,7 +287,6 @@ namespace SyraTro.Data.Archiver
         // all the ports are open.
         private static void DataServer_ConnectStatusChangedEvent(bool connected)
         {
-            bool open = connected;
             int cnt;
             WriteMessage(Log.LogLevel.VERBOSE, "DataServer_ConnectStatusChangedEvent. connected=" + connected.ToString() + ". Call fsm.");
             if (connected)

@@ -345,9 +345,9 @@ namespace SyraTro.Data.Archiver
             // --------------------------------
             // Connect Remoting Server Access
             // --------------------------------
-            bool retl = scpReelAdmin.Connect();
-            bool rets = scpSummary.Connect();
-            bool retO = scpOrder.Connect();
+            scpReelAdmin.Connect();
+            scpSummary.Connect();
+            scpOrder.Connect();
         }
 
         /// <summary>
@@ -464,7 +464,7 @@ namespace SyraTro.Data.Archiver
         private void enter_stDelCorruptArchives()
         {
             DataArchiver.WriteMessage(Logging.Log.LogLevel.DEB, "Delete corrupt archives");
-            bool retl = fMover.FolderDelete(corruptDstList);
+            fMover.FolderDelete(corruptDstList);
         }
 
         /// <summary>
@@ -473,7 +473,7 @@ namespace SyraTro.Data.Archiver
         private void enter_stDelCorruptProds()
         {
             DataArchiver.WriteMessage(Logging.Log.LogLevel.DEB, "Delete corrupt production data");
-            bool retl = fMover.FolderDelete(corruptSrcList);
+            fMover.FolderDelete(corruptSrcList);
         }
 
 
@@ -496,7 +496,7 @@ namespace SyraTro.Data.Archiver
                         if (actOrder.ProtUnit.Key != "")
                             if (scpOrder.IsConnected())
                             {
-                                bool retl = scpOrder.UnlockOrder(actOrder.ProtUnit.Key);
+                                scpOrder.UnlockOrder(actOrder.ProtUnit.Key);
                             }
 
         }
@@ -604,7 +604,7 @@ namespace SyraTro.Data.Archiver
                     actOrder.Type = ProcessType.DeleteDB;
                 }
 
-                bool retB = moveDBOrders.Remove(moveDBOrders.First());
+                moveDBOrders.Remove(moveDBOrders.First());
                 return;
             }
             if (moveDataDistOrders.Count > 0)
@@ -621,7 +621,7 @@ namespace SyraTro.Data.Archiver
                 else
                     actOrder.Type = ProcessType.DeleteDataDist;
 
-                bool retB = moveDataDistOrders.Remove(moveDataDistOrders.First());
+                moveDataDistOrders.Remove(moveDataDistOrders.First());
                 return;
             }
             if (archiveAutoOrders.Count > 0)
@@ -635,7 +635,7 @@ namespace SyraTro.Data.Archiver
                 // reports for it.
                 actOrder.Tokken = 0;
 
-                bool retB = archiveAutoOrders.Remove(archiveAutoOrders.First());
+                archiveAutoOrders.Remove(archiveAutoOrders.First());
                 return;
             }
             DataArchiver.WriteMessage(Logging.Log.LogLevel.DEB, "Hmm, check_ArchivList says yes but we seem to have no order");
@@ -665,7 +665,7 @@ namespace SyraTro.Data.Archiver
 
             String sSrcPath = String.Format("Copy {0} to {1}", src.FullName, dst.FullName);
             DataArchiver.WriteMessage(Logging.Log.LogLevel.DEB, "CopyOrder " + sSrcPath + "...");
-            bool retl = fMover.FolderCopy(src, dst);
+            fMover.FolderCopy(src, dst);
         }
 
 
@@ -678,7 +678,7 @@ namespace SyraTro.Data.Archiver
             String sSrcPath = String.Format("{0}", src.FullName);
 
             DataArchiver.WriteMessage(Logging.Log.LogLevel.DEB, "Delete Production Order: " + sSrcPath + "...");
-            bool retl = fMover.FolderDelete(src);
+            fMover.FolderDelete(src);
         }
 
         /// <summary>
@@ -708,7 +708,7 @@ namespace SyraTro.Data.Archiver
 
             String sSrcPath = String.Format("{0}", src.FullName);
             DataArchiver.WriteMessage(Logging.Log.LogLevel.DEB, "Cleanup failed copy attempt from: " + sSrcPath + "...");
-            bool retl = fMover.FolderDelete(src);
+            fMover.FolderDelete(src);
         }
 
         /// <summary>
@@ -813,7 +813,7 @@ namespace SyraTro.Data.Archiver
         /// <returns></returns>
         private bool check_RemoveOrderDB()
         {
-            bool retb = dbManager.RemoveOrder(new DirectoryInfo(actOrder.DBPath), actOrder.DBUnit.Id);
+            dbManager.RemoveOrder(new DirectoryInfo(actOrder.DBPath), actOrder.DBUnit.Id);
             return true;
         }
 
@@ -870,7 +870,7 @@ namespace SyraTro.Data.Archiver
         /// </summary>
         private void unlockOrder()
         {
-            bool retB = scpOrder.UnlockOrder(actOrder.ProtUnit.Key);
+            scpOrder.UnlockOrder(actOrder.ProtUnit.Key);
         }
 
         /// <summary>
@@ -880,7 +880,7 @@ namespace SyraTro.Data.Archiver
         {
             Order protUnit = actOrder.ProtUnit;
             DirectoryInfo dbPath = new DirectoryInfo(Path.Combine(Configuration.Dst_Path, actOrder.ProtUnit.GetYearString()));
-            bool retb = dbManager.AddOrder(dbPath, protUnit.ToDBOrder());
+            dbManager.AddOrder(dbPath, protUnit.ToDBOrder());
         }
 
         /// <summary>
@@ -897,7 +897,7 @@ namespace SyraTro.Data.Archiver
             // moves, and those must not reset the age.
             if (check_TypeReload())
             {
-                bool retb = reloadedOrders.AddReloadedOrder(new DirectoryInfo(Configuration.Src_Path), actOrder.DBUnit.Machine, actOrder.DBUnit.Job);
+                reloadedOrders.AddReloadedOrder(new DirectoryInfo(Configuration.Src_Path), actOrder.DBUnit.Machine, actOrder.DBUnit.Job);
             }
         }
         private void removeFromReloadedList()
@@ -908,7 +908,7 @@ namespace SyraTro.Data.Archiver
             Tuple<string, string, DateTime> exists = reloadeds.Find(m => m.Item1 == actOrder.ProtUnit.Machine && m.Item2 == actOrder.ProtUnit.Prot);
             if (exists != null)
             {
-                bool retb = reloadedOrders.RemoveReloadedOrders(new DirectoryInfo(Configuration.Src_Path), actOrder.ProtUnit.Machine, actOrder.ProtUnit.Prot);
+                reloadedOrders.RemoveReloadedOrders(new DirectoryInfo(Configuration.Src_Path), actOrder.ProtUnit.Machine, actOrder.ProtUnit.Prot);
             }
         }
         #endregion

@@ -108,7 +108,7 @@ namespace SyraTro.Data.Archiver
 
             if ((this.previousConnectStatus == false))
             {
-                bool ret = this.Connect();
+                this.Connect();
 
             }
             _aliveTimer.Enabled = true;

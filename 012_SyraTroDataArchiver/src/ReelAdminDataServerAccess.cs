@@ -117,7 +117,7 @@ namespace SyraTro.Data.Archiver
             // Reconnects only when the last observed status was disconnected.
             if (!previousConnectStatus)
             {
-                bool connect = Connect();
+                Connect();
             }
         }
 

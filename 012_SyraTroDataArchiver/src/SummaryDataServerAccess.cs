@@ -149,7 +149,7 @@ namespace SyraTro.Data.Archiver
             checkSendChange();
             if (!previousConnectStatus)
             {
-                var breturn = Connect();
+                Connect();
             }
         }
 
