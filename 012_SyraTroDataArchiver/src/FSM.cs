@@ -398,7 +398,7 @@ namespace SyraTro.Data.Archiver
         /// <returns></returns>
         public bool MoveArchivedOrder(int tokken, string dbPath, int dbOrderId, bool delete)
         {
-            MoveDBOrder tmp = new MoveDBOrder()
+            MoveDBOrder request = new MoveDBOrder()
             {
                 DBPath = dbPath,
                 Delete = delete,
@@ -407,7 +407,7 @@ namespace SyraTro.Data.Archiver
             };
             // A request counts as a duplicate only when both the DB path and the Id match, because
             // the same Id can occur in different archive DBs.
-            if (moveDBOrders.Find((x) => { if(x.DBPath == tmp.DBPath) return x.Id == tmp.Id; else return false; }) != null) return false;
+            if (moveDBOrders.Find((x) => { if(x.DBPath == request.DBPath) return x.Id == request.Id; else return false; }) != null) return false;
 
             if (actOrder.Type == ProcessType.DeleteDB || actOrder.Type == ProcessType.Reload)
             {
@@ -416,7 +416,7 @@ namespace SyraTro.Data.Archiver
                         return false;
             }
 
-            moveDBOrders.Add(tmp);
+            moveDBOrders.Add(request);
 
             Thread t = new Thread(() => { ProcessEvent(Events.MoveManu); });
             t.Start();
@@ -584,18 +584,18 @@ namespace SyraTro.Data.Archiver
             if (moveDBOrders.Count > 0)
             {
                 // Check if reload first: manual archive orders processed first
-                MoveDBOrder tmp = moveDBOrders.First();
+                MoveDBOrder request = moveDBOrders.First();
                 // Read ProtOrder from db
-                DataBaseManage.ProtOrder retval = dbManager.QueryOrder(new DirectoryInfo(tmp.DBPath), tmp.Id);
+                DataBaseManage.ProtOrder retval = dbManager.QueryOrder(new DirectoryInfo(request.DBPath), request.Id);
                 // For DB requests the source and destination are swapped compared with archiving.
                 // The copy goes from the archive DB folder back into the live data path.
                 actOrder.DstPath = new DirectoryInfo(Path.Combine(Configuration.Src_Path, retval.Machine, retval.Job));
-                actOrder.SrcPath = new DirectoryInfo(Path.Combine(tmp.DBPath, retval.Machine, retval.Job));
-                actOrder.DBPath = tmp.DBPath;
+                actOrder.SrcPath = new DirectoryInfo(Path.Combine(request.DBPath, retval.Machine, retval.Job));
+                actOrder.DBPath = request.DBPath;
                 actOrder.DBUnit = retval;
-                actOrder.Tokken = tmp.Tokken;
+                actOrder.Tokken = request.Tokken;
 
-                if (tmp.Delete)
+                if (request.Delete)
                 {
                     actOrder.Type = ProcessType.Reload;
                 }
@@ -626,9 +626,9 @@ namespace SyraTro.Data.Archiver
             }
             if (archiveAutoOrders.Count > 0)
             {
-                var tmp = archiveAutoOrders.First();
+                var order = archiveAutoOrders.First();
                 actOrder.ProtUnit = archiveAutoOrders.First();
-                actOrder.DstPath = new DirectoryInfo(Path.Combine(Configuration.Dst_Path, tmp.GetYearString(), tmp.Machine, tmp.Prot));
+                actOrder.DstPath = new DirectoryInfo(Path.Combine(Configuration.Dst_Path, order.GetYearString(), order.Machine, order.Prot));
                 actOrder.SrcPath = new DirectoryInfo(actOrder.ProtUnit.ProtPath);
                 actOrder.Type = ProcessType.ArchiveAuto;
                 // Tokken 0 marks work with no waiting client, and FMover_Process skips progress
@@ -825,8 +825,8 @@ namespace SyraTro.Data.Archiver
         {
             // Free bytes are converted to MB before comparing, for example 5,368,709,120 bytes
             // gives 5120 MB.
-            int tmp = (int)(fMover.GetFreeDiskSpace(new DirectoryInfo(Configuration.Src_Path)) / (1024 * 1024));
-            return tmp < Configuration.MinimumFreeSpaceMB;
+            int freeSpaceMB = (int)(fMover.GetFreeDiskSpace(new DirectoryInfo(Configuration.Src_Path)) / (1024 * 1024));
+            return freeSpaceMB < Configuration.MinimumFreeSpaceMB;
         }
 
         /// <summary>
