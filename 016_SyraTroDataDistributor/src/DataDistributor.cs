@@ -190,7 +190,7 @@ namespace SyraTro.Data.Distributor
             exitHandler += new EventHandler(ExitHandler);
             // The handler must be registered before anything else starts, so that a console close
             // during startup still notifies clients.
-            bool bLastCh = SetConsoleCtrlHandler(exitHandler, true);
+            SetConsoleCtrlHandler(exitHandler, true);
 
 
             try
@@ -229,7 +229,7 @@ namespace SyraTro.Data.Distributor
 
                         // Now, we can set the window invisible under Visual Studio session environment
                         System.IntPtr Handle = GetConsoleWindow();
-                        bool Success = ShowWindow(Handle, Configuration.WindowVisibleState);
+                        ShowWindow(Handle, Configuration.WindowVisibleState);
 
                         // Path management for protocol data
                         _dataPathManager = new DataDirAndFileNameManagement(Configuration.DataRootPath);
@@ -303,7 +303,6 @@ namespace SyraTro.Data.Distributor
                         }
 
                         WriteMessage(Log.LogLevel.INFORMATION, "Client Data Distributor: Starting initial read of available data");
-                        DateTime tIni = DateTime.Now;
                         // The initial scan finishes before any service is opened, so the first
                         // client requests already see a filled catalogue. The timestamp is set
                         // afterwards, so the first periodic rescan comes one update interval
@@ -845,7 +844,7 @@ namespace SyraTro.Data.Distributor
                                 // orders stay open.
                                 orderHandle = OrderProtocolAccess.GetOrOpenOrder(orderFile, out openedOrderAtCentralLocation);
                                 string machine = DataPathManager.GetMachineIdFromOrderProtFile(orderFile);
-                                double prodLen = orderHandle.GetProductionLen();
+                                orderHandle.GetProductionLen();
                                 availableData = OrderInfo.ReadOrderReelInfoFromOrder(orderHandle, machine, lockIncoming, out id);
                                 WriteMessage(Log.LogLevel.DEBUG_TRACE, "ReadOrderFileToUpdateAvailableDataList: done reading file");
 

@@ -612,7 +612,7 @@ namespace SyraTro.Data.Distributor
                                                 // The per-reel result is ignored, so one reel that
                                                 // can't be marked doesn't stop the others or the
                                                 // cancel.
-                                                bool reportContentSet = orderInfo.OrderProtHandle.SetReportDone(reelId, reportContentId);
+                                                orderInfo.OrderProtHandle.SetReportDone(reelId, reportContentId);
                                             }
                                         }
                                         orderInfo.OrderProtHandle.CancelCloseReel(rDataId);
@@ -782,7 +782,7 @@ namespace SyraTro.Data.Distributor
 
                                         orderInfo.OrderProtHandle.CancelCloseReel(rDataId);
                                     }
-                                    bool removedClient = orderInfo.ReelInfoList.Remove(client);
+                                    orderInfo.ReelInfoList.Remove(client);
                                     DataDistributor.WriteMessage(Log.LogLevel.DEBUG, client + " : successfully canceled and removed all reel data. For order: " + orderId + ".");
                                     ChangingClients = DetermineAndUpdateLoadableStatus(orderId, reelIds);
                                     
@@ -797,7 +797,7 @@ namespace SyraTro.Data.Distributor
                                 orderInfo.OrderProtHandle.CloseCancelCloseReels();
                                 lock (_orderInfoList)
                                 {
-                                    bool removedOrder = _orderInfoList.Remove(orderId);
+                                    _orderInfoList.Remove(orderId);
                                 }
 
                                 DataDistributor.WriteMessage(Log.LogLevel.DEBUG, client + " : successfully closed order protocol for order: " + orderId + ".");
@@ -1400,7 +1400,7 @@ namespace SyraTro.Data.Distributor
                 {
 					// A fresh instance is enough because all state is static. The pair is stored
 					// as client first, then order.
-					bool closingDone = hand.Close(pair[1], pair[0]);
+					hand.Close(pair[1], pair[0]);
 					succeed = true;
 				}
 			}

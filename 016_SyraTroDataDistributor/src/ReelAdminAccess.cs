@@ -69,7 +69,7 @@ namespace SyraTro.Data.Distributor
 
                                                 if (removed)
                                                 {
-                                                    bool unlocked = orderLock.Unlock();
+                                                    orderLock.Unlock();
 
                                                     // Inform the clients that an order was removed from the list last...
                                                     DataDistributor.SendDeletedOrderToClients(orderId);

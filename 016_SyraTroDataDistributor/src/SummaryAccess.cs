@@ -338,7 +338,7 @@ namespace SyraTro.Data.Distributor
                         addedReels.Add(reelId);
                         // Registers the unlocked reel's package path with the unlock manager while
                         // still inside the lock.
-                        var addResult = DataDistributor.UnlockProtFileManager.Add(orderId, reelId, reelData[reelId].ReelProtPath);
+                        DataDistributor.UnlockProtFileManager.Add(orderId, reelId, reelData[reelId].ReelProtPath);
                       }
                     }
                   }
@@ -424,7 +424,7 @@ namespace SyraTro.Data.Distributor
                                         entriesToDelete.Add(entry);
                                       }
                                     }
-                                    var res = ZipStorer.RemoveEntries(ref Zip, entriesToDelete);
+                                    ZipStorer.RemoveEntries(ref Zip, entriesToDelete);
                                     // Stores the configuration file uncompressed under the bare
                                     // name "-ProtectivePackage", so every entry whose name
                                     // contains that string has first been removed.
