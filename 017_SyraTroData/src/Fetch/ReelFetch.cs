@@ -676,7 +676,6 @@ namespace SyraTro.Data.Fetch
 
 		private static void DataServer_ConnectStatusChangedEvent(bool connected)
 		{
-			var lConnect = connected;
 			WriteMessage(Log.LogLevel.F, "Connecting to DataServer: " + connected.ToString());
 		}
 	}
