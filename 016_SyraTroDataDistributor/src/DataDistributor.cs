@@ -391,19 +391,19 @@ namespace SyraTro.Data.Distributor
                         ConsoleWriteLine(string.Format("Problem while reading configuration file {0}", Configuration.ConfigFile));
                         // The wait keeps the console open so the error can be read before the
                         // process exits.
-                        ConsoleKeyInfo keyInfo = Console.ReadKey();
+                        Console.ReadKey();
                     }
                 }
                 else
                 {
                     ConsoleWriteLine("Configuration file not found. Press any key to stop.");
-                    ConsoleKeyInfo keyInfo = Console.ReadKey();
+                    Console.ReadKey();
                 }
             }
             catch (Exception ex)
             {
                 WriteMessageAndException(Log.LogLevel.CRITICAL, "ClientDataDistributor: Error setting up server", ex.Message);
-                ConsoleKeyInfo keyInfo = Console.ReadKey();
+                Console.ReadKey();
             }
         }
 
@@ -533,7 +533,7 @@ namespace SyraTro.Data.Distributor
                 {
                     if (_availableDataList.ContainsKey(orderId))
                     {
-                        bool removed = _availableDataList.Remove(orderId);
+                        _availableDataList.Remove(orderId);
                         res = true;
                     }
                 }
@@ -880,7 +880,7 @@ namespace SyraTro.Data.Distributor
 
                                 // The file lock is released in finally so that a read failure does
                                 // not leave the order file locked.
-                                bool unlocked = orderLock.Unlock();
+                                orderLock.Unlock();
                             }
                         }
                     }

@@ -143,7 +143,7 @@ namespace SyraTro.Data.Distributor
                         {
                             if (_lockedOrderFiles.Contains(this.lockId))
                             {
-                                bool result = _lockedOrderFiles.Remove(lockId);
+                                _lockedOrderFiles.Remove(lockId);
                             }
                             else
                             {

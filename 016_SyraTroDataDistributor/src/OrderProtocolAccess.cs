@@ -132,7 +132,7 @@ namespace SyraTro.Data.Distributor
                         {
                             // Always releases the per-order lock, on success, on failure and on
                             // exception.
-                            bool lifted = orderLock.Unlock();
+                            orderLock.Unlock();
                         }
                     }
                     else
@@ -348,7 +348,7 @@ namespace SyraTro.Data.Distributor
                                 DataDistributor.UpdateAvailableReelsFromHandle(orderHandle);
 
                                 // to clients of same order changed
-                                bool lifted = orderLock.Unlock();
+                                orderLock.Unlock();
                                 DataDistributor.SendChangingOrderToClients(orderId);
                             }
                         }
@@ -360,7 +360,7 @@ namespace SyraTro.Data.Distributor
                     }
                     finally
                     {
-                        bool lifted = orderLock.Unlock();
+                        orderLock.Unlock();
                     }
                 }
             }
@@ -523,11 +523,11 @@ namespace SyraTro.Data.Distributor
                                         // from the client's list afterwards. If CloseReel throws,
                                         // the id stays listed and the client still holds it.
                                         orderInfo.OrderProtHandle.CloseReel(rDataId, protData, lanesLenStats);
-                                        bool removed = orderInfo.ReelInfoList[client].Remove(rDataId);
+                                        orderInfo.ReelInfoList[client].Remove(rDataId);
                                         DataDistributor.WriteMessage(Log.LogLevel.DEBUG, client + " : Reel protocol successfully closed to id " + rDataId + ". For order: " + orderId + ".");
                                         succeed = true;
                                         DataDistributor.UpdateAvailableReelsFromHandle(orderInfo.OrderProtHandle);
-                                        bool lifted = orderLock.Unlock();
+                                        orderLock.Unlock();
                                         // Notification happens after the available reels are
                                         // rebuilt and the lock is released. The finally block
                                         // calls Unlock again.
@@ -544,7 +544,7 @@ namespace SyraTro.Data.Distributor
                     }
                     finally
                     {
-                        bool lifted = orderLock.Unlock();
+                        orderLock.Unlock();
                     }
                 }
                 else
@@ -616,11 +616,11 @@ namespace SyraTro.Data.Distributor
                                             }
                                         }
                                         orderInfo.OrderProtHandle.CancelCloseReel(rDataId);
-                                        bool removed = orderInfo.ReelInfoList[client].Remove(rDataId);
+                                        orderInfo.ReelInfoList[client].Remove(rDataId);
                                         DataDistributor.WriteMessage(Log.LogLevel.DEBUG, client + " : Report protocol successfully closed to id " + rDataId + ". For order: " + orderId + ".");
                                         succeed = true;
                                         DataDistributor.UpdateAvailableReelsFromHandle(orderInfo.OrderProtHandle);
-                                        bool lifted = orderLock.Unlock();
+                                        orderLock.Unlock();
                                         DataDistributor.SendChangingOrderToClients(orderId);
                                     }
                                 }
@@ -634,7 +634,7 @@ namespace SyraTro.Data.Distributor
                     }
                     finally
                     {
-                        bool lifted = orderLock.Unlock();
+                        orderLock.Unlock();
                     }
                 }
                 else
@@ -687,7 +687,7 @@ namespace SyraTro.Data.Distributor
                                         string[] reelIds = orderInfo.OrderProtHandle.ReelIdsInvolved(rDataId);
 
                                         orderInfo.OrderProtHandle.CancelCloseReel(rDataId);
-                                        bool removed = orderInfo.ReelInfoList[client].Remove(rDataId);
+                                        orderInfo.ReelInfoList[client].Remove(rDataId);
                                         DataDistributor.WriteMessage(Log.LogLevel.DEBUG, client + " : Reel protocol successfully closed to id " + rDataId + ". For order: " + orderNumber + ".");
                                         succeed = true;
 
@@ -696,7 +696,7 @@ namespace SyraTro.Data.Distributor
                                         // nothing sends no message.
                                         if (DetermineAndUpdateLoadableStatus(orderNumber, reelIds))
                                         {
-                                            bool lifted = orderLock.Unlock();
+                                            orderLock.Unlock();
                                             DataDistributor.SendChangingOrderToClients(orderNumber);
                                         }
                                     }
@@ -711,7 +711,7 @@ namespace SyraTro.Data.Distributor
                     }
                     finally
                     {
-                        bool lifted = orderLock.Unlock();
+                        orderLock.Unlock();
                     }
                 }
                 else
@@ -808,7 +808,7 @@ namespace SyraTro.Data.Distributor
 
                             if (ChangingClients)
                             {
-                                bool lifted = orderLock.Unlock();
+                                orderLock.Unlock();
                                 DataDistributor.SendChangingOrderToClients(orderId);
                             }
                         }
@@ -820,7 +820,7 @@ namespace SyraTro.Data.Distributor
                     }
                     finally
                     {
-                        bool lifted = orderLock.Unlock();
+                        orderLock.Unlock();
                     }
                 }
                 else
@@ -914,7 +914,7 @@ namespace SyraTro.Data.Distributor
                                 // from the report's involved reels, and notifies only on a change.
                                 if (DetermineAndUpdateLoadableStatus(orderId, reelIds))
                                 {
-                                    bool lifted = orderLock.Unlock();
+                                    orderLock.Unlock();
                                     DataDistributor.SendChangingOrderToClients(orderId);
                                 }
                             }
@@ -937,7 +937,7 @@ namespace SyraTro.Data.Distributor
                     }
                     finally
                     {
-                        bool lifted = orderLock.Unlock();
+                        orderLock.Unlock();
                     }
                 }
                 else
@@ -1017,7 +1017,7 @@ namespace SyraTro.Data.Distributor
                             // AppendReels returns false.
                             retVal = orderProtHandle.AppendReels(reelId1, reelId2, insertNewReelId, user, stepId, out newReelId);
                             DataDistributor.UpdateAvailableReelsFromHandle(orderProtHandle);
-                            bool lifted = orderLock.Unlock();
+                            orderLock.Unlock();
                             DataDistributor.SendChangingOrderToClients(orderId);
                         }
                         else
@@ -1033,7 +1033,7 @@ namespace SyraTro.Data.Distributor
                     }
                     finally
                     {
-                        bool lifted = orderLock.Unlock();
+                        orderLock.Unlock();
                     }
                 }
                 else
@@ -1091,7 +1091,7 @@ namespace SyraTro.Data.Distributor
                             DataDistributor.WriteMessage(Log.LogLevel.DEBUG, client + " successfully saved protocol and inserted new reel for order: " + orderId + ".");
                             DataDistributor.UpdateAvailableReelsFromHandle(orderProtHandle);
 
-                            bool lifted = orderLock.Unlock();
+                            orderLock.Unlock();
                             DataDistributor.SendChangingOrderToClients(orderId);
                         }
                         else
@@ -1107,7 +1107,7 @@ namespace SyraTro.Data.Distributor
                     }
                     finally
                     {
-                        bool lifted = orderLock.Unlock();
+                        orderLock.Unlock();
                     }
                 }
                 else
@@ -1161,7 +1161,7 @@ namespace SyraTro.Data.Distributor
                             if(retVal)
                             {
                                 DataDistributor.UpdateAvailableReelsFromHandle(orderProtHandle);
-                                bool lifted = orderLock.Unlock();
+                                orderLock.Unlock();
                                 DataDistributor.SendChangingOrderToClients(orderId);
                                 DataDistributor.WriteMessage(Log.LogLevel.DEBUG, string.Format("Reel to delete state: {0}. Successfully set reel {1} to reel {2} of client {3}", delete, orderId, reelId, client));
                             }
@@ -1179,7 +1179,7 @@ namespace SyraTro.Data.Distributor
                     }
                     finally
                     {
-                        bool lifted = orderLock.Unlock();
+                        orderLock.Unlock();
                     }
                 }
                 else
@@ -1227,7 +1227,7 @@ namespace SyraTro.Data.Distributor
                             {
                                 DataDistributor.UpdateAvailableReelsFromHandle(orderProtHandle);
                                 
-                                bool lifted = orderLock.Unlock();
+                                orderLock.Unlock();
                                 DataDistributor.SendChangingOrderToClients(orderId);
                                 DataDistributor.WriteMessage(Log.LogLevel.DEBUG, "Successfully changed customer reel id to " + newId + " for order " + orderId + ": reel " + reelId + " of client " + client);
                             }
@@ -1250,7 +1250,7 @@ namespace SyraTro.Data.Distributor
                     }
                     finally
                     {
-                        bool lifted = orderLock.Unlock();
+                        orderLock.Unlock();
                     }
                 }
                 else
@@ -1330,7 +1330,7 @@ namespace SyraTro.Data.Distributor
                         // drops to zero or below while the key still exists.
                         if (_archiveLockList[orderId] <= 1)
                         {
-                            bool removed = _archiveLockList.Remove(orderId);
+                            _archiveLockList.Remove(orderId);
                         }
                         else
                         {

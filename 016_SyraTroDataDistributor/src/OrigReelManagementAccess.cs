@@ -82,7 +82,7 @@ namespace SyraTro.Data.Distributor
                             {
                                 try
                                 {
-                                    bool ret = linkFile.GetReelProtDirs( out protExtractedRelDir, out protWorkingRelDir );
+                                    linkFile.GetReelProtDirs( out protExtractedRelDir, out protWorkingRelDir );
                                     protFileName = linkFile.ContentFilename;
 
                                     ProtocolLocationData protAndWorkLocData =
@@ -144,7 +144,7 @@ namespace SyraTro.Data.Distributor
                                         }
                                         // The protocol is closed without saving in both the
                                         // success and the missing-info case.
-                                        ReelData.ReturnMode res = prot.CancelClose();
+                                        prot.CancelClose();
                                     }
                                     else
                                     {
@@ -369,7 +369,7 @@ namespace SyraTro.Data.Distributor
                             // create for online ok link file renamed to content file name .... 
                             if(!Directory.Exists( Path.GetDirectoryName( currentOnlineFileOKLocation ) ))
                             {
-                                DirectoryInfo di = Directory.CreateDirectory( Path.GetDirectoryName( currentOnlineFileOKLocation ) );
+                                Directory.CreateDirectory( Path.GetDirectoryName( currentOnlineFileOKLocation ) );
                             }
                             if (Directory.Exists(Path.GetDirectoryName(currentOnlineFileOKLocation)))
                             {
@@ -416,7 +416,7 @@ namespace SyraTro.Data.Distributor
                                 // create for online ok link file renamed to content file name .... 
                                 if(!Directory.Exists( Path.GetDirectoryName( currentOnlineFileAtticLocation ) ))
                                 {
-                                    DirectoryInfo di = Directory.CreateDirectory( Path.GetDirectoryName( currentOnlineFileAtticLocation ) );
+                                    Directory.CreateDirectory( Path.GetDirectoryName( currentOnlineFileAtticLocation ) );
                                 }
                                 if (Directory.Exists(Path.GetDirectoryName(currentOnlineFileAtticLocation)))
                                 {
@@ -434,7 +434,7 @@ namespace SyraTro.Data.Distributor
                             // create for online error link file directories if not existing
                             if(!Directory.Exists( Path.GetDirectoryName( currentOnlineFileErrorLocation ) ))
                             {
-                                DirectoryInfo di = Directory.CreateDirectory( Path.GetDirectoryName( currentOnlineFileErrorLocation ) );
+                                Directory.CreateDirectory( Path.GetDirectoryName( currentOnlineFileErrorLocation ) );
                             }
                             // move the error link file (without time stamp)
                             // to new dir with error state 
@@ -495,7 +495,7 @@ namespace SyraTro.Data.Distributor
                         // create for online error link file directories if not existing
                         if(!Directory.Exists( Path.GetDirectoryName( currentOnlineFileErrorLocation ) ))
                         {
-                            DirectoryInfo di = Directory.CreateDirectory( Path.GetDirectoryName( currentOnlineFileErrorLocation ) );
+                            Directory.CreateDirectory( Path.GetDirectoryName( currentOnlineFileErrorLocation ) );
                         }
                         // move the error link file (without time stamp)
                         // to new dir with error state 
@@ -632,7 +632,7 @@ namespace SyraTro.Data.Distributor
                     // Unlock runs after the handle is closed, so another process cannot take the
                     // order file while this one still has it open. It also runs when an exception
                     // escapes from opening or closing the order.
-                    bool res = ol.Unlock();
+                    ol.Unlock();
                     }
                 }
                 else 

@@ -108,7 +108,7 @@ namespace SyraTro.Data.Distributor
                     }
                     finally
                     {
-                        bool released = orderLock.Unlock();
+                        orderLock.Unlock();
                     }
                 }
                 else
@@ -197,7 +197,7 @@ namespace SyraTro.Data.Distributor
                         result = OrderFileOpResult.UnknownError;
                     }
 
-                    bool released = orderLock.Unlock();
+                    orderLock.Unlock();
 
                     if (result == OrderFileOpResult.NoError)
                     {
@@ -285,7 +285,7 @@ namespace SyraTro.Data.Distributor
                     }
                     finally
                     {
-                        bool released = orderLock.Unlock();
+                        orderLock.Unlock();
                     }
                 }
                 else

@@ -428,7 +428,7 @@ namespace SyraTro.Data.Distributor
                                     // Stores the configuration file uncompressed under the bare
                                     // name "-ProtectivePackage", so every entry whose name
                                     // contains that string has first been removed.
-                                    ZipStorer.ZipFileEntry zfi = Zip.AddFile(ZipStorer.Compression.Store, cfgPathToProtFile[0], searchStr, "");
+                                    Zip.AddFile(ZipStorer.Compression.Store, cfgPathToProtFile[0], searchStr, "");
                                     Zip.Close();
                                     Zip = null;
                                     result = true;
