@@ -143,7 +143,7 @@ namespace SyraTro.Logging {
         // With LEVEL_QUIET nothing is written, so no folder is created yet the logger still counts
         // as ready.
         if (eLogLevel > LogLevel.LEVEL_QUIET) { 
-          System.IO.DirectoryInfo dAF = System.IO.Directory.CreateDirectory (_WorkingDir);
+          System.IO.Directory.CreateDirectory (_WorkingDir);
           bReturn = true;
         } else { 
           bReturn = true;
@@ -359,7 +359,7 @@ namespace SyraTro.Logging {
               try { 
                 if (!Directory.Exists(_WorkingDir + sLogFolder)) 
                 { 
-                  System.IO.DirectoryInfo df = System.IO.Directory.CreateDirectory (_WorkingDir + sLogFolder); 
+                  System.IO.Directory.CreateDirectory (_WorkingDir + sLogFolder); 
                 }
               } catch { 
                 // A folder that cannot be created turns logging off for the rest of the process,
