@@ -131,7 +131,7 @@ namespace SyraTro.Data.ReelManager
                 {
                     IntPtr hWnd;
                     hWnd = GetConsoleWindow();
-                    bool success = ShowWindow(hWnd, Configuration.WindowVisibleState);
+                    ShowWindow(hWnd, Configuration.WindowVisibleState);
 
                     // This runs after the config file is loaded, so a second argument takes
                     // precedence over the configured log path.
@@ -157,14 +157,14 @@ namespace SyraTro.Data.ReelManager
                 {
                     ConsoleWriteLine("--------------------------------------------------------------");
                     ConsoleWriteLine(string.Format("Unable to read configuration file parameters {0}", Configuration.ConfigFile));
-                    ConsoleKeyInfo cki = Console.ReadKey();
+                    Console.ReadKey();
                     return;
                 }
             }
             else
             {
                 WriteMessage(Log.LogLevel.CRITICAL, "ERROR - no parameters on command line. processing aborted.");
-                ConsoleKeyInfo cki = Console.ReadKey();
+                Console.ReadKey();
                 return;
             }
 
@@ -190,7 +190,7 @@ namespace SyraTro.Data.ReelManager
                         dataQuery.ConnectStatusChangedEvent += DataServer_ConnectStatusChangedEvent;
                     }
 
-                    bool result = dataQuery.Connect();
+                    dataQuery.Connect();
 
                     if (dataQuery.IsConnected())
                     {
@@ -228,14 +228,14 @@ namespace SyraTro.Data.ReelManager
                 if (!(isIdModeValid(Configuration.BaseIdMode, out idErrors) && isIdModeValid(Configuration.CutIdMode, out idErrors)))
                 {
                     WriteMessage(Log.LogLevel.CRITICAL, $"Terminating process. One or more ID Modes in the config file are invalid. Please fix the ID Modes and try again. Details are in the log file. Invalid ID Modes: '{idErrors}'");
-                    ConsoleKeyInfo cki = Console.ReadKey();
+                    Console.ReadKey();
                     return;
                 }
             }
             catch (Exception ex)
             {
                 WriteExceptionMessage("Dataserver communication failure. Terminating process", ex.ToString());
-                ConsoleKeyInfo cki = Console.ReadKey();
+                Console.ReadKey();
                 return;
             }
 
@@ -250,7 +250,6 @@ namespace SyraTro.Data.ReelManager
 
         static void DataServer_ConnectStatusChangedEvent(bool connected)
         {
-            bool localFlag = connected;
             WriteMessage(Log.LogLevel.INFO, "The data server is " + connected.ToString() + ".");
         }
 
@@ -273,7 +272,7 @@ namespace SyraTro.Data.ReelManager
                         if (!dataQuery.IsConnected())
                         {
                             // This result is not used. The check below asks the server again.
-                            bool result = dataQuery.Connect();
+                            dataQuery.Connect();
                         }
 
                         if (dataQuery.IsConnected())
@@ -287,7 +286,7 @@ namespace SyraTro.Data.ReelManager
                             if ((Configuration.BaseIdMode != null) && (Configuration.BaseIdMode != ""))
                                 baseCustomerIdMode = new CustomerReelIdModeData(Configuration.BaseIdMode);
 
-                            bool success = dataQuery.InsertAllAvailableReels(Configuration.MachineId, baseCustomerIdMode, Configuration.ApplyCutPattern, Configuration.CutIdMode);
+                            dataQuery.InsertAllAvailableReels(Configuration.MachineId, baseCustomerIdMode, Configuration.ApplyCutPattern, Configuration.CutIdMode);
 
                             WriteMessage(Log.LogLevel.INFO, "InsertAllAvailableReels finished.");
                         }
