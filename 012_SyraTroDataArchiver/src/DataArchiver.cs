@@ -222,19 +222,19 @@ namespace SyraTro.Data.Archiver
                         ConsoleWriteLine(".............................................");
                         ConsoleWriteLine(String.Format("DataDistArchiver unable to load configuration file from '{0}'. Terminating...", Configuration.ConfigFile));
                         // Waits for a key so the message stays visible before the process exits.
-                        ConsoleKeyInfo cki = Console.ReadKey();
+                        Console.ReadKey();
                     }
                 }
                 else
                 {
                     WriteMessage(Log.LogLevel.IMPORTANT, "Command line argument does not include a configuration file");
-                    ConsoleKeyInfo cki = Console.ReadKey();
+                    Console.ReadKey();
                 }
             }
             catch (Exception ex)
             {
                 WriteExceptionMessage("Main Thread exception", ex.Message);
-                ConsoleKeyInfo cki = Console.ReadKey();
+                Console.ReadKey();
             }
         }
 
