@@ -275,7 +275,7 @@ namespace SyraTro.Data.Fetch
 					diagnosticAccess.SetReelFetchLastTryTime(Configuration.UriString, DateTime.Now);
 					if (!Directory.Exists(Configuration.LocalRootPath))
 					{
-						System.IO.DirectoryInfo di = Directory.CreateDirectory(Configuration.LocalRootPath);
+						Directory.CreateDirectory(Configuration.LocalRootPath);
 					}
 					List<string> listLinks = ReadLinksFromWebsite(Configuration.UriString);
 					string reelFileNameOnly = null;
@@ -447,7 +447,7 @@ namespace SyraTro.Data.Fetch
 									WriteMessage(Log.LogLevel.L, @"Create Reel Result File in SyraTro");
 									if (!Directory.Exists(_newFetchDirPath))
 									{
-										System.IO.DirectoryInfo di = Directory.CreateDirectory(_newFetchDirPath);
+										Directory.CreateDirectory(_newFetchDirPath);
 									}
 
 									if (!File.Exists(resultFile))
@@ -500,7 +500,7 @@ namespace SyraTro.Data.Fetch
 													// server. Deleting a reference alone does not
 													// trigger a notification.
 													listDeletedDirs.Add(dictCurrentExtractedDirFromLink[filePath]);
-													bool removed = dictCurrentExtractedDirFromLink.Remove(filePath);
+													dictCurrentExtractedDirFromLink.Remove(filePath);
 												}
 											}
 											File.Delete(filePath);
