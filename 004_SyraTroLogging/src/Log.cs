@@ -442,25 +442,25 @@ namespace SyraTro.Logging {
         // The merge expects exactly four folder levels (year, month, day, hour) below the working
         // folder; files at other depths are not read. Sorting by name keeps order chronological
         // because numbers are zero-padded.
-        string[] x0 = System.IO.Directory.GetDirectories (_WorkingDir);
-        Array.Sort(x0);
-        foreach (var d0 in x0) { 
-          var x1 = System.IO.Directory.GetDirectories (d0);
-          Array.Sort(x1);
-          foreach (var d1 in x1) { 
-            var x2 = System.IO.Directory.GetDirectories (d1);
-            Array.Sort(x2);
-            foreach (var d2 in x2) { 
-              var x3 = System.IO.Directory.GetDirectories (d2);
-              Array.Sort(x3);
-              foreach (var d3 in x3) { 
-                  var x4 = System.IO.Directory.GetFiles (d3, "*" + _XMLExtention);
-                  Array.Sort(x4);
-                  foreach (var data in x4)      
+        string[] yearDirs = System.IO.Directory.GetDirectories (_WorkingDir);
+        Array.Sort(yearDirs);
+        foreach (var yearDir in yearDirs) { 
+          var monthDirs = System.IO.Directory.GetDirectories (yearDir);
+          Array.Sort(monthDirs);
+          foreach (var monthDir in monthDirs) { 
+            var dayDirs = System.IO.Directory.GetDirectories (monthDir);
+            Array.Sort(dayDirs);
+            foreach (var dayDir in dayDirs) { 
+              var hourDirs = System.IO.Directory.GetDirectories (dayDir);
+              Array.Sort(hourDirs);
+              foreach (var hourDir in hourDirs) { 
+                  var logFiles = System.IO.Directory.GetFiles (hourDir, "*" + _XMLExtention);
+                  Array.Sort(logFiles);
+                  foreach (var logFile in logFiles)      
                   {
                       try
                       {
-                        var doc = XDocument.Load (data);
+                        var doc = XDocument.Load (logFile);
                         var xmllROOT = doc.Root;
                         var CHILD = xmllROOT.Elements();
                         // Files that fail to load are skipped, so the combined document holds only
