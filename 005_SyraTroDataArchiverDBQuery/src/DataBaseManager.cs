@@ -248,13 +248,13 @@ namespace SyraTro.Data.Archiver.DBQuery
                 // The order table is created before the reel table and the index, and all three go
                 // over the same connection.
                 cmd.CommandText = CreateProtOrderTable;
-                int ret0 = cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
 
                 cmd.CommandText = CreateReelTable;
-                int ret1 = cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
 
                 cmd.CommandText = CreateIndex;
-                int ret2 = cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
 
                 CloseConnection(connection);
                 _ret = true;
@@ -268,25 +268,24 @@ namespace SyraTro.Data.Archiver.DBQuery
             // The first SaveChanges must run before the reels are added, because newOrder.Id holds
             // the database-generated key only after the insert.
             ProtOrder newOrder = context.Orders.Add(order);
-            int ret1 = context.SaveChanges();
+            context.SaveChanges();
             foreach (Reel r in order.ReelList)
             {
-                Reel newR = r;
                 // Each reel in ReelList is changed in place to point at the new order.
-                newR.OrderId = newOrder.Id;
-                Reel a = context.Reels.Add(newR);
+                r.OrderId = newOrder.Id;
+                context.Reels.Add(r);
             }
 
-            int ret = context.SaveChanges();
+            context.SaveChanges();
         }
 
         private void RemoveOrder(int orderId, DatabaseContext context)
         {
             // Reels are marked for removal together with the order and written in one SaveChanges;
             // an orderId with no match changes nothing.
-            var reels = context.Reels.RemoveRange(context.Reels.Where(x => x.OrderId == orderId));
-            var order = context.Orders.RemoveRange(context.Orders.Where(x => x.Id == orderId));
-            var result = context.SaveChanges();
+            context.Reels.RemoveRange(context.Reels.Where(x => x.OrderId == orderId));
+            context.Orders.RemoveRange(context.Orders.Where(x => x.Id == orderId));
+            context.SaveChanges();
         }
 
         public static long ToEpoch(DateTime dateTime)
