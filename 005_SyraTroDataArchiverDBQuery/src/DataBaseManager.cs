@@ -71,7 +71,7 @@ namespace SyraTro.Data.Archiver.DBQuery
             {
                 get
                 {
-                    return DataBaseManage.FromEpoch((long)ProductStart);
+                    return DataBaseManage.FromEpoch(ProductStart);
                 }
                 set
                 {
@@ -83,7 +83,7 @@ namespace SyraTro.Data.Archiver.DBQuery
             {
                 get
                 {
-                    return DataBaseManage.FromEpoch((long)ProductStop);
+                    return DataBaseManage.FromEpoch(ProductStop);
                 }
                 set
                 {
@@ -113,7 +113,7 @@ namespace SyraTro.Data.Archiver.DBQuery
             {
                 get
                 {
-                    return DataBaseManage.FromEpoch((long)ProductDate);
+                    return DataBaseManage.FromEpoch(ProductDate);
                 }
                 set
                 {
