@@ -480,7 +480,7 @@ namespace SyraTro.Placement
       isReelLoaded = true;
       posValidAfterFirstSync = false;
 
-      bool nomarksadapt = SetNbMarkersPerFormatLen(nbMarksPerFormat);
+      SetNbMarkersPerFormatLen(nbMarksPerFormat);
       if (adapt)
 	{
 	// The offset from reel data is added only when adapt is set; the result is returned to the
@@ -718,7 +718,7 @@ namespace SyraTro.Placement
 	    // slowdown distance works as expected when the current slowdown
 	    // point is handled. If slowdown distance is too large, do not use it
 	    double dumpPos;
-	    bool running = IsRunning(out dumpPos);
+	    IsRunning(out dumpPos);
 	    // The slowdown distance works only when no stop is ahead, or the last remaining defect has
 	    // already been passed.
 	    if (nextDefects.Curr == null
@@ -876,7 +876,7 @@ namespace SyraTro.Placement
 		  // is open; otherwise the list is just stepped forward.
 		  if (posValidAfterFirstSync && !reelCutActive)
 		    {
-		      bool placedCurrent = nextDefects.RanThroughCurrDefectPos();
+		      nextDefects.RanThroughCurrDefectPos();
 		    }
 
 		  // StepToNextPos returning false ends the walk even if Curr is still set, so a single
@@ -889,7 +889,7 @@ namespace SyraTro.Placement
 	          && _configuration.PlacementHowToHandleCutAreas
 		     == CutAreaHandlingMode.Sync)
 		{
-	          bool deactivated = ActivateCut(false);
+	          ActivateCut(false);
 		}
 	    }
 
@@ -951,7 +951,7 @@ namespace SyraTro.Placement
 			  // later stops keep lining up with the defect positions.
 			  if (emdStopPrev)
 			    {
-			      bool dontCare = Sync(correctSyncPos);
+			      Sync(correctSyncPos);
 			    }
 
 			  // Stopping at the start of an extended area opens a cut in Sync cut-area mode;
@@ -960,7 +960,7 @@ namespace SyraTro.Placement
 			      && _configuration.PlacementHowToHandleCutAreas ==
 			      CutAreaHandlingMode.Sync)
 			    {
-				bool activated = ActivateCut(true);
+				ActivateCut(true);
 			    }
 
 			}
@@ -972,7 +972,7 @@ namespace SyraTro.Placement
 			      && _configuration.PlacementHowToHandleCutAreas ==
 			      CutAreaHandlingMode.Sync)
 			    {
-				bool deactivated = ActivateCut(false);
+				ActivateCut(false);
 			    }
 			}
 		    }
@@ -1015,7 +1015,7 @@ namespace SyraTro.Placement
 	}
 
       double currPosBefore;
-      bool isRunning = IsRunning(out currPosBefore);
+      IsRunning(out currPosBefore);
  
       if (winderCtrl != null)
 	{
@@ -1130,7 +1130,7 @@ namespace SyraTro.Placement
 				  rc = placeDef(nextDefects.NextPos, out placedAll);
 				  if (!rc)
 				    {
-				      bool ret = nextDefects.StepToNextPos();
+				      nextDefects.StepToNextPos();
 				    }
 				}
 			      else
@@ -1220,7 +1220,7 @@ namespace SyraTro.Placement
       if (skippedPos < nextPlaceDefAreaNb)
 	{
 	  // defect at position behind winder code is only cleared
-	  bool cleared = nextDefects.SkipDefect(defectId, true, false);
+	  nextDefects.SkipDefect(defectId, true, false);
 	}
       else if (skippedPos == nextPlaceDefAreaNb)
 	{
@@ -1233,7 +1233,7 @@ namespace SyraTro.Placement
 	      || (nextDef != null && nextDef.PosAreaNb == skippedPos))
 	    {
 	      // skip currently handled defect or stop at next position, then stop at other not handled
-	      bool cleared = nextDefects.SkipDefect(defectId, true, false);
+	      nextDefects.SkipDefect(defectId, true, false);
 	    }
 	  else
 	    {
@@ -1261,17 +1261,17 @@ namespace SyraTro.Placement
 	      if (posAccept)
 		{
 		  // defect to be skipped ahead of stop
-		  bool cleared = nextDefects.SkipDefect(defectId, true, false);
+		  nextDefects.SkipDefect(defectId, true, false);
 		}
 	      else
 		{
-		  bool cleared = nextDefects.SkipDefect(defectId, true, false);
+		  nextDefects.SkipDefect(defectId, true, false);
 		}
 	    }
 	}
       else
 	{
-	  bool cleared = nextDefects.SkipDefect(defectId, true, false);
+	  nextDefects.SkipDefect(defectId, true, false);
 	}
 
       return true;
@@ -1281,7 +1281,7 @@ namespace SyraTro.Placement
     public Dictionary<string, List<DefectVisInfo> > GetNextDefects()
     {
       double currentPos;
-      bool running = IsRunning(out currentPos);
+      IsRunning(out currentPos);
 
       if (nextDefects != null)
 	{

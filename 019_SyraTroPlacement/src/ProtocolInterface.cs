@@ -369,7 +369,7 @@ namespace SyraTro.Placement
             {
                 if (!def.IsMacu)
                 {
-                    bool ok = dataserver.DefectSetWinderStatus(def.GroupId, def.DefectId, DefectData.DefectWinderStatusType.MANUAL_SKIP, def.LaneId, def.UseAreaId);
+                    dataserver.DefectSetWinderStatus(def.GroupId, def.DefectId, DefectData.DefectWinderStatusType.MANUAL_SKIP, def.LaneId, def.UseAreaId);
                 }
             }
             return true;
@@ -384,7 +384,7 @@ namespace SyraTro.Placement
             {
                 if (!def.IsMacu)
                 {
-                    bool ok = dataserver.DefectSetWinderStatus(def.GroupId, def.DefectId, DefectData.DefectWinderStatusType.NONE, def.LaneId, def.UseAreaId);
+                    dataserver.DefectSetWinderStatus(def.GroupId, def.DefectId, DefectData.DefectWinderStatusType.NONE, def.LaneId, def.UseAreaId);
                 }
             }
             return true;
@@ -480,7 +480,7 @@ namespace SyraTro.Placement
             {
                 if (!def.IsMacu)
                 {
-                    bool ok = dataserver.DefectSetWinderStatus(def.GroupId, def.DefectId, DefectData.DefectWinderStatusType.HANDLED, def.LaneId, def.UseAreaId);
+                    dataserver.DefectSetWinderStatus(def.GroupId, def.DefectId, DefectData.DefectWinderStatusType.HANDLED, def.LaneId, def.UseAreaId);
                 }
             }
             return true;
@@ -840,7 +840,7 @@ namespace SyraTro.Placement
             {
                 foreach (var key in macuInfo.Keys)
                 {
-                    bool success = macuInfo.TryGetValue(key, out currMacu);
+                    macuInfo.TryGetValue(key, out currMacu);
                     // Waste zone entries are flagged true and carry no lane.
                     defectTypeSortedPosList.Add(new DefectTypePos(key, currMacu, true, (string)null, startPosInFormat, adaptToFormatLength));
                 }
@@ -849,7 +849,7 @@ namespace SyraTro.Placement
             {
                 foreach (var key in allDefects.Keys)
                 {
-                    bool success = allDefects.TryGetValue(key, out currDefect);
+                    allDefects.TryGetValue(key, out currDefect);
 
                     foreach(string lane in laneInfo.Keys)
                     {

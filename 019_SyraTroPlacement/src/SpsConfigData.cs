@@ -24,15 +24,15 @@ namespace SyraTro.Placement
         public SpsConfigData(WinderControlMode opMode, Dictionary<string, ConfigValue> allParameter, TcAdsClient adsClient)
         {
             encoderControl = new EncoderParameterControl(allParameter);
-            var b1 = encoderControl.SetParameter(adsClient);
+            encoderControl.SetParameter(adsClient);
             startInit(adsClient, setEncKey);
 
             winderControl = new WinderParameterControl(allParameter);
-            var b2 = winderControl.SetParameter(adsClient); 
+            winderControl.SetParameter(adsClient); 
             startInit(adsClient, setWinderKey);
 
             peripheryControl = new PeripheryParameterControl(allParameter);
-            var b3 = peripheryControl.SetParameter(adsClient);
+            peripheryControl.SetParameter(adsClient);
             startInit(adsClient, setPeriKey);
 
             TestInit(adsClient);
@@ -203,7 +203,7 @@ namespace SyraTro.Placement
 
             int handle = adsClient.CreateVariableHandle(@"MAIN." + setKey + "._bComplete");
 
-            int read = adsClient.Read(handle, stream);
+            adsClient.Read(handle, stream);
             adsClient.DeleteVariableHandle(handle);
             return reader.ReadBoolean();
         }
@@ -215,7 +215,7 @@ namespace SyraTro.Placement
 
             int handle = adsClient.CreateVariableHandle(@"MAIN." + setKey + "._bError");
 
-            int read = adsClient.Read(handle, stream);
+            adsClient.Read(handle, stream);
             adsClient.DeleteVariableHandle(handle);
             return reader.ReadBoolean();
         }

@@ -131,7 +131,7 @@ namespace SyraTro.Placement
                 adsClient.Connect(netId, port);
             
                 //read device and version to check for established ADS Connection
-                DeviceInfo dev_info = adsClient.ReadDeviceInfo();
+                adsClient.ReadDeviceInfo();
             }
             catch
             {
@@ -224,7 +224,7 @@ namespace SyraTro.Placement
         public WinderPositioningStatus PositioningStatus()
         {
             //read status flags from winder
-            bool slowDown = SlowdownSet();
+            SlowdownSet();
             // This uses the inSlowdown field that SlowdownSet has just refreshed. It does not use
             // the returned acceptance flag. When slowdown ends, the status drops back to
             // fullSpeed.
@@ -321,7 +321,7 @@ namespace SyraTro.Placement
             {
                 TcAdsClient emptyClient = new TcAdsClient();
                 emptyClient.Connect(netId, port);
-                DeviceInfo di = emptyClient.ReadDeviceInfo();
+                emptyClient.ReadDeviceInfo();
 
                 if (emptyClient != null)
                 {
@@ -647,7 +647,7 @@ namespace SyraTro.Placement
             var stream = new AdsStream(2);
             var reader = new AdsBinaryReader(stream);
 
-            var length = adsClient.Read(handle, stream);
+            adsClient.Read(handle, stream);
             return reader.ReadBoolean();
         }
         private uint ReadUIntFromSps(int handle)
@@ -655,7 +655,7 @@ namespace SyraTro.Placement
             var stream = new AdsStream(4);
             var reader = new AdsBinaryReader(stream);
 
-            var length = adsClient.Read(handle, stream);
+            adsClient.Read(handle, stream);
             return reader.ReadUInt32();
         }
 
@@ -664,7 +664,7 @@ namespace SyraTro.Placement
             var stream = new AdsStream(4);
             var reader = new AdsBinaryReader(stream);
 
-            var length = adsClient.Read(handle, stream);
+            adsClient.Read(handle, stream);
             return reader.ReadInt32();
         }
 
@@ -673,7 +673,7 @@ namespace SyraTro.Placement
             var stream = new AdsStream(2);
             var reader = new AdsBinaryReader(stream);
 
-            var length = adsClient.Read(handle, stream);
+            adsClient.Read(handle, stream);
             return reader.ReadInt16();
         }
 
@@ -682,7 +682,7 @@ namespace SyraTro.Placement
             var stream = new AdsStream(8);
             var reader = new AdsBinaryReader(stream);
 
-            var length = adsClient.Read(handle, stream);
+            adsClient.Read(handle, stream);
             return reader.ReadDouble();
         }
 

@@ -232,7 +232,7 @@ namespace SyraTro.Placement
                     }
                 }
                 // The result is ignored because SetParameter either returns true or throws.
-                bool parametersSet = SetParameter(adsClient);
+                SetParameter(adsClient);
             }
             else
             {
@@ -256,7 +256,7 @@ namespace SyraTro.Placement
                         deccValues[i] = newDecc;
                     }
                 }
-                bool parametersSet = SetParameter(adsClient);
+                SetParameter(adsClient);
             }
             else
             {
