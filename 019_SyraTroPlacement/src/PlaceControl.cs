@@ -753,17 +753,17 @@ namespace SyraTro.Placement
       string configDirectory = new Uri(
 	new Uri(System.Reflection.Assembly.GetEntryAssembly().Location),
 	@"config").LocalPath;
-      Configuration tmp = new Configuration(configDirectory);
-      if (!(tmp != null && (tmp.LoadConfigFromFile() == true)))
+      Configuration config = new Configuration(configDirectory);
+      if (!(config != null && (config.LoadConfigFromFile() == true)))
 	{
 	  netId = "";
 	  netPort = 0;
 	  return false;
 	}
 
-      netId = tmp.ADSNetId;
-      netPort = tmp.ADSPort;
-      return WinderInterfaceControl.IsTwinCATAvailable(tmp.ADSNetId, tmp.ADSPort);
+      netId = config.ADSNetId;
+      netPort = config.ADSPort;
+      return WinderInterfaceControl.IsTwinCATAvailable(config.ADSNetId, config.ADSPort);
     }
 
     public void Dispose()
