@@ -29,7 +29,6 @@ namespace SyraTro.Data.Query
                            Boolean toDelete)
   {
    // This execution gets onto the UI thread
-   int threadNumber = System.Threading.Thread.CurrentThread.ManagedThreadId;
    // The same list is passed on, and toDelete decides whether these orders are added or removed.
    dataQuery.integrateNewOrderData(newOrders,
                                    toDelete);

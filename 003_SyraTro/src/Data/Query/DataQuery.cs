@@ -189,7 +189,7 @@ namespace SyraTro.Data.Query
                 {
                     // Cancel runs first so that the order access is closed while the client is
                     // still registered. Releasing the client afterwards ends the server session.
-                    bool res = Cancel();
+                    Cancel();
 
                     _channelClientManagement.ReleaseClient(_client);
                 }
@@ -1492,7 +1492,7 @@ namespace SyraTro.Data.Query
                         {
                             if (_lastCurrentReelSummaryData.ContainsKey(orderId))
                             {
-                                bool res = _lastCurrentReelSummaryData.Remove(orderId);
+                                _lastCurrentReelSummaryData.Remove(orderId);
 
                                 updateWinSums = true;
                             }
@@ -1515,7 +1515,7 @@ namespace SyraTro.Data.Query
                                 //update reel data
                                 if (_lastCurrentReelSummaryData.ContainsKey(orderEntry.Key))
                                 {
-                                    bool res = _lastCurrentReelSummaryData.Remove(orderEntry.Key);
+                                    _lastCurrentReelSummaryData.Remove(orderEntry.Key);
                                 }
 
                                 _lastCurrentReelSummaryData.Add(orderEntry.Key, orderEntry.Value);
@@ -2460,7 +2460,7 @@ namespace SyraTro.Data.Query
                                         // The entry is removed on success and on failure alike, so
                                         // a failed report is not retried until a later scan queues
                                         // it again.
-                                        bool retRm = reportGenerationStore.Remove(itemDone);
+                                        reportGenerationStore.Remove(itemDone);
                                     }
                                     else
                                     {
@@ -2672,7 +2672,7 @@ namespace SyraTro.Data.Query
                         string loadedDocId = reelData.Id;
                         // The loaded data is cancelled rather than saved. Only CloseAutoReport
                         // records the report step on the server.
-                        bool clloos = reelData.CancelClose();
+                        reelData.CancelClose();
 
                         if (result && storeReportStep)
                         {
@@ -3027,7 +3027,7 @@ namespace SyraTro.Data.Query
                         // both locks are re-entrant for the same thread. The timer tick already
                         // holds _lockAccessToDataQuery, so the lock order stays the same as in
                         // Connect.
-                        bool res = Connect(_name, _ip, _port);
+                        Connect(_name, _ip, _port);
                     }
                     if (_channelClientManagement != null)
                     {

@@ -210,7 +210,7 @@ namespace SyraTro.Data.Query
                     {
                         if (!Directory.Exists(Path.GetDirectoryName(cpyPdfPath)))
                         {
-                            DirectoryInfo dirInfo = Directory.CreateDirectory(Path.GetDirectoryName(cpyPdfPath));
+                            Directory.CreateDirectory(Path.GetDirectoryName(cpyPdfPath));
                         }
                         // An existing copy is never overwritten, so the overwrite flag passed to
                         // Copy has no effect here. Copy or folder-creation errors are only logged

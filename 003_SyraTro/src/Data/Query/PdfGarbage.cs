@@ -45,7 +45,7 @@ namespace SyraTro.Data.Query
      // throws.
      foreach (var file in deleted)
      {
-      Boolean b = garbageFiles.Remove(file);
+      garbageFiles.Remove(file);
      }
     }
     catch

@@ -758,7 +758,7 @@ namespace SyraTro.Data.Query
                         {
                             ReelDataPush(currReelAccess.GetReelData(reelId));
 
-                            bool ok = UpdateNonrelevantDefects();
+                            UpdateNonrelevantDefects();
                         }
                     }
                 }

@@ -1786,9 +1786,9 @@ namespace SyraTro.Data.Query
                             byte[] defectPixArray = GetDefectPixelArray(clpData.Name, out width, out height, maxImageWidth);
 
                             // now clip the reference part from the ref image image
-                            String refImgId = measure.GetRefImgId();
-                            // The reference lookup below uses clpData.RefImgId, and this value is
-                            // not used afterwards.
+                            measure.GetRefImgId();
+                            // The reference lookup below uses clpData.RefImgId, not the value of
+                            // this call.
                             var refImageLoc = this.GetSISReferenceImageData(clpData.RefImgId);
                             if (refImageLoc != null && defectPart != null)
                             {
