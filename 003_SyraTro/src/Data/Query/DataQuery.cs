@@ -256,38 +256,38 @@ namespace SyraTro.Data.Query
                     NetTcpBinding stream_binding = Binds.GetStreamBinding();
                     NetTcpBinding buffered_binding = Binds.GetBufferedBinding();
 
-                    bool con0 = false;
-                    bool con1 = false;
-                    bool con2 = false;
-                    bool con3 = false;
-                    bool con4 = false;
+                    bool orderConnected = false;
+                    bool reelAdminConnected = false;
+                    bool summaryConnected = false;
+                    bool imageConnected = false;
+                    bool diagnosticConnected = false;
 
                     lock (_lockAccessToChannelInstances)
                     {
                         EndpointAddress endpointOrder = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/OrderPortAccess", _ip, _port));
                         _factoryOrder = new ChannelFactory<IOrderProtocolAccess>(stream_binding, endpointOrder);
                         _channelOrder = _factoryOrder.CreateChannel();
-                        lock (_lockAccessToChannelOrder) con0 = _channelOrder.CheckConnection();
+                        lock (_lockAccessToChannelOrder) orderConnected = _channelOrder.CheckConnection();
 
                         EndpointAddress endpointSummarry = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/SummaryDataAccess", _ip, _port));
                         _factorySummary = new ChannelFactory<ISummaryAccess>(stream_binding, endpointSummarry);
                         _channelSummary = _factorySummary.CreateChannel();
-                        lock (_lockAccessToChannelSummary) con2 = _channelSummary.CheckConnection();
+                        lock (_lockAccessToChannelSummary) summaryConnected = _channelSummary.CheckConnection();
 
                         EndpointAddress endpointImage = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/ImageDataAccess", _ip, _port));
                         _factoryImage = new ChannelFactory<IImageAccess>(stream_binding, endpointImage);
                         _channelImage = _factoryImage.CreateChannel();
-                        con3 = _channelImage.CheckConnection();
+                        imageConnected = _channelImage.CheckConnection();
 
                         EndpointAddress endpointProt = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/DiagnosticAccess", _ip, _port));
                         _factoryDiagnostic = new ChannelFactory<IDiagnosticAccess>(stream_binding, endpointProt);
                         _channelDiagnostic = _factoryDiagnostic.CreateChannel();
-                        con4 = _channelDiagnostic.CheckConnection(_client);
+                        diagnosticConnected = _channelDiagnostic.CheckConnection(_client);
 
                         EndpointAddress endpointReelAdmin = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/ReelAdminAccess", _ip, _port));
                         _factoryReelAdmin = new ChannelFactory<IReelAdminAccess>(stream_binding, endpointReelAdmin);
                         _channelReelAdmin = _factoryReelAdmin.CreateChannel();
-                        con1 = _channelReelAdmin.CheckConnection();
+                        reelAdminConnected = _channelReelAdmin.CheckConnection();
 
                         EndpointAddress endpointClientManagement = new EndpointAddress(string.Format(@"net.tcp://{0}:{1}/ClientManagement", _ip, _port));
                         // The duplex factory binds clientManagementObj as the callback instance.
@@ -300,7 +300,7 @@ namespace SyraTro.Data.Query
 
                     // previousConnectStatus is set here so that the next timer tick only fires
                     // ConnectStatusChangedEvent if the state changes afterwards.
-                    result = (previousConnectStatus = (con0 && con1 && con2 && con3 && con4));
+                    result = (previousConnectStatus = (orderConnected && reelAdminConnected && summaryConnected && imageConnected && diagnosticConnected));
 
                     if (result)
                     {
@@ -2596,7 +2596,7 @@ namespace SyraTro.Data.Query
                             lock (_lockAccessToChannelOrder) referenceImage = _channelOrder.GetReferenceImageName(orderId, reelDataId);
 
                             string tempSaveFile = null;
-                            string tempSaveFile2 = null;
+                            string tempImageFile = null;
 
                             result = true;
 
@@ -2610,11 +2610,11 @@ namespace SyraTro.Data.Query
                                     // The temp name comes from GetTempFileName with the image's
                                     // extension, for example tmp1A2B.tmp becomes tmp1A2B.png. Both
                                     // the empty .tmp file and the copy are deleted afterwards.
-                                    tempSaveFile2 = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(tempSaveFile) + Path.GetExtension(referenceImage));
+                                    tempImageFile = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(tempSaveFile) + Path.GetExtension(referenceImage));
 
-                                    if (SaveImageToFile(referenceImage, tempSaveFile2))
+                                    if (SaveImageToFile(referenceImage, tempImageFile))
                                     {
-                                        referenceImage = tempSaveFile2;
+                                        referenceImage = tempImageFile;
                                     }
                                 }
                                 else
@@ -2637,12 +2637,12 @@ namespace SyraTro.Data.Query
                             result = DoReporting(report, currConfig, openViewer, enableFileCopy, fileNameForCopy);
 
                             Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.DEBUG, "[DataQuery::GenerateReport]", "Delete files", "");
-                            if (tempSaveFile != null || tempSaveFile2 != null)
+                            if (tempSaveFile != null || tempImageFile != null)
                             {
                                 try
                                 {
                                     File.Delete(tempSaveFile);
-                                    File.Delete(tempSaveFile2);
+                                    File.Delete(tempImageFile);
                                 }
                                 catch (System.Exception exc)
                                 {

@@ -83,8 +83,8 @@ namespace SyraTro.Data.Query
                 // Both document() and embedded script are enabled for the stylesheet. The
                 // translation and logo values are passed as paths or URIs, not as content.
                 XsltSettings xsltSettings = new XsltSettings(true, true);
-                XslCompiledTransform c1 = new XslCompiledTransform();
-                c1.Load(files.StylesheetFile, xsltSettings, new XmlUrlResolver());
+                XslCompiledTransform transform = new XslCompiledTransform();
+                transform.Load(files.StylesheetFile, xsltSettings, new XmlUrlResolver());
 
                 XsltArgumentList argsList = new XsltArgumentList();
                 
@@ -153,7 +153,7 @@ namespace SyraTro.Data.Query
                 // The writer must be closed before FOP starts, or FOP could read an incomplete
                 // file.
                 XmlWriter writer = XmlWriter.Create(xmlFop);
-                c1.Transform(xmlRender, argsList, writer);
+                transform.Transform(xmlRender, argsList, writer);
                 writer.Close();
 
                 Log.Save(Log.LogType.INFORMATION, Log.LogLevel.LOW, this, DisplayContent.QUERY_FORMATTING, DisplayContent.QUERY_FORMATTING_FILE);
@@ -234,15 +234,15 @@ namespace SyraTro.Data.Query
                 // returns false.
                 if (openViewer || currConfig.AutoPrint)
                 {
-                    Process p2 = new Process();
-                    p2.StartInfo.FileName = pdfFile;
+                    Process viewerProcess = new Process();
+                    viewerProcess.StartInfo.FileName = pdfFile;
                     if (currConfig.AutoPrint)
                     {
-                        p2.StartInfo.Verb = "print";
+                        viewerProcess.StartInfo.Verb = "print";
                     }
 
-                    bool p2start = p2.Start();
-                    if (!p2start)
+                    bool started = viewerProcess.Start();
+                    if (!started)
                     {
                         throw new Exception(DisplayContent.QUERY_FORMATTING_EXCEPTION_NO_PDF_VIEWER);
                     }
