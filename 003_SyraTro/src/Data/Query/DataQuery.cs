@@ -2582,8 +2582,7 @@ namespace SyraTro.Data.Query
                     catch (System.Exception exc)
                     {
                         Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.ERROR, this, "[DataQuery::GenerateReport]", exc.ToString());
-                        bool cler;
-                        lock (_lockAccessToChannelOrder) cler = _channelOrder.Close(orderId, reelDataId);
+                        lock (_lockAccessToChannelOrder) _channelOrder.Close(orderId, reelDataId);
                         return false;
                     }
 
@@ -2662,8 +2661,7 @@ namespace SyraTro.Data.Query
                     catch (System.Exception exc)
                     {
                         Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.ERROR, this, "[DataQuery::GenerateReport]", exc.ToString());
-                        bool cler;
-                        lock (_lockAccessToChannelOrder) cler = _channelOrder.Close(orderId, reelDataId);
+                        lock (_lockAccessToChannelOrder) _channelOrder.Close(orderId, reelDataId);
                         return false;
                     }
 
@@ -2680,16 +2678,14 @@ namespace SyraTro.Data.Query
                         }
 
                         // The report's order access is always closed, whatever the result.
-                        bool cler;
-                        lock (_lockAccessToChannelOrder) cler = _channelOrder.Close(orderId, reelDataId);
+                        lock (_lockAccessToChannelOrder) _channelOrder.Close(orderId, reelDataId);
 
                         reelData = null;
                     }
                     catch (System.Exception exc)
                     {
                         Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.ERROR, this, "[DataQuery::SaveAndClose]", exc.ToString());
-                        bool cler;
-                        lock (_lockAccessToChannelOrder) cler = _channelOrder.Close(orderId, reelDataId);
+                        lock (_lockAccessToChannelOrder) _channelOrder.Close(orderId, reelDataId);
                         result = false;
                     }
                 }
