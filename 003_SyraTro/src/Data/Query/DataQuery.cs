@@ -848,7 +848,7 @@ namespace SyraTro.Data.Query
         {
             ReelData.ReturnMode result = ReelData.ReturnMode.STATE_ERROR;
 
-            ReelDataAccess winF = null;
+            ReelDataAccess reelDataAccess = null;
             string protId = null;
 
             lock (_lockAccessToDataQuery)
@@ -864,7 +864,7 @@ namespace SyraTro.Data.Query
                             new string[] { sReelId }, false, insertTurn,
                             user, stepId,
                             out protId,
-                            out winF);
+                            out reelDataAccess);
                     }
                     else
                     {
@@ -873,7 +873,7 @@ namespace SyraTro.Data.Query
                             new string[] { sReelId }, false, insertTurn,
                             user, stepId,
                             out protId,
-                            out winF);
+                            out reelDataAccess);
                     }
                 }
                 catch (System.Exception exc)
@@ -882,11 +882,11 @@ namespace SyraTro.Data.Query
                     Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.ERROR, this, "[DataQuery::LoadReelDataForWinder]", exc.ToString());
                 }
 
-                if (result != ReelData.ReturnMode.STATE_ERROR && winF != null)
+                if (result != ReelData.ReturnMode.STATE_ERROR && reelDataAccess != null)
                 {
                     try
                     {
-                        result = ReelDataLoad(protId, ReelData.ApplicationMode.REELDATA, user, stepId, winF, offset, ReelData.ReelDirectionMode.MACHINE, insertTurn);
+                        result = ReelDataLoad(protId, ReelData.ApplicationMode.REELDATA, user, stepId, reelDataAccess, offset, ReelData.ReelDirectionMode.MACHINE, insertTurn);
                     }
                     catch (System.Exception exc)
                     {
