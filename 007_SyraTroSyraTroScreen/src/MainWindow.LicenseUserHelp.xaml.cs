@@ -290,14 +290,14 @@ namespace SyraTro.SyraTroScreen
                 // browser error is shown.
                 if (!File.Exists(browserURI.LocalPath))
                 {
-                        TouchMessageBox.Show(
-                            this.FindResource("InfoHelpAppNotFound").ToString(),
-                            this.FindResource("Error").ToString(),
-                            MessageBoxButton.OK,
-                            MessageBoxImage.Warning,
-                            true,
-                            false,
-                            "");
+                    TouchMessageBox.Show(
+                        this.FindResource("InfoHelpAppNotFound").ToString(),
+                        this.FindResource("Error").ToString(),
+                        MessageBoxButton.OK,
+                        MessageBoxImage.Warning,
+                        true,
+                        false,
+                        "");
 
 
                     // Log event
@@ -306,14 +306,14 @@ namespace SyraTro.SyraTroScreen
                 }
                 if (!File.Exists(helpURI.LocalPath))
                 {
-                        TouchMessageBox.Show(
-                            this.FindResource("InfoHelpHtmlNotFound").ToString(),
-                            this.FindResource("Error").ToString(),
-                            MessageBoxButton.OK,
-                            MessageBoxImage.Warning,
-                            true,
-                            false,
-                            "");
+                    TouchMessageBox.Show(
+                        this.FindResource("InfoHelpHtmlNotFound").ToString(),
+                        this.FindResource("Error").ToString(),
+                        MessageBoxButton.OK,
+                        MessageBoxImage.Warning,
+                        true,
+                        false,
+                        "");
 
                     // Log event
                     Log.Save(Log.LogType.DEBUG, Log.LogLevel.ERROR, this, "CmdHandleShowHelpExecuted", "Help HTML not found");
@@ -452,10 +452,10 @@ namespace SyraTro.SyraTroScreen
                 {
                     Log.Save(Log.LogType.DEBUG, Log.LogLevel.ERROR, this, "CmdHandleSwitchTCExecuted", "");
 
-                        TouchMessageBox.Show(
-                            String.Format(this.FindResource("InfoSwitchTcAppNotFound").ToString(), this.FindResource("SoftwareName").ToString(), ((App)(Application.Current)).Configuration.SwitchAppProcName, ((App)(Application.Current)).Configuration.SwitchProcArguments),
-                            this.FindResource("Error").ToString()
-                            );
+                    TouchMessageBox.Show(
+                        String.Format(this.FindResource("InfoSwitchTcAppNotFound").ToString(), this.FindResource("SoftwareName").ToString(), ((App)(Application.Current)).Configuration.SwitchAppProcName, ((App)(Application.Current)).Configuration.SwitchProcArguments),
+                        this.FindResource("Error").ToString()
+                        );
                 }
 
 
@@ -463,9 +463,9 @@ namespace SyraTro.SyraTroScreen
             catch (Exception ex)
             {
                 Log.Save(Log.LogType.DEBUG, Log.LogLevel.ERROR, this, "CmdHandleSwitchTCExecuted", ex.ToString());
-                    TouchMessageBox.Show(String.Format(this.FindResource("InfoSwitchTcAppNotFound").ToString(), this.FindResource("SoftwareName").ToString(), ((App)(Application.Current)).Configuration.SwitchAppProcName, ((App)(Application.Current)).Configuration.SwitchProcArguments),
-                    this.FindResource("Error").ToString()
-                    );            
+                TouchMessageBox.Show(String.Format(this.FindResource("InfoSwitchTcAppNotFound").ToString(), this.FindResource("SoftwareName").ToString(), ((App)(Application.Current)).Configuration.SwitchAppProcName, ((App)(Application.Current)).Configuration.SwitchProcArguments),
+                this.FindResource("Error").ToString()
+                );            
             }
         }
         private void CmdHandleShowHelpCanExecute(object sender, CanExecuteRoutedEventArgs e)
