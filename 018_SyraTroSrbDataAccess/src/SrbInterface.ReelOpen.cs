@@ -42,17 +42,7 @@ namespace SyraTro.SrbDataAccess
                     }
                     else
                     {
-                        if (reelDataManipulationDone)
-                        {
-                            dataAccess.SaveAndClose(ReelData.Status.UNLOADED);
-                        }
-                        else
-                        {
-                            if (dataAccess.Cancel())
-                            { }
-                        }
-
-                        reelDataManipulationDone = false;
+                        closeReelData();
                     }
                 }
                 else
@@ -208,6 +198,24 @@ namespace SyraTro.SrbDataAccess
         }
 
         /// <summary>
+        /// Closes the current reel: saved as UNLOADED if it was modified, otherwise cancelled.
+        /// </summary>
+        private void closeReelData()
+        {
+            if (reelDataManipulationDone)
+            {
+                dataAccess.SaveAndClose(ReelData.Status.UNLOADED);
+            }
+            else
+            {
+                if (dataAccess.Cancel())
+                { }
+            }
+
+            reelDataManipulationDone = false;
+        }
+
+        /// <summary>
         /// BackgroundWorker raises this on the synchronization context that was current when
         /// RunWorkerAsync was called, if there was one.
         /// </summary>
@@ -231,16 +239,7 @@ namespace SyraTro.SrbDataAccess
                 if (currentOrderToOpen == "")
                 {
                     openReelThreadRunning = false;
-                    if (reelDataManipulationDone)
-                    {
-                        dataAccess.SaveAndClose(ReelData.Status.UNLOADED);
-                    }
-                    else
-                    {
-                        if (dataAccess.Cancel())
-                        { }
-                    }
-                    reelDataManipulationDone = false;
+                    closeReelData();
                     return;
                 }
             }
