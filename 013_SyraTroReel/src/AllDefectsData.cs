@@ -90,12 +90,12 @@ namespace SyraTro.Reel
         /// <returns></returns>
         public Dictionary<string, DefectGroupData> GetDefectGroups(string id)
         {
-            // Without a prefix the stored dictionary itself is returned: all groups, cut ones
-            // included, under their local keys. With a prefix but no groups, the stored dictionary
-            // is returned too.
-            if (null != idPrefix && "" != idPrefix)
+            // With or without a prefix the groups are handed out in a new dictionary, cut ones
+            // left out; an empty prefix leaves the keys as they are. Only when there are no groups
+            // is the stored dictionary (null or empty) returned.
+            if (null != defectGroups)
             {
-                if (null != defectGroups && defectGroups.Any())
+                if (defectGroups.Any())
                 {
                     Dictionary<string, DefectGroupData> defectGroupList = new Dictionary<string, DefectGroupData>();
                     // A null or empty id means all groups.
@@ -124,8 +124,8 @@ namespace SyraTro.Reel
                         } // foreach (DefectGroup defectGroup in defectGroups)
                     } // else of if (null != id)
                     return defectGroupList;
-                } // if (null != defectGroups && defectGroups.Any())
-            } // if (null != idPrefix && "" != idPrefix)
+                } // if (defectGroups.Any())
+            } // if (null != defectGroups)
             return defectGroups;
         } // defectGroup GetDefectGroups()
 

@@ -67,6 +67,24 @@ namespace SyraTro.Tests
             Assert.Equal(2, reel.GetWinderUseAreaDef().UseAreas.Count);
         }
 
+        private class PlainGroup : DefectGroupData { }
+
+        private class PlainDefects : AllDefectsData
+        {
+            public PlainDefects() { defectGroups.Add("G1", new PlainGroup()); defectGroups.Add("G2", new PlainGroup()); }
+        }
+
+        [Fact]
+        public void Defects_ById_WithoutPrefix()
+        {
+            // Defect data not yet completed has no id prefix: an id still gives that group alone,
+            // and changing the result leaves the held groups as they are.
+            PlainDefects defects = new PlainDefects();
+            Assert.Equal(new[] { "G2" }, defects.GetDefectGroups("G2").Keys);
+            defects.GetDefectGroups(null).Clear();
+            Assert.Equal(2, defects.GetDefectGroups(null).Count);
+        }
+
         [Fact]
         public void ReelProtocol_EditsWrittenAndReadBack()
         {
