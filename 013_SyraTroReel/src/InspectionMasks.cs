@@ -423,29 +423,31 @@ namespace SyraTro.Reel
             return ret;
         }
         /// <summary>
-        /// Inverse of CompleteBarcodeWithReelId: underscores go back to dots and "O" back to the
-        /// order prefix, then the text after the last dot is the reel ID. Throws on a null bcId.
+        /// Inverse of CompleteBarcodeWithReelId: underscores go back to dots and the leading "O"
+        /// back to the order prefix, then the text after the first dot is the reel ID (a generated
+        /// order ID holds no dot). The reel ID comes back upper case and with dots for its
+        /// underscores, as the barcode keeps neither. Throws on a null bcId.
         /// </summary>
         public static void GetOrderAndReelFromBarcodeId( string bcId, out string orderId, out string reelId)
         {
             orderId = reelId = null;
                 bcId = bcId.Replace( "_", ".");
-                // Replaces every upper-case O, not only the one from the order prefix, so IDs
-                // containing O elsewhere do not round-trip.
-                bcId = bcId.Replace( "O", OrderProtIdGenerator.baseName);
+                // Only the leading O stands for the order prefix; an O in the reel ID stays.
+                if( bcId.StartsWith( "O"))
+                    bcId = OrderProtIdGenerator.baseName + bcId.Substring( 1);
 
-                int lastIndexId = bcId.LastIndexOf( '.');
+                int indexId = bcId.IndexOf( '.');
                 // Without any separator the whole string is the order ID and the reel ID stays
                 // null.
-                if( lastIndexId < 0)
+                if( indexId < 0)
                 {
                     orderId = bcId;
                     reelId = null;
                 }
                 else
                 {
-                    orderId = bcId.Substring( 0, lastIndexId);
-                    reelId = bcId.Substring( lastIndexId + 1, bcId.Length - (lastIndexId + 1));
+                    orderId = bcId.Substring( 0, indexId);
+                    reelId = bcId.Substring( indexId + 1, bcId.Length - (indexId + 1));
                 }
         }
 

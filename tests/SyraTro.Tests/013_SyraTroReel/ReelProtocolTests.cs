@@ -86,6 +86,15 @@ namespace SyraTro.Tests
         }
 
         [Fact]
+        public void Barcode_OrderAndReelReadBack()
+        {
+            // A child reel id with a dot and an O comes back whole, after the order id.
+            string barcode = BarcodeIdGenerator.CompleteBarcodeWithReelId("orderproto68131842110", "ROLL-A1.1");
+            BarcodeIdGenerator.GetOrderAndReelFromBarcodeId(barcode, out string orderId, out string reelId);
+            Assert.Equal(new[] { "orderproto68131842110", "ROLL-A1.1" }, new[] { orderId, reelId });
+        }
+
+        [Fact]
         public void ReelProtocol_EditsWrittenAndReadBack()
         {
             OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1"), null);
