@@ -329,7 +329,10 @@ namespace SyraTro.Reel
                             // A range whose start format lies at or before this status part's
                             // start format closes any pending carry-over from the previous part,
                             // counted as the larger of the carry-over and this range's middle part
-                            // so the shared format is not counted twice.
+                            // so the shared format is not counted twice. After the first status
+                            // part the middle part is booked so even with no carry-over; on the
+                            // first part it is a use begun before the status data and is left
+                            // out, as StatusStatistics.GetLengthPerLane leaves out its NbPrev.
                             foreach (DefectAreaData defect in defRanges)
                             {
                                 if (statusAreaPart.IntersectUses((RangeAtFixPos)defect, out lvPart1, out lvPart2, out lvPart3))
@@ -340,7 +343,7 @@ namespace SyraTro.Reel
                                         // part and never set to true, so this check always passes.
                                         if (!lastUsesCalculation)
                                         {
-                                            if (carryOverUses > (uint)0)
+                                            if ((carryOverUses > (uint)0) || (statusAreaPart != statusAreaLists[0]))
                                             {
                                                 // The carried-over uses count as active only if both
                                                 // the previous and the current status part are
@@ -356,8 +359,9 @@ namespace SyraTro.Reel
                                                 }
                                             }
                                         }
-                                        // Both are cleared so the uses already booked above are
-                                        // not added again in the sum below.
+                                        // Both are cleared so the uses already booked above (or,
+                                        // on the first status part, left out) are not added in the
+                                        // sum below.
                                         carryOverUses   = (uint)0;
                                         lvPart2         = (uint)0;
                                     }
