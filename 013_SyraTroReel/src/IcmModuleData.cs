@@ -177,7 +177,7 @@ namespace SyraTro.Reel
             }
           }
         }
-        // Duplicate measure ids are skipped, not thrown as in the RLM variant.
+        // Duplicate measure ids are skipped, as in the other module data merges.
         if (additionalData.measures != null)
         {
           if (measures == null)

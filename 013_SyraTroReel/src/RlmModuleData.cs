@@ -153,9 +153,12 @@ namespace SyraTro.Reel
           }
           foreach (KeyValuePair<string, RlmMeasureData> item in additionalData.measures)
           {
-            // Dictionary.Add throws on a key already present, so merged protocols must not share
-            // measure ids; the ICM variant skips duplicates instead.
-            measures.Add(item.Key, item.Value);
+            // First wins: a measure id already present is kept and the later entry is dropped, as
+            // in the other module data merges.
+            if (!measures.ContainsKey(item.Key))
+            {
+              measures.Add(item.Key, item.Value);
+            }
           }
         }
       }

@@ -252,6 +252,28 @@ namespace SyraTro.Tests
         }
 
         [Fact]
+        public void Reels_PrintLengthMeasuresWithTheSameIdMerged()
+        {
+            // Both reels' protocols hold a print length measure with the same local id P1.
+            OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1", "R2"), null);
+            foreach (string reelId in new[] { "R1", "R2" })
+            {
+                string protFile = Path.Combine(root, "4711", reelId, "prot", reelId + ".xml");
+                XElement prot = XElement.Load(protFile);
+                prot.Add(new XElement("sporadic-defects-inspection", new XElement("rlm", new XElement("MEASURES",
+                    new XElement("MEASURE", new XAttribute("ID", "P1"), new XAttribute("format", "5"), new XAttribute("Date", "2026-12-01"),
+                        new XAttribute("Time", "08:20:00"), new XAttribute("LENGTH", "1.002"), new XAttribute("SPEED", "100"))))));
+                prot.Save(protFile);
+            }
+
+            Assert.Equal(ReelData.ReturnMode.Ok, order.LoadReelData(false, new[] { "R1", "R2" }, false, false, "operator", "step", out string openedId, out ReelDataAccess access));
+            ReelData reels = new ReelData(openedId, ReelData.ApplicationMode.DefectEdit, "operator", "step", access, ReelData.ReelDirectionMode.ForwardAsPrint, out _, out _);
+            // The set's sample data merges both protocols: the first measure with an id is kept.
+            RlmMeasureData measure = reels.GetSampleInspectionInfo().GetRlmModuleData().GetMeasures().Values.Single();
+            Assert.Equal(1.002, measure.CurrLength(), 3);
+        }
+
+        [Fact]
         public void Reel_SplitInsideTheReel()
         {
             // A cut in the middle of the reel gives two sub-protocols, as the screen's cut does.
