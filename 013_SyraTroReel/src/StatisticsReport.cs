@@ -80,8 +80,8 @@ namespace SyraTro.Reel
             WriteAllStatsToReportElem();
         }
         /// <summary>
-        /// Merges parts by module and by class name; the first part's objects are reused as the
-        /// totals, so parts after it are added into the first part's data.
+        /// Merges parts by module and by class name into totals of their own, so the parts' data
+        /// stays unchanged.
         /// </summary>
         internal StatisticsReport(List<StatisticsReport> partReports)
         { // Create a statistics report with data from specified report part list
@@ -99,7 +99,8 @@ namespace SyraTro.Reel
                     {
                         if (!moduleLenData.ContainsKey(kvp.Key)) // Module data not present for this module
                         {
-                            moduleLenData.Add(kvp.Key, kvp.Value);
+                            moduleLenData.Add(kvp.Key, new StatisticsReportModuleData() { statusLen = new StatisticsLenData() });
+                            moduleLenData[kvp.Key].Add(kvp.Value);
                         }
                         else
                         { // Module data already added. Append data on current.
@@ -113,7 +114,8 @@ namespace SyraTro.Reel
                         {
                             if (!module100ClassesLenData.ContainsKey(kvp.Key)) // Class data not present
                             {
-                                module100ClassesLenData.Add(kvp.Key, kvp.Value);
+                                module100ClassesLenData.Add(kvp.Key, new StatisticsReportModuleData() { statusLen = new StatisticsLenData() });
+                                module100ClassesLenData[kvp.Key].Add(kvp.Value);
                             }
                             else // Data already found. Append related data
                             {

@@ -46,15 +46,16 @@ namespace SyraTro.Reel
                     foreach (KeyValuePair<string, StatisticsReportModuleDividerLens> kvp in toAdd.dividerLensByLane)
                     {
                         // A lane present on both sides is summed into the existing entry; a new
-                        // lane takes the other's object by reference, so later adds to this lane
-                        // also change the source report's data.
+                        // lane gets its own entry with the other's values, so later adds to this
+                        // lane leave the source report's data unchanged.
                         if (dividerLensByLane.ContainsKey(kvp.Key))
                         {
                             dividerLensByLane[kvp.Key].Add(kvp.Value);
                         }
                         else
                         {
-                            dividerLensByLane.Add(kvp.Key, kvp.Value);
+                            dividerLensByLane.Add(kvp.Key, new StatisticsReportModuleDividerLens());
+                            dividerLensByLane[kvp.Key].Add(kvp.Value);
                         }
                     }
                 }
