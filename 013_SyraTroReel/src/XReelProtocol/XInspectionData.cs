@@ -82,6 +82,8 @@ namespace SyraTro.Reel.XReelProtocol {
             XElement sensitivityRoot = inspectionRootElement.Element("SensitivitySettings");
             XElement masksRoot = inspectionRootElement.Element("Masks");
 
+            // Set whether or not InspectionStatus exists: GetReportElem takes its name.
+            inspectionElem = inspectionRootElement;
             if (statusRoot != null) {
                 try {
                     XHundredProcInspectionStatusProtocol xStatus = new XHundredProcInspectionStatusProtocol(statusRoot);
@@ -137,9 +139,6 @@ namespace SyraTro.Reel.XReelProtocol {
                         WriteProtocolLogs.WriteExceptionMessage("ProtocolDataError", ex.ToString());
                     }
                 }
-                // inspectionElem is set only on this path, so without an InspectionStatus element
-                // it stays null and GetReportElem would fail reading its Name.
-                inspectionElem = inspectionRootElement;
             }
             else {
                 // then without at least the status protocol, the

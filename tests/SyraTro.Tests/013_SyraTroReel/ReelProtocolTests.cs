@@ -213,6 +213,22 @@ namespace SyraTro.Tests
         }
 
         [Fact]
+        public void Report_BuiltFromReelWithoutInspectionStatus()
+        {
+            OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1"), null);
+            // The reader takes a protocol whose inspection data has no InspectionStatus.
+            string protFile = Path.Combine(root, "4711", "R1", "prot", "R1.xml");
+            XElement prot = XElement.Load(protFile);
+            prot.Element("inspection-data").Element("InspectionStatus").Remove();
+            prot.Save(protFile);
+
+            ReelData reel = ReelSamples.LoadReel(order, "R1", false, out _);
+            ReelDataReport report = reel.GetReport(order.OrderInfo, null, "4711", new Dictionary<string, ProcessStepOp>());
+            ReportElement element = report.GetReportDataElement(new ReelDataReportContentConfiguration(false, true, true, true, true, true, true, true, true));
+            Assert.Single(element.Descendants("inspection-data"));
+        }
+
+        [Fact]
         public void CutPositions_MergedCutsCountOnceAndInOrder()
         {
             // An incoming cut that covers two held cuts replaces both.
