@@ -393,7 +393,8 @@ namespace SyraTro.SyraTroScreen
             _lanesCount = CutPatternCtrl.CheckLanesCount();
             ComboBoxNumberLanes.SelectedIndex = _lanesCount - 1;
             ComboBoxNumberLanes.Text = _lanesCount.ToString();
-            _sameWide=CutPatternCtrl.CheckWideOfLanes();
+            // CheckWideOfLanes is true when a lane's width differs from the others.
+            _sameWide=!CutPatternCtrl.CheckWideOfLanes();
             LaneWidthCheckBox.IsChecked = _sameWide;
             if (_sameWide)
             {
@@ -429,16 +430,16 @@ namespace SyraTro.SyraTroScreen
         /// <summary>
         /// Rebuilds the whole coordinate list from left to right: an optional left border, then
         /// each lane, with a gap after every lane but the last, then an optional right border.
-        /// Lanes are built only when all widths are equal; otherwise the list is left empty.
+        /// Lanes are built only when all widths are equal; otherwise the list is left as it is.
         /// </summary>
         private void CalculateLanes()
         {
 
             double start = 0.000;
             double previousvalue;
-            CutPatternCtrl.LaneCoordinates.Clear();
             if (_sameWide)
             {
+                CutPatternCtrl.LaneCoordinates.Clear();
                 // Uses the same formula as CheckLanesDimensionsOK. With width 1000, borders 10/10,
                 // gap 5 and 3 lanes, lanes span 10–333.3, 338.3–661.7 and 666.7–990, and the right
                 // border runs 990–1000.
