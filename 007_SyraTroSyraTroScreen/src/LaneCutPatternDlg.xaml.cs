@@ -139,7 +139,7 @@ namespace SyraTro.SyraTroScreen
                     double oldBetweenarea = _betweenarea;
                     // The new gap is kept only when the resulting lane width passes
                     // CheckLanesDimensionsOK. Otherwise the previous value is restored, but
-                    // updating still runs and rewrites the text boxes from the control.
+                    // updating still runs and rewrites the other text boxes from the control.
                     _betweenarea = ToFLoad(BetweenTextBox.Text, BasedUnitDivider);
                     if (!CheckLanesDimensionsOK())
                     {
@@ -401,7 +401,9 @@ namespace SyraTro.SyraTroScreen
                 BetweenTextBox.Visibility = System.Windows.Visibility.Visible;
                 BetweenLabel.Visibility = System.Windows.Visibility.Visible;
                 // The gap is shown from the stored _betweenarea, not read back from the control.
-                BetweenTextBox.Text = (_betweenarea / BasedUnitDivider).ToString("N1"); 
+                // A box that has the keyboard focus keeps the text being typed into it.
+                if (!BetweenTextBox.IsKeyboardFocused)
+                    BetweenTextBox.Text = (_betweenarea / BasedUnitDivider).ToString("N1"); 
             }
             else
             {
@@ -410,8 +412,10 @@ namespace SyraTro.SyraTroScreen
             }
             _leftborder = CutPatternCtrl.LeftBorder;
             _rightborder = CutPatternCtrl.rightBorder;
-            RightBorderTextBox.Text = (_rightborder / BasedUnitDivider).ToString("N1"); 
-            LeftBorderTextBox.Text = (_leftborder / BasedUnitDivider).ToString("N1"); 
+            if (!RightBorderTextBox.IsKeyboardFocused)
+                RightBorderTextBox.Text = (_rightborder / BasedUnitDivider).ToString("N1"); 
+            if (!LeftBorderTextBox.IsKeyboardFocused)
+                LeftBorderTextBox.Text = (_leftborder / BasedUnitDivider).ToString("N1"); 
             _isUpdate = false;
         }
         /// <summary>
