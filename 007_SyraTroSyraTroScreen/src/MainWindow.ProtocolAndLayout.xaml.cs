@@ -25,12 +25,12 @@ namespace SyraTro.SyraTroScreen
         /// <param name="e"></param>
         private void WorkerThread_LoadAndPrintReelDone(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Reads the worker's outcome; false means the load failed and the operator gets an
-            // error box.
-            bool b_result = (bool)e.Result;
-
             try
             {
+                // Reads the worker's outcome; false means the load failed and the operator gets an
+                // error box. If the worker threw, reading e.Result throws and the catch logs it.
+                bool b_result = (bool)e.Result;
+
                 if (!b_result)
                 {
                     TouchMessageBox.Show(FindResource("MessageErrorLoadData").ToString(), FindResource("InformationWindowName").ToString(), MessageBoxButton.OK, MessageBoxImage.Error);
