@@ -125,15 +125,15 @@ namespace SyraTro.SyraTroScreen
         {
             get
             {
-                // The label text must match the resource text exactly. Any other text, including
-                // the initial empty content, yields Undefined.
-                if (LabelSubappName.Content.ToString() == FindResource("SubAppName_DefectEdit").ToString())
+                // The label text must match the resource text with " _" removed, as the setter
+                // writes it. Any other text, including the initial empty content, yields Undefined.
+                if (LabelSubappName.Content.ToString() == FindResource("SubAppName_DefectEdit").ToString().Replace(" _", ""))
                     return Subapp.Edit;
-                else if (LabelSubappName.Content.ToString() == FindResource("SubAppName_DefectRewind").ToString())
+                else if (LabelSubappName.Content.ToString() == FindResource("SubAppName_DefectRewind").ToString().Replace(" _", ""))
                     return Subapp.Rewind;
-                else if (LabelSubappName.Content.ToString() == FindResource("SubAppName_DefectReport").ToString())
+                else if (LabelSubappName.Content.ToString() == FindResource("SubAppName_DefectReport").ToString().Replace(" _", ""))
                     return Subapp.Report;              
-                else if (LabelSubappName.Content.ToString() == FindResource("SubAppName_DefectReel").ToString())
+                else if (LabelSubappName.Content.ToString() == FindResource("SubAppName_DefectReel").ToString().Replace(" _", ""))
                     return Subapp.ReelAdmin;
                 else
                     return Subapp.Undefined;
