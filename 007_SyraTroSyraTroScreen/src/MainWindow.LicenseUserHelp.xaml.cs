@@ -184,7 +184,7 @@ namespace SyraTro.SyraTroScreen
                 Log.Save(Log.LogType.DEBUG, Log.LogLevel.INFO, this, "CmdHandleChangeUserExecuted", ((App)(Application.Current)).Configuration.LoggedUser.Name);
 
                 // if no admin make it redefect or edit
-                if (((App)Application.Current).Configuration.ActualSubapp == Subapp.Edit)
+                if (((App)Application.Current).Configuration.ActualSubapp == Subapp.ReelAdmin)
                 {
                     if (!((App)(Application.Current)).Configuration.LoggedUser.has_RIGHT_ADMINREELS())
                     {
