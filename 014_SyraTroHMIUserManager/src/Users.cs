@@ -195,7 +195,7 @@ namespace SyraTro.HMI.UserManager
                 }
                 myUserprofiles.InitNewProfile(u.sSupervisor, (uint)User.eRights.RIGHT_ALL);
 
-                this.InitNewUser(u.sSupervisor, "1234", u.sSupervisor);
+                this.InitNewUser(u.sSupervisor, Properties.Settings.Default.SupervisorPassword, u.sSupervisor);
             }
 
 

@@ -12,5 +12,13 @@ namespace SyraTro.HMI.UserManager.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("1234")]
+        public string SupervisorPassword {
+            get {
+                return ((string)(this["SupervisorPassword"]));
+            }
+        }
     }
 }
