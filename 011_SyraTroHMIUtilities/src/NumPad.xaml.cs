@@ -234,8 +234,12 @@ namespace SyraTro.HMI.Utilities
         private void ButtonOK_Click(object sender, RoutedEventArgs e)
         {
             // The result is whatever the box holds at OK, so direct typing in the box counts too
-            // and replaces the keypad's copy.
-            _text = NumText.Text;
+            // and replaces the keypad's copy. A masked box holds only '*', so a password keeps the
+            // keypad's copy.
+            if (_isPassword == false)
+            {
+                _text = NumText.Text;
+            }
             this.Close();
         }
 
@@ -256,7 +260,7 @@ namespace SyraTro.HMI.Utilities
 
                 for (int i = 0; i < chars.Length; i++)
                 {
-                    NumText.Text = NumText.Text.Insert(0, "");
+                    NumText.Text = NumText.Text.Insert(0, "*");
                 }
             }
         }
