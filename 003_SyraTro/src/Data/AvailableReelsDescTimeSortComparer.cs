@@ -17,10 +17,10 @@ namespace SyraTro.Data
         public int Compare(AvailableReel reel1, AvailableReel reel2)
         {
             if (reel1.Endtime > reel2.Endtime)
-                return 1;
+                return -1;
 
             if (reel1.Endtime < reel2.Endtime)
-                return -1;
+                return 1;
 
             return 0;
         }

@@ -241,6 +241,15 @@ namespace SyraTro.Tests
         }
 
         [Fact]
+        public void AvailableReelsSortNewestEndTimeFirst()
+        {
+            var reels = new[] { new DateTime(2026, 1, 2), new DateTime(2026, 1, 3), new DateTime(2026, 1, 1) }
+                .Select(t => new AvailableReel { Endtime = t }).ToList();
+            reels.Sort(new AvailableReelsDescTimeSortComparer());
+            Assert.Equal(new[] { 3, 2, 1 }, reels.Select(r => r.Endtime.Day));
+        }
+
+        [Fact]
         public void CurrentReelPushedByTheInspectionIsLoadedUntilCompleted()
         {
             OnPlainThread(() =>
