@@ -120,6 +120,14 @@ namespace SyraTro.Tests
         }
 
         public void Terminate() { query.Terminate(); }
+
+        /// <summary>Runs this thread's dispatcher for the given seconds, so the status timer ticks.</summary>
+        public void WaitStatus(int seconds)
+        {
+            var frame = new System.Windows.Threading.DispatcherFrame();
+            new System.Windows.Threading.DispatcherTimer(TimeSpan.FromSeconds(seconds), System.Windows.Threading.DispatcherPriority.Normal, (s, e) => frame.Continue = false, System.Windows.Threading.Dispatcher.CurrentDispatcher).Start();
+            System.Windows.Threading.Dispatcher.PushFrame(frame);
+        }
     }
 
     /// <summary>
@@ -328,6 +336,29 @@ namespace SyraTro.Tests
                 Assert.Equal(2, saved.Descendants("defect_status_edit").Count());
                 Assert.True(other.Connect(server.Port));
                 Assert.Equal(DefectData.DefectStatusType.nonrelevant, other.FirstDefectStatus(orderB, "REEL-B1"));
+            });
+        }
+
+        [Fact]
+        public void DataCallsWorkAgainAfterTheServerRestarts()
+        {
+            OnPlainThread(() =>
+            {
+                string copy = Path.Combine(root, "server");
+                DataQueryRunner query = client.Create<DataQueryRunner>();
+                using (var first = new DataQueryServer())
+                {
+                    Assert.True(query.Connect(first.Process.Port));
+                    DataQueryClient.CopyDir(first.Process.Folder, copy);
+                }
+                using (var again = new ProgramProcess("DataDistributor.exe", Path.Combine(copy, "DataDistributorConfig.xml")))
+                {
+                    Assert.True(again.WaitForOutput("ClientManagement up", 60));
+                    // The status timer ticks every 3 s: the lost connection is noticed and replaced.
+                    query.WaitStatus(12);
+                    string[] reel = query.Reels().First();
+                    Assert.True(query.LoadReel(reel[0], reel[2]) > 0);
+                }
             });
         }
 

@@ -3000,8 +3000,8 @@ namespace SyraTro.Data.Query
         }
 
         /// <summary>
-        /// Reconnects when any channel is missing and rebuilds the management channel when it is
-        /// not open. Returns true only when that channel is open and registration succeeds.
+        /// Reconnects when any channel is missing and rebuilds all channels when the management
+        /// channel is not open. Returns true only when that channel is open and registration succeeds.
         /// </summary>
         private bool IsConnected()
         {
@@ -3029,9 +3029,14 @@ namespace SyraTro.Data.Query
                     {
                         if ((_channelClientManagement as ICommunicationObject).State != CommunicationState.Opened)
                         {
-                            // A management channel that is not Opened is replaced with a new one
-                            // from the existing factory, and the client registers again. The other
-                            // five channels are not rebuilt here.
+                            // A management channel that is not Opened means the server was lost:
+                            // it and the other five channels are replaced with new ones from the
+                            // existing factories, and the client registers again.
+                            _channelOrder = _factoryOrder.CreateChannel();
+                            _channelSummary = _factorySummary.CreateChannel();
+                            _channelImage = _factoryImage.CreateChannel();
+                            _channelDiagnostic = _factoryDiagnostic.CreateChannel();
+                            _channelReelAdmin = _factoryReelAdmin.CreateChannel();
                             _channelClientManagement = _factoryClientManagement.CreateChannel();
                             _channelClientManagement.RegisterClient(_client);
                         }
@@ -3048,6 +3053,9 @@ namespace SyraTro.Data.Query
                 {
                     Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.ERROR, this, "[DataQuery::IsConnected]", exc.ToString());
 
+                    // A failed registration drops the management channel (on Mono it stays Opened
+                    // on a lost server), so that the next tick connects anew with all six channels.
+                    _channelClientManagement = null;
                     result = false;
                 }
             }
