@@ -46,7 +46,7 @@ public class Drect : DrectC
 
     // public -- points/dimensions
     public Drect size()                     { return new Drect(DrectC_size(m_hndl)); }
-    public Drect center()                   { return new Drect(DrectC_center(m_hndl)); }
+    public Dpnt center()                    { return new Dpnt(DrectC_center(m_hndl)); }
 
     // public -- hit
     public bool inside(Dpnt p)              { return DrectC_inside(m_hndl, p.m_hndl) == 0 ? false : true; }

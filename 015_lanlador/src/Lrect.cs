@@ -103,9 +103,9 @@ namespace lanlador
             return new Lrect(LrectC_size(m_hndl));
         }
 
-        public Lrect center()
+        public Lpnt center()
         {
-            return new Lrect(LrectC_center(m_hndl));
+            return new Lpnt(LrectC_center(m_hndl));
         }
 
         public bool inside(Lpnt p)
