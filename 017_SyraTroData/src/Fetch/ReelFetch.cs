@@ -320,12 +320,11 @@ namespace SyraTro.Data.Fetch
 						resultFile = Path.Combine(_newFetchDirPath, resultFileName);
 						resultFileInserted = Path.Combine(_insertedDirPath, resultFileName);
 						// The key is the path in the inserted folder, because the cleanup below
-						// compares against Directory.GetFiles of that folder. The value is the
-						// parent of extractDir, not extractDir itself, and that parent is what
-						// gets deleted later.
+						// compares against Directory.GetFiles of that folder. The value is
+						// extractDir, the folder that gets deleted later.
 						if (!dictExtractedDirFromLink.ContainsKey(resultFileInserted))
 						{
-							dictExtractedDirFromLink.Add(resultFileInserted, Path.GetDirectoryName(extractDir));
+							dictExtractedDirFromLink.Add(resultFileInserted, extractDir);
 						}
 						newProgramFile = false;
 						externalSource = null;

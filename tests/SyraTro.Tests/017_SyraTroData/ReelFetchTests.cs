@@ -58,6 +58,56 @@ namespace SyraTro.Tests
             }
         }
 
+        [Fact]
+        public void WithAnExternalSourceAnUnlistedReelRemovesOnlyItsFolder()
+        {
+            using (DataServerProcess server = new DataServerProcess(root => Directory.CreateDirectory(Path.Combine(root, "M1", "OTHER"))))
+            {
+                // The reel was filed before (its link file stands in INSERTED) and then leaves the listing.
+                string web = Path.Combine(server.Folder, "web"), machine = Path.Combine(server.DataRoot, "M1");
+                string zip = Path.Combine(web, "ORDER-F", "M1_ORDER-F_REEL-F1.zip"), linkFile = Path.Combine(machine, "INSERTED", "M1_ORDER-F_REEL-F1.dfref");
+                Directory.CreateDirectory(Path.GetDirectoryName(zip));
+                File.WriteAllText(zip, "");
+                Directory.CreateDirectory(Path.Combine(machine, "ORDER-F"));
+                Directory.CreateDirectory(Path.GetDirectoryName(linkFile));
+                File.WriteAllText(linkFile, zip);
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                HttpListener listener = new HttpListener();
+                listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                listener.Start();
+                new Thread(() => Serve(listener, web)) { IsBackground = true }.Start();
+                try
+                {
+                    string config = Path.Combine(server.Folder, "ReelFetch.xml");
+                    File.WriteAllText(config, "<FetchSettings><FetchSettings><IP>127.0.0.1</IP><Port>" + server.Port + "</Port>"
+                        + "<AppName>ReelFetch</AppName><Logging_Level>3</Logging_Level><Logging_Path>logs/</Logging_Path><Interval>0</Interval>"
+                        + "<LocalRootPath>data/M1/</LocalRootPath><UriToRedirect>http://127.0.0.1:" + port + "/</UriToRedirect>"
+                        + "<ExternalProtocolLocation>" + web + "</ExternalProtocolLocation></FetchSettings></FetchSettings>");
+                    using (ProgramProcess fetch = new ProgramProcess("ReelFetch.exe", config))
+                    {
+                        // A second pass has begun, so the first one saw the link listed.
+                        DateTime until = DateTime.Now.AddSeconds(30);
+                        while (fetch.Output.Split(new[] { "Run Fetch" }, StringSplitOptions.None).Length < 3 && DateTime.Now < until)
+                            Thread.Sleep(100);
+                        File.Delete(zip);
+                        until = DateTime.Now.AddSeconds(30);
+                        while (File.Exists(linkFile) && DateTime.Now < until)
+                            Thread.Sleep(100);
+                        Assert.False(File.Exists(linkFile), fetch.Output);
+                        Assert.False(Directory.Exists(Path.Combine(machine, "ORDER-F")), fetch.Output);
+                        Assert.True(Directory.Exists(Path.Combine(machine, "OTHER")), fetch.Output);
+                    }
+                }
+                finally
+                {
+                    listener.Close();
+                }
+            }
+        }
+
         static void Serve(HttpListener listener, string web)
         {
             while (listener.IsListening)
