@@ -77,10 +77,9 @@ namespace SyraTro.SrbDataAccess
                                 (sisModGrades != null && sisModGrades.Any()) ||
                                 (rlmModGrades != null && rlmModGrades.Any()))
                             {
-                                // The record is sized to 4 plus one row per matched item, but only
-                                // the matched items are written, at rows 0..n-1; the last four
-                                // rows stay unset.
-                                uint nrInspSOI = 4;
+                                // The record is sized to one row per matched item; the matched
+                                // items are written at rows 0..n-1.
+                                uint nrInspSOI = 0;
                                 Dictionary <string, string> modifiedItemList = new Dictionary<string, string>();
                                 for (uint itemIndex = 0; itemIndex < itemList.size(); itemIndex++)
                                 {

@@ -163,6 +163,7 @@ namespace SyraTro.Tests
             string values = Ask("TableDefectData", "query_value " + keys[0] + "|gkey;groupOn;status");
             Assert.Contains("\"gkey\":\"" + keys[0] + "\"", values);
             Assert.Contains("\"groupOn\":[", values);
+            Assert.DoesNotContain("{}", values);
 
             // Toggling a defect's relevance pushes the changed row to the table's clients.
             Ask("TableDefectData", "events");
