@@ -474,10 +474,9 @@ namespace SyraTro.SrbDataAccess
                         if (modifiedMstr.size() > 0)
                         {
                             String pathName = modifiedMstr.get(0);
-                            // Index 1 is read although the check above only guarantees one entry;
-                            // the second entry holds the inspection name used for reel
-                            // acquisition.
-                            string inspectionName = modifiedMstr.get(1);
+                            // The second entry, when sent, holds the inspection name used for
+                            // reel acquisition; an ordinary notify event sends the path alone.
+                            string inspectionName = modifiedMstr.size() > 1 ? modifiedMstr.get(1) : null;
 
                             Write2Console("Turned notification" + pathName);
                             Log.Save(Log.LogType.DebugLogs, Log.LogLevel.Info, this, "Turned notification", pathName);

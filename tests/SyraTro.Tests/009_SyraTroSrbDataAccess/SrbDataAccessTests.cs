@@ -215,7 +215,7 @@ namespace SyraTro.Tests
             Ask("ResourceCurrentReelData", "respond 0");
             Ask("ResourceCurrentReelData", current);
             Assert.Contains("\"event\":\"value\"", Ask("TableAvailableOrderReelData", "events"));
-            Ask("ResourceCurrentReelData", "notify PluginInterface.notify;REEL-T9");
+            Ask("ResourceCurrentReelData", "notify PluginInterface.notify");
             Ask("ResourceCurrentReelData", current);
             Assert.Contains("\"event\":\"value\"", Ask("TableAvailableOrderReelData", "events"));
             string orderT1 = OrderOf("REEL-T1");
