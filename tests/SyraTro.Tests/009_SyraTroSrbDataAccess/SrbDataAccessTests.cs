@@ -218,6 +218,9 @@ namespace SyraTro.Tests
             Ask("ResourceCurrentReelData", "notify PluginInterface.notify");
             Ask("ResourceCurrentReelData", current);
             Assert.Contains("\"event\":\"value\"", Ask("TableAvailableOrderReelData", "events"));
+            Ask("ResourceCurrentReelData", "notify PluginInterface.notify;REEL-T9");
+            Ask("ResourceCurrentReelData", current);
+            Assert.Contains("\"event\":\"value\"", Ask("TableAvailableOrderReelData", "events"));
             string orderT1 = OrderOf("REEL-T1");
             PostAndShow(orderT1, "REEL-T9");
 
