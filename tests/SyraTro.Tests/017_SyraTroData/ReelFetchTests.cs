@@ -25,14 +25,8 @@ namespace SyraTro.Tests
                 // the folder between the underscores being where the package goes below the machine.
                 string web = Path.Combine(server.Folder, "web");
                 ReelSamples.WritePackage(Path.Combine(web, "ORDER-F"), "M1_ORDER-F_REEL-F1", "ORDER-F");
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                HttpListener listener = new HttpListener();
-                listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-                listener.Start();
-                new Thread(() => Serve(listener, web)) { IsBackground = true }.Start();
+                int port;
+                HttpListener listener = ServeListing(web, out port);
                 try
                 {
                     string config = Path.Combine(server.Folder, "ReelFetch.xml");
@@ -71,14 +65,8 @@ namespace SyraTro.Tests
                 Directory.CreateDirectory(Path.Combine(machine, "ORDER-F"));
                 Directory.CreateDirectory(Path.GetDirectoryName(linkFile));
                 File.WriteAllText(linkFile, zip);
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                HttpListener listener = new HttpListener();
-                listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-                listener.Start();
-                new Thread(() => Serve(listener, web)) { IsBackground = true }.Start();
+                int port;
+                HttpListener listener = ServeListing(web, out port);
                 try
                 {
                     string config = Path.Combine(server.Folder, "ReelFetch.xml");
@@ -106,6 +94,20 @@ namespace SyraTro.Tests
                     listener.Close();
                 }
             }
+        }
+
+        /// <summary>Serves the web folder on a free loopback port.</summary>
+        static HttpListener ServeListing(string web, out int port)
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            new Thread(() => Serve(listener, web)) { IsBackground = true }.Start();
+            return listener;
         }
 
         static void Serve(HttpListener listener, string web)
