@@ -250,17 +250,23 @@ namespace SyraTro.Tests
             Assert.Equal(10, later.GetCutLengthBefore(30), 3);
         }
 
-        [Fact]
-        public void Reel_PrintLengthMeasuresRead()
+        /// <summary>Adds the print length measure P1 (format 5, 1.002 m) to the unpacked protocol of a reel of order 4711.</summary>
+        private void AddPrintLengthMeasure(string reelId)
         {
-            OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1"), null);
-            // The order keeps the reel protocol unpacked; a print length (rlm) measure is added to it.
-            string protFile = Path.Combine(root, "4711", "R1", "prot", "R1.xml");
+            string protFile = Path.Combine(root, "4711", reelId, "prot", reelId + ".xml");
             XElement prot = XElement.Load(protFile);
             prot.Add(new XElement("sporadic-defects-inspection", new XElement("rlm", new XElement("MEASURES",
                 new XElement("MEASURE", new XAttribute("ID", "P1"), new XAttribute("format", "5"), new XAttribute("Date", "2026-12-01"),
                     new XAttribute("Time", "08:20:00"), new XAttribute("LENGTH", "1.002"), new XAttribute("SPEED", "100"))))));
             prot.Save(protFile);
+        }
+
+        [Fact]
+        public void Reel_PrintLengthMeasuresRead()
+        {
+            OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1"), null);
+            // The order keeps the reel protocol unpacked; a print length (rlm) measure is added to it.
+            AddPrintLengthMeasure("R1");
 
             ReelData reel = ReelSamples.LoadReel(order, "R1", false, out _);
             RlmMeasureData measure = reel.GetSampleInspectionInfo().GetRlmModuleData().GetMeasures().Values.Single();
@@ -273,14 +279,7 @@ namespace SyraTro.Tests
             // Both reels' protocols hold a print length measure with the same local id P1.
             OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1", "R2"), null);
             foreach (string reelId in new[] { "R1", "R2" })
-            {
-                string protFile = Path.Combine(root, "4711", reelId, "prot", reelId + ".xml");
-                XElement prot = XElement.Load(protFile);
-                prot.Add(new XElement("sporadic-defects-inspection", new XElement("rlm", new XElement("MEASURES",
-                    new XElement("MEASURE", new XAttribute("ID", "P1"), new XAttribute("format", "5"), new XAttribute("Date", "2026-12-01"),
-                        new XAttribute("Time", "08:20:00"), new XAttribute("LENGTH", "1.002"), new XAttribute("SPEED", "100"))))));
-                prot.Save(protFile);
-            }
+                AddPrintLengthMeasure(reelId);
 
             Assert.Equal(ReelData.ReturnMode.Ok, order.LoadReelData(false, new[] { "R1", "R2" }, false, false, "operator", "step", out string openedId, out ReelDataAccess access));
             ReelData reels = new ReelData(openedId, ReelData.ApplicationMode.DefectEdit, "operator", "step", access, ReelData.ReelDirectionMode.ForwardAsPrint, out _, out _);
