@@ -97,30 +97,24 @@ namespace SyraTro.Reel
                     // here.
                     foreach (KeyValuePair<InspectionModules, StatisticsReportModuleData> kvp in report.moduleLenData)
                     {
-                        if (!moduleLenData.ContainsKey(kvp.Key)) // Module data not present for this module
+                        if (!moduleLenData.ContainsKey(kvp.Key)) // Module data not present for this module: an empty total of its own
                         {
                             moduleLenData.Add(kvp.Key, new StatisticsReportModuleData() { statusLen = new StatisticsLenData() });
-                            moduleLenData[kvp.Key].Add(kvp.Value);
                         }
-                        else
-                        { // Module data already added. Append data on current.
-                            moduleLenData[kvp.Key].Add(kvp.Value);
-                        }
+                        // Append data on current.
+                        moduleLenData[kvp.Key].Add(kvp.Value);
                     }
                     // Add the custom class statistics data being calculated from a moduled reel
                     if (report.module100ClassesLenData != null)
                     {
                         foreach (KeyValuePair<string, StatisticsReportModuleData> kvp in report.module100ClassesLenData)
                         {
-                            if (!module100ClassesLenData.ContainsKey(kvp.Key)) // Class data not present
+                            if (!module100ClassesLenData.ContainsKey(kvp.Key)) // Class data not present: an empty total of its own
                             {
                                 module100ClassesLenData.Add(kvp.Key, new StatisticsReportModuleData() { statusLen = new StatisticsLenData() });
-                                module100ClassesLenData[kvp.Key].Add(kvp.Value);
                             }
-                            else // Data already found. Append related data
-                            {
-                                module100ClassesLenData[kvp.Key].Add(kvp.Value);
-                            }
+                            // Append related data
+                            module100ClassesLenData[kvp.Key].Add(kvp.Value);
                         }
                     }
                 }

@@ -48,15 +48,11 @@ namespace SyraTro.Reel
                         // A lane present on both sides is summed into the existing entry; a new
                         // lane gets its own entry with the other's values, so later adds to this
                         // lane leave the source report's data unchanged.
-                        if (dividerLensByLane.ContainsKey(kvp.Key))
-                        {
-                            dividerLensByLane[kvp.Key].Add(kvp.Value);
-                        }
-                        else
+                        if (!dividerLensByLane.ContainsKey(kvp.Key))
                         {
                             dividerLensByLane.Add(kvp.Key, new StatisticsReportModuleDividerLens());
-                            dividerLensByLane[kvp.Key].Add(kvp.Value);
                         }
+                        dividerLensByLane[kvp.Key].Add(kvp.Value);
                     }
                 }
                 // Counters from an invalid sample are dropped, and an invalid other never clears
