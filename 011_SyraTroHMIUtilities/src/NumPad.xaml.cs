@@ -187,7 +187,7 @@ namespace SyraTro.HMI.Utilities
                             NumText.Select(caretIndex + 1, 0);
                         }
                         break;
-                    case "ButtonArrowLeft":
+                    case "ButtonBackspace":
                         if (caretIndex >= 1)
                         {
                             _text = _text.Remove(caretIndex - 1, 1);
@@ -195,7 +195,7 @@ namespace SyraTro.HMI.Utilities
                             NumText.Select(caretIndex - 1, 0);
                         }
                         break;
-                    case "ButtonArrowRight":
+                    case "ButtonDel":
                         if (caretIndex < _text.Length)
                         {
                             _text = _text.Remove(caretIndex, 1);
@@ -209,13 +209,13 @@ namespace SyraTro.HMI.Utilities
                         _text = "";
                         NumText.Text = "";
                         break;
-                    case "ButtonBackspace":
+                    case "ButtonArrowLeft":
                         if (caretIndex >= 1)
                         {
                             NumText.Select(caretIndex - 1, 0);
                         }
                         break;
-                    case "ButtonDel":
+                    case "ButtonArrowRight":
                         if (caretIndex < _text.Length)
                         {
                             NumText.Select(caretIndex + 1, 0);
