@@ -684,10 +684,10 @@ namespace SyraTro.HMI.Utilities
                LaneCoordinates[Index + 1].X1 = LaneCoordinates[Index - 1].X2;
                LaneCoordinates.RemoveAt(Index); // the Selected one
                break;
-            case Lanedescription.rightEdge: LaneCoordinates[LaneCoordinates.Count - 1].X2 = RealWidth;
-               // For a right edge the next-to-last entry is removed and the last one extended to
-               // RealWidth, whatever Index holds.
-               LaneCoordinates.RemoveAt(LaneCoordinates.Count - 2); // the Selected one
+            case Lanedescription.rightEdge: LaneCoordinates[LaneCoordinates.Count - 2].X2 = RealWidth;
+               // For a right edge the entry before it is extended to RealWidth and the last one,
+               // the edge, removed, whatever Index holds.
+               LaneCoordinates.RemoveAt(LaneCoordinates.Count - 1); // the Selected one
                break;
             default: break;
          }
