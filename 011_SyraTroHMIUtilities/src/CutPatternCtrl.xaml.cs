@@ -704,15 +704,16 @@ namespace SyraTro.HMI.Utilities
          double lastwide = 0;
          if (LaneCoordinates.Count > 1)
          {
-            if (LaneCoordinates[0].KindOfLane == Lanedescription.leftEdge)
+            if (LaneCoordinates[0].KindOfLane != Lanedescription.isLane)
             {
-               // The reference width is the first lane after an optional left edge, rounded to one
-               // decimal; any lane that differs after rounding sets the result to true.
-               lastwide = Math.Round((Math.Abs(LaneCoordinates[2].X2 - LaneCoordinates[2].X1)), decimals);
+               // The reference width is the first lane, after an optional left edge or border
+               // area, rounded to one decimal; any lane that differs after rounding sets the result
+               // to true.
+               lastwide = Math.Round((Math.Abs(LaneCoordinates[1].X2 - LaneCoordinates[1].X1)), decimals);
             }
             else
             {
-               lastwide = Math.Round((Math.Abs(LaneCoordinates[1].X2 - LaneCoordinates[1].X1)), decimals);
+               lastwide = Math.Round((Math.Abs(LaneCoordinates[0].X2 - LaneCoordinates[0].X1)), decimals);
             }
             foreach (Lanedef aLane in LaneCoordinates)
             {
