@@ -568,7 +568,7 @@ namespace SyraTro.SyraTroScreen
 
             // Compare the username of the logged user with the supervisor name in lower-case chars
             // Supervisors can start the Windows explorer
-            if (((App)App.Current).Configuration.LoggedUser.Name.ToString().ToLower() == ((App)App.Current).Configuration.LoggedUser.sSupervisor.ToLower())
+            if (((App)App.Current).Configuration.LoggedUser != null && ((App)App.Current).Configuration.LoggedUser.Name.ToString().ToLower() == ((App)App.Current).Configuration.LoggedUser.sSupervisor.ToLower())
                 this.SubMenuItemWindowsExplorer.IsEnabled = true;
             else
                 this.SubMenuItemWindowsExplorer.IsEnabled = false;
