@@ -242,7 +242,7 @@ namespace SyraTro.HMI.UserManager
         /// </summary>
         /// <param name="aUserName">UserName to log in</param>
         /// <param name="aPassWord">PassWord To log in</param>
-        /// <returns>the username if logged in</returns>
+        /// <returns>the username if logged in, else an empty string</returns>
         public string Login(string aUserName, string aPassWord)
         {
             User tmpUser = Find(aUserName);
@@ -251,9 +251,10 @@ namespace SyraTro.HMI.UserManager
                 if (tmpUser.PassWord == aPassWord)
                 {
                     this.CurrendUser = tmpUser;
+                    return tmpUser.Name;
                 }
             }
-            return tmpUser.Name;
+            return "";
         }
 
 

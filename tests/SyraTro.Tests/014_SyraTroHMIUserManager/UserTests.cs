@@ -82,6 +82,15 @@ namespace SyraTro.Tests
             Assert.True(supervisor.has_ALL_RIGHTS());
         }
 
+        [Fact]
+        public void LoginWithAWrongPasswordGivesNoName()
+        {
+            var users = new Users(F("none.xml"), F("UsersArchiv.xml"), false);
+            users.LoadFromDisc();
+
+            Assert.Equal("", users.Login(users.Single().Name, "wrong"));
+        }
+
         // The OK button's checks of a new or changed user.
         [Fact]
         public void NewUserNeedsANameAMatchingConfirmationAndAFreeName()
