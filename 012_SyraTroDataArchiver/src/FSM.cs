@@ -217,7 +217,8 @@ namespace SyraTro.Data.Archiver
                 new EvGuard(null, null, States.CleanUpFailedCopy)
             } }, { Events.MoveSkip, new List<EvGuard>()
             {
-                new EvGuard(null, unlockOrder, States.CleanUpFailedCopy)
+                new EvGuard(check_TypeArchive, unlockOrder, States.Idle),
+                new EvGuard(null, null, States.CheckMoreOrders)
             } } }, enter_stCopyOrder, null);
             // On success the order is dropped from the reloaded list, and DeleteOrder then removes
             // the source folder. On failure an archive returns to Idle and keeps its source.

@@ -207,6 +207,23 @@ namespace SyraTro.Tests
         }
 
         [Fact]
+        public void AnOrderWhoseArchiveFolderExistsIsSkippedAndTheFolderKept()
+        {
+            string archived = Path.Combine(Dst, "202401", "M1", "P1");
+            Directory.CreateDirectory(archived);
+            File.WriteAllText(Path.Combine(archived, "old.xml"), "old");
+            WithArchiver(30, (fsm, server) =>
+            {
+                // Each run finds the archive folder present: it stays as it was, and so does the order.
+                Thread.Sleep(2500);
+                Assert.Equal("old", File.ReadAllText(Path.Combine(archived, "old.xml")));
+                Assert.True(File.Exists(Path.Combine(Prot("P1"), "orderProt.xml")));
+                Assert.True(server.Orders.ContainsKey("K1"));
+                Assert.Empty(server.Locked);
+            }, "P1");
+        }
+
+        [Fact]
         public void CopyIntoAnExistingFolderReportsItAndLeavesTheFolder()
         {
             var src = Directory.CreateDirectory(Path.Combine(_root, "src"));
