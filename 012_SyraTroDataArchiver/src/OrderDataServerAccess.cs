@@ -37,7 +37,7 @@ namespace SyraTro.Data.Archiver
 
             this._aliveTimer = new System.Timers.Timer(10 * 1000);
             this._aliveTimer.Elapsed += new System.Timers.ElapsedEventHandler(checkAlive);
-            this._aliveTimer.AutoReset = true;
+            this._aliveTimer.AutoReset = false;
 
             this.previousConnectStatus = false;
         }

@@ -34,7 +34,7 @@ namespace SyraTro.Data.Archiver
 
             _aliveTimer = new System.Timers.Timer(2000);
             _aliveTimer.Elapsed += checkAlive;
-            _aliveTimer.AutoReset = true;
+            _aliveTimer.AutoReset = false;
             previousConnectStatus = false;
 
         }
@@ -151,6 +151,7 @@ namespace SyraTro.Data.Archiver
             {
                 Connect();
             }
+            _aliveTimer.Enabled = true;
         }
 
         private void checkSendChange()
