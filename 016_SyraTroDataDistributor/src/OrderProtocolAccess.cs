@@ -1437,8 +1437,7 @@ namespace SyraTro.Data.Distributor
             {
                 // instantiate OrderProtocolHandle
                 bool parserError;
-                // On an XmlException this retries with no delay or limit until the file parses.
-                // The call blocks until the file is corrected by hand.
+                // An XmlException ends the loop with a null handle, as any other exception does.
                 do
                 {
                     try
@@ -1451,9 +1450,8 @@ namespace SyraTro.Data.Distributor
                     }
                     catch (XmlException e)
                     {
-                        DataDistributor.WriteMessageAndException(Log.LogLevel.ERROR, "Protocol with order file " + absOrderFile + " got a fault. Please correct it manually. Now trying to parse again.", e.Message);
-                        // Tries until protocol got repaired
-                        parserError = true;
+                        DataDistributor.WriteMessageAndException(Log.LogLevel.ERROR, "Protocol with order file " + absOrderFile + " got a fault. Please correct it manually.", e.Message);
+                        parserError = false;
                     }
                     catch (Exception e)
                     {

@@ -197,6 +197,22 @@ namespace SyraTro.Tests
         }
 
         [Fact]
+        public void MalformedOrderFileIsPassedOverAtStart()
+        {
+            // The initial read of the order files ends, and the server comes up with the readable orders.
+            using (DataServerProcess server = new DataServerProcess(root =>
+            {
+                DataServerProcess.CopySample(root);
+                Directory.CreateDirectory(Path.Combine(root, "M1", "ORDER-C"));
+                File.WriteAllText(Path.Combine(root, "M1", "ORDER-C", "orderProt.xml"), "<OrderProtocol><Order>");
+            }))
+            {
+                AvailableData all = server.Channel<ISummaryAccess>("SummaryDataAccess").GetAdminSummary(ReeldataMode.Orig, "test");
+                Assert.Equal(new[] { "ORDER-A", "ORDER-B" }, all.Values.Select(o => o.Ordernumber).OrderBy(n => n));
+            }
+        }
+
+        [Fact]
         public void ConfigWithoutDataRootServesTheOrdersBesideIt()
         {
             // No DataRootPath element: the data root is the config file's folder.
