@@ -218,8 +218,8 @@ namespace SyraTro.Data.Fetch
 			Uri baseURI = url;
 			Uri href = new Uri(baseURI, link);
 			// The download goes to a .tmp file first, so an existing zip is only replaced after a
-			// complete download. Replace changes every ".zip" in the path, not only the extension.
-			string localFileTmp = localFilePath.Replace(".zip", ".tmp");
+			// complete download. Only the extension changes, whatever its case.
+			string localFileTmp = Path.ChangeExtension(localFilePath, ".tmp");
 			WriteMessage(Log.LogLevel.D, String.Format("Try to download ZIP file:{0}", link));
 			if (DownloadFileFromWebsite(href.AbsoluteUri, localFileTmp))
 			{

@@ -96,6 +96,35 @@ namespace SyraTro.Tests
             }
         }
 
+        [Fact]
+        public void APackageWithAnUpperCaseExtensionIsKeptAfterItsDownload()
+        {
+            using (DataServerProcess server = new DataServerProcess(root => Directory.CreateDirectory(Path.Combine(root, "M1"))))
+            {
+                string web = Path.Combine(server.Folder, "web");
+                string zip = ReelSamples.WritePackage(Path.Combine(web, "ORDER-F"), "M1_ORDER-F_REEL-F1", "ORDER-F");
+                File.Move(zip, Path.ChangeExtension(zip, ".ZIP"));
+                int port;
+                HttpListener listener = ServeListing(web, out port);
+                try
+                {
+                    string config = Path.Combine(server.Folder, "ReelFetch.xml");
+                    File.WriteAllText(config, "<FetchSettings><FetchSettings><IP>127.0.0.1</IP><Port>" + server.Port + "</Port>"
+                        + "<AppName>ReelFetch</AppName><Logging_Level>3</Logging_Level><Logging_Path>logs/</Logging_Path><Interval>1</Interval>"
+                        + "<LocalRootPath>data/M1/</LocalRootPath><UriToRedirect>http://127.0.0.1:" + port + "/</UriToRedirect></FetchSettings></FetchSettings>");
+                    using (ProgramProcess fetch = new ProgramProcess("ReelFetch.exe", config))
+                    {
+                        Assert.True(fetch.WaitForOutput("Successfully created dfref file", 30), fetch.Output);
+                        Assert.True(File.Exists(Path.Combine(server.DataRoot, "M1", "ORDER-F", "M1_ORDER-F_REEL-F1.ZIP")), fetch.Output);
+                    }
+                }
+                finally
+                {
+                    listener.Close();
+                }
+            }
+        }
+
         /// <summary>Serves the web folder on a free loopback port.</summary>
         static HttpListener ServeListing(string web, out int port)
         {
@@ -126,7 +155,7 @@ namespace SyraTro.Tests
                 string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/');
                 byte[] body;
                 if (path == "")
-                    body = Encoding.UTF8.GetBytes("<html><body>" + string.Concat(Directory.GetFiles(web, "*.zip", SearchOption.AllDirectories)
+                    body = Encoding.UTF8.GetBytes("<html><body>" + string.Concat(Directory.GetFiles(web, "*", SearchOption.AllDirectories)
                         .Select(f => f.Substring(web.Length).Replace('\\', '/')).Select(f => "<A HREF=\"" + f + "\">" + Path.GetFileName(f) + "</A><br>")) + "</body></html>");
                 else if (File.Exists(Path.Combine(web, path)))
                     body = File.ReadAllBytes(Path.Combine(web, path));
