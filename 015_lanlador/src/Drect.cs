@@ -45,7 +45,7 @@ public class Drect : DrectC
     public double height()                  { return DrectC_height(m_hndl); }
 
     // public -- points/dimensions
-    public Drect size()                     { return new Drect(DrectC_size(m_hndl)); }
+    public Dpnt size()                      { return new Dpnt(DrectC_size(m_hndl)); }
     public Dpnt center()                    { return new Dpnt(DrectC_center(m_hndl)); }
 
     // public -- hit

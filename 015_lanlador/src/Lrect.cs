@@ -98,9 +98,9 @@ namespace lanlador
         /// Wraps the returned native pointer, so the result owns its own native object and this
         /// rectangle is left unchanged.
         /// </summary>
-        public Lrect size()
+        public Lpnt size()
         {
-            return new Lrect(LrectC_size(m_hndl));
+            return new Lpnt(LrectC_size(m_hndl));
         }
 
         public Lpnt center()
