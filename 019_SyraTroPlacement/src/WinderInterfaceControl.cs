@@ -517,8 +517,9 @@ namespace SyraTro.Placement
                             finalStopStatus = WinderPositioningStatus.inPositioningWindow;
                             break;
                     }
-                    // The reported code is overwritten with 1 after it has been read.
-                    WriteShortIntToSps(1, handles[(int)InterfaceHandles.finalStopStatus]);
+                    // Writing zero back acknowledges the report, so the same event is not read
+                    // twice.
+                    WriteShortIntToSps(0, handles[(int)InterfaceHandles.finalStopStatus]);
                 }
             }
         }

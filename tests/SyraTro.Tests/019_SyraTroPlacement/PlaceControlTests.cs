@@ -116,6 +116,7 @@ namespace SyraTro.Tests
         }
 
         public bool Sync(double pos) { return _place.Sync(pos); }
+        public WinderPositioningStatus PositioningStatus() { return _place.PositioningStatus(); }
         public bool Skip(string hmiDefectId) { return _place.Skip(hmiDefectId); }
 
         private void PlcProgram(string target, string symbol)
@@ -144,7 +145,8 @@ namespace SyraTro.Tests
             return read(new AdsBinaryReader(stream));
         }
 
-        private void WriteBool(string symbol, bool value) { Write(symbol, 1, w => w.Write(value)); }
+        public void WriteBool(string symbol, bool value) { Write(symbol, 1, w => w.Write(value)); }
+        public void WriteShort(string symbol, short value) { Write(symbol, 2, w => w.Write(value)); }
         private void WriteInt(string symbol, int value) { Write(symbol, 4, w => w.Write(value)); }
 
         private void Write(string symbol, int size, Action<AdsBinaryWriter> write)
@@ -245,6 +247,27 @@ namespace SyraTro.Tests
                 Assert.Equal(0x02, run.ReadInt("main.main.iDesiredLanes") & 0xff);
                 Assert.False(run.ReadBool("main.main.bPosIsPartOfMacu"));
                 Assert.True(run.ReadBool("main.main.bWinderPositioningRequest"));
+            }
+        }
+
+        [Fact]
+        public void AFinalStopReportIsTakenOnce()
+        {
+            using (var host = new PlacementHost(null))
+            {
+                PlacementRunner run = host.Runner;
+                Assert.Null(run.Start(plcReady: true));
+
+                // The PLC has no final stop position for the winder in the positioning window.
+                run.WriteShort("main.main.i16CurrentStopStatus", 1);
+                run.WriteBool("main.main.bWinderInPositioningTol", true);
+                Assert.Equal(WinderPositioningStatus.noFinalStopPosAvailable, run.PositioningStatus());
+
+                // The winder leaves the window and comes back: nothing new is reported.
+                run.WriteBool("main.main.bWinderInPositioningTol", false);
+                run.PositioningStatus();
+                run.WriteBool("main.main.bWinderInPositioningTol", true);
+                Assert.Equal(WinderPositioningStatus.outOfPositioning, run.PositioningStatus());
             }
         }
 
