@@ -382,6 +382,19 @@ namespace SyraTro.Tests
             });
         }
 
+        [Fact]
+        public void FailedReportLeavesTheOrderClosed()
+        {
+            OnPlainThread(() =>
+            {
+                DataQueryRunner query = Connected();
+                string[] reel = query.Reels().Single(r => r[1] == "ORDER-A");
+                // The order has no such reel: its load for the report fails.
+                Assert.False(query.Report(reel[0], reel[1], "REEL-NONE", Path.Combine(root, "out", "report.pdf")));
+                Assert.False(server.Channel<IOrderProtocolAccess>("OrderPortAccess").IsOrderProtHandleOpened(reel[0], "h003"));
+            });
+        }
+
         /// <summary>
         /// The text drawn on the PDF's pages: FOP writes each page's content as a stream whose
         /// dictionary ends in "/Filter /FlateDecode", zlib data inflated here past its two-byte header.

@@ -2572,6 +2572,7 @@ namespace SyraTro.Data.Query
                         if (mode == ReelData.ReturnMode.STATE_ERROR || currReelData == null)
                         {
                             Log.Save(Log.LogType.QUERY_PROT, Log.LogLevel.ERROR, this, "[DataQuery::GenerateReport]", "(ERROR: Reel Data Access Failed!) reelId: " + ((reelIds != null && reelIds.Length > 0) ? reelIds[0] : ""));
+                            lock (_lockAccessToChannelOrder) _channelOrder.Close(orderId, reelDataId);
                             return false;
                         }
 
