@@ -229,9 +229,10 @@ namespace SyraTro.Data.Query
                 Log.Save(Log.LogType.INFORMATION, Log.LogLevel.LOW, this, DisplayContent.QUERY_FORMATTING, DisplayContent.QUERY_FORMATTING_READY_TO_PDF);
 
                 // AutoPrint takes precedence over viewing: the shell "print" verb is used on the
-                // file instead of opening it. Start can return false or throw when no application
-                // is registered for the file. Either case ends in the outer catch, so the method
-                // returns false.
+                // file instead of opening it. Start throws when no application is registered for
+                // the file, which ends in the outer catch, so the method returns false. It returns
+                // false when a running viewer takes the file without a new process; that is no
+                // failure.
                 if (openViewer || currConfig.AutoPrint)
                 {
                     Process viewerProcess = new Process();
@@ -241,11 +242,7 @@ namespace SyraTro.Data.Query
                         viewerProcess.StartInfo.Verb = "print";
                     }
 
-                    bool started = viewerProcess.Start();
-                    if (!started)
-                    {
-                        throw new Exception(DisplayContent.QUERY_FORMATTING_EXCEPTION_NO_PDF_VIEWER);
-                    }
+                    viewerProcess.Start();
                 }
 
                 // Success is set before the temporary files are deleted. A failure while deleting
