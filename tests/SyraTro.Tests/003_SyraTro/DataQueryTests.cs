@@ -157,6 +157,7 @@ namespace SyraTro.Tests
         public double Length() { return query.GetReelLength(); }
         public bool[] OngoingAndInProduction() { return new[] { query.IsOpenReelOngoing(), query.IsOpenReelInProduction() }; }
         public void Acquired(string reelId) { query.CompleteCurrReel(reelId); }
+        public bool Saved() { return query.SaveAndClose(ReelData.Status.Ok) == ReelData.ReturnMode.eOK; }
     }
 
     /// <summary>
@@ -272,6 +273,18 @@ namespace SyraTro.Tests
                 Assert.Equal(new[] { true, false }, srb.OngoingAndInProduction());
                 srb.Push("REEL-C1");
                 Assert.Equal(new[] { false, false }, srb.OngoingAndInProduction());
+            });
+        }
+
+        [Fact]
+        public void ReelNotFoundOnDiskIsNotReportedSaved()
+        {
+            OnPlainThread(() =>
+            {
+                // Not pushed by the inspection and no data server: the disk load fails, so does the save.
+                CurrentReelRunner srb = client.Create<CurrentReelRunner>();
+                Assert.False(srb.Load("REEL-C1"));
+                Assert.False(srb.Saved());
             });
         }
     }

@@ -1089,9 +1089,9 @@ namespace SyraTro.Data.Query
                     }
                     else
                     {
-                        // The base result is not checked, so this path returns eOK unless it
-                        // throws.
-                        base.SaveAndClose(status);
+                        // The base result is returned: STATE_OK (eOK) when saved, STATE_ERROR
+                        // otherwise.
+                        returnStatus = base.SaveAndClose(status);
                     }
                 }
                 #endregion try
