@@ -624,15 +624,12 @@ namespace SyraTro.Reel
                         {
                             if (summarizedInspData == null)
                             {
-                                // The first part's sample data object is kept and later parts are
-                                // added into it, so that object gets changed.
-                                summarizedInspData = protReport.SampleData;
+                                // A new object sums the parts, so no part's own sample data gets
+                                // changed.
+                                summarizedInspData = new SampleInspectionData();
 
                             }
-                            else
-                            {
-                                summarizedInspData.Add(protReport.SampleData);
-                            }
+                            summarizedInspData.Add(protReport.SampleData);
                         }
                     }
 

@@ -213,6 +213,22 @@ namespace SyraTro.Tests
         }
 
         [Fact]
+        public void Report_SettingsOfJoinedReelLeaveItsSampleData()
+        {
+            // Both reels' protocols hold a print length (rlm) status; the joined reel has two parts.
+            OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1", "R2"), null);
+            foreach (string reelId in new[] { "R1", "R2" })
+                AddPrintLengthMeasure(reelId);
+            Assert.True(order.AppendReels("R1", "R2", null, "operator", "step", out string joinedId));
+            ReelData reel = ReelSamples.LoadReel(order, joinedId, false, out _);
+
+            // The report's settings sum the parts' sample data without adding into a part's own.
+            reel.GetReport(order.OrderInfo, null, "4711", new Dictionary<string, ProcessStepOp>())
+                .GetReportDataElement(new ReelDataReportContentConfiguration(false, false, false, false, false, false, true, false, false));
+            Assert.Equal(2, reel.GetSampleInspectionInfo().GetRlmModuleData().GetStatus().Count);
+        }
+
+        [Fact]
         public void Report_BuiltFromReelWithoutInspectionStatus()
         {
             OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1"), null);
@@ -250,12 +266,14 @@ namespace SyraTro.Tests
             Assert.Equal(10, later.GetCutLengthBefore(30), 3);
         }
 
-        /// <summary>Adds the print length measure P1 (format 5, 1.002 m) to the unpacked protocol of a reel of order 4711.</summary>
+        /// <summary>Adds the print length module, active from format 1, with its measure P1 (format 5, 1.002 m) to the unpacked protocol of a reel of order 4711.</summary>
         private void AddPrintLengthMeasure(string reelId)
         {
             string protFile = Path.Combine(root, "4711", reelId, "prot", reelId + ".xml");
             XElement prot = XElement.Load(protFile);
-            prot.Add(new XElement("sporadic-defects-inspection", new XElement("rlm", new XElement("MEASURES",
+            prot.Add(new XElement("sporadic-defects-inspection", new XElement("rlm",
+                new XElement("STATUS", new XElement("active", new XAttribute("format", "1"), new XAttribute("Date", "2026-12-01"), new XAttribute("Time", "08:00:00"))),
+                new XElement("MEASURES",
                 new XElement("MEASURE", new XAttribute("ID", "P1"), new XAttribute("format", "5"), new XAttribute("Date", "2026-12-01"),
                     new XAttribute("Time", "08:20:00"), new XAttribute("LENGTH", "1.002"), new XAttribute("SPEED", "100"))))));
             prot.Save(protFile);
