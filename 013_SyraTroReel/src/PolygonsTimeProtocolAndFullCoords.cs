@@ -613,7 +613,6 @@ namespace SyraTro.Reel
     /// we take the smaller of both numbers for every parameter
     /// exceptions for non-caculateable parameters
     /// </summary>
-    [DataMember]
     public double Start_LeftUpperOrigin
     {
       get
@@ -648,7 +647,6 @@ namespace SyraTro.Reel
     /// Gets the coordinates end based on start and end points ( <see cref="FullXCoords.Start_LeftUpperOrigin"/> and
     /// <see cref="FullXCoords.End_LeftUpperOrigin"/> )
     /// </summary>
-    [DataMember]
     public double End_LeftUpperOrigin
     {
       get
@@ -682,7 +680,6 @@ namespace SyraTro.Reel
     /// Gets a value representing the whole rectangle around section style, based on base coordinates
     /// all in upper left origins
     /// </summary>
-    [DataMember]
     public Rect FullRect_LeftUpperOrigin
     {
       get
@@ -719,7 +716,6 @@ namespace SyraTro.Reel
     /// Gets the adapted full format rect, 
     /// this format is in actual direction
     /// </summary>
-    [DataMember]
     internal Rect AdaptedFullRect
     {
       get
@@ -823,7 +819,6 @@ namespace SyraTro.Reel
     /// <summary>
     /// Gets a value indicating whether coordinates are valid and entire format width return only
     /// </summary>
-    [DataMember]
     public bool FillsFormatWidth
     {
       get

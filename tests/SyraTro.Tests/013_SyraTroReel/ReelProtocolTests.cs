@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Xml.Linq;
 using SyraTro.Reel;
 using Xunit;
@@ -83,6 +84,17 @@ namespace SyraTro.Tests
             Assert.Equal(new[] { "G2" }, defects.GetDefectGroups("G2").Keys);
             defects.GetDefectGroups(null).Clear();
             Assert.Equal(2, defects.GetDefectGroups(null).Count);
+        }
+
+        [DataContract]
+        private class PlainCoords : FullXCoords { }
+
+        [Fact]
+        public void FullXCoords_SerialisedBeforeCompletion()
+        {
+            // X coordinates without position access and without valid ends go through the data
+            // contract serializer, as the services send them.
+            new DataContractSerializer(typeof(PlainCoords)).WriteObject(new MemoryStream(), new PlainCoords());
         }
 
         [Fact]
