@@ -1478,8 +1478,9 @@ namespace SyraTro.Reel
 		public bool CreateSubProtocolsPattern(List<string[]> cutElemDefs, List<string> customerReelIds,
 			out List<ReelProtocolAccessAndId> prots)
 		{
-			// Position 0.0 means the pattern is applied without a cut position.
-			return CreateSubProtocolsPatternAndPos(cutElemDefs, customerReelIds, 0.0, out prots);
+			// A position past the reel end means the pattern is applied without a cut position:
+			// every section lies before it.
+			return CreateSubProtocolsPatternAndPos(cutElemDefs, customerReelIds, double.MaxValue, out prots);
 		}
 
 

@@ -329,6 +329,16 @@ namespace SyraTro.Tests
         }
 
         [Fact]
+        public void Reel_PatternWithoutCutPosition()
+        {
+            // The lane pattern without a cut gives one sub-protocol per lane over the whole reel.
+            OrderProtocolHandle order = new OrderProtocolHandle(ReelSamples.WriteOrder(Path.Combine(root, "4711"), "4711", "R1"), null);
+            ReelData reel = ReelSamples.LoadReel(order, "R1", true, out _, ReelData.ApplicationMode.EditOnWinder);
+            Assert.True(reel.CreateSubProtocolsPattern(new List<string[]> { new[] { "L1" }, new[] { "L2" } }, null, out List<ReelProtocolAccessAndId> prots));
+            Assert.Equal(2, prots.Count);
+        }
+
+        [Fact]
         public void OrderProtocol_SplitReelIdIsTheStoredOne()
         {
             // R1.1 is the first child id of R1, so the child is stored as R1.1_.
