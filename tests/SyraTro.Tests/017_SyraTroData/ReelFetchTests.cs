@@ -29,10 +29,7 @@ namespace SyraTro.Tests
                 HttpListener listener = ServeListing(web, out port);
                 try
                 {
-                    string config = Path.Combine(server.Folder, "ReelFetch.xml");
-                    File.WriteAllText(config, "<FetchSettings><FetchSettings><IP>127.0.0.1</IP><Port>" + server.Port + "</Port>"
-                        + "<AppName>ReelFetch</AppName><Logging_Level>3</Logging_Level><Logging_Path>logs/</Logging_Path><Interval>1</Interval>"
-                        + "<LocalRootPath>data/M1/</LocalRootPath><UriToRedirect>http://127.0.0.1:" + port + "/</UriToRedirect></FetchSettings></FetchSettings>");
+                    string config = WriteConfig(server, port, 1, "");
                     using (ProgramProcess fetch = new ProgramProcess("ReelFetch.exe", config))
                     {
                         string inserted = Path.Combine(server.DataRoot, "M1", "INSERTED");
@@ -69,11 +66,7 @@ namespace SyraTro.Tests
                 HttpListener listener = ServeListing(web, out port);
                 try
                 {
-                    string config = Path.Combine(server.Folder, "ReelFetch.xml");
-                    File.WriteAllText(config, "<FetchSettings><FetchSettings><IP>127.0.0.1</IP><Port>" + server.Port + "</Port>"
-                        + "<AppName>ReelFetch</AppName><Logging_Level>3</Logging_Level><Logging_Path>logs/</Logging_Path><Interval>0</Interval>"
-                        + "<LocalRootPath>data/M1/</LocalRootPath><UriToRedirect>http://127.0.0.1:" + port + "/</UriToRedirect>"
-                        + "<ExternalProtocolLocation>" + web + "</ExternalProtocolLocation></FetchSettings></FetchSettings>");
+                    string config = WriteConfig(server, port, 0, "<ExternalProtocolLocation>" + web + "</ExternalProtocolLocation>");
                     using (ProgramProcess fetch = new ProgramProcess("ReelFetch.exe", config))
                     {
                         // A second pass has begun, so the first one saw the link listed.
@@ -108,10 +101,7 @@ namespace SyraTro.Tests
                 HttpListener listener = ServeListing(web, out port);
                 try
                 {
-                    string config = Path.Combine(server.Folder, "ReelFetch.xml");
-                    File.WriteAllText(config, "<FetchSettings><FetchSettings><IP>127.0.0.1</IP><Port>" + server.Port + "</Port>"
-                        + "<AppName>ReelFetch</AppName><Logging_Level>3</Logging_Level><Logging_Path>logs/</Logging_Path><Interval>1</Interval>"
-                        + "<LocalRootPath>data/M1/</LocalRootPath><UriToRedirect>http://127.0.0.1:" + port + "/</UriToRedirect></FetchSettings></FetchSettings>");
+                    string config = WriteConfig(server, port, 1, "");
                     using (ProgramProcess fetch = new ProgramProcess("ReelFetch.exe", config))
                     {
                         Assert.True(fetch.WaitForOutput("Successfully created dfref file", 30), fetch.Output);
@@ -123,6 +113,16 @@ namespace SyraTro.Tests
                     listener.Close();
                 }
             }
+        }
+
+        /// <summary>Writes ReelFetch's config beside the data server: its machine folder M1, the listing on the port, the pass interval and further settings.</summary>
+        static string WriteConfig(DataServerProcess server, int port, int interval, string more)
+        {
+            string config = Path.Combine(server.Folder, "ReelFetch.xml");
+            File.WriteAllText(config, "<FetchSettings><FetchSettings><IP>127.0.0.1</IP><Port>" + server.Port + "</Port>"
+                + "<AppName>ReelFetch</AppName><Logging_Level>3</Logging_Level><Logging_Path>logs/</Logging_Path><Interval>" + interval + "</Interval>"
+                + "<LocalRootPath>data/M1/</LocalRootPath><UriToRedirect>http://127.0.0.1:" + port + "/</UriToRedirect>" + more + "</FetchSettings></FetchSettings>");
+            return config;
         }
 
         /// <summary>Serves the web folder on a free loopback port.</summary>
