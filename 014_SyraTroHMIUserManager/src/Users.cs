@@ -80,7 +80,7 @@ namespace SyraTro.HMI.UserManager
 
         private void ControlAutoLogon()
         {
-            if (ModifiedUser.AutoLogin)
+            if (ModifiedUser != null && ModifiedUser.AutoLogin)
             {
                 foreach (User u in this)
                 {

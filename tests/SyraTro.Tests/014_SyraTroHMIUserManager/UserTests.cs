@@ -128,6 +128,20 @@ namespace SyraTro.Tests
             Assert.False(login.Find("Supervisor").AutoLogin);
         }
 
+        // A list read back from a file that already holds the supervisor, before any user was chosen for editing.
+        [Fact]
+        public void ListLoadedWithTheSupervisorIsSavedBeforeAUserIsChosen()
+        {
+            var first = new Users(F("Users.xml"), F("UsersArchiv.xml"), false, new UserProfiles());
+            first.LoadFromDisc();
+            first.InitNewUser("Ben", "1", "empty");
+            first.SaveToDisc(false);
+
+            var users = new Users(F("Users.xml"), F("UsersArchiv.xml"), false);
+            users.LoadFromDisc();
+            Assert.True(users.SaveToDisc(false));
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
