@@ -283,7 +283,7 @@ namespace SyraTro.HMI.UserManager
         /// <param name="aUser">user to delete</param>
         public void DeleteUser(User aUser)
         {
-            if (aUser.Name == ModifiedUser.Name)
+            if (ModifiedUser != null && aUser.Name == ModifiedUser.Name)
             {
                 ModifiedUser = CurrendUser;
             }

@@ -140,6 +140,7 @@ namespace SyraTro.Tests
             var users = new Users(F("Users.xml"), F("UsersArchiv.xml"), false);
             users.LoadFromDisc();
             Assert.True(users.SaveToDisc(false));
+            users.DeleteUser(users.Find("Ben"));
         }
 
         [Theory]
