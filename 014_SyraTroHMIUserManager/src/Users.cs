@@ -306,6 +306,10 @@ namespace SyraTro.HMI.UserManager
         /// <param name="aProfile">name of profile to be assigned to user</param>
         public void InitNewUser(string aName, string aPassword, string aProfile)
         {
+            if (myUserprofiles == null)
+            {
+                myUserprofiles = new UserProfiles();
+            }
             this.InitNewUser(aName, aPassword, false);
             UserProfile newprofile = myUserprofiles.InitNewProfile(aProfile, HMI.UserManager.User.LevelOperator);
             ModifiedUser.SetProfile(newprofile);

@@ -128,9 +128,10 @@ namespace SyraTro.Tests
             Assert.False(login.Find("Supervisor").AutoLogin);
         }
 
-        // A list read back from a file that already holds the supervisor, before any user was chosen for editing.
+        // A list read back from a file that already holds the supervisor, with no profiles, is saved, loses a user and gains one
+        // before any user was chosen for editing.
         [Fact]
-        public void ListLoadedWithTheSupervisorIsSavedBeforeAUserIsChosen()
+        public void ListLoadedWithTheSupervisorIsSavedAndEditedBeforeAUserIsChosen()
         {
             var first = new Users(F("Users.xml"), F("UsersArchiv.xml"), false, new UserProfiles());
             first.LoadFromDisc();
@@ -141,6 +142,9 @@ namespace SyraTro.Tests
             users.LoadFromDisc();
             Assert.True(users.SaveToDisc(false));
             users.DeleteUser(users.Find("Ben"));
+            users.InitNewUser("Cleo", "2", "empty");
+            Assert.Equal(new[] { "Supervisor", "Cleo" }, users.Select(u => u.Name));
+            Assert.Equal("empty", users.ModifiedUser.Profile.Name);
         }
 
         [Theory]
