@@ -749,8 +749,8 @@ namespace SyraTro.HMI.Utilities
       /// </summary>
       public void ZoomPlus()
       {
-         // Zoom factor stays in 0..3; a zoom of 0 gives a zero image height and a zero
-         // _resolution.
+         // Zoom factor stays in 1..3; zooming out never goes below the normal zoom, as a zoom of
+         // 0 would give a zero image height and a zero _resolution.
          if (zoom < 3)
          {
             zoom += 1;
@@ -762,7 +762,7 @@ namespace SyraTro.HMI.Utilities
       /// </summary>
       public void ZoomMinus()
       {
-         if (zoom > 0)
+         if (zoom > 1)
          {
             zoom -= 1;
             Actualize();
