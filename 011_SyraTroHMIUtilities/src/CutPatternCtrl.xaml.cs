@@ -230,11 +230,10 @@ namespace SyraTro.HMI.Utilities
       { 
          if (Turned)
          {
-            return (LineCoordinate) / _resolution;
+            return RealWidth - (LineCoordinate) / _resolution;
          }
-         // Inverse of toLineCoordinate only when not Turned: lane = RealWidth - y/res. When
-         // Turned, the returned value is y/res, which is not the inverse of toLineCoordinate,
-         // since that one always mirrors.
+         // Inverse of toLineCoordinate: lane = RealWidth - y/res, turned or not, since the lines
+         // are always drawn mirrored.
          return RealWidth - (LineCoordinate) / _resolution;
       }
       private double toLineCoordinate(double LaneCoordinate)
