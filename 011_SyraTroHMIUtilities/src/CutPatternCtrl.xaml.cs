@@ -86,11 +86,11 @@ namespace SyraTro.HMI.Utilities
       {
          get
          {
-            // Assumes a left edge is always followed by at least one entry; the returned width is
-            // that of the entry after the edge.
+            // The left border is the first entry when it is no lane: a left edge or the border
+            // area the lane dialog builds.
             if (LaneCoordinates.Count > 0)
-               if (LaneCoordinates[0].KindOfLane == Lanedescription.leftEdge)
-                  return LaneCoordinates[1].X2 - LaneCoordinates[1].X1;
+               if (LaneCoordinates[0].KindOfLane != Lanedescription.isLane)
+                  return LaneCoordinates[0].X2 - LaneCoordinates[0].X1;
             return 0;
          }
       }
