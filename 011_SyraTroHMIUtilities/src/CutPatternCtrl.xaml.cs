@@ -105,9 +105,11 @@ namespace SyraTro.HMI.Utilities
       {
          get
          {
+            // The last entry when it is no lane: a right edge, the area filled up to RealWidth or
+            // the lane dialog's border area.
             if (LaneCoordinates.Count > 0)
-               if (LaneCoordinates[LaneCoordinates.Count - 1].KindOfLane == Lanedescription.rightEdge)
-                  return LaneCoordinates[LaneCoordinates.Count - 2].X2 - LaneCoordinates[LaneCoordinates.Count - 2].X1;
+               if (LaneCoordinates[LaneCoordinates.Count - 1].KindOfLane != Lanedescription.isLane)
+                  return LaneCoordinates[LaneCoordinates.Count - 1].X2 - LaneCoordinates[LaneCoordinates.Count - 1].X1;
             return 0;
          }
       }
