@@ -400,8 +400,12 @@ namespace SyraTro.SyraTroScreen
             {
                 BetweenTextBox.Visibility = System.Windows.Visibility.Visible;
                 BetweenLabel.Visibility = System.Windows.Visibility.Visible;
-                // The gap is shown from the stored _betweenarea, not read back from the control.
-                // A box that has the keyboard focus keeps the text being typed into it.
+                // The gap is read back from the control, between its first two lanes, so a loaded
+                // layout keeps its gaps. A box that has the keyboard focus keeps the text being
+                // typed into it.
+                List<Lanedef> lanes = CutPatternCtrl.LaneCoordinates.FindAll(l => l.KindOfLane == Lanedescription.JOB_LANE);
+                if (lanes.Count > 1)
+                    _betweenarea = lanes[1].X1 - lanes[0].X2;
                 if (!BetweenTextBox.IsKeyboardFocused)
                     BetweenTextBox.Text = (_betweenarea / BasedUnitDivider).ToString("N1"); 
             }
