@@ -134,10 +134,10 @@ namespace SyraTro.HMI.Utilities
             double lastLaneEnd = 0.0;
             if (Turned)
             {
-               // Lane entries are taken every second index, from the last one down when Turned and
-               // from the first one up otherwise. Both loops keep lastLaneEnd so gaps between
-               // lanes become waste areas.
-               for (int i = (_lanesCount - 1); i >= 0; i -= 2)
+               // Every lane entry is taken, from the last one down when Turned and from the first
+               // one up otherwise. Both loops keep lastLaneEnd so gaps between lanes become waste
+               // areas.
+               for (int i = (_lanesCount - 1); i >= 0; i -= 1)
                {
                   PutInLaneCoordinates(i, ref lastLaneEnd);
                }
@@ -145,7 +145,7 @@ namespace SyraTro.HMI.Utilities
             else
             {
                lastLaneEnd = 0.0;
-               for (int i = 0; i < _lanesCount; i += 2)
+               for (int i = 0; i < _lanesCount; i += 1)
                {
                   PutInLaneCoordinates(i, ref lastLaneEnd);
                }
