@@ -230,10 +230,6 @@ namespace SyraTro.HMI.Utilities
       /// <returns></returns>
       private double toLaneCoordinate(double LineCoordinate)
       { 
-         if (Turned)
-         {
-            return RealWidth - (LineCoordinate) / _resolution;
-         }
          // Inverse of toLineCoordinate: lane = RealWidth - y/res, turned or not, since the lines
          // are always drawn mirrored.
          return RealWidth - (LineCoordinate) / _resolution;
