@@ -48,10 +48,14 @@ namespace SyraTro.Tests
             return (T)domain.CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName);
         }
 
+        /// <summary>
+        /// Ends the client as a program does on exit. The domain is not unloaded: Mono's unload
+        /// waits without end for the domain's thread-pool and finalizer work, which now and then
+        /// never ends while the client's WCF channels are open, and then holds up the whole run.
+        /// </summary>
         public void Dispose()
         {
             try { Query.Terminate(); } catch (Exception) { }
-            AppDomain.Unload(domain);
         }
 
         internal static void CopyDir(string src, string dst)
@@ -205,7 +209,7 @@ namespace SyraTro.Tests
         protected static void OnPlainThread(Action body)
         {
             Exception failure = null;
-            var thread = new System.Threading.Thread(() => { try { body(); } catch (Exception e) { failure = e; } });
+            var thread = new System.Threading.Thread(() => { try { body(); } catch (Exception e) { failure = e; } }) { IsBackground = true };
             thread.Start();
             Assert.True(thread.Join(TimeSpan.FromMinutes(2)), "the data query did not return");
             if (failure != null)
